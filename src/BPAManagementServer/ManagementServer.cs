@@ -1,0 +1,238 @@
+using System;
+using System.ServiceModel;
+using System.ServiceModel.Description;
+using System.Collections.Generic;
+using System.Linq;
+using BelveNex.BPAServer.DataManager.v11;
+using BelveNex.Constructs.v11;
+using BelveNex.Constructs.v11.Licensing;
+using BelveNex.Communications.Server;
+using BelveNex.Messages.WCF;
+using BelveNex.Utilities.v11;
+using BelveNex.Triggers;
+using BelveNex.Triggers.Stock;
+using BelveNex.Triggers.Stock.Runtime;
+using BelveNex.BPAServer.Migration.v11;
+using BelveNex.BPAServer.Management.Properties;
+using BelveNex.Communications.CredentialBroker.Client;
+using BelveNex.Communications.Server.Helpers;
+using BelveNex.BPAServer.DataManager.v11.Queue_DataManager.Transaction;
+using BelveNex.BPAServer.DataManager.v11.Queue_DataManager;
+
+namespace BelveNex.BPAServer.Management
+{
+    public partial class ManagementServer : ServerBase, IBPAManagementServer, IServiceImplementor, IManagementServer, IImportHelper, IExportHelper
+    {
+        /// <summary>
+        /// Renames a construct
+        /// </summary>
+        /// <param name="Request">RenameConstructRequestMessage</param>
+        /// <param name="theSession">Session info</param>
+        /// <returns>RenameConstructResponseMessage</returns>
+        public RenameConstructResponseMessage RenameConstructRequest(RenameConstructRequestMessage Request, BPAManagementServerSession theSession)
+        {
+            WCFDebuggingFunnel(theSession);
+            ResetSessionTimeout(theSession);
+
+            RenameConstructResponseMessage Response = new RenameConstructResponseMessage();
+            this.SetDefaultResponseMessage(Request, Response);
+            try
+            {
+                if (!IsValidLicense())
+                {
+                    Response.ResponseResultType = ResponseResultTypes.LicenseInvalid;
+                    return Response;
+                }
+
+                UserConstruct User = m_DataManager.GetRecord(theSession.User.ID, ConstructType.User);
+                if (User == null)
+                {
+                    Response.ResponseErrorText = Resources.YourUserAccountIsNoLongerRegisteredInTheSystem;
+                    Response.ResponseResult = false;
+                    Response.ResponseResultType = ResponseResultTypes.InvalidSession;
+                    return Response;
+                }
+
+                AutomationConstruct Construct = m_DataManager.GetRecord(Request.ConstructID);
+
+                if (!ValidateOperation(Construct, User.ID, ItemPermissionType.Modifiable))
+                {
+                    Response.ResponseErrorText = Resources.YouDoNotHaveTheRightsToModifyThisObject;
+                    Response.ResponseResultType = ResponseResultTypes.AccessDenied;
+                    Response.ResponseResult = false;
+                    return Response;
+                }
+
+                string LockedBy = String.Empty;
+
+                if (!base.ValidateAutomationConstructForLockedBy(Construct, User.ID, ref LockedBy))
+                {
+
+                    Response.ResponseResult = false;
+                    Response.ResponseResultType = ResponseResultTypes.Failed;
+                    Response.ResponseErrorText = LockedBy;
+                    return Response;
+                }
+
+
+                switch (Construct.Type)
+                {
+                    case ConstructType.User:
+                        LicenseKeyInfo licenseInfoForUser = null;
+                        m_LicenseManager.GetLicenseKeyInfo(ref licenseInfoForUser);
+                        if (!licenseInfoForUser.PrimaryManagementServer || !licenseInfoForUser.UsersEnabled)
+                        {
+                            Response.ResponseErrorText = Resources.YourLicenseDoesNotAllowYouToManageUsers;
+                            Response.ResponseResultType = ResponseResultTypes.AccessDenied;
+                            Response.ResponseResult = false;
+                            return Response;
+                        }
+
+                        string FoundName = String.Empty;
+
+                        string OldName = Construct.Name;
+                        if (OldName.ToLower() == Request.NewName.ToLower())
+                            FoundName = Request.NewName;
+                        else
+                            FoundName = base.FindGloballyUniqueName(Request.NewName, Construct.Type);
+
+                        if (Request.NewName.ToLower() != FoundName.ToLower())
+                        {
+                            Response.ConstructInfo = new AutomationObjectInfoConstruct(Construct);
+                            Response.ResponseErrorText = Resources.AnItemWithThatNameAlreadyExistsPleaseTryAnotherName;
+                            Response.ResponseResult = false;
+                            Response.ResponseResultType = ResponseResultTypes.Failed;
+                            return Response;
+                        }
+
+                        Construct.Name = Request.NewName;
+                        m_DataManager.ManualUpdateRecord(Construct, theSession.User.ID);
+                        m_LoggingManager.LogRenameEvent(Construct, OldName, User, theSession.SessionID);
+                        Response.ConstructInfo = new AutomationObjectInfoConstruct(Construct);
+                        Dictionary<string, UserConstruct> FolderIDToUsern = GetFolderIDToUser();
+                        ConstructCollection Users = m_DataManager.GetAllConstructInfos(ConstructType.Folder);
+
+                        string NewFolderName = Request.NewName;
+                        foreach (var entry in FolderIDToUsern)
+                        {
+                            if (entry.Value.ID != Construct.ID)
+                                continue;
+                            var userFolderInfo = Users.SingleOrDefault(x => x.ID == entry.Key);
+                            if (userFolderInfo.Name.ToLower() == OldName.ToLower())       
+                            {
+                                var parentFolderId = Users.Single(x => x.ID == entry.Key).ParentID;
+                                var childFolders = m_DataManager.GetConstructsByParentID(ConstructType.Folder, parentFolderId);
+                                NewFolderName = FindLocallyUniqueName(parentFolderId, NewFolderName, ConstructType.Folder);
+
+                                var msg = new RenameConstructRequestMessage()
+                                {
+                                    ConstructID = entry.Key,
+                                    NewName = NewFolderName
+                                };
+                                var response = RenameConstructRequest(msg, theSession);
+                            }
+
+                        }
+
+                        break;
+                    case ConstructType.Agent:
+                        string GloabllyUniqueName = String.Empty;
+
+                        string OldGloabllyUniqueName = Construct.Name;
+                        if (OldGloabllyUniqueName.ToLower() == Request.NewName.ToLower())
+                            GloabllyUniqueName = Request.NewName;
+                        else
+                            GloabllyUniqueName = base.FindGloballyUniqueName(Request.NewName, Construct.Type);
+
+                        if (Request.NewName.ToLower() != GloabllyUniqueName.ToLower())
+                        {
+                            Response.ConstructInfo = new AutomationObjectInfoConstruct(Construct);
+                            Response.ResponseErrorText = Resources.AnAgentWithThatNameAlreadyExists;
+                            Response.ResponseResult = false;
+                            Response.ResponseResultType = ResponseResultTypes.Failed;
+                            return Response;
+                        }
+
+                        Construct.Name = Request.NewName;
+
+                        RenameConstructResponseMessage AgentMessage = null;
+                        try
+                        {
+                            AgentMessage = m_CommBridge.RenameAgentRequested((AgentConstruct)Construct, User.ID, theSession.SessionID);
+                        }
+                        catch (Exception) { }
+
+                        if (AgentMessage != null)
+                        {
+                            Response.ResponseErrorText = AgentMessage.ResponseErrorText;
+                            Response.ResponseResult = AgentMessage.ResponseResult;
+                            Response.ResponseResultType = ResponseResultTypes.Failed;
+                        }
+
+                        Response.ConstructInfo = new AutomationObjectInfoConstruct(Construct);
+                        break;
+                    case ConstructType.AgentGroup:
+                    case ConstructType.UserGroup:
+                        string Name = String.Empty;
+
+                        if(Construct.Type == ConstructType.UserGroup)
+                        {
+                            LicenseKeyInfo licenseInfo = null;
+                            m_LicenseManager.GetLicenseKeyInfo(ref licenseInfo);
+                            if (licenseInfo.PrimaryManagementServer == false || licenseInfo.UsersEnabled == false)
+                            {
+                                Response.ResponseErrorText = Resources.YourLicenseDoesNotAllowYouToManageUsers;
+                                Response.ResponseResultType = ResponseResultTypes.AccessDenied;
+                                Response.ResponseResult = false;
+                                return Response;
+                            }
+                        }
+
+                        string RequestedName = Construct.Name;
+                        if (RequestedName.ToLower() == Request.NewName.ToLower())
+                            Name = Request.NewName;
+                        else
+                            Name = base.FindGloballyUniqueName(Request.NewName, Construct.Type);
+
+                        if (Request.NewName.ToLower() != Name.ToLower())
+                        {
+                            Response.ConstructInfo = new AutomationObjectInfoConstruct(Construct);
+                            Response.ResponseErrorText = Resources.AnItemWithThatNameAlreadyExistsPleaseTryAnotherName;
+                            Response.ResponseResult = false;
+                            Response.ResponseResultType = ResponseResultTypes.Failed;
+                            return Response;
+                        }
+
+                        Construct.Name = Request.NewName;
+                        m_DataManager.ManualUpdateRecord(Construct, theSession.User.ID);
+                        m_LoggingManager.LogRenameEvent(Construct, RequestedName, User, theSession.SessionID);
+                        Response.ConstructInfo = new AutomationObjectInfoConstruct(Construct);
+                        break;
+                    default:
+                        string oldName = Construct.Name;
+                        string locallyUniqueName = FindLocallyUniqueName(Construct.ParentID, Request.NewName, Construct.Type);
+                        if (Request.NewName.ToLower() != locallyUniqueName.ToLower())
+                        {
+                            Response.ConstructInfo = new AutomationObjectInfoConstruct(Construct);
+                            Response.ResponseErrorText = Resources.AnItemWithThatNameAlreadyExistsInThisFolder;
+                            Response.ResponseResult = false;
+                            Response.ResponseResultType = ResponseResultTypes.Failed;
+                            return Response;
+                        }
+
+                        Construct.Name = Request.NewName;
+                        m_DataManager.ManualUpdateRecord(Construct, theSession.User.ID);
+                        m_LoggingManager.LogRenameEvent(Construct, oldName, User, theSession.SessionID);
+                        Response.ConstructInfo = new AutomationObjectInfoConstruct(Construct);
+                        break;
+                }
+            }
+            catch (Exception e)
+            {
+                ExceptionManager.HandleServerException(m_EventLogSourceName, e);
+            }
+
+            return Response;
+        }
+    }
+}

@@ -1,0 +1,524 @@
+#region using
+
+using System;
+using System.Collections.Generic;
+using System.Net.Mail;
+using System.IO.Compression;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+using System.ServiceModel;
+
+using BelveNex.Communications.Server;
+using BelveNex.Constructs.v11;
+using BelveNex.Messages.WCF;
+using BelveNex.Revisions;
+using BelveNex.Utilities.v11;
+using BelveNex.BPAServer.DataManager.v11;
+using BelveNex.Triggers.Stock;
+using BelveNex.Licensing;
+using BelveNex.BPAServer.Migration.v11;
+using BelveNex.Communications.CredentialBroker.Client;
+
+#endregion
+
+namespace BelveNex.BPAServer.Management
+{
+	public partial class ManagementServer : ServerBase, IBPAManagementServer, IServiceImplementor, IManagementServer, IImportHelper, IExportHelper
+	{
+		#region Workflow
+		public ModifyWorkflowPropertiesResponseMessage ModifyWorkflowPropertiesRequest(ModifyWorkflowPropertiesRequestMessage Request, BPAManagementServerSession theSession)
+		{
+			WCFDebuggingFunnel(theSession);
+			ResetSessionTimeout(theSession);
+
+			ModifyWorkflowPropertiesResponseMessage response = new ModifyWorkflowPropertiesResponseMessage();
+			SetDefaultResponseMessage(Request, response);
+
+			try
+			{
+				if (!IsValidLicense())
+				{
+					return response;
+				}
+				UserConstruct loggedOnUser = (UserConstruct)m_DataManager.GetRecord(theSession.User.ID, ConstructType.User);
+				if (loggedOnUser == null)
+				{
+					response.ResponseErrorText = BelveNex.BPAServer.Management.Properties.Resources.YourUserAccountIsNoLongerRegisteredInTheSystem;
+					response.ResponseResultType = ResponseResultTypes.UserNoLongerExists;
+					response.ResponseResult = false;
+					return response;
+				}
+
+				response.Action = Request.Action;
+				response.WorkflowProperties = Request.WorkflowProperties;
+				WorkflowPropertiesConstruct Properties = Request.WorkflowProperties;
+				AutomationConstruct Task = null;
+				switch (Request.Action)
+				{
+					case ActionType.Get:
+						response.WorkflowProperties = GetCompositeWorkflowProperties(Request.WorkflowID, Request.ServerID, Properties);
+
+						break;
+					case ActionType.Delete:
+						m_DataManager.DeleteRecord(Properties.ID, Properties.Type, theSession.User.ID, true);
+						break;
+					case ActionType.Create:
+						ConstructCollection workflowPropertiesForParent;
+						if (Properties.ParentID == "{F910794D-0969-409d-9096-BB9A5BF3D5FE}")
+						{
+							if (!ValidateSystemOperation(loggedOnUser.ID, SystemPermissionType.ReadWrite))
+							{
+								response.ResponseErrorText = BelveNex.BPAServer.Management.Properties.Resources.YouDoNotHaveTheRightsToModifyTheseProperties;
+								response.ResponseResultType = ResponseResultTypes.InsufficientPrivilege;
+								response.ResponseResult = false;
+								return response;
+							}
+						}
+						else
+						{
+							Task = m_DataManager.GetRecord(Properties.ParentID, ConstructType.Workflow);
+							if (!ValidateOperation(Task, loggedOnUser.ID, ItemPermissionType.Edit))
+							{
+								response.ResponseErrorText = BelveNex.BPAServer.Management.Properties.Resources.YouDoNotHaveTheRightsToModifyTheseProperties;
+								response.ResponseResultType = ResponseResultTypes.InsufficientPrivilege;
+								response.ResponseResult = false;
+								return response;
+							}
+							else
+							{
+								string result = string.Empty;
+
+								if (!ValidateAutomationConstructForLockedBy(Task, loggedOnUser.ID, ref result))
+								{
+									response.ResponseResult = false;
+									//this error type is what the 4.x UI checks for
+									response.ResponseResultType = ResponseResultTypes.ItemLocked;
+									response.ResponseErrorText = result;
+									return response;
+								}
+							}
+						}
+						workflowPropertiesForParent = m_DataManager.GetConstructsByParentID(ConstructType.WorkflowProperties, Properties.ParentID);
+						if (workflowPropertiesForParent != null && workflowPropertiesForParent.Count > 0)
+						{
+							Properties.ErrorNotificationPropertiesInheritancePath = string.Empty;
+							Properties.DefaultAgentPropertiesInheritancePath = string.Empty;
+							Properties.ID = workflowPropertiesForParent[0].ID;
+							m_DataManager.UpdateRecord(Properties, theSession.User.ID);
+						}
+						else
+						{
+							Properties.ErrorNotificationPropertiesInheritancePath = string.Empty;
+							Properties.DefaultAgentPropertiesInheritancePath = string.Empty;
+							Properties.CreatedBy = loggedOnUser.ID;
+							m_DataManager.CreateRecord(Properties);
+						}
+						if (Task != null)
+						{
+							m_LoggingManager.LogPropertiesEditEvent(Task, loggedOnUser, theSession.SessionID);
+						}
+						else
+						{
+							if (Properties.ParentID == "{F910794D-0969-409d-9096-BB9A5BF3D5FE}")
+								m_LoggingManager.LogSystemPropertiesEditEvent(loggedOnUser, theSession.SessionID);
+						}
+
+						if (Properties.ParentID == "{F910794D-0969-409d-9096-BB9A5BF3D5FE}")
+						{
+							Dictionary<string, WorkFlowConstruct> workflowsList = new Dictionary<string, WorkFlowConstruct>();
+							ConstructCollection allWorkflows = m_DataManager.GetAllWorkflows(false);
+
+							for (int count = 0; count < allWorkflows.Count; count++)
+							{
+								WorkFlowConstruct workflow = (WorkFlowConstruct)allWorkflows[count];
+								foreach (WorkFlowTriggerConstruct trigger in workflow.Triggers)
+								{
+									if (trigger.AgentID.ToLower() == "{CC3AD52F-C1DC-4d24-B6BE-32467159C86C}".ToLower())
+									{
+										if(!workflowsList.ContainsKey(workflow.ID))
+											workflowsList.Add(workflow.ID, workflow);
+										break;
+									}
+								}
+							}
+
+							List<WorkFlowConstruct> list = new List<WorkFlowConstruct>();
+							foreach (WorkFlowConstruct uniqueWorkflow in workflowsList.Values)
+							{
+								WorkFlowConstruct flow = (WorkFlowConstruct)m_DataManager.GetRecord(uniqueWorkflow.ID, ConstructType.Workflow);
+								list.Add(flow);
+							}
+							try
+							{
+								if (USE_ASYNC_COMMBRIDGE)
+								{
+									this.m_CommBridge.WorkflowsModifiedAsync(list);
+								}
+								else
+								{
+									this.m_CommBridge.WorkflowsModified(list);
+								}
+							}
+							catch (Exception)
+							{
+							}
+
+
+						}
+						else
+						{
+							//let the comm bridge know to reload this workflow
+							WorkFlowConstruct flow = (WorkFlowConstruct)m_DataManager.GetRecord(Properties.ParentID, ConstructType.Workflow);
+							if (flow != null)
+							{
+								foreach (WorkFlowTriggerConstruct trigger in flow.Triggers)
+								{
+									if (trigger.AgentID.ToLower() == "{CC3AD52F-C1DC-4d24-B6BE-32467159C86C}".ToLower())
+									{
+										List<WorkFlowConstruct> list = new List<WorkFlowConstruct>();
+										list.Add(flow);
+										try
+										{
+											if (USE_ASYNC_COMMBRIDGE)
+											{
+												this.m_CommBridge.WorkflowsModifiedAsync(list);
+											}
+											else
+											{
+												this.m_CommBridge.WorkflowsModified(list);
+											}
+										}
+										catch (Exception)
+										{
+										}
+										break;
+									}
+								}
+							}
+
+
+
+						}
+
+
+						break;
+					case ActionType.Update:
+						if (Properties.ParentID == "{F910794D-0969-409d-9096-BB9A5BF3D5FE}")
+						{
+							if (!ValidateSystemOperation(loggedOnUser.ID, SystemPermissionType.ReadWrite))
+							{
+								response.ResponseErrorText = BelveNex.BPAServer.Management.Properties.Resources.YouDoNotHaveTheRightsToModifyTheseProperties;
+								response.ResponseResultType = ResponseResultTypes.InsufficientPrivilege;
+								response.ResponseResult = false;
+								return response;
+							}
+						}
+						else
+						{
+							Task = m_DataManager.GetRecord(Properties.ParentID, ConstructType.Workflow);
+							if (!ValidateOperation(Task, loggedOnUser.ID, ItemPermissionType.Edit))
+							{
+								response.ResponseErrorText = BelveNex.BPAServer.Management.Properties.Resources.YouDoNotHaveTheRightsToModifyTheseProperties;
+								response.ResponseResultType = ResponseResultTypes.InsufficientPrivilege;
+								response.ResponseResult = false;
+								return response;
+							}
+							else
+							{
+								string result = string.Empty;
+
+								if (!ValidateAutomationConstructForLockedBy(Task, loggedOnUser.ID, ref result))
+								{
+									response.ResponseResult = false;
+									//this error type is what the 4.x UI checks for
+									response.ResponseResultType = ResponseResultTypes.ItemLocked;
+									response.ResponseErrorText = result;
+									return response;
+								}
+							}
+						}
+
+						Properties.ErrorNotificationPropertiesInheritancePath = string.Empty;
+						Properties.DefaultAgentPropertiesInheritancePath = string.Empty;
+						m_DataManager.ManualUpdateRecord(Properties, theSession.User.ID);
+
+						if (Task != null)
+						{
+							m_LoggingManager.LogPropertiesEditEvent(Task, loggedOnUser, theSession.SessionID);
+						}
+						else
+						{
+							if (Properties.ParentID == "{F910794D-0969-409d-9096-BB9A5BF3D5FE}")
+								m_LoggingManager.LogSystemPropertiesEditEvent(loggedOnUser, theSession.SessionID);
+						}
+
+						if (Properties.ParentID == "{F910794D-0969-409d-9096-BB9A5BF3D5FE}")
+						{
+							Dictionary<string, WorkFlowConstruct> workflowsList = new Dictionary<string, WorkFlowConstruct>();
+							ConstructCollection allWorkflows = m_DataManager.GetAllWorkflows(false);
+
+							for (int count = 0; count < allWorkflows.Count; count++)
+							{
+								WorkFlowConstruct workflow = (WorkFlowConstruct)allWorkflows[count];
+								foreach (WorkFlowTriggerConstruct trigger in workflow.Triggers)
+								{
+									if (trigger.AgentID.ToLower() == "{CC3AD52F-C1DC-4d24-B6BE-32467159C86C}".ToLower())
+									{
+										if (!workflowsList.ContainsKey(workflow.ID))
+											workflowsList.Add(workflow.ID, workflow);
+										break;
+									}
+								}
+							}
+
+							List<WorkFlowConstruct> list = new List<WorkFlowConstruct>();
+							foreach (WorkFlowConstruct uniqueWorkflow in workflowsList.Values)
+							{
+								WorkFlowConstruct flow = (WorkFlowConstruct)m_DataManager.GetRecord(uniqueWorkflow.ID, ConstructType.Workflow);
+								list.Add(flow);
+							}
+							try
+							{
+								if (USE_ASYNC_COMMBRIDGE)
+								{
+									this.m_CommBridge.WorkflowsModifiedAsync(list);
+								}
+								else
+								{
+									this.m_CommBridge.WorkflowsModified(list);
+								}
+							}
+							catch (Exception)
+							{
+							}
+
+
+						}
+						else
+						{
+							//let the comm bridge know to reload this workflow
+							WorkFlowConstruct flow = null;
+							if (Task != null)
+								flow = (WorkFlowConstruct)Task;
+							else
+								flow = (WorkFlowConstruct)m_DataManager.GetRecord(Properties.ParentID, ConstructType.Workflow);
+							if (flow != null)
+							{
+								foreach (WorkFlowTriggerConstruct trigger in flow.Triggers)
+								{
+									if (trigger.AgentID.ToLower() == "{CC3AD52F-C1DC-4d24-B6BE-32467159C86C}".ToLower())
+									{
+										List<WorkFlowConstruct> list1 = new List<WorkFlowConstruct>();
+										list1.Add(flow);
+										try
+										{
+											if (USE_ASYNC_COMMBRIDGE)
+											{
+												this.m_CommBridge.WorkflowsModifiedAsync(list1);
+											}
+											else
+											{
+												this.m_CommBridge.WorkflowsModified(list1);
+											}
+										}
+										catch (Exception)
+										{
+										}
+										break;
+									}
+								}
+							}
+
+
+
+						}
+
+						break;
+				}
+			}
+			catch (Exception ex)
+			{
+				ExceptionManager.HandleServerException(this.m_EventLogSourceName, ex);
+			}
+			return response;
+		}
+		#endregion
+		#region Task
+		public ModifyTaskPropertiesResponseMessage ModifyTaskPropertiesRequest(ModifyTaskPropertiesRequestMessage Request, BPAManagementServerSession theSession)
+		{
+			WCFDebuggingFunnel(theSession);
+			ResetSessionTimeout(theSession);
+
+			ModifyTaskPropertiesResponseMessage response = new ModifyTaskPropertiesResponseMessage();
+			SetDefaultResponseMessage(Request, response);
+
+			try
+			{
+				if (!IsValidLicense())
+				{
+					return response;
+				}
+
+				UserConstruct loggedOnUser = (UserConstruct)m_DataManager.GetRecord(theSession.User.ID, ConstructType.User);
+				if (loggedOnUser == null)
+				{
+					response.ResponseErrorText = BelveNex.BPAServer.Management.Properties.Resources.YourUserAccountIsNoLongerRegisteredInTheSystem;
+					response.ResponseResultType = ResponseResultTypes.UserNoLongerExists;
+					response.ResponseResult = false;
+					return response;
+				}
+
+				if (Request.UnsecureCredentials == false && Request.TaskProperties != null && string.IsNullOrWhiteSpace(Request.TaskProperties.LogonUsername) == false)
+				{
+					Request.TaskProperties.LogonDomain = StringManager.DecryptWithMostAdvanced(Request.TaskProperties.LogonDomain);
+					Request.TaskProperties.LogonPassword = StringManager.DecryptWithMostAdvanced(Request.TaskProperties.LogonPassword);
+					Request.TaskProperties.LogonUsername =  StringManager.DecryptWithMostAdvanced(Request.TaskProperties.LogonUsername);
+				}
+
+				response.Action = Request.Action;
+				response.TaskProperties = Request.TaskProperties;
+				TaskPropertiesConstruct Properties = Request.TaskProperties;
+				AutomationConstruct Task = null;
+				switch (Request.Action)
+				{
+					case ActionType.Get:
+						response.TaskProperties = GetCompositeTaskProperties(Request.TaskID, Request.AgentID, Request.WorkflowID, Request.ServerID, Properties);
+						break;
+					case ActionType.Delete:
+						m_DataManager.DeleteRecord(Properties.ID, Properties.Type, theSession.User.ID, true);
+						break;
+					case ActionType.Create:
+						ConstructCollection taskPropertiesForParent;
+						if (Properties.ParentID == "{F910794D-0969-409d-9096-BB9A5BF3D5FE}")
+						{
+							if (!ValidateSystemOperation(loggedOnUser.ID, SystemPermissionType.ReadWrite))
+							{
+								response.ResponseErrorText = BelveNex.BPAServer.Management.Properties.Resources.YouDoNotHaveTheRightsToModifyTheseProperties;
+								response.ResponseResultType = ResponseResultTypes.InsufficientPrivilege;
+								response.ResponseResult = false;
+								return response;
+							}
+						}
+						else
+						{
+							Task = m_DataManager.GetRecord(Properties.ParentID);
+							if (!ValidateOperation(Task, loggedOnUser.ID, ItemPermissionType.Edit))
+							{
+								response.ResponseErrorText = BelveNex.BPAServer.Management.Properties.Resources.YouDoNotHaveTheRightsToModifyTheseProperties;
+								response.ResponseResultType = ResponseResultTypes.InsufficientPrivilege;
+								response.ResponseResult = false;
+								return response;
+							}
+							else
+							{
+								string result = string.Empty;
+
+								if (!ValidateAutomationConstructForLockedBy(Task, loggedOnUser.ID, ref result))
+								{
+									response.ResponseResult = false;
+									//this error type is what the 4.x UI checks for
+									response.ResponseResultType = ResponseResultTypes.ItemLocked;
+									response.ResponseErrorText = result;
+									return response;
+								}
+							}
+						}
+
+						taskPropertiesForParent = m_DataManager.GetConstructsByParentID(ConstructType.TaskProperties, Properties.ParentID);
+						if (taskPropertiesForParent != null && taskPropertiesForParent.Count > 0)
+						{
+							Properties.LogonPropertiesInheritancePath = string.Empty;
+							Properties.PriorityPropertiesInheritancePath = string.Empty;
+							Properties.ErrorNotificationPropertiesInheritancePath = string.Empty;
+							Properties.ID = taskPropertiesForParent[0].ID;
+							m_DataManager.UpdateRecord(Properties, theSession.User.ID);
+						}
+						else
+						{
+							Properties.LogonPropertiesInheritancePath = string.Empty;
+							Properties.PriorityPropertiesInheritancePath = string.Empty;
+							Properties.ErrorNotificationPropertiesInheritancePath = string.Empty;
+							Properties.CreatedBy = loggedOnUser.ID;
+							m_DataManager.CreateRecord(Properties);
+						}
+						if (Task != null)
+						{
+							m_LoggingManager.LogPropertiesEditEvent(Task, loggedOnUser, theSession.SessionID);
+						}
+						else
+						{
+							if (Properties.ParentID == "{F910794D-0969-409d-9096-BB9A5BF3D5FE}")
+							{
+								m_LoggingManager.LogSystemPropertiesEditEvent(loggedOnUser, theSession.SessionID);
+							}
+						}
+						break;
+					case ActionType.Update:
+						if (Properties.ParentID == "{F910794D-0969-409d-9096-BB9A5BF3D5FE}")
+						{
+							if (!ValidateSystemOperation(loggedOnUser.ID, SystemPermissionType.ReadWrite))
+							{
+								response.ResponseErrorText = BelveNex.BPAServer.Management.Properties.Resources.YouDoNotHaveTheRightsToModifyTheseProperties;
+								response.ResponseResultType = ResponseResultTypes.InsufficientPrivilege;
+								response.ResponseResult = false;
+								return response;
+							}
+						}
+						else
+						{
+							Task = m_DataManager.GetRecord(Properties.ParentID);
+							if (!ValidateOperation(Task, loggedOnUser.ID, ItemPermissionType.Edit))
+							{
+								response.ResponseErrorText = BelveNex.BPAServer.Management.Properties.Resources.YouDoNotHaveTheRightsToModifyTheseProperties;
+								response.ResponseResultType = ResponseResultTypes.InsufficientPrivilege;
+								response.ResponseResult = false;
+								return response;
+							}
+							else
+							{
+								string result = string.Empty;
+
+								if (!ValidateAutomationConstructForLockedBy(Task, loggedOnUser.ID, ref result))
+								{
+									response.ResponseResult = false;
+									//this error type is what the 4.x UI checks for
+									response.ResponseResultType = ResponseResultTypes.ItemLocked;
+									response.ResponseErrorText = result;
+									return response;
+								}
+							}
+						}
+
+						Properties.LogonPropertiesInheritancePath = string.Empty;
+						Properties.PriorityPropertiesInheritancePath = string.Empty;
+						Properties.ErrorNotificationPropertiesInheritancePath = string.Empty;
+						m_DataManager.ManualUpdateRecord(Properties, theSession.User.ID);
+						if (Task != null)
+						{
+							m_LoggingManager.LogPropertiesEditEvent(Task, loggedOnUser, theSession.SessionID);
+						}
+						else
+						{
+							if (Properties.ParentID == "{F910794D-0969-409d-9096-BB9A5BF3D5FE}")
+								m_LoggingManager.LogSystemPropertiesEditEvent(loggedOnUser, theSession.SessionID);
+						}
+						break;
+				}
+
+				if (Request.UnsecureCredentials == false && response.TaskProperties != null && string.IsNullOrWhiteSpace(response.TaskProperties.LogonUsername) == false)
+				{
+					response.TaskProperties.LogonDomain = StringManager.EncryptWithMostAdvanced(response.TaskProperties.LogonDomain);
+					response.TaskProperties.LogonPassword = StringManager.EncryptWithMostAdvanced(response.TaskProperties.LogonPassword);
+					response.TaskProperties.LogonUsername = StringManager.EncryptWithMostAdvanced(response.TaskProperties.LogonUsername);
+				}
+
+			}
+			catch (Exception ex)
+			{
+				ExceptionManager.HandleServerException(this.m_EventLogSourceName, ex);
+			}
+			return response;
+		}
+		#endregion
+	}
+}
