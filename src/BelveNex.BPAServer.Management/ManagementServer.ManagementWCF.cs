@@ -1,7 +1,6 @@
 using System.ServiceModel;
 
 using BelveNex.BPAServer.Migration.v11;
-using BelveNex.Communications.CredentialBroker.Client;
 using BelveNex.Communications.Server;
 using BelveNex.Constructs.v11;
 using BelveNex.Messages.WCF;

@@ -11,7 +11,6 @@ using System.Diagnostics;
 using System.Threading;
 
 using BelveNex.Communications.Server;
-using BelveNex.Communications.CredentialBroker.Client;
 
 using BelveNex.Utilities.v11;
 
@@ -27,7 +26,6 @@ using BelveNex.Revisions;
 using BelveNex.Triggers;
 using BelveNex.Triggers.Stock.Runtime;
 using BelveNex.Triggers.Stock.UI;
-using BelveNex.Triggers.Runtime;
 
 using BelveNex.Licensing;
 

@@ -2,7 +2,6 @@ using System.Threading;
 using BelveNex.BPAServer.DataManager;
 using BelveNex.BPAServer.DataManager.v11;
 using BelveNex.Utilities.v11;
-using BelveNex.Utilities.v11.Database;
 
 namespace BelveNex.BPAServer.Management
 {

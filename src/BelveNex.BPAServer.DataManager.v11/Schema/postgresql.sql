@@ -1,0 +1,120 @@
+-- BelveNex Management Server schema 22.1.0.64 for PostgreSQL (DataStore PostgreSQLORM).
+-- Apply to an existing database:  psql --username=USER --dbname=DATABASE --file=postgresql.sql
+-- Column names are created double-quoted, with the exact case the server's SQL uses ("InstanceID").
+-- Running it again changes nothing that is there.
+
+CREATE TABLE IF NOT EXISTS "bpasystem"
+(
+    "ID" VARCHAR(64) NOT NULL PRIMARY KEY,
+    "SchemaVersion" VARCHAR(32) NOT NULL
+);
+
+-- Repository objects: the construct serialised by XmlSerializer of its runtime class ("ClassName") in "Data".
+CREATE TABLE IF NOT EXISTS "constructs"
+(
+    "ID" VARCHAR(64) NOT NULL PRIMARY KEY,
+    "ConstructType" INTEGER NOT NULL DEFAULT 0,
+    "ParentID" VARCHAR(64) NOT NULL DEFAULT '',
+    "Name" VARCHAR(255) NOT NULL DEFAULT '',
+    "ClassName" VARCHAR(255) NOT NULL,
+    "ModifiedBy" VARCHAR(64) NOT NULL DEFAULT '',
+    "ModifiedOn" TIMESTAMP(3) NOT NULL DEFAULT (now() AT TIME ZONE 'utc'),
+    "Data" TEXT NOT NULL
+);
+CREATE INDEX IF NOT EXISTS "IX_constructs_Type" ON "constructs" ("ConstructType", "ParentID");
+CREATE INDEX IF NOT EXISTS "IX_constructs_Class" ON "constructs" ("ClassName");
+
+-- Revisions: earlier versions of constructs, kept when a construct is written again.
+CREATE TABLE IF NOT EXISTS "snapshots"
+(
+    "ID" VARCHAR(64) NOT NULL PRIMARY KEY,
+    "ConstructID" VARCHAR(64) NOT NULL,
+    "ConstructType" INTEGER NOT NULL DEFAULT 0,
+    "ParentID" VARCHAR(64) NOT NULL DEFAULT '',
+    "Name" VARCHAR(255) NOT NULL DEFAULT '',
+    "ClassName" VARCHAR(255) NOT NULL,
+    "CreatedBy" VARCHAR(64) NOT NULL DEFAULT '',
+    "CreatedOn" TIMESTAMP(3) NOT NULL DEFAULT (now() AT TIME ZONE 'utc'),
+    "Data" TEXT NOT NULL
+);
+CREATE INDEX IF NOT EXISTS "IX_snapshots_Construct" ON "snapshots" ("ConstructID", "CreatedOn");
+
+CREATE TABLE IF NOT EXISTS "executionevents"
+(
+    "ID" VARCHAR(64) NOT NULL PRIMARY KEY,
+    "ConstructID" VARCHAR(64) NOT NULL DEFAULT '',
+    "StartDateTime" TIMESTAMP(3) NOT NULL DEFAULT (now() AT TIME ZONE 'utc'),
+    "ResultCode" INTEGER NOT NULL DEFAULT 0,
+    "ResultText" TEXT NOT NULL DEFAULT '',
+    "InstanceID" VARCHAR(64) NOT NULL DEFAULT '',
+    "AgentID" VARCHAR(64) NOT NULL DEFAULT '',
+    "TransactionID" VARCHAR(64) NOT NULL DEFAULT '',
+    "WorkflowInstanceID" VARCHAR(64) NOT NULL DEFAULT ''
+);
+CREATE INDEX IF NOT EXISTS "IX_executionevents_Instance" ON "executionevents" ("InstanceID");
+CREATE INDEX IF NOT EXISTS "IX_executionevents_Start" ON "executionevents" ("StartDateTime");
+CREATE INDEX IF NOT EXISTS "IX_executionevents_Transaction" ON "executionevents" ("TransactionID");
+
+-- Audit events.
+CREATE TABLE IF NOT EXISTS "generalevents"
+(
+    "ID" VARCHAR(64) NOT NULL PRIMARY KEY,
+    "EventDateTime" TIMESTAMP(3) NOT NULL DEFAULT (now() AT TIME ZONE 'utc'),
+    "EventType" INTEGER NOT NULL DEFAULT 0,
+    "StatusType" INTEGER NOT NULL DEFAULT 0,
+    "UserID" VARCHAR(64) NOT NULL DEFAULT '',
+    "ConstructID" VARCHAR(64) NOT NULL DEFAULT '',
+    "ConstructType" INTEGER NOT NULL DEFAULT 0,
+    "EventText" TEXT NOT NULL DEFAULT ''
+);
+CREATE INDEX IF NOT EXISTS "IX_generalevents_Date" ON "generalevents" ("EventDateTime");
+
+CREATE TABLE IF NOT EXISTS "instances"
+(
+    "ID" VARCHAR(64) NOT NULL PRIMARY KEY,
+    "InstanceID" VARCHAR(64) NOT NULL DEFAULT '',
+    "ConstructID" VARCHAR(64) NOT NULL DEFAULT '',
+    "ConstructType" INTEGER NOT NULL DEFAULT 0,
+    "AgentID" VARCHAR(64) NOT NULL DEFAULT '',
+    "TransactionID" VARCHAR(64) NOT NULL DEFAULT '',
+    "WorkflowInstanceID" VARCHAR(64) NOT NULL DEFAULT '',
+    "StartDateTime" TIMESTAMP(3) NOT NULL DEFAULT (now() AT TIME ZONE 'utc'),
+    "EndDateTime" TIMESTAMP(3) NOT NULL DEFAULT (now() AT TIME ZONE 'utc'),
+    "Status" INTEGER NOT NULL DEFAULT 0,
+    "ResultCode" INTEGER NOT NULL DEFAULT 0,
+    "ResultText" TEXT NOT NULL DEFAULT ''
+);
+CREATE INDEX IF NOT EXISTS "IX_instances_Start" ON "instances" ("StartDateTime");
+
+CREATE TABLE IF NOT EXISTS "taskstepevents"
+(
+    "ID" VARCHAR(64) NOT NULL PRIMARY KEY,
+    "InstanceID" VARCHAR(64) NOT NULL DEFAULT '',
+    "ConstructID" VARCHAR(64) NOT NULL DEFAULT '',
+    "StepNumber" INTEGER NOT NULL DEFAULT 0,
+    "StartDateTime" TIMESTAMP(3) NOT NULL DEFAULT (now() AT TIME ZONE 'utc'),
+    "ResultCode" INTEGER NOT NULL DEFAULT 0,
+    "ResultText" TEXT NOT NULL DEFAULT ''
+);
+CREATE INDEX IF NOT EXISTS "IX_taskstepevents_Instance" ON "taskstepevents" ("InstanceID");
+
+-- Built-in rows: the system row, the root folders, the Administrator (password "admin", kept as its SHA-256 hex)
+-- with every system permission, and the server properties. "Data" is what XmlSerializer gives for each class.
+
+INSERT INTO "bpasystem" ("ID", "SchemaVersion") VALUES ('{F910794D-0969-409d-9096-BB9A5BF3D5FE}', '22.1.0.64')
+ON CONFLICT ("ID") DO NOTHING;
+
+INSERT INTO "constructs" ("ID", "ConstructType", "ParentID", "Name", "ClassName", "Data") VALUES
+('{589D12C2-1282-4466-B7E3-FE547509AF31}', 1, '', 'Workflows', 'BelveNex.Constructs.v11.AutomationConstruct', '<AutomationConstruct><ID>{589D12C2-1282-4466-B7E3-FE547509AF31}</ID><ParentID /><Name>Workflows</Name><Type>Folder</Type><Enabled>true</Enabled></AutomationConstruct>'),
+('{E893A7FD-2758-4315-9181-93F8728332E5}', 1, '', 'Tasks', 'BelveNex.Constructs.v11.AutomationConstruct', '<AutomationConstruct><ID>{E893A7FD-2758-4315-9181-93F8728332E5}</ID><ParentID /><Name>Tasks</Name><Type>Folder</Type><Enabled>true</Enabled></AutomationConstruct>'),
+('{5B00CA35-3EFB-41ea-95C0-D8B50B9BFA9F}', 1, '', 'Triggers', 'BelveNex.Constructs.v11.AutomationConstruct', '<AutomationConstruct><ID>{5B00CA35-3EFB-41ea-95C0-D8B50B9BFA9F}</ID><ParentID /><Name>Triggers</Name><Type>Folder</Type><Enabled>true</Enabled></AutomationConstruct>'),
+('{8E19BEB0-9625-4810-AF6E-5EAD7069E83C}', 1, '', 'Processes', 'BelveNex.Constructs.v11.AutomationConstruct', '<AutomationConstruct><ID>{8E19BEB0-9625-4810-AF6E-5EAD7069E83C}</ID><ParentID /><Name>Processes</Name><Type>Folder</Type><Enabled>true</Enabled></AutomationConstruct>'),
+('{CF0A8EFD-08A7-47b1-9A2A-335B743D284A}', 1, '', 'Users', 'BelveNex.Constructs.v11.AutomationConstruct', '<AutomationConstruct><ID>{CF0A8EFD-08A7-47b1-9A2A-335B743D284A}</ID><ParentID /><Name>Users</Name><Type>Folder</Type><Enabled>true</Enabled></AutomationConstruct>'),
+('{E6B6C664-3B87-43a1-AD19-4B60191B8F3C}', 1, '', 'User Groups', 'BelveNex.Constructs.v11.AutomationConstruct', '<AutomationConstruct><ID>{E6B6C664-3B87-43a1-AD19-4B60191B8F3C}</ID><ParentID /><Name>User Groups</Name><Type>Folder</Type><Enabled>true</Enabled></AutomationConstruct>'),
+('{A5B6AF52-5DAC-45a0-8B26-602E3E3BBC59}', 1, '', 'Agents', 'BelveNex.Constructs.v11.AutomationConstruct', '<AutomationConstruct><ID>{A5B6AF52-5DAC-45a0-8B26-602E3E3BBC59}</ID><ParentID /><Name>Agents</Name><Type>Folder</Type><Enabled>true</Enabled></AutomationConstruct>'),
+('{84334DCF-3643-4988-83CA-79019097AA7D}', 1, '', 'Process Agents', 'BelveNex.Constructs.v11.AutomationConstruct', '<AutomationConstruct><ID>{84334DCF-3643-4988-83CA-79019097AA7D}</ID><ParentID /><Name>Process Agents</Name><Type>Folder</Type><Enabled>true</Enabled></AutomationConstruct>'),
+('{65B26C46-C286-45d8-88AE-2E16774F0DAB}', 1, '', 'Agent Groups', 'BelveNex.Constructs.v11.AutomationConstruct', '<AutomationConstruct><ID>{65B26C46-C286-45d8-88AE-2E16774F0DAB}</ID><ParentID /><Name>Agent Groups</Name><Type>Folder</Type><Enabled>true</Enabled></AutomationConstruct>'),
+('{6AD627E8-373B-4104-81B7-9670A9D2F430}', 7, '{CF0A8EFD-08A7-47b1-9A2A-335B743D284A}', 'Administrator', 'BelveNex.Constructs.v11.UserConstruct', '<UserConstruct><ID>{6AD627E8-373B-4104-81B7-9670A9D2F430}</ID><ParentID>{CF0A8EFD-08A7-47b1-9A2A-335B743D284A}</ParentID><Name>Administrator</Name><Type>User</Type><Enabled>true</Enabled><Password>8c6976e5b5410415bde908bd4dee15dfb167a9c873fc4bb8a81f6f2ab448a918</Password><LockedOutOn>0001-01-01T00:00:00</LockedOutOn></UserConstruct>'),
+('{3E1C5B9A-2F47-4D6B-9C08-6A2D7E4F1B35}', 0, '', '', 'BelveNex.Constructs.v11.SystemPermissionsConstruct', '<SystemPermissionsConstruct><ID>{3E1C5B9A-2F47-4D6B-9C08-6A2D7E4F1B35}</ID><ParentID /><GroupID>{6AD627E8-373B-4104-81B7-9670A9D2F430}</GroupID><Permissions><SystemPermissionType>AccessSystemInformation</SystemPermissionType><SystemPermissionType>ModifySystemSettings</SystemPermissionType></Permissions></SystemPermissionsConstruct>'),
+('{F910794D-0969-409d-9096-BB9A5BF3D5FE}', 0, '', '', 'BelveNex.Constructs.v11.ServerPropertiesConstruct', '<ServerPropertiesConstruct><ID>{F910794D-0969-409d-9096-BB9A5BF3D5FE}</ID><ParentID /><UseSSL>false</UseSSL><CertStoreLocation>LocalMachine</CertStoreLocation><CertStoreName>My</CertStoreName><CertSearchType>FindBySubjectName</CertSearchType><CertSearchValue /><EnableLockout>false</EnableLockout><AttemptCount>5</AttemptCount><AttemptPeriod>10</AttemptPeriod><LockoutPeriod>30</LockoutPeriod><DisableConcurrentLogin>false</DisableConcurrentLogin><EnableTimeout>false</EnableTimeout><TimeoutPeriod>30</TimeoutPeriod><TimeoutUserIDs /></ServerPropertiesConstruct>')
+ON CONFLICT ("ID") DO NOTHING;

@@ -1,0 +1,254 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Threading;
+
+using BelveNex.BPAServer.DataManager.v11;
+using BelveNex.Constructs.v11;
+using BelveNex.Constructs.v11.Licensing;
+using BelveNex.Licensing;
+using BelveNex.Messages.WCF;
+using BelveNex.Utilities.v11;
+
+namespace BelveNex.Communications.Server
+{
+    /// <summary>
+    /// Records the server's general (audit) events in the data store and passes general and execution events
+    /// on to the sessions subscribed to them. While started, events are recorded on a background thread.
+    /// </summary>
+    public class LoggingManager
+    {
+        #region Variables
+
+        private const String SOURCE_NAME = "BelveNex Logging Manager";
+
+        private readonly IBPAServerDataManager m_DataManager;
+        private readonly IServiceImplementor m_ServiceImplementor;
+        private readonly Dictionary<String, HashSet<EventTypes>> m_Subscriptions = new Dictionary<String, HashSet<EventTypes>>();
+        private readonly object m_WriterLock = new object();
+        private BlockingCollection<GeneralEventConstruct> m_PendingEvents = null;
+        private Thread m_Writer = null;
+
+        #endregion Variables
+
+        #region Initialization
+
+        /// <summary>
+        /// creates the logging manager recording through DataManager and passing events on through ServiceImplementor
+        /// </summary>
+        public LoggingManager(IBPAServerDataManager DataManager, IServiceImplementor ServiceImplementor)
+        {
+            m_DataManager = DataManager;
+            m_ServiceImplementor = ServiceImplementor;
+        }
+
+        #endregion Initialization
+
+        #region Accessors
+
+        /// <summary>
+        /// the licence manager, whose key state is recorded when logging starts
+        /// </summary>
+        public LicensingManagerCOMWrapper LicenseManager { get; set; }
+
+        #endregion Accessors
+
+        #region Start and Stop
+
+        /// <summary>
+        /// starts recording on the background thread and records the licence key state
+        /// </summary>
+        public void Start()
+        {
+            lock (m_WriterLock)
+            {
+                if (m_Writer != null)
+                    return;
+                m_PendingEvents = new BlockingCollection<GeneralEventConstruct>();
+                m_Writer = new Thread(WritePendingEvents);
+                m_Writer.Name = "Logging Thread";
+                m_Writer.IsBackground = true;
+                m_Writer.Start();
+            }
+
+            LicenseKeyInfo anInfo = null;
+            LicenseManager.GetLicenseKeyInfo(ref anInfo);
+            Log(NewEvent(String.Format("Logging started. Licence key: {0} ({1}).", anInfo.IsKeyValid ? "valid" : "not valid", anInfo.StatusFlag),
+                anInfo.IsKeyValid ? EventStatusType.Information : EventStatusType.Error, EventTypes.OperationSuccessful, null));
+        }
+
+        /// <summary>
+        /// records what is still pending and stops the background thread; later events are recorded at once
+        /// </summary>
+        public void Stop()
+        {
+            Thread aWriter;
+            lock (m_WriterLock)
+            {
+                if (m_Writer == null)
+                    return;
+                m_PendingEvents.CompleteAdding();
+                aWriter = m_Writer;
+                m_Writer = null;
+            }
+            aWriter.Join();
+        }
+
+        private void WritePendingEvents()
+        {
+            foreach (GeneralEventConstruct anEvent in m_PendingEvents.GetConsumingEnumerable())
+                Record(anEvent);
+        }
+
+        #endregion Start and Stop
+
+        #region Logging
+
+        /// <summary>
+        /// records a refused connection attempt
+        /// </summary>
+        public void LogClientConnectAttempt(ClientType theClientType, AgentConstruct theAgent, String SessionID, String ClientIP, UserConstruct theUser, String ClientName, String OSUser)
+        {
+            Log(NewEvent(String.Format("Connection refused: {0}.", DescribeClient(theClientType, theAgent, ClientIP, theUser, ClientName, OSUser)),
+                EventStatusType.Error, EventTypes.OperationFailed, theUser == null ? null : theUser.ID));
+        }
+
+        /// <summary>
+        /// records an accepted connection
+        /// </summary>
+        public void LogClientConnect(ClientType theClientType, AgentConstruct theAgent, String SessionID, String ClientIP, UserConstruct theUser, String ClientHostname, String OSUser)
+        {
+            Log(NewEvent(String.Format("Connected: {0}.", DescribeClient(theClientType, theAgent, ClientIP, theUser, ClientHostname, OSUser)),
+                EventStatusType.Information, EventTypes.OperationSuccessful, theUser == null ? null : theUser.ID));
+        }
+
+        /// <summary>
+        /// records a disconnection; the session's event subscriptions end with it
+        /// </summary>
+        public void LogClientDisconnect(ClientType theClientType, AgentConstruct theAgent, String SessionID, String ClientIP, UserConstruct theUser, String ClientHostname, String OSUser)
+        {
+            lock (m_Subscriptions)
+            {
+                m_Subscriptions.Remove(SessionID);
+            }
+            Log(NewEvent(String.Format("Disconnected: {0}.", DescribeClient(theClientType, theAgent, ClientIP, theUser, ClientHostname, OSUser)),
+                EventStatusType.Information, EventTypes.OperationSuccessful, theUser == null ? null : theUser.ID));
+        }
+
+        /// <summary>
+        /// records that a construct was disabled by the user UserID
+        /// </summary>
+        public void LogDisableEvent(AutomationConstruct theConstruct, String UserID, String SessionID)
+        {
+            GeneralEventConstruct anEvent = NewEvent(String.Format("{0} '{1}' disabled.", theConstruct.Type, theConstruct.Name), EventStatusType.Information, EventTypes.OperationSuccessful, UserID);
+            anEvent.ConstructID = theConstruct.ID;
+            anEvent.ConstructType = theConstruct.Type;
+            Log(anEvent);
+        }
+
+        private static String DescribeClient(ClientType theClientType, AgentConstruct theAgent, String ClientIP, UserConstruct theUser, String ClientName, String OSUser)
+        {
+            return String.Format("user '{0}', {1} client '{2}'{3} at {4}, OS user '{5}'",
+                theUser == null ? "(unknown)" : theUser.Name, theClientType, ClientName,
+                theAgent == null ? String.Empty : String.Format(" (agent '{0}')", theAgent.Name), ClientIP, OSUser);
+        }
+
+        private static GeneralEventConstruct NewEvent(String EventText, EventStatusType StatusType, EventTypes EventType, String UserID)
+        {
+            GeneralEventConstruct anEvent = new GeneralEventConstruct();
+            anEvent.ID = "{" + Guid.NewGuid().ToString().ToUpper() + "}";
+            anEvent.EventDateTime = DateTime.UtcNow;
+            anEvent.EventText = EventText;
+            anEvent.StatusType = StatusType;
+            anEvent.EventType = EventType;
+            anEvent.UserID = UserID;
+            return anEvent;
+        }
+
+        /// <summary>
+        /// records the event: on the background thread while started, at once otherwise
+        /// </summary>
+        private void Log(GeneralEventConstruct anEvent)
+        {
+            lock (m_WriterLock)
+            {
+                if (m_Writer != null)
+                {
+                    m_PendingEvents.Add(anEvent);
+                    return;
+                }
+            }
+            Record(anEvent);
+        }
+
+        /// <summary>
+        /// stores the event and passes it on to the subscribed sessions
+        /// </summary>
+        private void Record(GeneralEventConstruct theEvent)
+        {
+            try
+            {
+                m_DataManager.CreateRecord(theEvent);
+                SendGeneralEventLoggedMessage(theEvent, theEvent.EventType, String.Empty);
+            }
+            catch (Exception ex)
+            {
+                ExceptionManager.HandleServerException(SOURCE_NAME, ex);
+            }
+        }
+
+        #endregion Logging
+
+        #region Subscriptions
+
+        /// <summary>
+        /// subscribes a new session to every kind of general event and to the execution events
+        /// </summary>
+        public void AddDefaultSubscription(String SessionID)
+        {
+            lock (m_Subscriptions)
+            {
+                m_Subscriptions[SessionID] = new HashSet<EventTypes>((EventTypes[])Enum.GetValues(typeof(EventTypes)));
+            }
+        }
+
+        /// <summary>
+        /// passes a logged general event on to the sessions subscribed to its kind
+        /// </summary>
+        public void SendGeneralEventLoggedMessage(GeneralEventConstruct GeneralEvent, EventTypes theEventType, String ConnectionID)
+        {
+            NotifyOfGeneralEventLoggedRequestMessage aMessage = new NotifyOfGeneralEventLoggedRequestMessage();
+            aMessage.ConnectionID = ConnectionID;
+            aMessage.GeneralEvent = GeneralEvent;
+            Send(aMessage, theEventType);
+        }
+
+        /// <summary>
+        /// passes a logged execution event on to the sessions subscribed to execution events
+        /// </summary>
+        public void SendExecutionEventLoggedMessage(RunningWorkflowItemInstanceInfo ItemInstanceInfo, String ConnectionID)
+        {
+            NotifyOfExecutionEventLoggedRequestMessage aMessage = new NotifyOfExecutionEventLoggedRequestMessage();
+            aMessage.ConnectionID = ConnectionID;
+            aMessage.Info = ItemInstanceInfo;
+            Send(aMessage, EventTypes.ExecutionEvent);
+        }
+
+        private void Send(MessageBase theMessage, EventTypes theEventType)
+        {
+            List<String> aSessionIDs = new List<String>();
+            lock (m_Subscriptions)
+            {
+                foreach (KeyValuePair<String, HashSet<EventTypes>> aSubscription in m_Subscriptions)
+                {
+                    if (aSubscription.Value.Contains(theEventType))
+                        aSessionIDs.Add(aSubscription.Key);
+                }
+            }
+            foreach (String aSessionID in aSessionIDs)
+                m_ServiceImplementor.SendMessageToSpecificClientRequested(theMessage, aSessionID);
+        }
+
+        #endregion Subscriptions
+    }
+}

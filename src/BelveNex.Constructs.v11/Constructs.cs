@@ -1,0 +1,400 @@
+using System;
+using System.Collections.Generic;
+using System.Runtime.Serialization;
+using System.Security.Cryptography;
+using System.Text;
+using System.Xml.Serialization;
+
+using BelveNex.Utilities.v11;
+
+namespace BelveNex.Constructs.v11
+{
+    #region Base Constructs
+
+    /// <summary>
+    /// Root of every object the server stores: an ID and the ID of its parent.
+    /// The derived constructs are named here so that XmlSerializer and DataContractSerializer
+    /// handle them where a base type is declared.
+    /// </summary>
+    [XmlInclude(typeof(AutomationConstruct)), KnownType(typeof(AutomationConstruct))]
+    [XmlInclude(typeof(AutomationObjectInfoConstruct)), KnownType(typeof(AutomationObjectInfoConstruct))]
+    [XmlInclude(typeof(AgentConstruct)), KnownType(typeof(AgentConstruct))]
+    [XmlInclude(typeof(AgentGroupConstruct)), KnownType(typeof(AgentGroupConstruct))]
+    [XmlInclude(typeof(CredentialConstruct)), KnownType(typeof(CredentialConstruct))]
+    [XmlInclude(typeof(VaultConnectionConstruct)), KnownType(typeof(VaultConnectionConstruct))]
+    [XmlInclude(typeof(UserConstruct)), KnownType(typeof(UserConstruct))]
+    [XmlInclude(typeof(UserGroupConstruct)), KnownType(typeof(UserGroupConstruct))]
+    [XmlInclude(typeof(SystemPermissionsConstruct)), KnownType(typeof(SystemPermissionsConstruct))]
+    [XmlInclude(typeof(TriggerConstruct)), KnownType(typeof(TriggerConstruct))]
+    [XmlInclude(typeof(ScheduleTriggerConstruct)), KnownType(typeof(ScheduleTriggerConstruct))]
+    [XmlInclude(typeof(WorkFlowConstruct)), KnownType(typeof(WorkFlowConstruct))]
+    [XmlInclude(typeof(ExclusionPeriod)), KnownType(typeof(ExclusionPeriod))]
+    [XmlInclude(typeof(ServerPropertiesConstruct)), KnownType(typeof(ServerPropertiesConstruct))]
+    [XmlInclude(typeof(BPASystemConstruct)), KnownType(typeof(BPASystemConstruct))]
+    [XmlInclude(typeof(ExecutionEventConstruct)), KnownType(typeof(ExecutionEventConstruct))]
+    [XmlInclude(typeof(GeneralEventConstruct)), KnownType(typeof(GeneralEventConstruct))]
+    [XmlInclude(typeof(InstanceConstruct)), KnownType(typeof(InstanceConstruct))]
+    public class ObjectConstruct
+    {
+        /// <summary>The ID of the object (a GUID in braces).</summary>
+        public string ID { get; set; }
+
+        /// <summary>The ID of the parent object (for repository objects: the folder).</summary>
+        public string ParentID { get; set; }
+    }
+
+    /// <summary>
+    /// A list of constructs as the data manager hands them out.
+    /// </summary>
+    public class ConstructCollection : List<ObjectConstruct>
+    {
+    }
+
+    /// <summary>
+    /// A repository object (folder, workflow, task, trigger, user, agent ...).
+    /// </summary>
+    public class AutomationConstruct : ObjectConstruct
+    {
+        /// <summary>The name of the object.</summary>
+        public string Name { get; set; }
+
+        /// <summary>The folder path of the object, filled in where the server builds it.</summary>
+        public string Path { get; set; }
+
+        /// <summary>The kind of the object.</summary>
+        public ConstructType Type { get; set; }
+
+        /// <summary>Whether the object is enabled.</summary>
+        public bool Enabled { get; set; }
+    }
+
+    /// <summary>
+    /// The short form of a repository object as listings hand it out.
+    /// </summary>
+    public class AutomationObjectInfoConstruct : AutomationConstruct
+    {
+        /// <summary>
+        /// Creates an empty info.
+        /// </summary>
+        public AutomationObjectInfoConstruct()
+        {
+        }
+
+        /// <summary>
+        /// Creates the info of a construct: copies its ID, ParentID, Name, Path, Type and Enabled.
+        /// </summary>
+        public AutomationObjectInfoConstruct(AutomationConstruct theConstruct)
+        {
+            ID = theConstruct.ID;
+            ParentID = theConstruct.ParentID;
+            Name = theConstruct.Name;
+            Path = theConstruct.Path;
+            Type = theConstruct.Type;
+            Enabled = theConstruct.Enabled;
+        }
+
+        /// <summary>The kind of the object (the same value as <see cref="AutomationConstruct.Type"/>).</summary>
+        [XmlIgnore, IgnoreDataMember]
+        public ConstructType AutomationObjectType
+        {
+            get { return Type; }
+            set { Type = value; }
+        }
+
+        /// <summary>Extra text shown with the object (e.g. the user a folder is linked to).</summary>
+        public string MetaData { get; set; }
+    }
+
+    /// <summary>
+    /// The folders of the repository by their ID.
+    /// </summary>
+    public class FolderDictionaryConstruct : Dictionary<string, AutomationConstruct>
+    {
+    }
+
+    #endregion Base Constructs
+
+    #region Repository Constructs
+
+    /// <summary>
+    /// An agent.
+    /// </summary>
+    public class AgentConstruct : AutomationConstruct
+    {
+        /// <summary>
+        /// Creates an agent.
+        /// </summary>
+        public AgentConstruct()
+        {
+            Type = ConstructType.Agent;
+        }
+    }
+
+    /// <summary>
+    /// A group of agents.
+    /// </summary>
+    public class AgentGroupConstruct : AutomationConstruct
+    {
+        /// <summary>
+        /// Creates an agent group.
+        /// </summary>
+        public AgentGroupConstruct()
+        {
+            Type = ConstructType.AgentGroup;
+        }
+    }
+
+    /// <summary>
+    /// A stored credential.
+    /// </summary>
+    public class CredentialConstruct : AutomationConstruct
+    {
+        /// <summary>
+        /// Creates a credential.
+        /// </summary>
+        public CredentialConstruct()
+        {
+            Type = ConstructType.Credential;
+        }
+    }
+
+    /// <summary>
+    /// A connection to a credential vault.
+    /// </summary>
+    public class VaultConnectionConstruct : AutomationConstruct
+    {
+    }
+
+    /// <summary>
+    /// A user who may log in.
+    /// </summary>
+    public class UserConstruct : AutomationConstruct
+    {
+        /// <summary>
+        /// Creates a user.
+        /// </summary>
+        public UserConstruct()
+        {
+            Type = ConstructType.User;
+        }
+
+        /// <summary>
+        /// The stored password: the SHA-256 hash of the UTF-8 bytes of the password, as 64 lower-case
+        /// hex digits (what <see cref="HashPassword"/> gives; in SQL: MariaDB SHA2(pw, 256),
+        /// PostgreSQL encode(sha256(convert_to(pw, 'UTF8')), 'hex')). The clear password is never kept.
+        /// </summary>
+        public string Password { get; set; }
+
+        /// <summary>The user's own workflow folder (empty when none).</summary>
+        public string WorkflowFolderID { get; set; }
+
+        /// <summary>The user's own task folder (empty when none).</summary>
+        public string TaskFolderID { get; set; }
+
+        /// <summary>The user's own trigger (condition) folder (empty when none).</summary>
+        public string ConditionFolderID { get; set; }
+
+        /// <summary>The user's own process folder (empty when none).</summary>
+        public string ProcessFolderID { get; set; }
+
+        /// <summary>When the user was locked out (UTC); InfoManager.GetMinDateTime() when never.</summary>
+        public DateTime LockedOutOn { get; set; } = InfoManager.GetMinDateTime();
+
+        /// <summary>
+        /// Gives the SHA-256 hash of a password as stored in <see cref="Password"/>.
+        /// </summary>
+        public static string HashPassword(string thePassword)
+        {
+            using (SHA256 aSha = SHA256.Create())
+            {
+                byte[] aHash = aSha.ComputeHash(Encoding.UTF8.GetBytes(thePassword ?? string.Empty));
+                StringBuilder aBuilder = new StringBuilder(aHash.Length * 2);
+                foreach (byte aByte in aHash)
+                {
+                    aBuilder.Append(aByte.ToString("x2"));
+                }
+                return aBuilder.ToString();
+            }
+        }
+
+        /// <summary>
+        /// Tells whether a clear password is the user's password (compares its hash with <see cref="Password"/>).
+        /// </summary>
+        public bool ValidatePassword(string thePassword)
+        {
+            if (string.IsNullOrEmpty(Password))
+            {
+                return false;
+            }
+            return string.Equals(Password, HashPassword(thePassword), StringComparison.OrdinalIgnoreCase);
+        }
+    }
+
+    /// <summary>
+    /// A group of users.
+    /// </summary>
+    public class UserGroupConstruct : AutomationConstruct
+    {
+        /// <summary>
+        /// Creates a user group.
+        /// </summary>
+        public UserGroupConstruct()
+        {
+            Type = ConstructType.UserGroup;
+        }
+
+        /// <summary>The IDs of the users in the group.</summary>
+        public List<string> UserIDs { get; set; } = new List<string>();
+    }
+
+    /// <summary>
+    /// The system permissions granted to a user or user group.
+    /// </summary>
+    public class SystemPermissionsConstruct : ObjectConstruct
+    {
+        /// <summary>The user or user group the permissions are granted to.</summary>
+        public string GroupID { get; set; }
+
+        /// <summary>The permissions granted.</summary>
+        public List<SystemPermissionType> Permissions { get; set; } = new List<SystemPermissionType>();
+    }
+
+    /// <summary>
+    /// A trigger (condition) that starts workflows.
+    /// </summary>
+    public class TriggerConstruct : AutomationConstruct
+    {
+        /// <summary>
+        /// Creates a trigger.
+        /// </summary>
+        public TriggerConstruct()
+        {
+            Type = ConstructType.Trigger;
+        }
+
+        /// <summary>The kind of the trigger.</summary>
+        public TriggerType TriggerType { get; set; }
+
+        /// <summary>A readable description of what the trigger watches.</summary>
+        public string Description { get; set; }
+    }
+
+    /// <summary>
+    /// A schedule trigger. Dates are kept as text in the invariant culture.
+    /// </summary>
+    public class ScheduleTriggerConstruct : TriggerConstruct
+    {
+        /// <summary>
+        /// Creates a schedule trigger.
+        /// </summary>
+        public ScheduleTriggerConstruct()
+        {
+            Type = ConstructType.Schedule;
+            TriggerType = TriggerType.Schedule;
+        }
+
+        /// <summary>How the schedule repeats.</summary>
+        public ScheduleType ScheduleType { get; set; }
+
+        /// <summary>The first launch (date and time).</summary>
+        public string Start { get; set; }
+
+        /// <summary>The date and time after which the schedule no longer launches; empty when it never ends.</summary>
+        public string End { get; set; }
+
+        /// <summary>Minutes between launches of an <see cref="ScheduleType.Interval"/> schedule.</summary>
+        public int Interval { get; set; }
+
+        /// <summary>The dates of a <see cref="ScheduleType.Holidays"/> schedule (launched at the time of day of the start).</summary>
+        public List<DateTime> HolidayDates { get; set; } = new List<DateTime>();
+
+        /// <summary>Whether the schedule has nothing set up yet.</summary>
+        public bool Empty { get; set; }
+
+        /// <summary>The instance the schedule runs as in a schedule chain.</summary>
+        public string InstanceID { get; set; }
+
+        /// <summary>The periods in which the schedule does not launch.</summary>
+        public List<ExclusionPeriod> ExclusionSchedules { get; set; } = new List<ExclusionPeriod>();
+    }
+
+    /// <summary>
+    /// A period in which a construct does not run.
+    /// </summary>
+    public class ExclusionPeriod : ObjectConstruct
+    {
+        /// <summary>The construct the period applies to.</summary>
+        public string ConstructID { get; set; }
+
+        /// <summary>The beginning of the period.</summary>
+        public DateTime Start { get; set; }
+
+        /// <summary>The end of the period.</summary>
+        public DateTime End { get; set; }
+    }
+
+    /// <summary>
+    /// A workflow: items run on agents, started by triggers.
+    /// </summary>
+    public class WorkFlowConstruct : AutomationConstruct
+    {
+        /// <summary>
+        /// Creates a workflow.
+        /// </summary>
+        public WorkFlowConstruct()
+        {
+            Type = ConstructType.Workflow;
+        }
+
+        /// <summary>The steps of the workflow.</summary>
+        public List<WorkFlowItemConstruct> Items { get; set; } = new List<WorkFlowItemConstruct>();
+
+        /// <summary>The triggers that start the workflow.</summary>
+        public List<WorkFlowTriggerConstruct> Triggers { get; set; } = new List<WorkFlowTriggerConstruct>();
+
+        /// <summary>Whether the workflow has nothing to run.</summary>
+        public bool Empty { get; set; }
+    }
+
+    /// <summary>
+    /// A step of a workflow: a construct run on an agent or agent group.
+    /// </summary>
+    public class WorkFlowItemConstruct
+    {
+        /// <summary>The construct the step runs.</summary>
+        public string ConstructID { get; set; }
+
+        /// <summary>The kind of that construct.</summary>
+        public ConstructType ConstructType { get; set; }
+
+        /// <summary>The agent or agent group the step runs on.</summary>
+        public string AgentID { get; set; }
+    }
+
+    /// <summary>
+    /// A trigger placed in a workflow.
+    /// </summary>
+    public class WorkFlowTriggerConstruct : WorkFlowItemConstruct
+    {
+        /// <summary>The kind of the trigger.</summary>
+        public TriggerType TriggerType { get; set; }
+
+        /// <summary>Whether the trigger is active in the workflow.</summary>
+        public bool Enabled { get; set; }
+    }
+
+    #endregion Repository Constructs
+
+    #region System Constructs
+
+    /// <summary>
+    /// The system row of the data store.
+    /// </summary>
+    public class BPASystemConstruct : ObjectConstruct
+    {
+        /// <summary>The schema version of the data store.</summary>
+        public string SchemaVersion { get; set; }
+    }
+
+    #endregion System Constructs
+}

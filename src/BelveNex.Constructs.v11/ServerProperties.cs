@@ -1,0 +1,142 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Security.Cryptography.X509Certificates;
+using System.Xml.Serialization;
+
+using BelveNex.Utilities.v11;
+
+namespace BelveNex.Constructs.v11
+{
+    /// <summary>
+    /// The server properties kept in the data store (row {F910794D-0969-409d-9096-BB9A5BF3D5FE}):
+    /// transport security and the login rules.
+    /// </summary>
+    public class ServerPropertiesConstruct : ObjectConstruct
+    {
+        #region Security
+
+        /// <summary>Whether the WCF endpoints use transport security with the certificate below.</summary>
+        public bool UseSSL { get; set; }
+
+        /// <summary>The store location of the certificate.</summary>
+        public StoreLocation CertStoreLocation { get; set; } = StoreLocation.LocalMachine;
+
+        /// <summary>The store of the certificate.</summary>
+        public StoreName CertStoreName { get; set; } = StoreName.My;
+
+        /// <summary>How the certificate is looked up.</summary>
+        public X509FindType CertSearchType { get; set; } = X509FindType.FindBySubjectName;
+
+        /// <summary>The value the certificate is looked up by.</summary>
+        public string CertSearchValue { get; set; }
+
+        #endregion Security
+
+        #region Login Rules
+
+        /// <summary>Whether a user is locked out after too many failed passwords.</summary>
+        public bool EnableLockout { get; set; }
+
+        /// <summary>The number of failed passwords that locks a user out.</summary>
+        public int AttemptCount { get; set; }
+
+        /// <summary>The minutes in which the failed passwords are counted.</summary>
+        public int AttemptPeriod { get; set; }
+
+        /// <summary>The minutes a locked out user stays locked out.</summary>
+        public int LockoutPeriod { get; set; }
+
+        /// <summary>Whether a user (other than Administrator) may hold only one designer or web session.</summary>
+        public bool DisableConcurrentLogin { get; set; }
+
+        /// <summary>Whether idle sessions of the users in <see cref="TimeoutUserIDs"/> time out.</summary>
+        public bool EnableTimeout { get; set; }
+
+        /// <summary>The idle minutes after which a session times out.</summary>
+        public int TimeoutPeriod { get; set; }
+
+        /// <summary>The users whose sessions time out.</summary>
+        public List<string> TimeoutUserIDs { get; set; } = new List<string>();
+
+        #endregion Login Rules
+    }
+
+    /// <summary>
+    /// The settings of the Management Server kept in ManagementServer.config.xml: the data store and the ports.
+    /// </summary>
+    public class ManagementServerPropertiesConstruct
+    {
+        #region Properties
+
+        /// <summary>The kind of data store.</summary>
+        public DataStoreType DataStore { get; set; } = DataStoreType.MySQL;
+
+        /// <summary>The connection string of the data store.</summary>
+        public string ConnectionString { get; set; } = "Server=127.0.0.1;Port=3306;Database=bpas;Uid=bpas;Pwd=bpas;";
+
+        /// <summary>The TCP port of the WCF service.</summary>
+        public int ManagementServerPort { get; set; } = 8810;
+
+        /// <summary>The HTTP port of the WCF service.</summary>
+        public int HTTPPort { get; set; } = 8811;
+
+        /// <summary>The port of the REST service.</summary>
+        public int RESTPort { get; set; } = 8812;
+
+        /// <summary>The host of the Execution Server.</summary>
+        public string ExecutionServerHost { get; set; } = "127.0.0.1";
+
+        /// <summary>The ID of this server.</summary>
+        public string ServerID { get; set; } = string.Empty;
+
+        #endregion Properties
+
+        #region Load and Save
+
+        /// <summary>
+        /// Loads the settings from an XML file; when the file does not exist the current values stay.
+        /// </summary>
+        public void LoadFromXml(string theFilename)
+        {
+            string aFilename = FileUtilities.NormalizePath(theFilename);
+            if (!File.Exists(aFilename))
+            {
+                return;
+            }
+
+            ManagementServerPropertiesConstruct aLoaded;
+            using (FileStream aStream = File.OpenRead(aFilename))
+            {
+                aLoaded = (ManagementServerPropertiesConstruct)new XmlSerializer(typeof(ManagementServerPropertiesConstruct)).Deserialize(aStream);
+            }
+
+            DataStore = aLoaded.DataStore;
+            ConnectionString = aLoaded.ConnectionString;
+            ManagementServerPort = aLoaded.ManagementServerPort;
+            HTTPPort = aLoaded.HTTPPort;
+            RESTPort = aLoaded.RESTPort;
+            ExecutionServerHost = aLoaded.ExecutionServerHost;
+            ServerID = aLoaded.ServerID;
+        }
+
+        /// <summary>
+        /// Saves the settings to an XML file, creating its folder when missing.
+        /// </summary>
+        public void SaveToXml(string theFilename)
+        {
+            string aFilename = FileUtilities.NormalizePath(theFilename);
+            string aFolder = Path.GetDirectoryName(aFilename);
+            if (!string.IsNullOrEmpty(aFolder))
+            {
+                Directory.CreateDirectory(aFolder);
+            }
+
+            using (FileStream aStream = File.Create(aFilename))
+            {
+                new XmlSerializer(typeof(ManagementServerPropertiesConstruct)).Serialize(aStream, this);
+            }
+        }
+
+        #endregion Load and Save
+    }
+}

@@ -1,0 +1,15 @@
+namespace BelveNex.Utilities.v11
+{
+    /// <summary>
+    /// Figures of one agent, as the Execution Server reports them
+    /// </summary>
+    public class AgentMetrics
+    {
+        /// <summary>the agent's ID</summary>
+        public string AgentID { get; set; }
+        /// <summary>task instances running on the agent</summary>
+        public int TaskInstanceCount { get; set; }
+        /// <summary>triggers the agent monitors</summary>
+        public int TriggersMonitoredCount { get; set; }
+    }
+}
