@@ -1,0 +1,61 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+
+using MySqlConnector;
+
+using BelveNex.Constructs.v11;
+
+namespace BPAS_MAN.Tests
+{
+    /// <summary>
+    /// The MariaDB test database (bpas_test, made by run.sh) laid anew from the shipped schema, and a data folder
+    /// whose ManagementServer.config.xml points the server at it on free ports.
+    /// </summary>
+    public static class TestDatabase
+    {
+        public const String ConnectionString = "Server=127.0.0.1;Port=3306;Database=bpas_test;Uid=bpas;Pwd=bpas;";
+
+        public static void Reset()
+        {
+            Execute("DROP TABLE IF EXISTS bpasystem, constructs, snapshots, executionevents, generalevents, instances, taskstepevents");
+            Execute(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Schema", "mariadb.sql")));
+        }
+
+        public static void Execute(String Sql)
+        {
+            using (MySqlConnection aConnection = new MySqlConnection(ConnectionString))
+            {
+                aConnection.Open();
+                using (MySqlCommand aCommand = new MySqlCommand("SET SESSION sql_mode = CONCAT(@@SESSION.sql_mode, ',ANSI_QUOTES');" + Sql, aConnection))
+                {
+                    aCommand.ExecuteNonQuery();
+                }
+            }
+        }
+
+        public static ManagementServerPropertiesConstruct UseDataFolder()
+        {
+            String aFolder = Path.Combine(Path.GetTempPath(), "bpas-test-" + Guid.NewGuid().ToString("N"));
+            Environment.SetEnvironmentVariable("BPAS_DATA", aFolder);
+            ManagementServerPropertiesConstruct aProperties = new ManagementServerPropertiesConstruct();
+            aProperties.DataStore = DataStoreType.MySQL;
+            aProperties.ConnectionString = ConnectionString;
+            aProperties.ManagementServerPort = FreePort();
+            aProperties.HTTPPort = FreePort();
+            aProperties.RESTPort = FreePort();
+            aProperties.SaveToXml(Path.Combine(aFolder, "ManagementServer.config.xml"));
+            return aProperties;
+        }
+
+        private static Int32 FreePort()
+        {
+            TcpListener aListener = new TcpListener(IPAddress.Loopback, 0);
+            aListener.Start();
+            Int32 aPort = ((IPEndPoint)aListener.LocalEndpoint).Port;
+            aListener.Stop();
+            return aPort;
+        }
+    }
+}
