@@ -51,6 +51,17 @@ namespace BelveNex.BPAServer.Management
             LoadManagementServerProperties();
 
             m_DataManager = new BPAServerDataManager();
+            switch (m_ManagementServerProperties.DataStore)
+            {
+                case DataStoreType.Access:
+                case DataStoreType.MySQLORM:
+                case DataStoreType.SQLServerORM:
+                case DataStoreType.OracleORM:
+                case DataStoreType.PostgreSQLORM:
+                    // Start waits for and loads only the other data stores: these are loaded here.
+                    m_DataManager.LoadDataAdapter(m_ManagementServerProperties.DataStore, m_ManagementServerProperties.ConnectionString);
+                    break;
+            }
             m_RevisionManager = new RevisionManager();
             m_ExportManager = new ExportManager();
 

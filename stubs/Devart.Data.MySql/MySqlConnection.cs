@@ -21,7 +21,7 @@ namespace Devart.Data.MySql
         /// <summary>Creates a connection for a connection string.</summary>
         public MySqlConnection(String ConnectionString)
         {
-            m_Connection = new MySqlConnector.MySqlConnection(ConnectionString);
+            m_Connection = new MySqlConnector.MySqlConnection(WithoutEnlisting(ConnectionString));
             m_Connection.StateChange += delegate(Object sender, StateChangeEventArgs e) { OnStateChange(e); };
         }
 
@@ -34,7 +34,15 @@ namespace Devart.Data.MySql
         public override String ConnectionString
         {
             get { return m_Connection.ConnectionString; }
-            set { m_Connection.ConnectionString = value; }
+            set { m_Connection.ConnectionString = WithoutEnlisting(value); }
+        }
+
+        /// <summary>The server uses no distributed transactions: its connections never enlist in an ambient one.</summary>
+        private static String WithoutEnlisting(String ConnectionString)
+        {
+            MySqlConnector.MySqlConnectionStringBuilder aBuilder = new MySqlConnector.MySqlConnectionStringBuilder(ConnectionString);
+            aBuilder.AutoEnlist = false;
+            return aBuilder.ConnectionString;
         }
 
         /// <summary>The current database.</summary>

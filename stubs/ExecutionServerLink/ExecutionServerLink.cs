@@ -76,10 +76,11 @@ namespace BelveNex.Communications.Server
 
         #region Requests
 
-        /// <summary>passes Message on to the Management Server's sessions of that kind of client</summary>
+        /// <summary>passes Message on to the Management Server's sessions of that kind of client; while the link is down there is no one to pass it to</summary>
         public override void SendMessageToAllClientsOfTypeRequested(MessageBase Message, ClientType theClientType)
         {
-            CheckConnected();
+            if (!Connected)
+                return;
             m_ServiceImplementor.SendMessageToAllClientsOfTypeRequested(Message, theClientType);
         }
 

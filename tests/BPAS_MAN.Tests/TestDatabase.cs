@@ -4,6 +4,7 @@ using System.Net;
 using System.Net.Sockets;
 
 using MySqlConnector;
+using Xunit;
 
 using BelveNex.Constructs.v11;
 
@@ -13,9 +14,14 @@ namespace BPAS_MAN.Tests
     /// The MariaDB test database (bpas_test, made by run.sh) laid anew from the shipped schema, and a data folder
     /// whose ManagementServer.config.xml points the server at it on free ports.
     /// </summary>
+    [CollectionDefinition("Database", DisableParallelization = true)]
+    public class DatabaseCollection
+    {
+    }
+
     public static class TestDatabase
     {
-        public const String ConnectionString = "Server=127.0.0.1;Port=3306;Database=bpas_test;Uid=bpas;Pwd=bpas;";
+        public const String ConnectionString = "Server=127.0.0.1;Port=3306;Database=bpas_test;Uid=bpas;Pwd=bpas;AutoEnlist=false;";
 
         public static void Reset()
         {
@@ -35,12 +41,12 @@ namespace BPAS_MAN.Tests
             }
         }
 
-        public static ManagementServerPropertiesConstruct UseDataFolder()
+        public static ManagementServerPropertiesConstruct UseDataFolder(DataStoreType DataStore = DataStoreType.MySQL)
         {
             String aFolder = Path.Combine(Path.GetTempPath(), "bpas-test-" + Guid.NewGuid().ToString("N"));
             Environment.SetEnvironmentVariable("BPAS_DATA", aFolder);
             ManagementServerPropertiesConstruct aProperties = new ManagementServerPropertiesConstruct();
-            aProperties.DataStore = DataStoreType.MySQL;
+            aProperties.DataStore = DataStore;
             aProperties.ConnectionString = ConnectionString;
             aProperties.ManagementServerPort = FreePort();
             aProperties.HTTPPort = FreePort();

@@ -1,0 +1,61 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+using Xunit;
+
+using BelveNex.BPAServer.DataManager.v11;
+using BelveNex.BPAServer.Management;
+using BelveNex.Constructs.v11;
+
+namespace BPAS_MAN.Tests
+{
+    [Collection("Database")]
+    public class FolderContentsTests
+    {
+        private const String WorkflowsFolderID = "{589D12C2-1282-4466-B7E3-FE547509AF31}";
+
+        private readonly BPAServerDataManager m_Data = new BPAServerDataManager();
+        private readonly ManagementServer m_Server;
+
+        public FolderContentsTests()
+        {
+            TestDatabase.Reset();
+            // MySQLORM: the server loads its data manager when it is made, without a Start
+            TestDatabase.UseDataFolder(DataStoreType.MySQLORM);
+            m_Server = new ManagementServer();
+            m_Data.LoadDataAdapter(DataStoreType.MySQL, TestDatabase.ConnectionString);
+        }
+
+        private AutomationConstruct AddFolder(String Name)
+        {
+            AutomationConstruct aFolder = new AutomationConstruct { ID = Guid.NewGuid().ToString("B"), Name = Name, ParentID = WorkflowsFolderID, Type = ConstructType.Folder };
+            m_Data.CreateRecord(aFolder);
+            return aFolder;
+        }
+
+        [Fact]
+        public void FindLocallyUniqueNameNumbersANameThatIsTaken()
+        {
+            AddFolder("Reports");
+            AddFolder("Reports (1)");
+
+            Assert.Equal("Reports (2)", m_Server.FindLocallyUniqueName(WorkflowsFolderID, "Reports", ConstructType.Folder));
+            Assert.Equal("Invoices", m_Server.FindLocallyUniqueName(WorkflowsFolderID, "Invoices", ConstructType.Folder));
+        }
+
+        [Fact]
+        public void FolderContentsListFoldersAndTriggersAndNameTheLinkedUser()
+        {
+            AutomationConstruct aLinked = AddFolder("Private");
+            UserConstruct aUser = new UserConstruct { ID = Guid.NewGuid().ToString("B"), Name = "bob", ParentID = "{CF0A8EFD-08A7-47b1-9A2A-335B743D284A}", WorkflowFolderID = aLinked.ID };
+            m_Data.CreateRecord(aUser);
+            m_Data.CreateRecord(new TriggerConstruct { ID = Guid.NewGuid().ToString("B"), Name = "Nightly", ParentID = WorkflowsFolderID });
+
+            List<AutomationObjectInfoConstruct> anInfos = m_Server.GetObjectInfosOfFolderContents(WorkflowsFolderID);
+
+            Assert.Equal(new[] { "Nightly", "Private" }, anInfos.Select(i => i.Name).OrderBy(n => n));
+            Assert.Equal("Linked to user bob", anInfos.Single(i => i.Name == "Private").MetaData);
+        }
+    }
+}
