@@ -20,10 +20,8 @@ using BelveNex.Communications.CredentialBroker.Client;
 
 namespace BelveNex.BPAServer.Management
 {
-    public class ManagementServer : ServerBase, IBPAManagementServer, IServiceImplementor, IManagementServer, IImportHelper, IExportHelper
+    public partial class ManagementServer : ServerBase, IBPAManagementServer, IServiceImplementor, IManagementServer, IImportHelper, IExportHelper
     {
-        private ManagementServerPropertiesConstruct m_ManagementServerProperties;
-        private bool USE_ASYNC_COMMBRIDGE = false;
 
         public void NotifyOfLicenseChangedRequested(NotifyOfLicenseChangedRequestMessage Request)
         {
@@ -305,7 +303,7 @@ namespace BelveNex.BPAServer.Management
 
                 Request.ServerProperties.MaximumLogEntrySize = m_LoggingManager.MaxLogEntrySize;
 
-                ServerPropertiesConstruct OldServerProperties = m_DataManager.GetServerProperties(ServerDataManager.BPASERVERPROPERTIESGUID);
+                ServerPropertiesConstruct OldServerProperties = m_DataManager.GetServerProperties(BPAServerDataManager.BPASERVERPROPERTIESGUID);
 
                 UpdateRecord(Request.ServerProperties, sessionUserID);
 

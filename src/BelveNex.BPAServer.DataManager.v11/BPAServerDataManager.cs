@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
@@ -25,13 +26,17 @@ namespace BelveNex.BPAServer.DataManager.v11
         /// <summary>The schema version the data store must have.</summary>
         public const String SCHEMA_VERSION = "22.1.0.64";
 
+        /// <summary>The ID of the server properties.</summary>
+        public const String BPASERVERPROPERTIESGUID = "{F910794D-0969-409d-9096-BB9A5BF3D5FE}";
+
         private const String CONSTRUCT_COLUMNS = "\"ID\", \"ConstructType\", \"ParentID\", \"Name\", \"ClassName\", \"ModifiedBy\", \"ModifiedOn\", \"Data\"";
 
+        /// <summary>Per event class: its table, the column it is ordered by (newest first), then its columns (named as its properties).</summary>
         private static readonly Dictionary<Type, String[]> EVENT_TABLES = new Dictionary<Type, String[]>
         {
-            { typeof(ExecutionEventConstruct), new String[] { "executionevents", "ID", "ConstructID", "StartDateTime", "ResultCode", "ResultText", "InstanceID", "AgentID", "TransactionID", "WorkflowInstanceID" } },
-            { typeof(GeneralEventConstruct), new String[] { "generalevents", "ID", "EventDateTime", "EventType", "StatusType", "UserID", "ConstructID", "ConstructType", "EventText" } },
-            { typeof(InstanceConstruct), new String[] { "instances", "ID", "InstanceID", "ConstructID", "ConstructType", "AgentID", "TransactionID", "WorkflowInstanceID", "StartDateTime", "EndDateTime", "Status", "ResultCode", "ResultText" } }
+            { typeof(ExecutionEventConstruct), new String[] { "executionevents", "StartDateTime", "ID", "ConstructID", "Type", "StartDateTime", "EndDateTime", "ResultCode", "ResultText", "InstanceID", "AgentID", "TransactionID", "WorkflowInstanceID" } },
+            { typeof(GeneralEventConstruct), new String[] { "generalevents", "EventDateTime", "ID", "EventDateTime", "EventType", "StatusType", "UserID", "ConstructID", "ConstructType", "EventText" } },
+            { typeof(InstanceConstruct), new String[] { "instances", "StartDateTime", "ID", "InstanceID", "ConstructID", "ConstructType", "AgentID", "TransactionID", "WorkflowInstanceID", "StartDateTime", "EndDateTime", "Status", "ResultCode", "ResultText" } }
         };
 
         #endregion Constants
@@ -265,44 +270,123 @@ namespace BelveNex.BPAServer.DataManager.v11
         /// </summary>
         private ConstructCollection SelectConstructs(String WhereClause, params Object[] Values)
         {
+            return Select(null, WhereClause, 0, 0, Values);
+        }
+
+        /// <summary>
+        /// Reads the constructs (EventClass null: from "constructs", by name) or the events of a class (newest first)
+        /// a WHERE clause selects: PageSize of them (0: all) from the MinimumIndex-th. Text the caller gives goes after
+        /// the @Name markers, so an @ in it is not taken for one.
+        /// </summary>
+        private ConstructCollection Select(Type EventClass, String WhereClause, Int32 PageSize, Int32 MinimumIndex, params Object[] Values)
+        {
+            String[] aTable = EventClass == null ? null : EVENT_TABLES[EventClass];
+            String aCommandText = aTable == null
+                ? "SELECT \"ClassName\", \"Data\", \"ParentID\" FROM \"constructs\" " + WhereClause + " ORDER BY \"Name\", \"ID\""
+                : "SELECT \"" + String.Join("\", \"", aTable, 2, aTable.Length - 2) + "\" FROM \"" + aTable[0] + "\" " + WhereClause + " ORDER BY \"" + aTable[1] + "\" DESC, \"ID\"";
+            Int32 aSkip = 0;
+            MinimumIndex = Math.Max(MinimumIndex, 0);
+            if (PageSize > 0)
+            {
+                switch (m_DataStore)
+                {
+                    case DataStoreType.MySQL:
+                    case DataStoreType.MySQLORM:
+                    case DataStoreType.PostgreSQLORM:
+                        aCommandText += String.Format(" LIMIT {0} OFFSET {1}", PageSize, MinimumIndex);
+                        break;
+                    case DataStoreType.SQLServer:
+                    case DataStoreType.SQLServerORM:
+                    case DataStoreType.Oracle:
+                    case DataStoreType.OracleORM:
+                        aCommandText += String.Format(" OFFSET {1} ROWS FETCH NEXT {0} ROWS ONLY", PageSize, MinimumIndex);
+                        break;
+                    default:
+                        aSkip = MinimumIndex;
+                        break;
+                }
+            }
             ConstructCollection aConstructs = new ConstructCollection();
             using (DbConnection aConnection = OpenConnection())
-            using (DbCommand aCommand = CreateCommand(aConnection, "SELECT \"ParentID\", \"ClassName\", \"Data\" FROM \"constructs\" " + WhereClause + " ORDER BY \"Name\"", Values))
+            using (DbCommand aCommand = CreateCommand(aConnection, aCommandText, Values))
             using (DbDataReader aReader = aCommand.ExecuteReader())
             {
-                while (aReader.Read())
+                while ((PageSize <= 0 || aConstructs.Count < PageSize) && aReader.Read())
                 {
-                    ObjectConstruct aConstruct = Deserialise(aReader.GetString(1), aReader.GetString(2));
-                    if (aConstruct.ParentID == null) { aConstruct.ParentID = aReader.GetString(0); }
+                    if (aSkip > 0)
+                    {
+                        aSkip--;
+                        continue;
+                    }
+                    ObjectConstruct aConstruct = aTable == null ? Deserialise(aReader.GetString(0), aReader.GetString(1)) : (ObjectConstruct)Activator.CreateInstance(EventClass);
+                    if (aTable == null && aConstruct.ParentID == null) { aConstruct.ParentID = aReader.GetString(2); }
+                    for (Int32 i = 2; aTable != null && i < aTable.Length; i++)
+                    {
+                        PropertyInfo aProperty = EventClass.GetProperty(aTable[i]);
+                        Object aValue = aReader.GetValue(i - 2);
+                        if (aProperty == null || aValue is DBNull) { continue; }
+                        Type aType = aProperty.PropertyType;
+                        aProperty.SetValue(aConstruct, aType.IsEnum ? Enum.ToObject(aType, Convert.ToInt32(aValue)) : Convert.ChangeType(aValue, aType), null);
+                    }
                     aConstructs.Add(aConstruct);
                 }
             }
             return aConstructs;
         }
 
-        private ConstructCollection SelectByClass(Type theClass)
+        /// <summary>The stored constructs of a class; with ConstructID, those whose ConstructID is it.</summary>
+        private List<T> SelectByClass<T>(String ConstructID = null) where T : ObjectConstruct
         {
-            return SelectConstructs("WHERE \"ClassName\" = @ClassName", theClass.FullName);
+            PropertyInfo aProperty = typeof(T).GetProperty("ConstructID");
+            List<T> aConstructs = new List<T>();
+            foreach (T aConstruct in SelectConstructs("WHERE \"ClassName\" = @ClassName", typeof(T).FullName))
+            {
+                if (ConstructID == null || String.Equals((String)aProperty.GetValue(aConstruct, null), ConstructID, StringComparison.OrdinalIgnoreCase)) { aConstructs.Add(aConstruct); }
+            }
+            return aConstructs;
         }
 
-        /// <summary>The construct with the given ID, or null (IDs are unique across kinds, so the ID alone selects it).</summary>
+        /// <summary>A caller's condition (which may begin with WHERE itself), or one that always holds when it is empty.</summary>
+        private static String Condition(String WhereClause)
+        {
+            WhereClause = (WhereClause ?? String.Empty).Trim();
+            if (WhereClause.StartsWith("WHERE ", StringComparison.OrdinalIgnoreCase)) { WhereClause = WhereClause.Substring(6); }
+            return WhereClause.Length == 0 ? "1 = 1" : WhereClause;
+        }
+
+        private static String NewID()
+        {
+            return "{" + Guid.NewGuid().ToString().ToUpper() + "}";
+        }
+
+        /// <summary>
+        /// The construct with the given ID and kind, or null. Undefined takes any kind; Trigger takes schedule triggers too.
+        /// </summary>
         public ObjectConstruct GetRecord(String ID, ConstructType theType)
         {
-            ConstructCollection aConstructs = SelectConstructs("WHERE \"ID\" = @ID", ID);
+            ConstructCollection aConstructs = theType == ConstructType.Undefined
+                ? SelectConstructs("WHERE \"ID\" = @ID", ID)
+                : SelectConstructs("WHERE \"ID\" = @ID AND \"ConstructType\" IN (@Type, @Also)", ID, theType, theType == ConstructType.Trigger ? ConstructType.Schedule : theType);
             return aConstructs.Count == 0 ? null : aConstructs[0];
+        }
+
+        /// <summary>The repository object with the given ID, of any kind, or null.</summary>
+        public AutomationConstruct GetRecord(String ID)
+        {
+            return GetRecord(ID, ConstructType.Undefined) as AutomationConstruct;
         }
 
         /// <summary>Adds a construct; execution events, audit events and instances go to their own tables.</summary>
         public void CreateRecord(ObjectConstruct Construct)
         {
-            if (String.IsNullOrEmpty(Construct.ID)) { Construct.ID = "{" + Guid.NewGuid().ToString().ToUpper() + "}"; }
+            if (String.IsNullOrEmpty(Construct.ID)) { Construct.ID = NewID(); }
             String[] aTable;
             if (EVENT_TABLES.TryGetValue(Construct.GetType(), out aTable))
             {
                 List<Object> aValues = new List<Object>();
                 StringBuilder aColumns = new StringBuilder();
                 StringBuilder aMarkers = new StringBuilder();
-                for (Int32 i = 1; i < aTable.Length; i++)
+                for (Int32 i = 2; i < aTable.Length; i++)
                 {
                     PropertyInfo aProperty = Construct.GetType().GetProperty(aTable[i]);
                     if (aProperty == null) { continue; }
@@ -314,40 +398,57 @@ namespace BelveNex.BPAServer.DataManager.v11
                 return;
             }
             AutomationConstruct anAutomationConstruct = Construct as AutomationConstruct;
+            PropertyInfo aKind = Construct.GetType().GetProperty("Type", typeof(ConstructType));
             ExecuteNonQuery("INSERT INTO \"constructs\" (" + CONSTRUCT_COLUMNS + ") VALUES (@ID, @Type, @ParentID, @Name, @ClassName, @ModifiedBy, @ModifiedOn, @Data)",
-                Construct.ID, anAutomationConstruct == null ? ConstructType.Undefined : anAutomationConstruct.Type, Construct.ParentID,
+                Construct.ID, aKind == null ? ConstructType.Undefined : aKind.GetValue(Construct, null), Construct.ParentID,
                 anAutomationConstruct == null ? String.Empty : anAutomationConstruct.Name, Construct.GetType().FullName, String.Empty, DateTime.UtcNow, Serialise(Construct));
         }
 
         /// <summary>
-        /// Writes a construct. The stored version is kept in "snapshots" first (a revision, by UserID);
-        /// a construct that is not stored yet is added.
+        /// Writes a construct. The stored version of a workflow, task, trigger or process is kept in "snapshots"
+        /// first (a revision, by UserID); a construct that is not stored yet is added.
         /// </summary>
         public void UpdateRecord(ObjectConstruct Construct, String UserID)
         {
             AutomationConstruct anAutomationConstruct = Construct as AutomationConstruct;
-            DateTime aNow = DateTime.UtcNow;
-            using (DbConnection aConnection = OpenConnection())
+            PropertyInfo aKind = Construct.GetType().GetProperty("Type", typeof(ConstructType));
+            KeepRevision(Construct.ID, UserID, false);
+            if (ExecuteNonQuery("UPDATE \"constructs\" SET \"ConstructType\" = @Type, \"ParentID\" = @ParentID, \"Name\" = @Name, \"ClassName\" = @ClassName, \"ModifiedBy\" = @UserID, \"ModifiedOn\" = @Now, \"Data\" = @Data WHERE \"ID\" = @ID",
+                aKind == null ? ConstructType.Undefined : aKind.GetValue(Construct, null), Construct.ParentID,
+                anAutomationConstruct == null ? String.Empty : anAutomationConstruct.Name, Construct.GetType().FullName, UserID, DateTime.UtcNow, Serialise(Construct), Construct.ID) == 0)
             {
-                using (DbCommand aCommand = CreateCommand(aConnection,
-                    "INSERT INTO \"snapshots\" (\"ID\", \"ConstructID\", \"ConstructType\", \"ParentID\", \"Name\", \"ClassName\", \"CreatedBy\", \"CreatedOn\", \"Data\") " +
-                    "SELECT @SnapshotID, \"ID\", \"ConstructType\", \"ParentID\", \"Name\", \"ClassName\", @UserID, @Now, \"Data\" FROM \"constructs\" WHERE \"ID\" = @ID",
-                    "{" + Guid.NewGuid().ToString().ToUpper() + "}", UserID, aNow, Construct.ID))
-                {
-                    if (aCommand.ExecuteNonQuery() == 0)
-                    {
-                        CreateRecord(Construct);
-                        return;
-                    }
-                }
-                using (DbCommand aCommand = CreateCommand(aConnection,
-                    "UPDATE \"constructs\" SET \"ConstructType\" = @Type, \"ParentID\" = @ParentID, \"Name\" = @Name, \"ClassName\" = @ClassName, \"ModifiedBy\" = @UserID, \"ModifiedOn\" = @Now, \"Data\" = @Data WHERE \"ID\" = @ID",
-                    anAutomationConstruct == null ? ConstructType.Undefined : anAutomationConstruct.Type, Construct.ParentID,
-                    anAutomationConstruct == null ? String.Empty : anAutomationConstruct.Name, Construct.GetType().FullName, UserID, aNow, Serialise(Construct), Construct.ID))
-                {
-                    aCommand.ExecuteNonQuery();
-                }
+                CreateRecord(Construct);
             }
+        }
+
+        /// <summary>A change a user made: written as <see cref="UpdateRecord"/> writes it (keeping a revision).</summary>
+        public void ManualUpdateRecord(ObjectConstruct Construct, String UserID)
+        {
+            UpdateRecord(Construct, UserID);
+        }
+
+        /// <summary>
+        /// Removes a construct; with ToRecycleBin a workflow, task, trigger or process is first kept in "snapshots" as a
+        /// recycle bin entry (by UserID). With theType Revision, ID names a revision or recycle bin entry, which is removed.
+        /// </summary>
+        public void DeleteRecord(String ID, ConstructType theType, String UserID, Boolean ToRecycleBin)
+        {
+            if (theType == ConstructType.Revision)
+            {
+                ExecuteNonQuery("DELETE FROM \"snapshots\" WHERE \"ID\" = @ID", ID);
+                return;
+            }
+            if (ToRecycleBin) { KeepRevision(ID, UserID, true); }
+            ExecuteNonQuery("DELETE FROM \"constructs\" WHERE \"ID\" = @ID", ID);
+        }
+
+        /// <summary>Copies the stored version of a workflow, task, trigger or process to "snapshots" (a revision or, with RecycleBin, a recycle bin entry).</summary>
+        private void KeepRevision(String ID, String UserID, Boolean RecycleBin)
+        {
+            ExecuteNonQuery("INSERT INTO \"snapshots\" (\"ID\", \"ConstructID\", \"ConstructType\", \"ParentID\", \"Name\", \"ClassName\", \"CreatedBy\", \"CreatedOn\", \"RecycleBin\", \"Data\") " +
+                "SELECT @SnapshotID, \"ID\", \"ConstructType\", \"ParentID\", \"Name\", \"ClassName\", @UserID, @Now, @RecycleBin, \"Data\" FROM \"constructs\" " +
+                "WHERE \"ID\" = @ID AND \"ConstructType\" IN (@Workflow, @Task, @Trigger, @Schedule, @Process)",
+                NewID(), UserID, DateTime.UtcNow, RecycleBin, ID, ConstructType.Workflow, ConstructType.Task, ConstructType.Trigger, ConstructType.Schedule, ConstructType.Process);
         }
 
         /// <summary>Every construct of a kind.</summary>
@@ -356,13 +457,30 @@ namespace BelveNex.BPAServer.DataManager.v11
             return SelectConstructs("WHERE \"ConstructType\" = @Type", theType);
         }
 
+        /// <summary>The constructs of a kind (events: newest first) a condition on their table's columns selects (all when empty).</summary>
+        public ConstructCollection GetConstructsWithWhereClause(ConstructType theType, String WhereClause)
+        {
+            return GetConstructsWithPagedWhereClause(theType, WhereClause, 0, 0);
+        }
+
+        /// <summary>
+        /// A page of <see cref="GetConstructsWithWhereClause"/>: PageSize constructs (0: all) from the MinimumIndex-th (0 first).
+        /// Execution and audit events come from their tables; other kinds from "constructs", by name.
+        /// </summary>
+        public ConstructCollection GetConstructsWithPagedWhereClause(ConstructType theType, String WhereClause, Int32 PageSize, Int32 MinimumIndex)
+        {
+            Type anEventClass = theType == ConstructType.ExecutionEvent ? typeof(ExecutionEventConstruct) : theType == ConstructType.GeneralEvent ? typeof(GeneralEventConstruct) : null;
+            if (anEventClass != null) { return Select(anEventClass, "WHERE " + Condition(WhereClause), PageSize, MinimumIndex); }
+            return Select(null, "WHERE \"ConstructType\" = @Type AND (" + Condition(WhereClause) + ")", PageSize, MinimumIndex, theType);
+        }
+
         /// <summary>Every construct of a kind, for listings (the constructs themselves, as the listings read their fields).</summary>
         public ConstructCollection GetAllConstructInfos(ConstructType theType)
         {
             return GetAllConstructs(theType);
         }
 
-        /// <summary>The constructs of a kind in a folder.</summary>
+        /// <summary>The constructs of a kind in a folder (or, for properties, owned by a construct).</summary>
         public ConstructCollection GetConstructsByParentID(ConstructType theType, String ParentID)
         {
             return SelectConstructs("WHERE \"ConstructType\" = @Type AND \"ParentID\" = @ParentID", theType, ParentID);
@@ -415,29 +533,31 @@ namespace BelveNex.BPAServer.DataManager.v11
         /// <summary>Every vault connection.</summary>
         public ConstructCollection GetAllVaultConnectionConstructs()
         {
-            return SelectByClass(typeof(VaultConnectionConstruct));
+            return SelectConstructs("WHERE \"ClassName\" = @ClassName", typeof(VaultConnectionConstruct).FullName);
         }
 
         /// <summary>Every grant of system permissions (to users and user groups).</summary>
         public List<SystemPermissionsConstruct> GetAllSystemPermissions()
         {
-            List<SystemPermissionsConstruct> aPermissions = new List<SystemPermissionsConstruct>();
-            foreach (SystemPermissionsConstruct aPermission in SelectByClass(typeof(SystemPermissionsConstruct)))
-            {
-                aPermissions.Add(aPermission);
-            }
-            return aPermissions;
+            return SelectByClass<SystemPermissionsConstruct>();
+        }
+
+        /// <summary>The item permissions granted on an item (to users and user groups); they are kept under the item as their parent.</summary>
+        public List<ItemPermissionsConstruct> GetAllItemPermissionsForItem(String ConstructID)
+        {
+            return SelectConstructs("WHERE \"ClassName\" = @ClassName AND \"ParentID\" = @ConstructID", typeof(ItemPermissionsConstruct).FullName, ConstructID).ConvertAll(aConstruct => (ItemPermissionsConstruct)aConstruct);
+        }
+
+        /// <summary>Every grant of API permissions (to users and user groups).</summary>
+        public List<ApiPermissionsConstruct> GetAllApiPermissions()
+        {
+            return SelectByClass<ApiPermissionsConstruct>();
         }
 
         /// <summary>The exclusion periods that apply to an item (IDs are unique across kinds, so the ID alone selects them).</summary>
         public List<ExclusionPeriod> GetAllItemExclusionsForItem(String ConstructID, ConstructType theType)
         {
-            List<ExclusionPeriod> anExclusions = new List<ExclusionPeriod>();
-            foreach (ExclusionPeriod anExclusion in SelectByClass(typeof(ExclusionPeriod)))
-            {
-                if (String.Equals(anExclusion.ConstructID, ConstructID, StringComparison.OrdinalIgnoreCase)) { anExclusions.Add(anExclusion); }
-            }
-            return anExclusions;
+            return SelectByClass<ExclusionPeriod>(ConstructID ?? String.Empty);
         }
 
         /// <summary>The user with the given name (not case sensitive), or null.</summary>
@@ -510,18 +630,24 @@ namespace BelveNex.BPAServer.DataManager.v11
             return aPath;
         }
 
+        /// <summary>The folder path of a construct ("\Workflows\Sub").</summary>
+        public String GetPath(ObjectConstruct Construct)
+        {
+            return BuildFolderPathV2(Construct, BuildFolderDictionary());
+        }
+
         #endregion Folders
 
         #region Revisions and Events
 
-        /// <summary>Removes the oldest revisions of each construct beyond <see cref="VersionTrimValue"/> (none when it is 0).</summary>
+        /// <summary>Removes the oldest revisions of each construct beyond <see cref="VersionTrimValue"/> (none when it is 0); the recycle bin stays.</summary>
         public void TrimSnapshots()
         {
             if (m_VersionTrimValue <= 0) { return; }
             List<String> anOldIDs = new List<String>();
             using (DbConnection aConnection = OpenConnection())
             {
-                using (DbCommand aCommand = CreateCommand(aConnection, "SELECT \"ID\", \"ConstructID\" FROM \"snapshots\" ORDER BY \"ConstructID\", \"CreatedOn\" DESC"))
+                using (DbCommand aCommand = CreateCommand(aConnection, "SELECT \"ID\", \"ConstructID\" FROM \"snapshots\" WHERE \"RecycleBin\" = @No ORDER BY \"ConstructID\", \"CreatedOn\" DESC", false))
                 using (DbDataReader aReader = aCommand.ExecuteReader())
                 {
                     String aConstructID = null;
@@ -542,28 +668,69 @@ namespace BelveNex.BPAServer.DataManager.v11
             }
         }
 
-        /// <summary>Removes the execution events a WHERE clause selects (all when empty).</summary>
+        /// <summary>A revision or recycle bin entry, without its package, or null.</summary>
+        public SnapshotInfoConstruct GetSnapshotInfo(String SnapshotID)
+        {
+            return ReadSnapshot(SnapshotID, new SnapshotInfoConstruct());
+        }
+
+        /// <summary>A revision or recycle bin entry with its package (holding the construct as it was), or null.</summary>
+        public SnapshotConstruct GetSnapshot(String SnapshotID)
+        {
+            return (SnapshotConstruct)ReadSnapshot(SnapshotID, new SnapshotConstruct());
+        }
+
+        /// <summary>Fills Snapshot from the "snapshots" row with the ID (a schedule counts as a trigger); null when there is none.</summary>
+        private SnapshotInfoConstruct ReadSnapshot(String SnapshotID, SnapshotInfoConstruct Snapshot)
+        {
+            using (DbConnection aConnection = OpenConnection())
+            using (DbCommand aCommand = CreateCommand(aConnection,
+                "SELECT \"ConstructID\", \"ConstructType\", \"ParentID\", \"CreatedOn\", \"RecycleBin\", \"ClassName\", \"Data\" FROM \"snapshots\" WHERE \"ID\" = @ID", SnapshotID))
+            using (DbDataReader aReader = aCommand.ExecuteReader())
+            {
+                if (!aReader.Read()) { return null; }
+                Snapshot.ID = SnapshotID;
+                Snapshot.ConstructID = aReader.GetString(0);
+                Snapshot.ConstructType = (ConstructType)Convert.ToInt32(aReader.GetValue(1));
+                if (Snapshot.ConstructType == ConstructType.Schedule) { Snapshot.ConstructType = ConstructType.Trigger; }
+                Snapshot.ConstructParentID = aReader.GetString(2);
+                Snapshot.ArchivedOn = DateTime.SpecifyKind(Convert.ToDateTime(aReader.GetValue(3)), DateTimeKind.Utc);
+                Snapshot.RecycleBin = Convert.ToBoolean(aReader.GetValue(4));
+                SnapshotConstruct aWithPackage = Snapshot as SnapshotConstruct;
+                if (aWithPackage != null)
+                {
+                    PackageConstruct1100 aPackage = new PackageConstruct1100();
+                    ArrayList aList = Snapshot.ConstructType == ConstructType.Workflow ? aPackage.WorkFlows : Snapshot.ConstructType == ConstructType.Task ? aPackage.Tasks
+                        : Snapshot.ConstructType == ConstructType.Trigger ? aPackage.Triggers : aPackage.Processes;
+                    aList.Add(Deserialise(aReader.GetString(5), aReader.GetString(6)));
+                    aWithPackage.Snapshot = aPackage.SerializeToXml();
+                }
+                return Snapshot;
+            }
+        }
+
+        /// <summary>Removes the execution events a condition selects (all when empty).</summary>
         public void ClearExecutionEvents(String WhereClause)
         {
-            ExecuteNonQuery("DELETE FROM \"executionevents\" " + WhereClause);
+            ExecuteNonQuery("DELETE FROM \"executionevents\" WHERE " + Condition(WhereClause));
         }
 
-        /// <summary>Removes the instances a WHERE clause selects (all when empty).</summary>
+        /// <summary>Removes the instances a condition selects (all when empty).</summary>
         public void ClearInstances(String WhereClause)
         {
-            ExecuteNonQuery("DELETE FROM \"instances\" " + WhereClause);
+            ExecuteNonQuery("DELETE FROM \"instances\" WHERE " + Condition(WhereClause));
         }
 
-        /// <summary>Removes the task step events a WHERE clause selects (all when empty).</summary>
+        /// <summary>Removes the task step events a condition selects (all when empty).</summary>
         public void ClearTaskStepEvents(String WhereClause)
         {
-            ExecuteNonQuery("DELETE FROM \"taskstepevents\" " + WhereClause);
+            ExecuteNonQuery("DELETE FROM \"taskstepevents\" WHERE " + Condition(WhereClause));
         }
 
-        /// <summary>Removes the audit events a WHERE clause selects (all when empty).</summary>
+        /// <summary>Removes the audit events a condition selects (all when empty).</summary>
         public void ClearAuditEvents(String WhereClause)
         {
-            ExecuteNonQuery("DELETE FROM \"generalevents\" " + WhereClause);
+            ExecuteNonQuery("DELETE FROM \"generalevents\" WHERE " + Condition(WhereClause));
         }
 
         #endregion Revisions and Events

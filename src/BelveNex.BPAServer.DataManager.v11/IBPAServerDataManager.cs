@@ -31,17 +31,35 @@ namespace BelveNex.BPAServer.DataManager.v11
 
         #region Records
 
-        /// <summary>The construct with the given ID, or null.</summary>
+        /// <summary>The construct with the given ID and kind (any kind when Undefined), or null.</summary>
         ObjectConstruct GetRecord(String ID, ConstructType theType);
+
+        /// <summary>The repository object with the given ID, of any kind, or null.</summary>
+        AutomationConstruct GetRecord(String ID);
 
         /// <summary>Adds a construct (events go to their own tables).</summary>
         void CreateRecord(ObjectConstruct Construct);
 
-        /// <summary>Writes a construct, keeping the stored one as a revision; adds it when it is not stored yet.</summary>
+        /// <summary>Writes a construct, keeping the stored workflow, task, trigger or process as a revision; adds it when it is not stored yet.</summary>
         void UpdateRecord(ObjectConstruct Construct, String UserID);
+
+        /// <summary>A change a user made: written as <see cref="UpdateRecord"/> writes it.</summary>
+        void ManualUpdateRecord(ObjectConstruct Construct, String UserID);
+
+        /// <summary>
+        /// Removes a construct; with ToRecycleBin a workflow, task, trigger or process is kept in the recycle bin
+        /// (by UserID). With theType Revision, ID names a revision or recycle bin entry, which is removed.
+        /// </summary>
+        void DeleteRecord(String ID, ConstructType theType, String UserID, Boolean ToRecycleBin);
 
         /// <summary>Every construct of a kind.</summary>
         ConstructCollection GetAllConstructs(ConstructType theType);
+
+        /// <summary>The constructs of a kind (events: newest first) a condition on their table's columns selects (all when empty).</summary>
+        ConstructCollection GetConstructsWithWhereClause(ConstructType theType, String WhereClause);
+
+        /// <summary>A page of <see cref="GetConstructsWithWhereClause"/>: PageSize constructs (0: all) from the MinimumIndex-th (0 first).</summary>
+        ConstructCollection GetConstructsWithPagedWhereClause(ConstructType theType, String WhereClause, Int32 PageSize, Int32 MinimumIndex);
 
         /// <summary>Every construct of a kind, for listings.</summary>
         ConstructCollection GetAllConstructInfos(ConstructType theType);
@@ -67,6 +85,12 @@ namespace BelveNex.BPAServer.DataManager.v11
         /// <summary>Every grant of system permissions (to users and user groups).</summary>
         List<SystemPermissionsConstruct> GetAllSystemPermissions();
 
+        /// <summary>The item permissions granted on an item (to users and user groups).</summary>
+        List<ItemPermissionsConstruct> GetAllItemPermissionsForItem(String ConstructID);
+
+        /// <summary>Every grant of API permissions (to users and user groups).</summary>
+        List<ApiPermissionsConstruct> GetAllApiPermissions();
+
         /// <summary>The exclusion periods that apply to an item.</summary>
         List<ExclusionPeriod> GetAllItemExclusionsForItem(String ConstructID, ConstructType theType);
 
@@ -89,6 +113,9 @@ namespace BelveNex.BPAServer.DataManager.v11
         /// <summary>The folder path of a construct ("\Workflows\Sub"), built from a folder dictionary.</summary>
         String BuildFolderPathV2(ObjectConstruct Construct, Dictionary<String, AutomationConstruct> FolderIDToFolder);
 
+        /// <summary>The folder path of a construct ("\Workflows\Sub").</summary>
+        String GetPath(ObjectConstruct Construct);
+
         #endregion Folders
 
         #region Revisions and Events
@@ -99,16 +126,22 @@ namespace BelveNex.BPAServer.DataManager.v11
         /// <summary>Removes the oldest revisions of each construct beyond <see cref="VersionTrimValue"/>.</summary>
         void TrimSnapshots();
 
-        /// <summary>Removes the execution events a WHERE clause selects (all when empty).</summary>
+        /// <summary>A revision or recycle bin entry, without its package, or null.</summary>
+        SnapshotInfoConstruct GetSnapshotInfo(String SnapshotID);
+
+        /// <summary>A revision or recycle bin entry with its package (the construct as it was), or null.</summary>
+        SnapshotConstruct GetSnapshot(String SnapshotID);
+
+        /// <summary>Removes the execution events a condition selects (all when empty).</summary>
         void ClearExecutionEvents(String WhereClause);
 
-        /// <summary>Removes the instances a WHERE clause selects (all when empty).</summary>
+        /// <summary>Removes the instances a condition selects (all when empty).</summary>
         void ClearInstances(String WhereClause);
 
-        /// <summary>Removes the task step events a WHERE clause selects (all when empty).</summary>
+        /// <summary>Removes the task step events a condition selects (all when empty).</summary>
         void ClearTaskStepEvents(String WhereClause);
 
-        /// <summary>Removes the audit events a WHERE clause selects (all when empty).</summary>
+        /// <summary>Removes the audit events a condition selects (all when empty).</summary>
         void ClearAuditEvents(String WhereClause);
 
         #endregion Revisions and Events

@@ -1,18 +1,35 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 
 using BelveNex.BPAServer.DataManager.v11;
 using BelveNex.Constructs.v11;
+using BelveNex.Utilities.v11;
 
 namespace BelveNex.BPAServer.Migration.v11
 {
     /// <summary>
-    /// Imports packages (see ExportManager for their form) into the data store
+    /// Imports packages (PackageConstruct1100) into the data store
     /// </summary>
     public class ImportManager
     {
+        #region Events
+
+        /// <summary>a workflow was written</summary>
+        public delegate void OnWorkflowModifiedEvent(WorkFlowConstruct ModifiedWorkflow);
+
+        /// <summary>a construct was imported for the user UserID in the session ConnectionID</summary>
+        public delegate void OnConstructImportedEvent(AutomationConstruct theConstruct, string UserID, string ConnectionID);
+
+        /// <summary>raised for each workflow written</summary>
+        public event OnWorkflowModifiedEvent OnWorkflowModified;
+
+        /// <summary>raised for each construct imported (not in a restore)</summary>
+        public event OnConstructImportedEvent OnConstructImported;
+
+        #endregion
+
         #region Accessors
 
         /// <summary>the data manager the constructs are written with</summary>
@@ -26,60 +43,133 @@ namespace BelveNex.BPAServer.Migration.v11
         #region Import
 
         /// <summary>
-        /// Imports the constructs of the request's packages. The package's constructs whose parent is not in the
-        /// package and whose kind is the request's FolderContentsType are placed in the request's FolderID.
-        /// A construct whose ID is already stored is a conflict: unless the request carries it settled, it is
-        /// returned and nothing is written. With every conflict settled, new constructs are created and the
-        /// stored ones of conflicts settled Override are replaced (their revision is kept under UserID).
-        /// SessionID names the importing session; RestoreCall marks an import that restores a revision.
+        /// reads a package from its XML
+        /// </summary>
+        public PackageConstruct1100 ConvertXmlToPackage(string PackageXml)
+        {
+            return new PackageConstruct1100().DeserializeFromXml(PackageXml);
+        }
+
+        /// <summary>
+        /// Imports the workflows, tasks, triggers and processes of the request's packages, with the exclusions, item permissions
+        /// and properties whose ParentID is one of them. Each construct needs an entry in the request's ImportConflicts; while
+        /// one lacks it, nothing is written and the response gives an entry for each that lacks one (those of kind
+        /// FolderContentsType first): ConflictType None (not stored; resolution RenameImport), ConflictOverwrite (stored, of
+        /// kind FolderContentsType) or Dependent (stored, of another kind), both with resolution None. Then each construct is
+        /// written as its entry's resolution says: None leaves it (the stored one stays), Override writes it under its ID,
+        /// RenameImport too but under a name unique among the others of its kind in its folder, and
+        /// CancelImportRestoreRevisionFromRecycleBin writes it as RenameImport does and leaves every other construct.
+        /// Constructs of kind FolderContentsType go into the request's FolderID, the others stay in their folder when it is
+        /// stored, else go to the root folder of their kind. Overwriting a stored construct needs Modify rights on it, except in
+        /// a restore (RestoreCall: the caller checked the rights to restore); one refused is left and its entry given back.
+        /// OnWorkflowModified is raised for each workflow written and, outside a restore, OnConstructImported for each
+        /// construct written (for UserID in session SessionID).
         /// </summary>
         public ImportPackagesResponse ImportPackages(ImportPackagesRequest Request, string UserID, string SessionID, bool RestoreCall)
         {
             ImportPackagesResponse aResponse = new ImportPackagesResponse();
-            List<ObjectConstruct> aConstructs = new List<ObjectConstruct>();
-            foreach (string aPackage in Request.PackagesXml)
-            {
-                using (StringReader aReader = new StringReader(aPackage))
-                    aConstructs.AddRange((ConstructCollection)ExportManager.PackageSerializer.Deserialize(aReader));
-            }
-
-            HashSet<string> aPackageIDs = new HashSet<string>(aConstructs.Select(c => c.ID));
-            foreach (AutomationConstruct aConstruct in aConstructs.OfType<AutomationConstruct>())
-            {
-                if (!aPackageIDs.Contains(aConstruct.ParentID ?? String.Empty) && aConstruct.Type == Request.FolderContentsType)
-                    aConstruct.ParentID = Request.FolderID;
-            }
-
+            List<PackageConstruct1100> aPackages = Request.PackagesXml.Select(ConvertXmlToPackage).ToList();
             Dictionary<string, ImportConflict> aSettled = new Dictionary<string, ImportConflict>();
-            if (Request.ImportConflicts != null)
-            {
-                foreach (ImportConflict aConflict in Request.ImportConflicts)
-                    aSettled[aConflict.ConstructID] = aConflict;
-            }
+            foreach (ImportConflict aConflict in Request.ImportConflicts ?? new List<ImportConflict>())
+                aSettled[aConflict.ConstructID] = aConflict;
 
-            List<ObjectConstruct> aNew = new List<ObjectConstruct>();
-            List<ObjectConstruct> aReplacing = new List<ObjectConstruct>();
-            foreach (ObjectConstruct aConstruct in aConstructs)
-            {
-                AutomationConstruct anAutomationConstruct = aConstruct as AutomationConstruct;
-                ConstructType aType = anAutomationConstruct != null ? anAutomationConstruct.Type : ConstructType.Undefined;
-                ImportConflict aConflict;
-                if (DataManager.GetRecord(aConstruct.ID, aType) == null)
-                    aNew.Add(aConstruct);
-                else if (!aSettled.TryGetValue(aConstruct.ID, out aConflict))
-                    aResponse.ImportConflicts.Add(new ImportConflict { ConstructID = aConstruct.ID });
-                else if (aConflict.ResolutionType == ConflictResolutionType.Override)
-                    aReplacing.Add(aConstruct);
-            }
+            //the constructs with the root folder of their kind, those of kind FolderContentsType first
+            List<KeyValuePair<AutomationConstruct, string>> aConstructs = aPackages.SelectMany(p =>
+                Roots(p.WorkFlows, ItemFactory.WorkflowsRootFolderID).Concat(Roots(p.Tasks, ItemFactory.TasksRootFolderID))
+                .Concat(Roots(p.Triggers, ItemFactory.TriggersRootFolderID)).Concat(Roots(p.Processes, ItemFactory.ProcessesRootFolderID)))
+                .OrderBy(c => c.Key.Type == Request.FolderContentsType ? 0 : 1).ToList();
 
+            foreach (KeyValuePair<AutomationConstruct, string> aConstruct in aConstructs.Where(c => !aSettled.ContainsKey(c.Key.ID)))
+            {
+                bool aStored = DataManager.GetRecord(aConstruct.Key.ID, ConstructType.Undefined) != null;
+                aResponse.ImportConflicts.Add(new ImportConflict
+                {
+                    ConstructID = aConstruct.Key.ID,
+                    ConflictType = !aStored ? ImportConflictType.None : aConstruct.Key.Type == Request.FolderContentsType ? ImportConflictType.ConflictOverwrite : ImportConflictType.Dependent,
+                    ResolutionType = aStored ? ConflictResolutionType.None : ConflictResolutionType.RenameImport
+                });
+            }
             if (aResponse.ImportConflicts.Count > 0)
                 return aResponse;
 
-            foreach (ObjectConstruct aConstruct in aNew)
-                DataManager.CreateRecord(aConstruct);
-            foreach (ObjectConstruct aConstruct in aReplacing)
-                DataManager.UpdateRecord(aConstruct, UserID);
+            ImportConflict aRestoreOnly = aSettled.Values.FirstOrDefault(c => c.ResolutionType == ConflictResolutionType.CancelImportRestoreRevisionFromRecycleBin);
+            HashSet<string> aWritten = new HashSet<string>();
+            foreach (KeyValuePair<AutomationConstruct, string> aConstruct in aConstructs)
+            {
+                AutomationConstruct theConstruct = aConstruct.Key;
+                ImportConflict aConflict = aSettled[theConstruct.ID];
+                if (aConflict.ResolutionType == ConflictResolutionType.None || (aRestoreOnly != null && aRestoreOnly != aConflict))
+                    continue;
+                ObjectConstruct aStored = DataManager.GetRecord(theConstruct.ID, ConstructType.Undefined);
+                if (aStored != null && !RestoreCall && !ImportHelper.ValidateOperation(aStored, UserID, ItemPermissionType.Modify))
+                {
+                    aConflict.ResolutionType = ConflictResolutionType.None;
+                    aResponse.ImportConflicts.Add(aConflict);
+                    continue;
+                }
+
+                if (theConstruct.Type == Request.FolderContentsType)
+                    theConstruct.ParentID = Request.FolderID;
+                else if (String.IsNullOrEmpty(theConstruct.ParentID) || DataManager.GetRecord(theConstruct.ParentID, ConstructType.Folder) == null)
+                    theConstruct.ParentID = aConstruct.Value;
+                if (aConflict.ResolutionType != ConflictResolutionType.Override)
+                    theConstruct.Name = UniqueName(theConstruct);
+
+                DataManager.UpdateRecord(theConstruct, UserID);
+                aWritten.Add(theConstruct.ID);
+                if (theConstruct is WorkFlowConstruct && OnWorkflowModified != null)
+                    OnWorkflowModified((WorkFlowConstruct)theConstruct);
+                if (!RestoreCall && OnConstructImported != null)
+                    OnConstructImported(theConstruct, UserID, SessionID);
+            }
+
+            foreach (PackageConstruct1100 aPackage in aPackages)
+            {
+                PackageConstruct1100 anImported = new PackageConstruct1100();
+                Copy(aPackage.WorkFlows, anImported.WorkFlows, aWritten, null);
+                Copy(aPackage.Tasks, anImported.Tasks, aWritten, null);
+                Copy(aPackage.Triggers, anImported.Triggers, aWritten, null);
+                Copy(aPackage.Processes, anImported.Processes, aWritten, null);
+                Copy(aPackage.Exclusions, anImported.Exclusions, aWritten, UserID);
+                Copy(aPackage.ItemPermissions, anImported.ItemPermissions, aWritten, UserID);
+                Copy(aPackage.TaskProperties, anImported.TaskProperties, aWritten, UserID);
+                Copy(aPackage.WorkFlowProperties, anImported.WorkFlowProperties, aWritten, UserID);
+                Copy(aPackage.WorkflowItemProperties, anImported.WorkflowItemProperties, aWritten, UserID);
+                aResponse.Packages.Add(anImported.SerializeToXml());
+            }
             return aResponse;
+        }
+
+        private static IEnumerable<KeyValuePair<AutomationConstruct, string>> Roots(ArrayList theList, string RootFolderID)
+        {
+            return theList.OfType<AutomationConstruct>().Select(c => new KeyValuePair<AutomationConstruct, string>(c, RootFolderID));
+        }
+
+        /// <summary>
+        /// copies to Imported the constructs of Source that were written (IDs in Written); with a DependantsUserID, Source holds
+        /// dependants: those of the constructs written are written here (for that user) and copied
+        /// </summary>
+        private void Copy(ArrayList Source, ArrayList Imported, HashSet<string> Written, string DependantsUserID)
+        {
+            foreach (ObjectConstruct aConstruct in Source.OfType<ObjectConstruct>().Where(c => Written.Contains((DependantsUserID != null ? c.ParentID : c.ID) ?? String.Empty)))
+            {
+                if (DependantsUserID != null)
+                    DataManager.UpdateRecord(aConstruct, DependantsUserID);
+                Imported.Add(aConstruct);
+            }
+        }
+
+        /// <summary>
+        /// theConstruct's name, or when another construct of its kind in its folder has it, the name with the first free " (n)", n from 2
+        /// </summary>
+        private string UniqueName(AutomationConstruct theConstruct)
+        {
+            HashSet<string> aNames = new HashSet<string>(DataManager.GetConstructInfosByParentID(theConstruct.Type, theConstruct.ParentID)
+                .OfType<AutomationConstruct>().Where(c => c.ID != theConstruct.ID).Select(c => c.Name), StringComparer.OrdinalIgnoreCase);
+            string aName = theConstruct.Name;
+            for (int n = 2; aNames.Contains(aName); n++)
+                aName = String.Format("{0} ({1})", theConstruct.Name, n);
+            return aName;
         }
 
         #endregion

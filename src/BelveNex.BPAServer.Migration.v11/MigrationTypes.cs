@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Xml.Serialization;
 
 using BelveNex.Constructs.v11;
 
@@ -11,6 +10,17 @@ namespace BelveNex.BPAServer.Migration.v11
     /// </summary>
     public interface IImportHelper
     {
+        /// <summary>the root folder of the folder FolderParentID</summary>
+        string FindRootFolderID(string FolderParentID);
+
+        /// <summary>whether the user UserID may do Operation on Construct</summary>
+        bool ValidateOperation(ObjectConstruct Construct, string UserID, ItemPermissionType Operation);
+
+        /// <summary>the task properties in force for a task run by a workflow on an agent, Prototype filled in</summary>
+        TaskPropertiesConstruct GetCompositeTaskProperties(string TaskID, string AgentID, string WorkflowID, string ServerID, TaskPropertiesConstruct Prototype);
+
+        /// <summary>the workflow properties in force for a workflow, Prototype filled in</summary>
+        WorkflowPropertiesConstruct GetCompositeWorkflowProperties(string WorkflowID, string ServerID, WorkflowPropertiesConstruct Prototype);
     }
 
     /// <summary>
@@ -18,39 +28,19 @@ namespace BelveNex.BPAServer.Migration.v11
     /// </summary>
     public interface IExportHelper
     {
+        /// <summary>whether the user UserID may do Operation on Construct</summary>
+        bool ValidateOperation(ObjectConstruct Construct, string UserID, ItemPermissionType Operation);
+
+        /// <summary>the root folder of the folder FolderParentID</summary>
+        string FindRootFolderID(string FolderParentID);
     }
 
     /// <summary>
-    /// Export of packages. A package is the XmlSerializer form of a ConstructCollection (root element
-    /// ArrayOfObjectConstruct), folders before their contents, as PackageSerializer writes and ImportManager reads it.
+    /// Export of packages (PackageConstruct1100, written by its SerializeToXml, read by ImportManager.ConvertXmlToPackage);
+    /// the server holds one
     /// </summary>
     public class ExportManager
     {
-        /// <summary>reads and writes the package form</summary>
-        internal static readonly XmlSerializer PackageSerializer = new XmlSerializer(typeof(ConstructCollection));
-    }
-
-    /// <summary>
-    /// How a conflict between a construct of a package and the stored construct with the same ID is settled
-    /// </summary>
-    public enum ConflictResolutionType
-    {
-        /// <summary>not settled yet: the stored construct stays</summary>
-        None = 0,
-        /// <summary>the package's construct replaces the stored one</summary>
-        Override = 1
-    }
-
-    /// <summary>
-    /// A construct of a package whose ID is already stored
-    /// </summary>
-    public class ImportConflict
-    {
-        /// <summary>the ID of the construct</summary>
-        public string ConstructID { get; set; }
-
-        /// <summary>how the conflict is settled</summary>
-        public ConflictResolutionType ResolutionType { get; set; }
     }
 
     /// <summary>
@@ -61,13 +51,13 @@ namespace BelveNex.BPAServer.Migration.v11
         /// <summary>the packages (XML)</summary>
         public List<String> PackagesXml { get; set; } = new List<String>();
 
-        /// <summary>the folder that receives the package's top constructs of kind FolderContentsType</summary>
+        /// <summary>the folder that receives the packages' constructs of kind FolderContentsType</summary>
         public string FolderID { get; set; }
 
         /// <summary>the kind of construct the folder holds</summary>
         public ConstructType FolderContentsType { get; set; }
 
-        /// <summary>the conflicts of an earlier call, settled</summary>
+        /// <summary>the entries of an earlier call, settled</summary>
         public List<ImportConflict> ImportConflicts { get; set; } = new List<ImportConflict>();
     }
 
@@ -76,7 +66,10 @@ namespace BelveNex.BPAServer.Migration.v11
     /// </summary>
     public class ImportPackagesResponse
     {
-        /// <summary>the conflicts still to be settled; when there are any, nothing was written</summary>
+        /// <summary>the entries to settle, or the constructs left as stored for want of rights</summary>
         public List<ImportConflict> ImportConflicts { get; set; } = new List<ImportConflict>();
+
+        /// <summary>for each package, a package (XML) of what was written from it</summary>
+        public List<String> Packages { get; set; } = new List<String>();
     }
 }

@@ -15,6 +15,8 @@ namespace BelveNex.Communications.Server
     {
         #region Variables
 
+        private const String NO_SESSION = "No open session has this SessionID: open a session first.";
+
         private readonly IBPAManagementServer m_Server;
         private readonly BPAManagementServerWCFServer m_WCFServer;
 
@@ -73,7 +75,238 @@ namespace BelveNex.Communications.Server
 
         #endregion Operations
 
+        #region Operations Calling A Handler
+        // each is documented on IBPAManagementService
+
+        public QueryMessageQueueResponseMessage QueryMessageQueue(QueryMessageQueueRequestMessage Request)
+        {
+            return Call(Request, m_Server.QueryMessageQueueRequest);
+        }
+
+        public QueryScheduleForecastResponseMessage QueryScheduleForecast(QueryScheduleForecastRequestMessage Request)
+        {
+            return Call(Request, m_Server.QueryScheduleForecastRequest);
+        }
+
+        public GetLicenseKeyInfoResponseMessage GetLicenseKeyInfo(GetLicenseKeyInfoRequestMessage Request)
+        {
+            return Call(Request, m_Server.GetLicenseKeyInfoRequest);
+        }
+
+        public ApplyLicenseKeyResponseMessage ApplyLicenseKey(ApplyLicenseKeyRequestMessage Request)
+        {
+            return Call(Request, m_Server.ApplyLicenseKeyRequest);
+        }
+
+        public GetTrialLicenseKeyResponseMessage GetTrialLicenseKey(GetTrialLicenseKeyRequestMessage Request)
+        {
+            return Call(Request, m_Server.GetTrialLicenseKeyRequest);
+        }
+
+        public ValidateSystemPermissionResponseMessage ValidateSystemPermission(ValidateSystemPermissionRequestMessage Request)
+        {
+            return Call(Request, m_Server.ValidateSystemPermissionRequest);
+        }
+
+        public ValidateItemPermissionResponseMessage ValidateItemPermission(ValidateItemPermissionRequestMessage Request)
+        {
+            return Call(Request, m_Server.ValidateItemPermissionRequest);
+        }
+
+        public GetAllAgentsResponseMessage GetAllAgents(GetAllAgentsRequestMessage Request)
+        {
+            return Call(Request, m_Server.GetAllAgentsRequest);
+        }
+
+        public GetAllConnectedAgentsResponseMessage GetAllConnectedAgents(GetAllConnectedAgentsRequestMessage Request)
+        {
+            return Call(Request, m_Server.GetAllConnectedAgentsRequest);
+        }
+
+        public GetAllAgentGroupsResponseMessage GetAllAgentGroups(GetAllAgentGroupsRequestMessage Request)
+        {
+            return Call(Request, m_Server.GetAllAgentGroupsRequest);
+        }
+
+        public GetAllUsersResponseMessage GetAllUsers(GetAllUsersRequestMessage Request)
+        {
+            return Call(Request, m_Server.GetAllUsersRequest);
+        }
+
+        public GetAllUserGroupsResponseMessage GetAllUserGroups(GetAllUserGroupsRequestMessage Request)
+        {
+            return Call(Request, m_Server.GetAllUserGroupsRequest);
+        }
+
+        public GetAllRepositoryContentsResponseMessage GetAllRepositoryContents(GetAllRepositoryContentsRequestMessage Request)
+        {
+            return Call(Request, m_Server.GetAllRepositoryContentsRequest);
+        }
+
+        public GetAllRunningWorkflowsResponseMessage GetAllRunningWorkflows(GetAllRunningWorkflowsRequestMessage Request)
+        {
+            return Call(Request, m_Server.GetAllRunningWorkflowsRequest);
+        }
+
+        public GetAllRunningTasksResponseMessage GetAllRunningTasks(GetAllRunningTasksRequestMessage Request)
+        {
+            return Call(Request, m_Server.GetAllRunningTasksRequest);
+        }
+
+        public GetAllRunningProcessesResponseMessage GetAllRunningProcesses(GetAllRunningProcessesRequestMessage Request)
+        {
+            return Call(Request, m_Server.GetAllRunningProcessesRequest);
+        }
+
+        public ModifyEventSubscriptionResponseMessage ModifyEventSubscription(ModifyEventSubscriptionRequestMessage Request)
+        {
+            return Call(Request, m_Server.ModifyEventSubscriptionRequest);
+        }
+
+        public GetLogEventsResponseMessage GetLogEvents(GetLogEventsRequestMessage Request)
+        {
+            return Call(Request, m_Server.GetLogEventsRequest);
+        }
+
+        public GetExecutedConstructsEventsResponseMessage GetExecutedConstructsEvents(GetExecutedConstructsEventsRequestMessage Request)
+        {
+            return Call(Request, m_Server.GetExecutedConstructsEventsRequest);
+        }
+
+        public MoveConstructsResponseMessage MoveConstructs(MoveConstructsRequestMessage Request)
+        {
+            return Call(Request, m_Server.MoveConstructsRequest);
+        }
+
+        public QueryDoesObjectExistResponseMessage QueryDoesObjectExist(QueryDoesObjectExistRequestMessage Request)
+        {
+            return Call(Request, m_Server.QueryDoesObjectExistRequest);
+        }
+
+        public GetReportForUserResponseMessage GetReportForUser(GetReportForUserRequestMessage Request)
+        {
+            return Call(Request, m_Server.GetReportForUserRequest);
+        }
+
+        public GetReportForTaskResponseMessage GetReportForTask(GetReportForTaskRequestMessage Request)
+        {
+            return Call(Request, m_Server.GetReportForTaskRequest);
+        }
+
+        public GetDifferenceReportResponseMessage GetDifferenceReport(GetDifferenceReportRequestMessage Request)
+        {
+            return Call(Request, m_Server.GetDifferenceReportRequest);
+        }
+
+        public RestoreSnapshotResponseMessage RestoreSnapshot(RestoreSnapshotRequestMessage Request)
+        {
+            return Call(Request, m_Server.RestoreSnapshotRequest);
+        }
+
+        public TrimLoggingTableResponseMessage TrimLoggingTable(TrimLoggingTableRequestMessage Request)
+        {
+            return Call(Request, m_Server.TrimLoggingTableRequest);
+        }
+
+        public QueryDoTablesExistResponseMessage QueryDoTablesExist(QueryDoTablesExistRequestMessage Request)
+        {
+            return Call(Request, m_Server.QueryDoTablesExistRequest);
+        }
+
+        public CreateDatabaseTablesResponseMessage CreateDatabaseTables(CreateDatabaseTablesRequestMessage Request)
+        {
+            return Call(Request, m_Server.CreateDatabaseTablesRequest);
+        }
+
+        public MigrateFromPreviousToCurrentDataStoreResponseMessage MigrateFromPreviousToCurrentDataStore(MigrateFromPreviousToCurrentDataStoreRequestMessage Request)
+        {
+            return Call(Request, m_Server.MigrateFromPreviousToCurrentDataStoreRequest);
+        }
+
+        public TestConnectionToDataStoreResponseMessage TestConnectionToDataStore(TestConnectionToDataStoreRequestMessage Request)
+        {
+            return Call(Request, m_Server.TestConnectionToDataStoreRequest);
+        }
+
+        public UpgradeAgentResponseMessage UpgradeAgent(UpgradeAgentRequestMessage Request)
+        {
+            return Call(Request, m_Server.UpgradeAgentRequest);
+        }
+
+        public ResumeWorkflowItemsResponseMessage ResumeWorkflowItems(ResumeWorkflowItemsRequestMessage Request)
+        {
+            return Call(Request, m_Server.ResumeWorkflowItemsRequest);
+        }
+
+        public StepWorkflowItemResponseMessage StepWorkflowItem(StepWorkflowItemRequestMessage Request)
+        {
+            return Call(Request, m_Server.StepWorkflowItemRequest);
+        }
+
+        public AddWorkflowBreakpointResponseMessage AddWorkflowBreakpoint(AddWorkflowBreakpointRequestMessage Request)
+        {
+            return Call(Request, m_Server.AddWorkflowBreakpointRequest);
+        }
+
+        public RemoveWorkflowBreakpointResponseMessage RemoveWorkflowBreakpoint(RemoveWorkflowBreakpointRequestMessage Request)
+        {
+            return Call(Request, m_Server.RemoveWorkflowBreakpointRequest);
+        }
+
+        public ResumeFailedWorkflowResponseMessage ResumeFailedWorkflow(ResumeFailedWorkflowRequestMessage Request)
+        {
+            return Call(Request, m_Server.ResumeFailedWorkflowRequest);
+        }
+
+        public ModifyFolderResponseMessage ModifyFolder(ModifyFolderRequestMessage Request)
+        {
+            return Call(Request, (aRequest, aSession) => m_Server.ModifyFolderRequested(aRequest));
+        }
+
+        public void ModifyServerProperties(ModifyServerPropertiesRequestMessage Request)
+        {
+            CheckSession(Request);
+            m_Server.ModifyServerPropertiesRequested(Request);
+        }
+
+        public void NotifyOfLicenseChanged(NotifyOfLicenseChangedRequestMessage Request)
+        {
+            CheckSession(Request);
+            m_Server.NotifyOfLicenseChangedRequested(Request);
+        }
+
+        #endregion Operations Calling A Handler
+
         #region Helpers
+
+        /// <summary>
+        /// hands the request to the handler with its session; a request naming no open session is refused
+        /// </summary>
+        private TResponse Call<TRequest, TResponse>(TRequest Request, Func<TRequest, BPAManagementServerSession, TResponse> Handler)
+            where TRequest : RequestMessageBase
+            where TResponse : ResponseMessageBase, new()
+        {
+            BPAManagementServerSession aSession = m_WCFServer.GetSessionFromSessionID(Request.SessionID);
+            if (aSession != null)
+                return Handler(Request, aSession);
+
+            TResponse aRefusal = new TResponse();
+            aRefusal.MessageID = Request.MessageID;
+            aRefusal.ConnectionID = Request.ConnectionID;
+            aRefusal.ResponseResult = false;
+            aRefusal.ResponseResultType = ResponseResultTypes.Unauthorized;
+            aRefusal.ResponseErrorText = NO_SESSION;
+            return aRefusal;
+        }
+
+        /// <summary>
+        /// refuses, with a fault, a request that names no open session
+        /// </summary>
+        private void CheckSession(RequestMessageBase Request)
+        {
+            if (m_WCFServer.GetSessionFromSessionID(Request.SessionID) == null)
+                throw new FaultException(NO_SESSION);
+        }
 
         /// <summary>
         /// the address the current request came from

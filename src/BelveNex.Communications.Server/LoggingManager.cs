@@ -21,6 +21,7 @@ namespace BelveNex.Communications.Server
         #region Variables
 
         private const String SOURCE_NAME = "BelveNex Logging Manager";
+        private const Int32 MAX_LOG_ENTRY_SIZE = 32768;
 
         private readonly IBPAServerDataManager m_DataManager;
         private readonly IServiceImplementor m_ServiceImplementor;
@@ -50,6 +51,14 @@ namespace BelveNex.Communications.Server
         /// the licence manager, whose key state is recorded when logging starts
         /// </summary>
         public LicensingManagerCOMWrapper LicenseManager { get; set; }
+
+        /// <summary>
+        /// the longest event text recorded (in characters): longer texts are cut
+        /// </summary>
+        public Int32 MaxLogEntrySize
+        {
+            get { return MAX_LOG_ENTRY_SIZE; }
+        }
 
         #endregion Accessors
 
@@ -146,6 +155,98 @@ namespace BelveNex.Communications.Server
             Log(anEvent);
         }
 
+        /// <summary>
+        /// records that the user added a construct
+        /// </summary>
+        public void LogAddEvent(AutomationConstruct theConstruct, UserConstruct theUser, String SessionID)
+        {
+            LogConstructEvent(theConstruct, "{0} added by {1}.", theUser);
+        }
+
+        /// <summary>
+        /// records that the user changed a construct (or the server properties)
+        /// </summary>
+        public void LogEditEvent(ObjectConstruct theConstruct, UserConstruct theUser, String SessionID)
+        {
+            LogConstructEvent(theConstruct, "{0} changed by {1}.", theUser);
+        }
+
+        /// <summary>
+        /// records that the user renamed a construct from OldName
+        /// </summary>
+        public void LogRenameEvent(AutomationConstruct theConstruct, String OldName, UserConstruct theUser, String SessionID)
+        {
+            LogConstructEvent(theConstruct, "{0} renamed from '{2}' by {1}.", theUser, OldName);
+        }
+
+        /// <summary>
+        /// records that the user moved a construct from one folder to another
+        /// </summary>
+        public void LogMoveEvent(AutomationConstruct theConstruct, FolderConstruct SourceFolder, FolderConstruct DestinationFolder, UserConstruct theUser, String SessionID)
+        {
+            LogConstructEvent(theConstruct, "{0} moved from '{2}' to '{3}' by {1}.", theUser,
+                SourceFolder == null ? theConstruct.ParentID : SourceFolder.Name, DestinationFolder == null ? theConstruct.ParentID : DestinationFolder.Name);
+        }
+
+        /// <summary>
+        /// records that the user deleted a construct
+        /// </summary>
+        public void LogDeleteEvent(AutomationConstruct theConstruct, UserConstruct theUser, String SessionID)
+        {
+            LogConstructEvent(theConstruct, "{0} deleted by {1}.", theUser);
+        }
+
+        /// <summary>
+        /// records that the user UserID imported a construct
+        /// </summary>
+        public void LogImportEvent(AutomationConstruct theConstruct, String UserID, String ConnectionID)
+        {
+            LogConstructEvent(theConstruct, "{0} imported by {1}.", m_DataManager.GetRecord(UserID, ConstructType.User) as UserConstruct);
+        }
+
+        /// <summary>
+        /// records that the user restored a construct to a revision
+        /// </summary>
+        public void LogRestoreRevisionEvent(SnapshotInfoConstruct theSnapshot, AutomationConstruct theConstruct, UserConstruct theUser, String SessionID)
+        {
+            LogConstructEvent(theConstruct, "{0} restored to revision {2} by {1}.", theUser, theSnapshot.ID);
+        }
+
+        /// <summary>
+        /// records that the user restored a deleted construct from the recycle bin
+        /// </summary>
+        public void LogRestoreRevisionFromRecycleBinEvent(SnapshotInfoConstruct theSnapshot, AutomationConstruct theConstruct, UserConstruct theUser, String SessionID)
+        {
+            LogConstructEvent(theConstruct, "{0} restored from the recycle bin (revision {2}) by {1}.", theUser, theSnapshot.ID);
+        }
+
+        /// <summary>
+        /// records that the user restored a deleted construct from the recycle bin under a new name, since OriginalName was taken;
+        /// gives the name it was restored under
+        /// </summary>
+        public String LogRestoreRevisionFromRecycleBinWithRenameEvent(SnapshotInfoConstruct theSnapshot, AutomationConstruct theConstruct, String OriginalName, UserConstruct theUser, String SessionID)
+        {
+            LogConstructEvent(theConstruct, "{0} restored from the recycle bin (revision {2}) by {1}, renamed from '{3}'.", theUser, theSnapshot.ID, OriginalName);
+            return theConstruct.Name;
+        }
+
+        /// <summary>
+        /// records a successful operation of a user on a construct: Format gets the construct as {0}, the user as {1}, then Arguments
+        /// </summary>
+        private void LogConstructEvent(ObjectConstruct theConstruct, String Format, UserConstruct theUser, params Object[] Arguments)
+        {
+            AutomationConstruct anAutomationConstruct = theConstruct as AutomationConstruct;
+            Object[] aValues = new Object[Arguments.Length + 2];
+            aValues[0] = anAutomationConstruct == null ? theConstruct.GetType().Name.Replace("Construct", String.Empty) : String.Format("{0} '{1}'", anAutomationConstruct.Type, anAutomationConstruct.Name);
+            aValues[1] = theUser == null || String.IsNullOrEmpty(theUser.Name) ? "the server" : String.Format("'{0}'", theUser.Name);
+            Arguments.CopyTo(aValues, 2);
+
+            GeneralEventConstruct anEvent = NewEvent(String.Format(Format, aValues), EventStatusType.Information, EventTypes.OperationSuccessful, theUser == null ? null : theUser.ID);
+            anEvent.ConstructID = theConstruct.ID;
+            anEvent.ConstructType = anAutomationConstruct == null ? ConstructType.Undefined : anAutomationConstruct.Type;
+            Log(anEvent);
+        }
+
         private static String DescribeClient(ClientType theClientType, AgentConstruct theAgent, String ClientIP, UserConstruct theUser, String ClientName, String OSUser)
         {
             return String.Format("user '{0}', {1} client '{2}'{3} at {4}, OS user '{5}'",
@@ -158,7 +259,7 @@ namespace BelveNex.Communications.Server
             GeneralEventConstruct anEvent = new GeneralEventConstruct();
             anEvent.ID = "{" + Guid.NewGuid().ToString().ToUpper() + "}";
             anEvent.EventDateTime = DateTime.UtcNow;
-            anEvent.EventText = EventText;
+            anEvent.EventText = EventText.Length > MAX_LOG_ENTRY_SIZE ? EventText.Substring(0, MAX_LOG_ENTRY_SIZE) : EventText;
             anEvent.StatusType = StatusType;
             anEvent.EventType = EventType;
             anEvent.UserID = UserID;
@@ -209,6 +310,26 @@ namespace BelveNex.Communications.Server
             lock (m_Subscriptions)
             {
                 m_Subscriptions[SessionID] = new HashSet<EventTypes>((EventTypes[])Enum.GetValues(typeof(EventTypes)));
+            }
+        }
+
+        /// <summary>
+        /// subscribes a session to a kind of event, or ends its subscription to it
+        /// </summary>
+        public void ModifySubscription(String SessionID, EventTypes EventType, EventSubscriptionTypes SubscriptionType)
+        {
+            lock (m_Subscriptions)
+            {
+                HashSet<EventTypes> anEventTypes;
+                if (!m_Subscriptions.TryGetValue(SessionID, out anEventTypes))
+                {
+                    anEventTypes = new HashSet<EventTypes>();
+                    m_Subscriptions[SessionID] = anEventTypes;
+                }
+                if (SubscriptionType == EventSubscriptionTypes.Subscribe)
+                    anEventTypes.Add(EventType);
+                else
+                    anEventTypes.Remove(EventType);
             }
         }
 

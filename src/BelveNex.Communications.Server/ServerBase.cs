@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 
 using BelveNex.BPAServer.DataManager.v11;
 using BelveNex.Constructs.v11;
+using BelveNex.Constructs.v11.Licensing;
 using BelveNex.Licensing;
 using BelveNex.Messages.WCF;
 using BelveNex.Utilities.v11;
@@ -16,12 +18,33 @@ namespace BelveNex.Communications.Server
     {
         #region Variables
 
+        /// <summary>
+        /// the kinds of construct kept in folders
+        /// </summary>
+        private static readonly ConstructType[] FOLDER_CONTENT_TYPES = { ConstructType.Folder, ConstructType.Workflow, ConstructType.Task, ConstructType.Trigger,
+            ConstructType.Schedule, ConstructType.Process, ConstructType.User, ConstructType.UserGroup, ConstructType.Agent, ConstructType.AgentGroup };
+
         protected static IBPAServerDataManager m_DataManager = null;
         protected CommunicationBridgeBase m_CommBridge = null;
         protected LicensingManagerCOMWrapper m_LicenseManager = null;
         protected LoggingManager m_LoggingManager = null;
         protected String m_EventLogSourceName = String.Empty;
         protected ServerPropertiesConstruct m_ServerProperties = null;
+
+        /// <summary>
+        /// the WCF server holding the sessions of the server's clients (set when the server is made)
+        /// </summary>
+        protected BPAManagementServerWCFServer m_SessionServer = null;
+
+        /// <summary>
+        /// the settings of the credential broker (loaded by <see cref="LoadCredentialBrokerInfo"/>)
+        /// </summary>
+        protected CredentialBrokerPropertiesConstruct m_CredentialBrokerPropertiesConstruct = null;
+
+        /// <summary>
+        /// reported when the credential broker settings cannot be loaded
+        /// </summary>
+        protected const String CredentialBrokerErrorMessage = "The credential broker settings could not be loaded: credentials and vault connections will not be available.";
 
         /// <summary>
         /// set once the server is stopping; waits and retries give up when it is set
@@ -54,6 +77,11 @@ namespace BelveNex.Communications.Server
         /// saves the server's settings
         /// </summary>
         protected abstract void SaveServerProperties();
+
+        /// <summary>
+        /// loads the settings of the credential broker into m_CredentialBrokerPropertiesConstruct
+        /// </summary>
+        protected abstract void LoadCredentialBrokerInfo();
 
         #endregion Server Routines
 
@@ -121,6 +149,78 @@ namespace BelveNex.Communications.Server
         /// </summary>
         protected Boolean ValidateSystemOperation(String UserID, SystemPermissionType Operation)
         {
+            HashSet<String> aHolderIDs = GetPermissionHolderIDs(UserID);
+            return m_DataManager.GetAllSystemPermissions().Exists(aPermissions => aHolderIDs.Contains(aPermissions.GroupID) && aPermissions.Permissions.Contains(Operation));
+        }
+
+        /// <summary>
+        /// whether the user holds the API permission Operation, itself or through a user group it belongs to
+        /// </summary>
+        protected Boolean ValidateAPIOperation(String UserID, ApiPermissionType Operation)
+        {
+            HashSet<String> aHolderIDs = GetPermissionHolderIDs(UserID);
+            return m_DataManager.GetAllApiPermissions().Exists(aPermissions => aHolderIDs.Contains(aPermissions.GroupID) && aPermissions.Permissions.Contains(Operation));
+        }
+
+        /// <summary>
+        /// whether the user may carry out Operation on Construct. The item permissions granted on the construct to the user and
+        /// to the user groups holding it decide (FullControl grants every operation); a construct with no permission row of its
+        /// own takes those of its folder, and so on up the folder tree. A missing construct (null) is refused.
+        /// </summary>
+        protected Boolean ValidateOperation(ObjectConstruct Construct, String UserID, ItemPermissionType Operation)
+        {
+            if (Construct == null)
+                return false;
+
+            HashSet<String> aHolderIDs = GetPermissionHolderIDs(UserID);
+            HashSet<String> aVisitedIDs = new HashSet<String>(StringComparer.OrdinalIgnoreCase);
+            String anItemID = Construct.ID;
+            String aParentID = Construct.ParentID;
+            while (true)
+            {
+                if (!String.IsNullOrEmpty(anItemID))
+                {
+                    List<ItemPermissionsConstruct> aPermissions = m_DataManager.GetAllItemPermissionsForItem(anItemID);
+                    if (aPermissions.Count > 0)
+                        return aPermissions.Exists(aPermission => aHolderIDs.Contains(aPermission.GroupID)
+                            && (aPermission.Permissions.Contains(Operation) || aPermission.Permissions.Contains(ItemPermissionType.FullControl)));
+                }
+                if (String.IsNullOrEmpty(aParentID) || !aVisitedIDs.Add(aParentID))
+                    return false;
+                anItemID = aParentID;
+                aParentID = GetParentFolderID(anItemID);
+            }
+        }
+
+        /// <summary>
+        /// whether the user may change Construct as far as its lock goes: it is not locked, or locked by the user;
+        /// otherwise Message says who holds the lock
+        /// </summary>
+        protected Boolean ValidateAutomationConstructForLockedBy(AutomationConstruct Construct, String UserID, ref String Message)
+        {
+            if (Construct == null || String.IsNullOrEmpty(Construct.LockedBy) || String.Equals(Construct.LockedBy, UserID, StringComparison.OrdinalIgnoreCase))
+                return true;
+
+            UserConstruct aLocker = m_DataManager.GetRecord(Construct.LockedBy, ConstructType.User) as UserConstruct;
+            Message = String.Format("'{0}' is locked by {1}.", Construct.Name, aLocker == null ? Construct.LockedBy : aLocker.Name);
+            return false;
+        }
+
+        /// <summary>
+        /// whether the licence enables the API
+        /// </summary>
+        protected Boolean chkAPIEnabled()
+        {
+            LicenseKeyInfo anInfo = null;
+            m_LicenseManager.GetLicenseKeyInfo(ref anInfo);
+            return anInfo.ApiEnabled;
+        }
+
+        /// <summary>
+        /// the user and the user groups it belongs to: the holders whose permissions count for it
+        /// </summary>
+        private HashSet<String> GetPermissionHolderIDs(String UserID)
+        {
             HashSet<String> aHolderIDs = new HashSet<String>(StringComparer.OrdinalIgnoreCase);
             aHolderIDs.Add(UserID);
 
@@ -131,15 +231,192 @@ namespace BelveNex.Communications.Server
                 if (aUserGroup.UserIDs.Exists(anID => String.Equals(anID, UserID, StringComparison.OrdinalIgnoreCase)))
                     aHolderIDs.Add(aUserGroup.ID);
             }
-
-            foreach (SystemPermissionsConstruct aPermissions in m_DataManager.GetAllSystemPermissions())
-            {
-                if (aHolderIDs.Contains(aPermissions.GroupID) && aPermissions.Permissions.Contains(Operation))
-                    return true;
-            }
-            return false;
+            return aHolderIDs;
         }
 
         #endregion Permission Checks
+
+        #region Folders
+
+        /// <summary>
+        /// the root folder of the tree a folder is in (the folder itself when it is a root or not stored)
+        /// </summary>
+        protected String FindRootFolderID(String FolderParentID)
+        {
+            HashSet<String> aVisitedIDs = new HashSet<String>(StringComparer.OrdinalIgnoreCase);
+            String aFolderID = FolderParentID;
+            while (!String.IsNullOrEmpty(aFolderID) && aVisitedIDs.Add(aFolderID))
+            {
+                String aParentID = GetParentFolderID(aFolderID);
+                if (String.IsNullOrEmpty(aParentID))
+                    break;
+                aFolderID = aParentID;
+            }
+            return aFolderID;
+        }
+
+        /// <summary>
+        /// whether a construct of a type may be placed in a folder: the folder must be in the tree of the type's root folder
+        /// (a folder may be in any tree)
+        /// </summary>
+        protected Boolean ValidateRootFolder(String FolderID, ConstructType theType)
+        {
+            String aRootID = FindRootFolderID(FolderID);
+            String[] aRootIDs;
+            switch (theType)
+            {
+                case ConstructType.Folder:
+                    aRootIDs = new String[] { ItemFactory.WorkflowsRootFolderID, ItemFactory.TasksRootFolderID, ItemFactory.TriggersRootFolderID,
+                        ItemFactory.ProcessesRootFolderID, ItemFactory.UsersRootFolderID, ItemFactory.UserGroupsRootFolderID,
+                        ItemFactory.AgentsRootFolderID, ItemFactory.AgentProcessRootFolderID, ItemFactory.AgentGroupRootFolderID };
+                    break;
+                case ConstructType.Workflow:
+                    aRootIDs = new String[] { ItemFactory.WorkflowsRootFolderID };
+                    break;
+                case ConstructType.Task:
+                    aRootIDs = new String[] { ItemFactory.TasksRootFolderID };
+                    break;
+                case ConstructType.Trigger:
+                case ConstructType.Schedule:
+                    aRootIDs = new String[] { ItemFactory.TriggersRootFolderID };
+                    break;
+                case ConstructType.Process:
+                    aRootIDs = new String[] { ItemFactory.ProcessesRootFolderID };
+                    break;
+                case ConstructType.User:
+                    aRootIDs = new String[] { ItemFactory.UsersRootFolderID };
+                    break;
+                case ConstructType.UserGroup:
+                    aRootIDs = new String[] { ItemFactory.UserGroupsRootFolderID };
+                    break;
+                case ConstructType.Agent:
+                    aRootIDs = new String[] { ItemFactory.AgentsRootFolderID, ItemFactory.AgentProcessRootFolderID };
+                    break;
+                case ConstructType.AgentGroup:
+                    aRootIDs = new String[] { ItemFactory.AgentGroupRootFolderID };
+                    break;
+                default:
+                    return false;
+            }
+            return Array.Exists(aRootIDs, anID => String.Equals(anID, aRootID, StringComparison.OrdinalIgnoreCase));
+        }
+
+        /// <summary>
+        /// the parent of a stored folder (null when the folder is not stored)
+        /// </summary>
+        private String GetParentFolderID(String FolderID)
+        {
+            ObjectConstruct aFolder = m_DataManager.GetRecord(FolderID, ConstructType.Folder);
+            return aFolder == null ? null : aFolder.ParentID;
+        }
+
+        #endregion Folders
+
+        #region Records
+
+        /// <summary>
+        /// the open session with the ID, or null
+        /// </summary>
+        protected BPAManagementServerSession FindSession(String SessionID)
+        {
+            return m_SessionServer.GetSessionFromSessionID(SessionID);
+        }
+
+        /// <summary>
+        /// writes a construct for the user; when it is the server's properties, the server goes on with the new ones
+        /// </summary>
+        protected void UpdateRecord(ObjectConstruct Construct, String UserID)
+        {
+            m_DataManager.UpdateRecord(Construct, UserID);
+            ServerPropertiesConstruct aServerProperties = Construct as ServerPropertiesConstruct;
+            if (aServerProperties != null && m_ServerProperties != null && String.Equals(aServerProperties.ID, m_ServerProperties.ID, StringComparison.OrdinalIgnoreCase))
+                m_ServerProperties = aServerProperties;
+        }
+
+        /// <summary>
+        /// deletes a construct for the user (a folder with everything in it) and logs each deletion; false when it failed
+        /// </summary>
+        protected Boolean DeleteConstruct(AutomationConstruct Construct, UserConstruct User, String SessionID)
+        {
+            try
+            {
+                for (Int32 aKind = 0; Construct.Type == ConstructType.Folder && aKind < FOLDER_CONTENT_TYPES.Length; aKind++)
+                {
+                    foreach (AutomationConstruct aContent in m_DataManager.GetConstructsByParentID(FOLDER_CONTENT_TYPES[aKind], Construct.ID))
+                    {
+                        if (!DeleteConstruct(aContent, User, SessionID))
+                            return false;
+                    }
+                }
+                m_DataManager.DeleteRecord(Construct.ID, Construct.Type, User.ID, true);
+                m_LoggingManager.LogDeleteEvent(Construct, User, SessionID);
+                return true;
+            }
+            catch (Exception ex)
+            {
+                ExceptionManager.HandleServerException(m_EventLogSourceName, ex);
+                return false;
+            }
+        }
+
+        #endregion Records
+
+        #region Properties
+
+        /// <summary>
+        /// the task properties in force for a task run by a workflow on an agent: each group of properties comes from
+        /// Prototype when specified there, otherwise from the first of the task, the agent, the workflow and the server that specifies it
+        /// </summary>
+        protected TaskPropertiesConstruct GetCompositeTaskProperties(String TaskID, String AgentID, String WorkflowID, String ServerID, TaskPropertiesConstruct Prototype)
+        {
+            return GetCompositeProperties(ConstructType.TaskProperties, Prototype, TaskID, AgentID, WorkflowID, ServerID);
+        }
+
+        /// <summary>
+        /// the workflow properties in force for a workflow: each group of properties comes from Prototype when specified there,
+        /// otherwise from the first of the workflow and the server that specifies it
+        /// </summary>
+        protected WorkflowPropertiesConstruct GetCompositeWorkflowProperties(String WorkflowID, String ServerID, WorkflowPropertiesConstruct Prototype)
+        {
+            return GetCompositeProperties(ConstructType.WorkflowProperties, Prototype, WorkflowID, ServerID);
+        }
+
+        /// <summary>
+        /// composes properties group by group. A group G is the properties named G..., flagged by GPropertiesSpecified;
+        /// GPropertiesInheritancePath names the owner a group was taken from (empty when it comes from Prototype).
+        /// </summary>
+        private T GetCompositeProperties<T>(ConstructType PropertiesType, T Prototype, params String[] OwnerIDs) where T : ObjectConstruct, new()
+        {
+            T aComposite = Prototype ?? new T();
+            foreach (PropertyInfo aSpecified in typeof(T).GetProperties())
+            {
+                if (!aSpecified.Name.EndsWith("PropertiesSpecified") || aSpecified.PropertyType != typeof(Boolean))
+                    continue;
+
+                String aGroup = aSpecified.Name.Substring(0, aSpecified.Name.Length - "PropertiesSpecified".Length);
+                PropertyInfo anInheritancePath = typeof(T).GetProperty(aGroup + "PropertiesInheritancePath");
+                anInheritancePath.SetValue(aComposite, String.Empty, null);
+                if ((Boolean)aSpecified.GetValue(aComposite, null))
+                    continue;
+
+                foreach (String anOwnerID in OwnerIDs)
+                {
+                    ConstructCollection aStored = String.IsNullOrEmpty(anOwnerID) ? null : m_DataManager.GetConstructsByParentID(PropertiesType, anOwnerID);
+                    if (aStored == null || aStored.Count == 0 || !(Boolean)aSpecified.GetValue(aStored[0], null))
+                        continue;
+
+                    foreach (PropertyInfo aMember in typeof(T).GetProperties())
+                    {
+                        if (aMember.Name.StartsWith(aGroup) && aMember.CanWrite && !aMember.Name.StartsWith(aGroup + "Properties"))
+                            aMember.SetValue(aComposite, aMember.GetValue(aStored[0], null), null);
+                    }
+                    anInheritancePath.SetValue(aComposite, anOwnerID, null);
+                    break;
+                }
+            }
+            return aComposite;
+        }
+
+        #endregion Properties
     }
 }

@@ -24,6 +24,12 @@ namespace BelveNex.Constructs.v11.Licensing
     /// </summary>
     public class LicenseKeyInfo
     {
+        /// <summary>The licence key (empty when there is none).</summary>
+        public string LicenseKey { get; set; }
+
+        /// <summary>The ID of the hardware the key is bound to.</summary>
+        public string HardwareID { get; set; }
+
         /// <summary>Whether there is a valid key.</summary>
         public bool IsKeyValid { get; set; }
 
@@ -44,5 +50,11 @@ namespace BelveNex.Constructs.v11.Licensing
 
         /// <summary>The number of web seats.</summary>
         public int BPA_Web { get; set; }
+
+        /// <summary>Whether deleted constructs can be restored from the recycle bin.</summary>
+        public bool RecycleBinEnabled { get; set; }
+
+        /// <summary>Whether revisions of constructs can be restored.</summary>
+        public bool VersionControlEnabled { get; set; }
     }
 }

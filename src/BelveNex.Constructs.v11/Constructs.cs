@@ -34,6 +34,33 @@ namespace BelveNex.Constructs.v11
     [XmlInclude(typeof(ExecutionEventConstruct)), KnownType(typeof(ExecutionEventConstruct))]
     [XmlInclude(typeof(GeneralEventConstruct)), KnownType(typeof(GeneralEventConstruct))]
     [XmlInclude(typeof(InstanceConstruct)), KnownType(typeof(InstanceConstruct))]
+    [XmlInclude(typeof(FolderConstruct)), KnownType(typeof(FolderConstruct))]
+    [XmlInclude(typeof(TaskConstruct)), KnownType(typeof(TaskConstruct))]
+    [XmlInclude(typeof(ProcessConstruct)), KnownType(typeof(ProcessConstruct))]
+    [XmlInclude(typeof(DatabaseTriggerConstruct)), KnownType(typeof(DatabaseTriggerConstruct))]
+    [XmlInclude(typeof(EmailTriggerConstruct)), KnownType(typeof(EmailTriggerConstruct))]
+    [XmlInclude(typeof(EventLogTriggerConstruct)), KnownType(typeof(EventLogTriggerConstruct))]
+    [XmlInclude(typeof(FileTriggerConstruct)), KnownType(typeof(FileTriggerConstruct))]
+    [XmlInclude(typeof(IdleTriggerConstruct)), KnownType(typeof(IdleTriggerConstruct))]
+    [XmlInclude(typeof(KeyTriggerConstruct)), KnownType(typeof(KeyTriggerConstruct))]
+    [XmlInclude(typeof(PerformanceTriggerConstruct)), KnownType(typeof(PerformanceTriggerConstruct))]
+    [XmlInclude(typeof(ProcessTriggerConstruct)), KnownType(typeof(ProcessTriggerConstruct))]
+    [XmlInclude(typeof(ServiceTriggerConstruct)), KnownType(typeof(ServiceTriggerConstruct))]
+    [XmlInclude(typeof(SharePointTriggerConstruct)), KnownType(typeof(SharePointTriggerConstruct))]
+    [XmlInclude(typeof(SNMPTriggerConstruct)), KnownType(typeof(SNMPTriggerConstruct))]
+    [XmlInclude(typeof(StartupTriggerConstruct)), KnownType(typeof(StartupTriggerConstruct))]
+    [XmlInclude(typeof(WindowTriggerConstruct)), KnownType(typeof(WindowTriggerConstruct))]
+    [XmlInclude(typeof(WMITriggerConstruct)), KnownType(typeof(WMITriggerConstruct))]
+    [XmlInclude(typeof(ItemPermissionsConstruct)), KnownType(typeof(ItemPermissionsConstruct))]
+    [XmlInclude(typeof(ApiPermissionsConstruct)), KnownType(typeof(ApiPermissionsConstruct))]
+    [XmlInclude(typeof(TaskPropertiesConstruct)), KnownType(typeof(TaskPropertiesConstruct))]
+    [XmlInclude(typeof(WorkflowPropertiesConstruct)), KnownType(typeof(WorkflowPropertiesConstruct))]
+    [XmlInclude(typeof(WorkflowItemPropertiesConstruct)), KnownType(typeof(WorkflowItemPropertiesConstruct))]
+    [XmlInclude(typeof(AgentPropertiesConstruct)), KnownType(typeof(AgentPropertiesConstruct))]
+    [XmlInclude(typeof(ConstantConstruct)), KnownType(typeof(ConstantConstruct))]
+    [XmlInclude(typeof(VariableConstruct)), KnownType(typeof(VariableConstruct))]
+    [XmlInclude(typeof(SnapshotInfoConstruct)), KnownType(typeof(SnapshotInfoConstruct))]
+    [XmlInclude(typeof(SnapshotConstruct)), KnownType(typeof(SnapshotConstruct))]
     public class ObjectConstruct
     {
         /// <summary>The ID of the object (a GUID in braces).</summary>
@@ -66,6 +93,15 @@ namespace BelveNex.Constructs.v11
 
         /// <summary>Whether the object is enabled.</summary>
         public bool Enabled { get; set; }
+
+        /// <summary>The user who created the object.</summary>
+        public string CreatedBy { get; set; }
+
+        /// <summary>The user who holds the object locked; empty when nobody does.</summary>
+        public string LockedBy { get; set; }
+
+        /// <summary>The staging state of the object; new objects take the server properties' DefaultStaging.</summary>
+        public int CompletionState { get; set; }
     }
 
     /// <summary>
@@ -81,7 +117,7 @@ namespace BelveNex.Constructs.v11
         }
 
         /// <summary>
-        /// Creates the info of a construct: copies its ID, ParentID, Name, Path, Type and Enabled.
+        /// Creates the info of a construct: copies what it has as an <see cref="AutomationConstruct"/>.
         /// </summary>
         public AutomationObjectInfoConstruct(AutomationConstruct theConstruct)
         {
@@ -91,6 +127,9 @@ namespace BelveNex.Constructs.v11
             Path = theConstruct.Path;
             Type = theConstruct.Type;
             Enabled = theConstruct.Enabled;
+            CreatedBy = theConstruct.CreatedBy;
+            LockedBy = theConstruct.LockedBy;
+            CompletionState = theConstruct.CompletionState;
         }
 
         /// <summary>The kind of the object (the same value as <see cref="AutomationConstruct.Type"/>).</summary>
@@ -115,6 +154,48 @@ namespace BelveNex.Constructs.v11
     #endregion Base Constructs
 
     #region Repository Constructs
+
+    /// <summary>
+    /// A folder of the repository.
+    /// </summary>
+    public class FolderConstruct : AutomationConstruct
+    {
+        /// <summary>
+        /// Creates a folder.
+        /// </summary>
+        public FolderConstruct()
+        {
+            Type = ConstructType.Folder;
+        }
+    }
+
+    /// <summary>
+    /// A task.
+    /// </summary>
+    public class TaskConstruct : AutomationConstruct
+    {
+        /// <summary>
+        /// Creates a task.
+        /// </summary>
+        public TaskConstruct()
+        {
+            Type = ConstructType.Task;
+        }
+    }
+
+    /// <summary>
+    /// A process.
+    /// </summary>
+    public class ProcessConstruct : AutomationConstruct
+    {
+        /// <summary>
+        /// Creates a process.
+        /// </summary>
+        public ProcessConstruct()
+        {
+            Type = ConstructType.Process;
+        }
+    }
 
     /// <summary>
     /// An agent.
@@ -279,6 +360,76 @@ namespace BelveNex.Constructs.v11
         public string Description { get; set; }
     }
 
+    /// <summary>A database trigger.</summary>
+    public class DatabaseTriggerConstruct : TriggerConstruct
+    {
+    }
+
+    /// <summary>An e-mail trigger.</summary>
+    public class EmailTriggerConstruct : TriggerConstruct
+    {
+    }
+
+    /// <summary>An event log trigger.</summary>
+    public class EventLogTriggerConstruct : TriggerConstruct
+    {
+    }
+
+    /// <summary>A file trigger.</summary>
+    public class FileTriggerConstruct : TriggerConstruct
+    {
+    }
+
+    /// <summary>An idle trigger.</summary>
+    public class IdleTriggerConstruct : TriggerConstruct
+    {
+    }
+
+    /// <summary>A key trigger.</summary>
+    public class KeyTriggerConstruct : TriggerConstruct
+    {
+    }
+
+    /// <summary>A performance trigger.</summary>
+    public class PerformanceTriggerConstruct : TriggerConstruct
+    {
+    }
+
+    /// <summary>A process trigger.</summary>
+    public class ProcessTriggerConstruct : TriggerConstruct
+    {
+    }
+
+    /// <summary>A service trigger.</summary>
+    public class ServiceTriggerConstruct : TriggerConstruct
+    {
+    }
+
+    /// <summary>A SharePoint trigger.</summary>
+    public class SharePointTriggerConstruct : TriggerConstruct
+    {
+    }
+
+    /// <summary>An SNMP trigger.</summary>
+    public class SNMPTriggerConstruct : TriggerConstruct
+    {
+    }
+
+    /// <summary>A startup trigger.</summary>
+    public class StartupTriggerConstruct : TriggerConstruct
+    {
+    }
+
+    /// <summary>A window trigger.</summary>
+    public class WindowTriggerConstruct : TriggerConstruct
+    {
+    }
+
+    /// <summary>A WMI trigger.</summary>
+    public class WMITriggerConstruct : TriggerConstruct
+    {
+    }
+
     /// <summary>
     /// A schedule trigger. Dates are kept as text in the invariant culture.
     /// </summary>
@@ -384,6 +535,125 @@ namespace BelveNex.Constructs.v11
     }
 
     #endregion Repository Constructs
+
+    #region Permissions and Properties
+
+    /// <summary>
+    /// The permissions granted to a user or user group on an item (ParentID, also named ConstructID).
+    /// </summary>
+    public class ItemPermissionsConstruct : ObjectConstruct
+    {
+        /// <summary>The item the permissions are on (the same value as <see cref="ObjectConstruct.ParentID"/>).</summary>
+        [XmlIgnore, IgnoreDataMember]
+        public string ConstructID
+        {
+            get { return ParentID; }
+            set { ParentID = value; }
+        }
+
+        /// <summary>The user or user group the permissions are granted to.</summary>
+        public string GroupID { get; set; }
+
+        /// <summary>The permissions granted.</summary>
+        public List<ItemPermissionType> Permissions { get; set; } = new List<ItemPermissionType>();
+    }
+
+    /// <summary>
+    /// The API permissions granted to a user or user group.
+    /// </summary>
+    public class ApiPermissionsConstruct : ObjectConstruct
+    {
+        /// <summary>The user or user group the permissions are granted to.</summary>
+        public string GroupID { get; set; }
+
+        /// <summary>The permissions granted.</summary>
+        public List<ApiPermissionType> Permissions { get; set; } = new List<ApiPermissionType>();
+    }
+
+    /// <summary>The properties of a task (ParentID: the task, workflow or agent they are set on).</summary>
+    public class TaskPropertiesConstruct : ObjectConstruct
+    {
+    }
+
+    /// <summary>The properties of a workflow (ParentID: the workflow they are set on).</summary>
+    public class WorkflowPropertiesConstruct : ObjectConstruct
+    {
+    }
+
+    /// <summary>The properties of a workflow item (ParentID: the workflow).</summary>
+    public class WorkflowItemPropertiesConstruct : ObjectConstruct
+    {
+    }
+
+    /// <summary>The properties of an agent (ParentID: the agent).</summary>
+    public class AgentPropertiesConstruct : ObjectConstruct
+    {
+    }
+
+    /// <summary>
+    /// A server constant: %Name% in a construct's text stands for its value.
+    /// </summary>
+    public class ConstantConstruct : ObjectConstruct
+    {
+        /// <summary>The name of the constant.</summary>
+        public string Name { get; set; }
+
+        /// <summary>The value of the constant.</summary>
+        public string Value { get; set; }
+
+        /// <summary>Whether the constant is in use.</summary>
+        public bool Enabled { get; set; }
+    }
+
+    /// <summary>A variable of a workflow.</summary>
+    public class VariableConstruct : ObjectConstruct
+    {
+    }
+
+    #endregion Permissions and Properties
+
+    #region Listings
+
+    /// <summary>
+    /// An object in which a search found its terms, with the places found.
+    /// </summary>
+    public class ObjectSearchResult
+    {
+        /// <summary>The object.</summary>
+        public AutomationObjectInfoConstruct ObjectInfo { get; set; }
+
+        /// <summary>The places the terms were found.</summary>
+        public List<SearchResult> Matches { get; set; } = new List<SearchResult>();
+    }
+
+    /// <summary>
+    /// One place a search term was found.
+    /// </summary>
+    public class SearchResult
+    {
+        /// <summary>Where the term was found.</summary>
+        public SearchTypes MatchingCriteria { get; set; }
+
+        /// <summary>The property (with the path to it) that holds the term.</summary>
+        public string MatchingPropertyName { get; set; }
+
+        /// <summary>The part of the property's value around the term.</summary>
+        public string MatchingPropertyValue { get; set; }
+
+        /// <summary>The term found.</summary>
+        public string MatchingSearchTerm { get; set; }
+    }
+
+    /// <summary>
+    /// An agent connected to the Execution Server.
+    /// </summary>
+    public class ConnectionInformation
+    {
+        /// <summary>The agent.</summary>
+        public string AgentID { get; set; }
+    }
+
+    #endregion Listings
 
     #region System Constructs
 

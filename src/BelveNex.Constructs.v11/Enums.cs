@@ -26,8 +26,12 @@ namespace BelveNex.Constructs.v11
         ConditionConstruct = Trigger,
         /// <summary>A schedule trigger.</summary>
         Schedule = 5,
+        /// <summary>Alias of <see cref="Schedule"/>.</summary>
+        ScheduleTrigger = Schedule,
         /// <summary>A process.</summary>
         Process = 6,
+        /// <summary>Alias of <see cref="Process"/>.</summary>
+        AgentProcessDefinition = Process,
         /// <summary>A user.</summary>
         User = 7,
         /// <summary>A user group.</summary>
@@ -57,7 +61,19 @@ namespace BelveNex.Constructs.v11
         /// <summary>A data type.</summary>
         DataType = 18,
         /// <summary>An exclusion period.</summary>
-        Exclusion = 19
+        Exclusion = 19,
+        /// <summary>An automation object of no more particular kind.</summary>
+        Automation = 20,
+        /// <summary>An execution event.</summary>
+        ExecutionEvent = 21,
+        /// <summary>A general (audit) event.</summary>
+        GeneralEvent = 22,
+        /// <summary>A revision (snapshot) of a construct.</summary>
+        Revision = 23,
+        /// <summary>Task properties.</summary>
+        TaskProperties = 24,
+        /// <summary>Workflow properties.</summary>
+        WorkflowProperties = 25
     }
 
     #endregion ConstructType
@@ -96,6 +112,8 @@ namespace BelveNex.Constructs.v11
     {
         /// <summary>The administration console.</summary>
         Admin = 0,
+        /// <summary>Alias of <see cref="Admin"/>.</summary>
+        Administrator = Admin,
         /// <summary>The designer (developer) client.</summary>
         User = 1,
         /// <summary>The web client.</summary>
@@ -113,7 +131,9 @@ namespace BelveNex.Constructs.v11
         /// <summary>The wizard client.</summary>
         Wizard = 8,
         /// <summary>The Execution Server.</summary>
-        Execution = 9
+        Execution = 9,
+        /// <summary>Alias of <see cref="Execution"/>.</summary>
+        Server = Execution
     }
 
     /// <summary>
@@ -124,7 +144,105 @@ namespace BelveNex.Constructs.v11
         /// <summary>May read system information (licensing among it).</summary>
         AccessSystemInformation = 0,
         /// <summary>May change system settings (licensing among it).</summary>
-        ModifySystemSettings = 1
+        ModifySystemSettings = 1,
+        /// <summary>May do the administrator's tasks (trimming the logs among them).</summary>
+        Administrator = 2,
+        /// <summary>May apply licence keys.</summary>
+        ManageLicenseKeys = 3
+    }
+
+    /// <summary>
+    /// Permissions on an item of the repository (and, through folders, on what they hold).
+    /// </summary>
+    public enum ItemPermissionType
+    {
+        /// <summary>May see the item.</summary>
+        View = 0,
+        /// <summary>May change the item.</summary>
+        Modify = 1,
+        /// <summary>May create items in the folder.</summary>
+        Create = 2,
+        /// <summary>May delete the item.</summary>
+        Delete = 3,
+        /// <summary>May run the item (and move items into the folder).</summary>
+        Execute = 4,
+        /// <summary>May enable and disable the item.</summary>
+        EnableDisable = 5,
+        /// <summary>May lock and unlock the item.</summary>
+        LockUnlock = 6,
+        /// <summary>May do everything with the item.</summary>
+        FullControl = 7,
+        /// <summary>May add users or agents to the folder.</summary>
+        Add = 8,
+        /// <summary>May remove users or agents.</summary>
+        Remove = 9,
+        /// <summary>May change the settings of users and agents.</summary>
+        ModifyUserAgentSettings = 10,
+        /// <summary>May restore revisions of the item.</summary>
+        VersionControl = 11,
+        /// <summary>May restore the item from the recycle bin.</summary>
+        RestoreDeleted = 12
+    }
+
+    /// <summary>
+    /// Permissions on the operations of the API.
+    /// </summary>
+    public enum ApiPermissionType
+    {
+        /// <summary>May use every operation of the API.</summary>
+        FullControl = 0
+    }
+
+    /// <summary>
+    /// What a request does with the objects it carries.
+    /// </summary>
+    public enum ActionType
+    {
+        /// <summary>Reads the objects.</summary>
+        Read = 0,
+        /// <summary>Creates the objects.</summary>
+        Create = 1,
+        /// <summary>Alias of <see cref="Create"/>.</summary>
+        Add = Create,
+        /// <summary>Changes the objects.</summary>
+        Update = 2,
+        /// <summary>Alias of <see cref="Update"/>.</summary>
+        Write = Update,
+        /// <summary>Deletes the objects.</summary>
+        Delete = 3
+    }
+
+    /// <summary>
+    /// The tables of logged events that can be emptied.
+    /// </summary>
+    public enum TableToTrim
+    {
+        /// <summary>The execution events.</summary>
+        ExecutionEvent = 0,
+        /// <summary>The instances.</summary>
+        Instance = 1,
+        /// <summary>The task step events.</summary>
+        TaskStepEvent = 2,
+        /// <summary>The general (audit) events.</summary>
+        AuditEvent = 3
+    }
+
+    /// <summary>
+    /// Where a search term was found.
+    /// </summary>
+    public enum SearchTypes
+    {
+        /// <summary>In the value of a property.</summary>
+        Property = 0
+    }
+
+    /// <summary>
+    /// When revisions of constructs are kept.
+    /// </summary>
+    public enum VersioningBehavior
+    {
+        /// <summary>Only when a user asks for one.</summary>
+        Manual = 0
     }
 
     /// <summary>
@@ -186,6 +304,17 @@ namespace BelveNex.Constructs.v11
     }
 
     /// <summary>
+    /// Whether a session receives the events of a kind.
+    /// </summary>
+    public enum EventSubscriptionTypes
+    {
+        /// <summary>The session receives them.</summary>
+        Subscribe = 0,
+        /// <summary>The session no longer receives them.</summary>
+        Unsubscribe = 1
+    }
+
+    /// <summary>
     /// The severity of a logged event.
     /// </summary>
     public enum EventStatusType
@@ -201,9 +330,46 @@ namespace BelveNex.Constructs.v11
     /// </summary>
     public enum WorkFlowItemExecutionStatus
     {
+        /// <summary>The item is running.</summary>
+        Running = 0,
         /// <summary>The item failed.</summary>
         Failed = 2
     }
 
     #endregion Event Enums
+
+    #region Import Enums
+
+    /// <summary>
+    /// Why a construct of an imported package conflicts with the stored constructs.
+    /// </summary>
+    public enum ImportConflictType
+    {
+        /// <summary>The construct is stored already; importing it overwrites the stored one.</summary>
+        ConflictOverwrite = 0,
+        /// <summary>A construct the imported one depends on is stored already.</summary>
+        Dependent = 1,
+        /// <summary>The construct is not stored: it is imported as new.</summary>
+        None = 2
+    }
+
+    /// <summary>
+    /// How a conflict between a construct of a package and the stored construct with the same ID is settled.
+    /// </summary>
+    public enum ConflictResolutionType
+    {
+        /// <summary>Not settled yet: the stored construct stays.</summary>
+        None = 0,
+        /// <summary>The package's construct replaces the stored one.</summary>
+        Override = 1,
+        /// <summary>The package's construct is imported under a name unique in its folder.</summary>
+        RenameImport = 2,
+        /// <summary>
+        /// Restoring from the recycle bin while constructs it depends on are stored: those stay as stored (their import
+        /// is cancelled) and the restored construct takes a name unique in its folder.
+        /// </summary>
+        CancelImportRestoreRevisionFromRecycleBin = 3
+    }
+
+    #endregion Import Enums
 }

@@ -12,8 +12,14 @@ namespace BelveNex.Constructs.v11
         /// <summary>The construct that ran.</summary>
         public string ConstructID { get; set; }
 
+        /// <summary>The kind of the construct that ran.</summary>
+        public ConstructType Type { get; set; }
+
         /// <summary>When the event happened.</summary>
         public DateTime StartDateTime { get; set; }
+
+        /// <summary>When the step ended.</summary>
+        public DateTime EndDateTime { get; set; }
 
         /// <summary>The result code (3 completed, 2 error, 6 disabled, 4 stopped, 1 cancelled, 11 queued ...).</summary>
         public int ResultCode { get; set; }

@@ -59,6 +59,22 @@ namespace BelveNex.Constructs.v11
         public List<string> TimeoutUserIDs { get; set; } = new List<string>();
 
         #endregion Login Rules
+
+        #region Repository and Logging
+
+        /// <summary>The staging state new objects start in.</summary>
+        public int DefaultStaging { get; set; }
+
+        /// <summary>When revisions of constructs are kept.</summary>
+        public VersioningBehavior VersionBehavior { get; set; }
+
+        /// <summary>The server constants.</summary>
+        public List<ConstantConstruct> Constants { get; set; } = new List<ConstantConstruct>();
+
+        /// <summary>The longest text of a logged event, as the logging manager keeps it.</summary>
+        public int MaximumLogEntrySize { get; set; }
+
+        #endregion Repository and Logging
     }
 
     /// <summary>
@@ -138,5 +154,48 @@ namespace BelveNex.Constructs.v11
         }
 
         #endregion Load and Save
+    }
+
+    /// <summary>
+    /// Where the credential broker is reached, kept in its own XML settings file.
+    /// </summary>
+    public class CredentialBrokerPropertiesConstruct
+    {
+        /// <summary>The port the credential broker listens on unless its settings file names another.</summary>
+        public const int DEFAULT_PORT = 8813;
+
+        /// <summary>The host of the credential broker.</summary>
+        public string CredentialBrokerHost { get; set; }
+
+        /// <summary>The port of the credential broker.</summary>
+        public int CredentialBrokerPort { get; set; } = DEFAULT_PORT;
+
+        /// <summary>
+        /// Loads the settings from the file theFile in theFolder. When the file does not exist it is created
+        /// with theHost and the default port.
+        /// </summary>
+        public void Load(string theFolder, string theFile, string theHost)
+        {
+            string aFilename = FileUtilities.NormalizePath(Path.Combine(theFolder, theFile));
+            XmlSerializer aSerializer = new XmlSerializer(typeof(CredentialBrokerPropertiesConstruct));
+            if (File.Exists(aFilename))
+            {
+                using (FileStream aStream = File.OpenRead(aFilename))
+                {
+                    CredentialBrokerPropertiesConstruct aLoaded = (CredentialBrokerPropertiesConstruct)aSerializer.Deserialize(aStream);
+                    CredentialBrokerHost = aLoaded.CredentialBrokerHost;
+                    CredentialBrokerPort = aLoaded.CredentialBrokerPort;
+                }
+                return;
+            }
+
+            CredentialBrokerHost = theHost;
+            CredentialBrokerPort = DEFAULT_PORT;
+            Directory.CreateDirectory(Path.GetDirectoryName(aFilename));
+            using (FileStream aStream = File.Create(aFilename))
+            {
+                aSerializer.Serialize(aStream, this);
+            }
+        }
     }
 }

@@ -10,7 +10,49 @@ namespace BelveNex.Messages.WCF
         /// <summary>The request was carried out.</summary>
         Success = 0,
         /// <summary>The login was refused.</summary>
-        LoginInvalid = 1
+        LoginInvalid = 1,
+        /// <summary>The request was not carried out because of an error (the error text says which).</summary>
+        GeneralError = 2,
+        /// <summary>Alias of GeneralError.</summary>
+        generalError = GeneralError,
+        /// <summary>Alias of GeneralError.</summary>
+        GeneralFailure = GeneralError,
+        /// <summary>The request was tried and failed (the error text says why).</summary>
+        Failed = 3,
+        /// <summary>The server has no valid licence.</summary>
+        InvalidLicense = 4,
+        /// <summary>Alias of InvalidLicense.</summary>
+        UnlicensedServer = InvalidLicense,
+        /// <summary>The user lacks the rights the request needs.</summary>
+        Unauthorized = 5,
+        /// <summary>Alias of Unauthorized.</summary>
+        unAuthorized = Unauthorized,
+        /// <summary>Alias of Unauthorized.</summary>
+        NoRightsToComplete = Unauthorized,
+        /// <summary>Alias of Unauthorized.</summary>
+        UserDoesNotHaveRights = Unauthorized,
+        /// <summary>Alias of Unauthorized.</summary>
+        RequiresAccessRights = Unauthorized,
+        /// <summary>Alias of Unauthorized.</summary>
+        AccessDenied = Unauthorized,
+        /// <summary>An item the request names does not exist.</summary>
+        DoesNotExist = 6,
+        /// <summary>The user of the session is no longer registered.</summary>
+        UserDoesNotExist = 7,
+        /// <summary>The answer took too long; it is queued for the session when ready.</summary>
+        RequestTimedOut = 8,
+        /// <summary>Alias of RequestTimedOut.</summary>
+        TIMEOUT = RequestTimedOut,
+        /// <summary>A value of the request is not valid.</summary>
+        InvalidParameter = 9,
+        /// <summary>The Execution Server could not be reached.</summary>
+        ServerCommunicationProblem = 10,
+        /// <summary>The feature needs a licence that allows it.</summary>
+        EnterpriseFeatureRequested = 11,
+        /// <summary>The user may not place items in the target folder.</summary>
+        Control = 12,
+        /// <summary>The request was not carried out; only the error text tells why.</summary>
+        noSpecifiedFeedback = 13
     }
 
     #endregion Response Enums
@@ -58,4 +100,19 @@ namespace BelveNex.Messages.WCF
     }
 
     #endregion Session Enums
+
+    #region Execution Enums
+
+    /// <summary>
+    /// When a breakpoint on a workflow item stops the workflow instance.
+    /// </summary>
+    public enum BreakpointType
+    {
+        /// <summary>Before the item runs.</summary>
+        Before = 0,
+        /// <summary>After the item ran.</summary>
+        After = 1
+    }
+
+    #endregion Execution Enums
 }

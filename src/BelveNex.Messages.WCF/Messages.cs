@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Runtime.Serialization;
 using BelveNex.Constructs.v11;
+using BelveNex.Constructs.v11.Licensing;
 using BelveNex.Utilities.v11;
 
 namespace BelveNex.Messages.WCF
@@ -94,10 +96,61 @@ namespace BelveNex.Messages.WCF
     }
 
     /// <summary>
+    /// Tells clients that variables changed.
+    /// </summary>
+    public class NotifyOfVariablesChangedRequestMessage : RequestMessageBase
+    {
+    }
+
+    /// <summary>
+    /// Tells clients of an event of an agent.
+    /// </summary>
+    public class NotifyOfAgentEventRequestMessage : RequestMessageBase
+    {
+    }
+
+    /// <summary>
+    /// Tells clients that the licence changed.
+    /// </summary>
+    public class NotifyOfLicenseChangedRequestMessage : RequestMessageBase
+    {
+        /// <summary>The licence now in force.</summary>
+        public LicenseKeyInfo LicenseKeyInfo { get; set; }
+    }
+
+    /// <summary>
+    /// Tells clients that triggering was switched on or off.
+    /// </summary>
+    public class NotifyOfTriggeringToggleRequestMessage : RequestMessageBase
+    {
+    }
+
+    /// <summary>
+    /// Asks for the messages queued for the session.
+    /// </summary>
+    public class QueryMessageQueueRequestMessage : RequestMessageBase
+    {
+        /// <summary>The ID of the last message the client received.</summary>
+        public String LastMessageID { get; set; }
+    }
+
+    /// <summary>
     /// The messages queued for a client, by kind.
     /// </summary>
+    [KnownType(typeof(QueryScheduleForecastResponseMessage))]
+    [KnownType(typeof(ModifyFolderResponseMessage))]
+    [KnownType(typeof(GetAllRepositoryContentsResponseMessage))]
     public class QueryMessageQueueResponseMessage : ResponseMessageBase
     {
+        /// <summary>The ID of the last message returned (the request's when none is).</summary>
+        public String LastMessageID { get; set; } = String.Empty;
+
+        /// <summary>Messages of no special kind (answers that took too long, among them).</summary>
+        public List<MessageBase> Messages { get; set; } = new List<MessageBase>();
+
+        /// <summary>Requests to close the session.</summary>
+        public List<CloseSessionRequestMessage> CloseSessionMessages { get; set; } = new List<CloseSessionRequestMessage>();
+
         /// <summary>Metrics reported.</summary>
         public List<NotifyOfMetricsReportedRequestMessage> NotifyOfMetricsReportedMessages { get; set; } = new List<NotifyOfMetricsReportedRequestMessage>();
 
@@ -108,13 +161,16 @@ namespace BelveNex.Messages.WCF
         public List<NotifyOfGeneralEventLoggedRequestMessage> NotifyOfGeneralEventLoggedMessages { get; set; } = new List<NotifyOfGeneralEventLoggedRequestMessage>();
 
         /// <summary>Variables changed.</summary>
-        public List<MessageBase> NotifyOfVariablesChangedMessages { get; set; } = new List<MessageBase>();
+        public List<NotifyOfVariablesChangedRequestMessage> NotifyOfVariablesChangedMessages { get; set; } = new List<NotifyOfVariablesChangedRequestMessage>();
 
         /// <summary>Agent events.</summary>
-        public List<MessageBase> NotifyOfAgentEventMessages { get; set; } = new List<MessageBase>();
+        public List<NotifyOfAgentEventRequestMessage> NotifyOfAgentEventMessages { get; set; } = new List<NotifyOfAgentEventRequestMessage>();
 
         /// <summary>Licence changes.</summary>
-        public List<MessageBase> NotifyOfLicenseChangedMessages { get; set; } = new List<MessageBase>();
+        public List<NotifyOfLicenseChangedRequestMessage> NotifyOfLicenseChangedMessages { get; set; } = new List<NotifyOfLicenseChangedRequestMessage>();
+
+        /// <summary>Triggering switched on or off.</summary>
+        public List<NotifyOfTriggeringToggleRequestMessage> NotifyOfTriggeringToggleMessages { get; set; } = new List<NotifyOfTriggeringToggleRequestMessage>();
     }
 
     #endregion Notification Messages

@@ -80,6 +80,81 @@ namespace BelveNex.Utilities.v11
         /// <summary>the Execution Server's metrics</summary>
         public abstract ExecutionServerMetrics GetExecutionServerMetricsRequested();
 
+        /// <summary>the connections of the agents connected to the Execution Server</summary>
+        public abstract List<ConnectionInformation> GetConnectedAgentInfoListRequested();
+
+        /// <summary>the running workflow instances</summary>
+        public abstract List<RunningWorkflowItemInstanceInfo> RunningWorkflowInstancesRequested();
+
+        /// <summary>the running task instances</summary>
+        public abstract List<RunningWorkflowItemInstanceInfo> RunningTaskInstancesRequested();
+
+        /// <summary>the running process instances</summary>
+        public abstract List<RunningWorkflowItemInstanceInfo> RunningProcessInstancesRequested();
+
+        /// <summary>has an agent upgraded, for the user</summary>
+        public abstract void UpgradeAgentRequested(string AgentID, UserConstruct User);
+
         #endregion Requests
+
+        #region Execution Control
+
+        /// <summary>resumes a failed workflow</summary>
+        public abstract void ResumeFailedWorkflowRequested(string WorkflowID);
+
+        /// <summary>resumes a paused item instance of a workflow instance</summary>
+        public abstract void ResumeWorkflowItemInstanceRequested(string WorkflowInstanceID, string WorkflowItemInstanceID);
+
+        /// <summary>runs the next item of a workflow instance stopped at a breakpoint</summary>
+        public abstract void StepWorkflowItemRequested(string WorkflowInstanceID, string WorkflowItemID);
+
+        /// <summary>sets a breakpoint on an item of a workflow instance</summary>
+        public abstract void AddWorkflowBreakpointRequested(string WorkflowInstanceID, string WorkflowItemID, BreakpointType theBreakpointType);
+
+        /// <summary><see cref="AddWorkflowBreakpointRequested"/> on a pool thread</summary>
+        public Task AddWorkflowBreakpointRequestedAsync(string WorkflowInstanceID, string WorkflowItemID, BreakpointType theBreakpointType)
+        {
+            return Task.Run(() => AddWorkflowBreakpointRequested(WorkflowInstanceID, WorkflowItemID, theBreakpointType));
+        }
+
+        /// <summary>removes the breakpoint from an item of a workflow instance</summary>
+        public abstract void RemoveWorkflowBreakpointRequested(string WorkflowInstanceID, string WorkflowItemID);
+
+        /// <summary><see cref="RemoveWorkflowBreakpointRequested"/> on a pool thread</summary>
+        public Task RemoveWorkflowBreakpointRequestedAsync(string WorkflowInstanceID, string WorkflowItemID)
+        {
+            return Task.Run(() => RemoveWorkflowBreakpointRequested(WorkflowInstanceID, WorkflowItemID));
+        }
+
+        #endregion Execution Control
+
+        #region Licensing
+
+        /// <summary>the licence keys the Execution Server knows of</summary>
+        public abstract GetLicenseKeyInfoResponseMessage GetLicenseKeyInfoRequested(GetLicenseKeyInfoRequestMessage Request);
+
+        /// <summary>has the Execution Server apply a licence key</summary>
+        public abstract ApplyLicenseKeyResponseMessage ApplyLicenseKeyRequested(ApplyLicenseKeyRequestMessage Request);
+
+        /// <summary>has the Execution Server request a trial licence key</summary>
+        public abstract GetTrialLicenseKeyResponseMessage GetTrialLicenseKeyRequested(GetTrialLicenseKeyRequestMessage Request);
+
+        #endregion Licensing
+
+        #region Data Store Administration
+
+        /// <summary>whether the Execution Server can connect to a data store</summary>
+        public abstract bool TestDataStoreConnectionRequested(DataStoreType theDataStoreType, string ConnectionString);
+
+        /// <summary>whether the Execution Server can connect to a data store and finds the server's tables there</summary>
+        public abstract void QueryDoTablesExist(DataStoreType theDataStoreType, string ConnectionString, out bool CouldConnect, out bool TablesExist);
+
+        /// <summary>has the Execution Server create the server's tables in a data store</summary>
+        public abstract void CreateDatabaseTablesRequested(DataStoreType theDataStoreType, string ConnectionString);
+
+        /// <summary>has the Execution Server copy the server's data from the previous data store to the current one</summary>
+        public abstract void MigrateFromPreviousToCurrentDataStoreRequested(DataStoreType CurrentDataStoreType, string CurrentConnectionString, DataStoreType PreviousDataStoreType, string PreviousConnectionString);
+
+        #endregion Data Store Administration
     }
 }

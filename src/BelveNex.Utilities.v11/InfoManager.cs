@@ -1,5 +1,9 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.NetworkInformation;
+using System.Net.Sockets;
 
 namespace BelveNex.Utilities.v11
 {
@@ -52,6 +56,24 @@ namespace BelveNex.Utilities.v11
                 FirstLine = false;
             }
             File.AppendAllText(aFilename, Line.EndsWith("\n") ? Line : Line + Environment.NewLine);
+        }
+
+        #endregion
+
+        #region Network
+
+        /// <summary>
+        /// the first IPv4 address of a network interface of this machine that is up and not the loopback;
+        /// the loopback address when there is none
+        /// </summary>
+        public static string GetLocalIPAddress()
+        {
+            IPAddress anAddress = NetworkInterface.GetAllNetworkInterfaces()
+                .Where(n => n.OperationalStatus == OperationalStatus.Up && n.NetworkInterfaceType != NetworkInterfaceType.Loopback)
+                .SelectMany(n => n.GetIPProperties().UnicastAddresses)
+                .Select(a => a.Address)
+                .FirstOrDefault(a => a.AddressFamily == AddressFamily.InterNetwork && !IPAddress.IsLoopback(a));
+            return (anAddress ?? IPAddress.Loopback).ToString();
         }
 
         #endregion

@@ -49,6 +49,7 @@ namespace BelveNex.BPAServer.Management
 
             m_ManagementServerProperties = new ManagementServerPropertiesConstruct();
             LoadManagementServerProperties();
+            LoadCredentialBrokerInfo();
 
             m_DataManager = new BPAServerDataManager();
             switch (m_ManagementServerProperties.DataStore)
@@ -66,6 +67,7 @@ namespace BelveNex.BPAServer.Management
             m_ExportManager = new ExportManager();
 
             m_WCFServer = new BPAManagementServerWCFServer();
+            m_SessionServer = m_WCFServer;
             BPAManagementService aService = new BPAManagementService(this, m_WCFServer);
             m_WCFServerHost = new BPAManagementServerWCFServerHost(aService, m_ManagementServerProperties);
             m_RESTService = new BPAManagementService_REST(aService, m_ManagementServerProperties, m_WCFServer);

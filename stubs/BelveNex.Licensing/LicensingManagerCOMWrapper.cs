@@ -1,5 +1,6 @@
 // STAND-IN for LicensingManagerCOMWrapper, the wrapper of BelveNex's COM licensing component, which cannot be had.
-// It always refuses: there is no licence key, so GetLicenseKeyInfo answers IsKeyValid false. Nothing makes a licence valid.
+// It always refuses: there is no licence key, so GetLicenseKeyInfo answers IsKeyValid false; ApplyLicenseKey leaves the
+// key as it was (none) and RequestTrialLicenseKey gets no key. Nothing makes a licence valid.
 using BelveNex.Constructs.v11.Licensing;
 
 namespace BelveNex.Licensing
@@ -17,6 +18,30 @@ namespace BelveNex.Licensing
             Info = new LicenseKeyInfo();
             Info.IsKeyValid = false;
             Info.StatusFlag = LicenseKeyStatusFlag.Invalid_SpecifiedKeyNotExists;
+        }
+
+        /// <summary>
+        /// would apply a licence key; the component is missing, so the key stays as it was (none) and Info gives that state
+        /// </summary>
+        public void ApplyLicenseKey(string LicenseKey, ref LicenseKeyInfo Info)
+        {
+            GetLicenseKeyInfo(ref Info);
+        }
+
+        /// <summary>
+        /// the notice shown to a user about requesting a trial licence key for a machine
+        /// </summary>
+        public string GetTrialRequestNotice(string HardwareID)
+        {
+            return "Trial licence keys cannot be requested: the licensing component is not installed on this server.";
+        }
+
+        /// <summary>
+        /// would request a trial licence key for a machine; the component is missing, so there is none (empty)
+        /// </summary>
+        public string RequestTrialLicenseKey(string HardwareID)
+        {
+            return string.Empty;
         }
     }
 }

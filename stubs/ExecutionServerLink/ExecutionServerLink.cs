@@ -1,10 +1,15 @@
 // STAND-IN for the link to the BelveNex Execution Server (the server that runs workflows on agents), which is not
 // part of this program and cannot be had here. It connects in-process and answers plainly from its own state:
-// no agents are connected to it, so no agent metrics, no running instances and no monitored triggers; messages it is
-// asked to pass on to clients go to the Management Server's own sessions of that kind of client.
+// no agents are connected to it, so no agent metrics, no connected agents, no running instances and no monitored
+// triggers; commands for instances or agents fail as there are none; it holds no licence key, applies none and gets
+// no trial key; it tests data store connections and looks for the server's tables, but does not create or migrate
+// data stores (the schema scripts shipped with the program do that). Messages it is asked to pass on to clients go to
+// the Management Server's own sessions of that kind of client.
 using System;
 using System.Collections.Generic;
+using System.Data.Common;
 
+using BelveNex.BPAServer.DataManager.v11;
 using BelveNex.Constructs.v11;
 using BelveNex.Messages.WCF;
 using BelveNex.Utilities.v11;
@@ -123,6 +128,168 @@ namespace BelveNex.Communications.Server
             return aMetrics;
         }
 
+        /// <summary>no agents are connected</summary>
+        public override List<ConnectionInformation> GetConnectedAgentInfoListRequested()
+        {
+            CheckConnected();
+            return new List<ConnectionInformation>();
+        }
+
+        /// <summary>nothing runs: no workflow instances</summary>
+        public override List<RunningWorkflowItemInstanceInfo> RunningWorkflowInstancesRequested()
+        {
+            CheckConnected();
+            return new List<RunningWorkflowItemInstanceInfo>();
+        }
+
+        /// <summary>nothing runs: no task instances</summary>
+        public override List<RunningWorkflowItemInstanceInfo> RunningTaskInstancesRequested()
+        {
+            CheckConnected();
+            return new List<RunningWorkflowItemInstanceInfo>();
+        }
+
+        /// <summary>nothing runs: no process instances</summary>
+        public override List<RunningWorkflowItemInstanceInfo> RunningProcessInstancesRequested()
+        {
+            CheckConnected();
+            return new List<RunningWorkflowItemInstanceInfo>();
+        }
+
+        /// <summary>fails: no agent is connected to upgrade</summary>
+        public override void UpgradeAgentRequested(string AgentID, UserConstruct User)
+        {
+            CheckConnected();
+            throw new InvalidOperationException(String.Format("Agent {0} is not connected to the Execution Server.", AgentID));
+        }
+
         #endregion Requests
+
+        #region Execution Control
+
+        /// <summary>fails: nothing has run, so no workflow has failed</summary>
+        public override void ResumeFailedWorkflowRequested(string WorkflowID)
+        {
+            CheckConnected();
+            throw new InvalidOperationException(String.Format("No failed instance of workflow {0} is known to the Execution Server.", WorkflowID));
+        }
+
+        /// <summary>fails: no workflow instance is running</summary>
+        public override void ResumeWorkflowItemInstanceRequested(string WorkflowInstanceID, string WorkflowItemInstanceID)
+        {
+            throw NotRunning(WorkflowInstanceID);
+        }
+
+        /// <summary>fails: no workflow instance is running</summary>
+        public override void StepWorkflowItemRequested(string WorkflowInstanceID, string WorkflowItemID)
+        {
+            throw NotRunning(WorkflowInstanceID);
+        }
+
+        /// <summary>fails: no workflow instance is running</summary>
+        public override void AddWorkflowBreakpointRequested(string WorkflowInstanceID, string WorkflowItemID, BreakpointType theBreakpointType)
+        {
+            throw NotRunning(WorkflowInstanceID);
+        }
+
+        /// <summary>fails: no workflow instance is running</summary>
+        public override void RemoveWorkflowBreakpointRequested(string WorkflowInstanceID, string WorkflowItemID)
+        {
+            throw NotRunning(WorkflowInstanceID);
+        }
+
+        private Exception NotRunning(string WorkflowInstanceID)
+        {
+            CheckConnected();
+            return new InvalidOperationException(String.Format("Workflow instance {0} is not running on the Execution Server.", WorkflowInstanceID));
+        }
+
+        #endregion Execution Control
+
+        #region Licensing
+
+        /// <summary>the Execution Server holds no licence key: none is listed</summary>
+        public override GetLicenseKeyInfoResponseMessage GetLicenseKeyInfoRequested(GetLicenseKeyInfoRequestMessage Request)
+        {
+            return Answer<GetLicenseKeyInfoResponseMessage>(Request, true, String.Empty);
+        }
+
+        /// <summary>the Execution Server does not apply licence keys: the key is refused</summary>
+        public override ApplyLicenseKeyResponseMessage ApplyLicenseKeyRequested(ApplyLicenseKeyRequestMessage Request)
+        {
+            return Answer<ApplyLicenseKeyResponseMessage>(Request, false, "The Execution Server holds no licence: the key was not applied.");
+        }
+
+        /// <summary>the Execution Server gets no trial key</summary>
+        public override GetTrialLicenseKeyResponseMessage GetTrialLicenseKeyRequested(GetTrialLicenseKeyRequestMessage Request)
+        {
+            return Answer<GetTrialLicenseKeyResponseMessage>(Request, false, "The Execution Server cannot request a trial licence key.");
+        }
+
+        private T Answer<T>(RequestMessageBase Request, bool Result, string ErrorText) where T : ResponseMessageBase, new()
+        {
+            CheckConnected();
+            T aResponse = new T();
+            aResponse.MessageID = Request.MessageID;
+            aResponse.ConnectionID = Request.ConnectionID;
+            aResponse.ResponseResult = Result;
+            aResponse.ResponseResultType = Result ? ResponseResultTypes.Success : ResponseResultTypes.Failed;
+            aResponse.ResponseErrorText = ErrorText;
+            return aResponse;
+        }
+
+        #endregion Licensing
+
+        #region Data Store Administration
+
+        /// <summary>whether a connection to the data store opens</summary>
+        public override bool TestDataStoreConnectionRequested(DataStoreType theDataStoreType, string ConnectionString)
+        {
+            bool aCouldConnect, aTablesExist;
+            QueryDoTablesExist(theDataStoreType, ConnectionString, out aCouldConnect, out aTablesExist);
+            return aCouldConnect;
+        }
+
+        /// <summary>whether a connection to the data store opens, and whether it holds the server's system table</summary>
+        public override void QueryDoTablesExist(DataStoreType theDataStoreType, string ConnectionString, out bool CouldConnect, out bool TablesExist)
+        {
+            CheckConnected();
+            CouldConnect = false;
+            TablesExist = false;
+            try
+            {
+                using (DbConnection aConnection = BPAServerDataManager.GetConnectionByType(theDataStoreType, ConnectionString))
+                {
+                    aConnection.Open();
+                    CouldConnect = true;
+                    using (DbCommand aCommand = aConnection.CreateCommand())
+                    {
+                        aCommand.CommandText = "SELECT COUNT(*) FROM bpasystem";
+                        aCommand.ExecuteScalar();
+                        TablesExist = true;
+                    }
+                }
+            }
+            catch (Exception)
+            {
+                // the connection or the table is missing: the flags say which
+            }
+        }
+
+        /// <summary>fails: this stand-in does not create tables (the schema scripts shipped with the program do)</summary>
+        public override void CreateDatabaseTablesRequested(DataStoreType theDataStoreType, string ConnectionString)
+        {
+            CheckConnected();
+            throw new InvalidOperationException("The Execution Server stand-in does not create data store tables: run the schema script shipped with the program.");
+        }
+
+        /// <summary>fails: this stand-in does not migrate data stores</summary>
+        public override void MigrateFromPreviousToCurrentDataStoreRequested(DataStoreType CurrentDataStoreType, string CurrentConnectionString, DataStoreType PreviousDataStoreType, string PreviousConnectionString)
+        {
+            CheckConnected();
+            throw new InvalidOperationException("The Execution Server stand-in does not migrate data stores.");
+        }
+
+        #endregion Data Store Administration
     }
 }

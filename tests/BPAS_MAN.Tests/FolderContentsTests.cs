@@ -27,9 +27,9 @@ namespace BPAS_MAN.Tests
             m_Data.LoadDataAdapter(DataStoreType.MySQL, TestDatabase.ConnectionString);
         }
 
-        private AutomationConstruct AddFolder(String Name)
+        private FolderConstruct AddFolder(String Name)
         {
-            AutomationConstruct aFolder = new AutomationConstruct { ID = Guid.NewGuid().ToString("B"), Name = Name, ParentID = WorkflowsFolderID, Type = ConstructType.Folder };
+            FolderConstruct aFolder = new FolderConstruct { ID = Guid.NewGuid().ToString("B"), Name = Name, ParentID = WorkflowsFolderID };
             m_Data.CreateRecord(aFolder);
             return aFolder;
         }
@@ -47,7 +47,7 @@ namespace BPAS_MAN.Tests
         [Fact]
         public void FolderContentsListFoldersAndTriggersAndNameTheLinkedUser()
         {
-            AutomationConstruct aLinked = AddFolder("Private");
+            FolderConstruct aLinked = AddFolder("Private");
             UserConstruct aUser = new UserConstruct { ID = Guid.NewGuid().ToString("B"), Name = "bob", ParentID = "{CF0A8EFD-08A7-47b1-9A2A-335B743D284A}", WorkflowFolderID = aLinked.ID };
             m_Data.CreateRecord(aUser);
             m_Data.CreateRecord(new TriggerConstruct { ID = Guid.NewGuid().ToString("B"), Name = "Nightly", ParentID = WorkflowsFolderID });

@@ -2,7 +2,6 @@ using System;
 using System.ServiceModel;
 using System.Collections.Generic;
 using BelveNex.Communications.Server;
-using BelveNex.Communications.Common;
 using BelveNex.Communications.CredentialBroker.Client;
 using BelveNex.BPAServer.DataManager.v11;
 using BelveNex.BPAServer.Management.Properties;

@@ -431,7 +431,7 @@ namespace BelveNex.BPAServer.Management
                             errMsg.Add(strErr);
                     }
                     String locker = String.Empty;
-                    if (!ValidateAutomationConstructForLockedBy(construct, CurrentUser.ID, out locker))
+                    if (!ValidateAutomationConstructForLockedBy(construct, CurrentUser.ID, ref locker))
                     {
                         String strErr = locker;
                         lock (errMsg)
