@@ -55,6 +55,14 @@ namespace BPAS_MAN.Tests
             return aProperties;
         }
 
+        /// <summary>A user in the Users folder with the password "pw".</summary>
+        public static UserConstruct AddUser(BelveNex.BPAServer.DataManager.v11.BPAServerDataManager Data, String Name, Boolean Enabled = true)
+        {
+            UserConstruct aUser = new UserConstruct { ID = Guid.NewGuid().ToString("B"), Name = Name, ParentID = "{CF0A8EFD-08A7-47b1-9A2A-335B743D284A}", Enabled = Enabled, Password = UserConstruct.HashPassword("pw") };
+            Data.CreateRecord(aUser);
+            return aUser;
+        }
+
         private static Int32 FreePort()
         {
             TcpListener aListener = new TcpListener(IPAddress.Loopback, 0);
