@@ -354,6 +354,14 @@ namespace BelveNex.BPAServer.DataManager.v11
             return WhereClause.Length == 0 ? "1 = 1" : WhereClause;
         }
 
+        /// <summary>The current UTC time, set as the ModifiedOn of a repository object about to be written.</summary>
+        private static DateTime Stamp(AutomationConstruct Construct)
+        {
+            DateTime aNow = DateTime.UtcNow;
+            if (Construct != null) { Construct.ModifiedOn = aNow; }
+            return aNow;
+        }
+
         private static String NewID()
         {
             return "{" + Guid.NewGuid().ToString().ToUpper() + "}";
@@ -399,9 +407,10 @@ namespace BelveNex.BPAServer.DataManager.v11
             }
             AutomationConstruct anAutomationConstruct = Construct as AutomationConstruct;
             PropertyInfo aKind = Construct.GetType().GetProperty("Type", typeof(ConstructType));
+            DateTime aNow = Stamp(anAutomationConstruct);
             ExecuteNonQuery("INSERT INTO \"constructs\" (" + CONSTRUCT_COLUMNS + ") VALUES (@ID, @Type, @ParentID, @Name, @ClassName, @ModifiedBy, @ModifiedOn, @Data)",
                 Construct.ID, aKind == null ? ConstructType.Undefined : aKind.GetValue(Construct, null), Construct.ParentID,
-                anAutomationConstruct == null ? String.Empty : anAutomationConstruct.Name, Construct.GetType().FullName, String.Empty, DateTime.UtcNow, Serialise(Construct));
+                anAutomationConstruct == null ? String.Empty : anAutomationConstruct.Name, Construct.GetType().FullName, String.Empty, aNow, Serialise(Construct));
         }
 
         /// <summary>
@@ -413,9 +422,10 @@ namespace BelveNex.BPAServer.DataManager.v11
             AutomationConstruct anAutomationConstruct = Construct as AutomationConstruct;
             PropertyInfo aKind = Construct.GetType().GetProperty("Type", typeof(ConstructType));
             KeepRevision(Construct.ID, UserID, false);
+            DateTime aNow = Stamp(anAutomationConstruct);
             if (ExecuteNonQuery("UPDATE \"constructs\" SET \"ConstructType\" = @Type, \"ParentID\" = @ParentID, \"Name\" = @Name, \"ClassName\" = @ClassName, \"ModifiedBy\" = @UserID, \"ModifiedOn\" = @Now, \"Data\" = @Data WHERE \"ID\" = @ID",
                 aKind == null ? ConstructType.Undefined : aKind.GetValue(Construct, null), Construct.ParentID,
-                anAutomationConstruct == null ? String.Empty : anAutomationConstruct.Name, Construct.GetType().FullName, UserID, DateTime.UtcNow, Serialise(Construct), Construct.ID) == 0)
+                anAutomationConstruct == null ? String.Empty : anAutomationConstruct.Name, Construct.GetType().FullName, UserID, aNow, Serialise(Construct), Construct.ID) == 0)
             {
                 CreateRecord(Construct);
             }

@@ -14,6 +14,12 @@ namespace BelveNex.BPAServer.Migration.v11
     /// </summary>
     public class ImportManager
     {
+        #region Constants
+
+        private const string ADMINISTRATOR_ID = "{6AD627E8-373B-4104-81B7-9670A9D2F430}";
+
+        #endregion
+
         #region Events
 
         /// <summary>a workflow was written</summary>
@@ -55,13 +61,16 @@ namespace BelveNex.BPAServer.Migration.v11
         /// and properties whose ParentID is one of them. Each construct needs an entry in the request's ImportConflicts; while
         /// one lacks it, nothing is written and the response gives an entry for each that lacks one (those of kind
         /// FolderContentsType first): ConflictType None (not stored; resolution RenameImport), ConflictOverwrite (stored, of
-        /// kind FolderContentsType) or Dependent (stored, of another kind), both with resolution None. Then each construct is
+        /// kind FolderContentsType), LaterCreatedVersion (the same, but the stored one was written after the imported one) or
+        /// Dependent (stored, of another kind), those three with resolution None and ExistingObjectInfo. Then each construct is
         /// written as its entry's resolution says: None leaves it (the stored one stays), Override writes it under its ID,
         /// RenameImport too but under a name unique among the others of its kind in its folder, and
         /// CancelImportRestoreRevisionFromRecycleBin writes it as RenameImport does and leaves every other construct.
         /// Constructs of kind FolderContentsType go into the request's FolderID, the others stay in their folder when it is
-        /// stored, else go to the root folder of their kind. Overwriting a stored construct needs Modify rights on it, except in
-        /// a restore (RestoreCall: the caller checked the rights to restore); one refused is left and its entry given back.
+        /// stored, else go to the root folder of their kind. Overwriting a stored construct needs Modify and ManageParents rights
+        /// on it, except in a restore (RestoreCall: the caller checked the rights to restore); one refused is left, its entry
+        /// given back and the response fails. Outside a restore, a task imported by another user than the Administrator loses
+        /// each %credential:Name% of a credential the user may not use, and is named in SanitizedTasks.
         /// OnWorkflowModified is raised for each workflow written and, outside a restore, OnConstructImported for each
         /// construct written (for UserID in session SessionID).
         /// </summary>
@@ -79,21 +88,25 @@ namespace BelveNex.BPAServer.Migration.v11
                 .Concat(Roots(p.Triggers, ItemFactory.TriggersRootFolderID)).Concat(Roots(p.Processes, ItemFactory.ProcessesRootFolderID)))
                 .OrderBy(c => c.Key.Type == Request.FolderContentsType ? 0 : 1).ToList();
 
-            foreach (KeyValuePair<AutomationConstruct, string> aConstruct in aConstructs.Where(c => !aSettled.ContainsKey(c.Key.ID)))
+            foreach (AutomationConstruct anImported in aConstructs.Select(c => c.Key).Where(c => !aSettled.ContainsKey(c.ID)))
             {
-                bool aStored = DataManager.GetRecord(aConstruct.Key.ID, ConstructType.Undefined) != null;
-                aResponse.ImportConflicts.Add(new ImportConflict
+                AutomationConstruct aStored = DataManager.GetRecord(anImported.ID);
+                ImportConflict aConflict = new ImportConflict { ConstructID = anImported.ID, ConflictType = ImportConflictType.None, ResolutionType = ConflictResolutionType.RenameImport };
+                if (aStored != null)
                 {
-                    ConstructID = aConstruct.Key.ID,
-                    ConflictType = !aStored ? ImportConflictType.None : aConstruct.Key.Type == Request.FolderContentsType ? ImportConflictType.ConflictOverwrite : ImportConflictType.Dependent,
-                    ResolutionType = aStored ? ConflictResolutionType.None : ConflictResolutionType.RenameImport
-                });
+                    aConflict.ResolutionType = ConflictResolutionType.None;
+                    aConflict.ExistingObjectInfo = new AutomationObjectInfoConstruct(aStored);
+                    aConflict.ConflictType = anImported.Type != Request.FolderContentsType ? ImportConflictType.Dependent
+                        : anImported.ModifiedOn != DateTime.MinValue && aStored.ModifiedOn > anImported.ModifiedOn ? ImportConflictType.LaterCreatedVersion : ImportConflictType.ConflictOverwrite;
+                }
+                aResponse.ImportConflicts.Add(aConflict);
             }
             if (aResponse.ImportConflicts.Count > 0)
                 return aResponse;
 
             ImportConflict aRestoreOnly = aSettled.Values.FirstOrDefault(c => c.ResolutionType == ConflictResolutionType.CancelImportRestoreRevisionFromRecycleBin);
             HashSet<string> aWritten = new HashSet<string>();
+            List<string> aCredentialNames = null;
             foreach (KeyValuePair<AutomationConstruct, string> aConstruct in aConstructs)
             {
                 AutomationConstruct theConstruct = aConstruct.Key;
@@ -101,10 +114,13 @@ namespace BelveNex.BPAServer.Migration.v11
                 if (aConflict.ResolutionType == ConflictResolutionType.None || (aRestoreOnly != null && aRestoreOnly != aConflict))
                     continue;
                 ObjectConstruct aStored = DataManager.GetRecord(theConstruct.ID, ConstructType.Undefined);
-                if (aStored != null && !RestoreCall && !ImportHelper.ValidateOperation(aStored, UserID, ItemPermissionType.Modify))
+                if (aStored != null && !RestoreCall && !(ImportHelper.ValidateOperation(aStored, UserID, ItemPermissionType.Modify)
+                    && ImportHelper.ValidateOperation(aStored, UserID, ItemPermissionType.ManageParents)))
                 {
                     aConflict.ResolutionType = ConflictResolutionType.None;
                     aResponse.ImportConflicts.Add(aConflict);
+                    aResponse.ResponseResult = false;
+                    aResponse.ResponseErrorText = BelveNex.BPAServer.Management.Properties.Resources.YouDoNotHaveTheRightsToModifyAtLeastOneOfTheseObjects;
                     continue;
                 }
 
@@ -114,6 +130,17 @@ namespace BelveNex.BPAServer.Migration.v11
                     theConstruct.ParentID = aConstruct.Value;
                 if (aConflict.ResolutionType != ConflictResolutionType.Override)
                     theConstruct.Name = UniqueName(theConstruct);
+
+                TaskConstruct aTask = theConstruct as TaskConstruct;
+                if (aTask != null && !RestoreCall && UserID != ADMINISTRATOR_ID)
+                {
+                    string anAML = aTask.AML;
+                    if (CredentialConstruct.SanitizeText(ref anAML, aCredentialNames ?? (aCredentialNames = GetUsableCredentialNames(UserID))) > 0)
+                    {
+                        aTask.AML = anAML;
+                        aResponse.SanitizedTasks.Add(aTask.Name);
+                    }
+                }
 
                 DataManager.UpdateRecord(theConstruct, UserID);
                 aWritten.Add(theConstruct.ID);
@@ -138,6 +165,21 @@ namespace BelveNex.BPAServer.Migration.v11
                 aResponse.Packages.Add(anImported.SerializeToXml());
             }
             return aResponse;
+        }
+
+        /// <summary>
+        /// the names of the credentials the user may use: those allowed to everyone (the users root folder), to the user or to
+        /// an enabled user group holding it
+        /// </summary>
+        private List<string> GetUsableCredentialNames(string UserID)
+        {
+            HashSet<string> aHolderIDs = new HashSet<string>(StringComparer.OrdinalIgnoreCase) { UserID, ItemFactory.UsersRootFolderID };
+            foreach (UserGroupConstruct aGroup in DataManager.GetAllConstructs(ConstructType.UserGroup).OfType<UserGroupConstruct>())
+            {
+                if (aGroup.Enabled && aGroup.UserIDs.Exists(anID => String.Equals(anID, UserID, StringComparison.OrdinalIgnoreCase)))
+                    aHolderIDs.Add(aGroup.ID);
+            }
+            return DataManager.GetAllCredentialConstructs().OfType<CredentialConstruct>().Where(c => c.AllowedUsers.Exists(aHolderIDs.Contains)).Select(c => c.Name).ToList();
         }
 
         private static IEnumerable<KeyValuePair<AutomationConstruct, string>> Roots(ArrayList theList, string RootFolderID)

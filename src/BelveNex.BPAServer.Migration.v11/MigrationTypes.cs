@@ -1,6 +1,9 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 
+using BelveNex.BPAServer.DataManager.v11;
 using BelveNex.Constructs.v11;
 
 namespace BelveNex.BPAServer.Migration.v11
@@ -41,6 +44,75 @@ namespace BelveNex.BPAServer.Migration.v11
     /// </summary>
     public class ExportManager
     {
+        #region Constants
+
+        private static readonly ConstructType[] FOLDER_CONTENT_TYPES = { ConstructType.Folder, ConstructType.Workflow, ConstructType.Task,
+            ConstructType.Trigger, ConstructType.Schedule, ConstructType.Process };
+
+        #endregion
+
+        #region Accessors
+
+        /// <summary>the data manager the constructs are read with</summary>
+        public IBPAServerDataManager DataManager { get; set; }
+
+        /// <summary>the server the export runs for</summary>
+        public IExportHelper ExportHelper { get; set; }
+
+        #endregion
+
+        #region Export
+
+        /// <summary>
+        /// Puts into Package the workflows, tasks, triggers and processes ConstructIDs names, with what they need: of a folder,
+        /// everything in it; of a workflow, the constructs its items and triggers run; of each, its exclusions, item permissions
+        /// and properties. A construct the user UserID may not View is left out (with what it would bring), as is one of
+        /// another kind; their names are given back.
+        /// </summary>
+        public List<String> ExportConstructs(List<String> ConstructIDs, PackageConstruct1100 Package, String UserID)
+        {
+            List<String> aNotExported = new List<String>();
+            HashSet<String> aSeen = new HashSet<String>(StringComparer.OrdinalIgnoreCase);
+            Queue<String> aToDo = new Queue<String>(ConstructIDs);
+            while (aToDo.Count > 0)
+            {
+                AutomationConstruct aConstruct = DataManager.GetRecord(aToDo.Dequeue());
+                if (aConstruct == null || !aSeen.Add(aConstruct.ID))
+                    continue;
+
+                ConstructType aKind = aConstruct.Type;
+                ArrayList aList = aKind == ConstructType.Workflow ? Package.WorkFlows : aKind == ConstructType.Task ? Package.Tasks
+                    : aKind == ConstructType.Trigger || aKind == ConstructType.Schedule ? Package.Triggers : aKind == ConstructType.Process ? Package.Processes : null;
+                if ((aList == null && aKind != ConstructType.Folder) || !ExportHelper.ValidateOperation(aConstruct, UserID, ItemPermissionType.View))
+                {
+                    aNotExported.Add(aConstruct.Name);
+                    continue;
+                }
+                if (aList == null)
+                {
+                    foreach (ConstructType aContentKind in FOLDER_CONTENT_TYPES)
+                        foreach (ObjectConstruct aContent in DataManager.GetConstructsByParentID(aContentKind, aConstruct.ID))
+                            aToDo.Enqueue(aContent.ID);
+                    continue;
+                }
+
+                aList.Add(aConstruct);
+                Package.Exclusions.AddRange(DataManager.GetAllItemExclusionsForItem(aConstruct.ID, aKind));
+                Package.ItemPermissions.AddRange(DataManager.GetAllItemPermissionsForItem(aConstruct.ID));
+                Package.TaskProperties.AddRange(DataManager.GetConstructsByParentID(ConstructType.TaskProperties, aConstruct.ID));
+                WorkFlowConstruct aWorkflow = aConstruct as WorkFlowConstruct;
+                if (aWorkflow != null)
+                {
+                    Package.WorkFlowProperties.AddRange(DataManager.GetConstructsByParentID(ConstructType.WorkflowProperties, aWorkflow.ID));
+                    Package.WorkflowItemProperties.AddRange(DataManager.GetConstructsByParentID(ConstructType.WorkflowItemProperties, aWorkflow.ID));
+                    foreach (WorkFlowItemConstruct anItem in aWorkflow.Items.Concat(aWorkflow.Triggers))
+                        aToDo.Enqueue(anItem.ConstructID);
+                }
+            }
+            return aNotExported;
+        }
+
+        #endregion
     }
 
     /// <summary>
@@ -71,5 +143,14 @@ namespace BelveNex.BPAServer.Migration.v11
 
         /// <summary>for each package, a package (XML) of what was written from it</summary>
         public List<String> Packages { get; set; } = new List<String>();
+
+        /// <summary>the names of the tasks written without the credentials the user may not use</summary>
+        public List<String> SanitizedTasks { get; set; } = new List<String>();
+
+        /// <summary>false when a construct was left for want of rights</summary>
+        public bool ResponseResult { get; set; } = true;
+
+        /// <summary>why ResponseResult is false (empty otherwise)</summary>
+        public String ResponseErrorText { get; set; } = String.Empty;
     }
 }

@@ -178,6 +178,21 @@ namespace BelveNex.Communications.Server
             return Call(Request, m_Server.MoveConstructsRequest);
         }
 
+        public DeleteConstructsResponseMessage DeleteConstructs(DeleteConstructsRequestMessage Request)
+        {
+            return Call(Request, m_Server.DeleteConstructsRequest);
+        }
+
+        public ExportConstructsResponseMessage ExportConstructs(ExportConstructsRequestMessage Request)
+        {
+            return Call(Request, m_Server.ExportConstructsRequest);
+        }
+
+        public ImportPackagesResponseMessage ImportPackages(ImportPackagesRequestMessage Request)
+        {
+            return Call(Request, m_Server.ImportPackagesRequest);
+        }
+
         public QueryDoesObjectExistResponseMessage QueryDoesObjectExist(QueryDoesObjectExistRequestMessage Request)
         {
             return Call(Request, m_Server.QueryDoesObjectExistRequest);

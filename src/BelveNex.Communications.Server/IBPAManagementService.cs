@@ -106,6 +106,18 @@ namespace BelveNex.Communications.Server
         [OperationContract]
         MoveConstructsResponseMessage MoveConstructs(MoveConstructsRequestMessage Request);
 
+        /// <summary>deletes constructs (a folder with everything in it)</summary>
+        [OperationContract]
+        DeleteConstructsResponseMessage DeleteConstructs(DeleteConstructsRequestMessage Request);
+
+        /// <summary>exports constructs as a package</summary>
+        [OperationContract]
+        ExportConstructsResponseMessage ExportConstructs(ExportConstructsRequestMessage Request);
+
+        /// <summary>imports packages into a folder</summary>
+        [OperationContract]
+        ImportPackagesResponseMessage ImportPackages(ImportPackagesRequestMessage Request);
+
         /// <summary>whether an object of a name exists</summary>
         [OperationContract]
         QueryDoesObjectExistResponseMessage QueryDoesObjectExist(QueryDoesObjectExistRequestMessage Request);

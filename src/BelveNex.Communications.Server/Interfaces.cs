@@ -79,6 +79,15 @@ namespace BelveNex.Communications.Server
         /// <summary>moves constructs into a folder</summary>
         MoveConstructsResponseMessage MoveConstructsRequest(MoveConstructsRequestMessage Request, BPAManagementServerSession theSession);
 
+        /// <summary>deletes constructs (a folder with everything in it)</summary>
+        DeleteConstructsResponseMessage DeleteConstructsRequest(DeleteConstructsRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>exports constructs as a package</summary>
+        ExportConstructsResponseMessage ExportConstructsRequest(ExportConstructsRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>imports packages into a folder</summary>
+        ImportPackagesResponseMessage ImportPackagesRequest(ImportPackagesRequestMessage Request, BPAManagementServerSession theSession);
+
         /// <summary>whether an object of a name exists</summary>
         QueryDoesObjectExistResponseMessage QueryDoesObjectExistRequest(QueryDoesObjectExistRequestMessage Request, BPAManagementServerSession theSession);
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Runtime.Serialization;
 using System.Security.Cryptography;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Xml.Serialization;
 
 using BelveNex.Utilities.v11;
@@ -102,6 +103,9 @@ namespace BelveNex.Constructs.v11
 
         /// <summary>The staging state of the object; new objects take the server properties' DefaultStaging.</summary>
         public int CompletionState { get; set; }
+
+        /// <summary>When the object was last written to the data store (the data manager sets it).</summary>
+        public DateTime ModifiedOn { get; set; }
     }
 
     /// <summary>
@@ -130,6 +134,7 @@ namespace BelveNex.Constructs.v11
             CreatedBy = theConstruct.CreatedBy;
             LockedBy = theConstruct.LockedBy;
             CompletionState = theConstruct.CompletionState;
+            ModifiedOn = theConstruct.ModifiedOn;
         }
 
         /// <summary>The kind of the object (the same value as <see cref="AutomationConstruct.Type"/>).</summary>
@@ -181,6 +186,9 @@ namespace BelveNex.Constructs.v11
         {
             Type = ConstructType.Task;
         }
+
+        /// <summary>The steps of the task (AML); %credential:Name% stands for the credential Name.</summary>
+        public string AML { get; set; }
     }
 
     /// <summary>
@@ -236,6 +244,30 @@ namespace BelveNex.Constructs.v11
         public CredentialConstruct()
         {
             Type = ConstructType.Credential;
+        }
+
+        /// <summary>The users and user groups that may use the credential (the users root folder: everyone).</summary>
+        public List<string> AllowedUsers { get; set; } = new List<string>();
+
+        /// <summary>
+        /// Removes from Text each %credential:Name% whose Name is not in AllowedNames (case ignored); gives how many were removed.
+        /// </summary>
+        public static int SanitizeText(ref string Text, List<string> AllowedNames)
+        {
+            int aRemoved = 0;
+            if (!string.IsNullOrEmpty(Text))
+            {
+                Text = Regex.Replace(Text, "%credential:([^%]*)%", aMatch =>
+                {
+                    if (AllowedNames.Exists(aName => string.Equals(aName, aMatch.Groups[1].Value, StringComparison.OrdinalIgnoreCase)))
+                    {
+                        return aMatch.Value;
+                    }
+                    aRemoved++;
+                    return string.Empty;
+                }, RegexOptions.IgnoreCase);
+            }
+            return aRemoved;
         }
     }
 
@@ -573,21 +605,61 @@ namespace BelveNex.Constructs.v11
     /// <summary>The properties of a task (ParentID: the task, workflow or agent they are set on).</summary>
     public class TaskPropertiesConstruct : ObjectConstruct
     {
+        /// <summary>
+        /// Creates task properties.
+        /// </summary>
+        public TaskPropertiesConstruct()
+        {
+            Type = ConstructType.TaskProperties;
+        }
+
+        /// <summary>The kind of the construct (TaskProperties), under which the data manager stores it.</summary>
+        public ConstructType Type { get; set; }
     }
 
     /// <summary>The properties of a workflow (ParentID: the workflow they are set on).</summary>
     public class WorkflowPropertiesConstruct : ObjectConstruct
     {
+        /// <summary>
+        /// Creates workflow properties.
+        /// </summary>
+        public WorkflowPropertiesConstruct()
+        {
+            Type = ConstructType.WorkflowProperties;
+        }
+
+        /// <summary>The kind of the construct (WorkflowProperties), under which the data manager stores it.</summary>
+        public ConstructType Type { get; set; }
     }
 
     /// <summary>The properties of a workflow item (ParentID: the workflow).</summary>
     public class WorkflowItemPropertiesConstruct : ObjectConstruct
     {
+        /// <summary>
+        /// Creates workflow item properties.
+        /// </summary>
+        public WorkflowItemPropertiesConstruct()
+        {
+            Type = ConstructType.WorkflowItemProperties;
+        }
+
+        /// <summary>The kind of the construct (WorkflowItemProperties), under which the data manager stores it.</summary>
+        public ConstructType Type { get; set; }
     }
 
     /// <summary>The properties of an agent (ParentID: the agent).</summary>
     public class AgentPropertiesConstruct : ObjectConstruct
     {
+        /// <summary>
+        /// Creates agent properties.
+        /// </summary>
+        public AgentPropertiesConstruct()
+        {
+            Type = ConstructType.AgentProperties;
+        }
+
+        /// <summary>The kind of the construct (AgentProperties), under which the data manager stores it.</summary>
+        public ConstructType Type { get; set; }
     }
 
     /// <summary>

@@ -12,6 +12,8 @@ namespace BelveNex.Constructs.v11
         Undefined = 0,
         /// <summary>A folder.</summary>
         Folder = 1,
+        /// <summary>Alias of <see cref="Folder"/>.</summary>
+        FolderConstruct = Folder,
         /// <summary>A workflow.</summary>
         Workflow = 2,
         /// <summary>Alias of <see cref="Workflow"/>.</summary>
@@ -34,6 +36,8 @@ namespace BelveNex.Constructs.v11
         AgentProcessDefinition = Process,
         /// <summary>A user.</summary>
         User = 7,
+        /// <summary>Alias of <see cref="User"/>.</summary>
+        UserConstruct = User,
         /// <summary>A user group.</summary>
         UserGroup = 8,
         /// <summary>An agent.</summary>
@@ -46,6 +50,8 @@ namespace BelveNex.Constructs.v11
         AgentGroupConstruct = AgentGroup,
         /// <summary>A credential.</summary>
         Credential = 11,
+        /// <summary>Alias of <see cref="Credential"/>.</summary>
+        CredentialConstruct = Credential,
         /// <summary>A template.</summary>
         Template = 12,
         /// <summary>A value list.</summary>
@@ -73,7 +79,11 @@ namespace BelveNex.Constructs.v11
         /// <summary>Task properties.</summary>
         TaskProperties = 24,
         /// <summary>Workflow properties.</summary>
-        WorkflowProperties = 25
+        WorkflowProperties = 25,
+        /// <summary>Workflow item properties.</summary>
+        WorkflowItemProperties = 26,
+        /// <summary>Agent properties.</summary>
+        AgentProperties = 27
     }
 
     #endregion ConstructType
@@ -181,7 +191,9 @@ namespace BelveNex.Constructs.v11
         /// <summary>May restore revisions of the item.</summary>
         VersionControl = 11,
         /// <summary>May restore the item from the recycle bin.</summary>
-        RestoreDeleted = 12
+        RestoreDeleted = 12,
+        /// <summary>May change the folder the item is in (an import that overwrites the item places it in the import's folder).</summary>
+        ManageParents = 13
     }
 
     /// <summary>
@@ -350,7 +362,13 @@ namespace BelveNex.Constructs.v11
         /// <summary>A construct the imported one depends on is stored already.</summary>
         Dependent = 1,
         /// <summary>The construct is not stored: it is imported as new.</summary>
-        None = 2
+        None = 2,
+        /// <summary>As <see cref="ConflictOverwrite"/>, but the stored construct was written after the imported one.</summary>
+        LaterCreatedVersion = 3,
+        /// <summary>A <see cref="ConflictOverwrite"/> the user has not the rights to carry out: the construct is not imported.</summary>
+        ConflictCancel = 4,
+        /// <summary>A <see cref="LaterCreatedVersion"/> the user has not the rights to carry out: the construct is not imported.</summary>
+        LaterCreatedVersionNoAccess = 5
     }
 
     /// <summary>

@@ -130,6 +130,9 @@ namespace BelveNex.Constructs.v11
 
         /// <summary>How the conflict is settled.</summary>
         public ConflictResolutionType ResolutionType { get; set; }
+
+        /// <summary>The stored construct with the ID (null when none is stored).</summary>
+        public AutomationObjectInfoConstruct ExistingObjectInfo { get; set; }
     }
 
     /// <summary>

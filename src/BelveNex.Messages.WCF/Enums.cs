@@ -43,6 +43,8 @@ namespace BelveNex.Messages.WCF
         RequestTimedOut = 8,
         /// <summary>Alias of RequestTimedOut.</summary>
         TIMEOUT = RequestTimedOut,
+        /// <summary>Alias of RequestTimedOut.</summary>
+        Timeout = RequestTimedOut,
         /// <summary>A value of the request is not valid.</summary>
         InvalidParameter = 9,
         /// <summary>The Execution Server could not be reached.</summary>
@@ -52,7 +54,15 @@ namespace BelveNex.Messages.WCF
         /// <summary>The user may not place items in the target folder.</summary>
         Control = 12,
         /// <summary>The request was not carried out; only the error text tells why.</summary>
-        noSpecifiedFeedback = 13
+        noSpecifiedFeedback = 13,
+        /// <summary>The request failed on the users or items as the client knows them: the client reloads them.</summary>
+        ErrorReloadUsers = 14,
+        /// <summary>The licence does not allow managing users and credentials.</summary>
+        ErrorMaintUsers = 15,
+        /// <summary>The repository could not be read or changed.</summary>
+        ErrorRepositoryInfo = 16,
+        /// <summary>A package (XML) could not be converted.</summary>
+        ErrorConversionXML = 17
     }
 
     #endregion Response Enums

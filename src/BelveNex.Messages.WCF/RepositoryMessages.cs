@@ -177,6 +177,22 @@ namespace BelveNex.Messages.WCF
     }
 
     /// <summary>
+    /// Asks to delete items (a folder with everything in it); none is deleted when one cannot be.
+    /// </summary>
+    public class DeleteConstructsRequestMessage : RequestMessageBase
+    {
+        /// <summary>The IDs of the items to delete.</summary>
+        public List<String> ConstructIDs { get; set; } = new List<String>();
+    }
+
+    /// <summary>
+    /// The outcome of a delete.
+    /// </summary>
+    public class DeleteConstructsResponseMessage : ResponseMessageBase
+    {
+    }
+
+    /// <summary>
     /// Asks to store changed server properties.
     /// </summary>
     public class ModifyServerPropertiesRequestMessage : RequestMessageBase
@@ -311,6 +327,30 @@ namespace BelveNex.Messages.WCF
 
         /// <summary>The conflicts still to be settled.</summary>
         public List<ImportConflict> ImportConflicts { get; set; } = new List<ImportConflict>();
+
+        /// <summary>The names of the tasks imported without the credentials the user may not use.</summary>
+        public List<String> SanitizedTasks { get; set; } = new List<String>();
+    }
+
+    /// <summary>
+    /// Asks to export items (a folder with everything in it) as a package.
+    /// </summary>
+    public class ExportConstructsRequestMessage : RequestMessageBase
+    {
+        /// <summary>The IDs of the items to export.</summary>
+        public List<String> ConstructIDs { get; set; } = new List<String>();
+    }
+
+    /// <summary>
+    /// The package of an export.
+    /// </summary>
+    public class ExportConstructsResponseMessage : ResponseMessageBase
+    {
+        /// <summary>The package (XML) that <see cref="ImportPackagesRequestMessage"/> takes back.</summary>
+        public String PackageXml { get; set; }
+
+        /// <summary>The names of the items left out because the user may not see them.</summary>
+        public List<String> NamesOfConstructsNotExported { get; set; } = new List<String>();
     }
 
     /// <summary>
