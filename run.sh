@@ -1,5 +1,5 @@
 #!/usr/bin/env bash
-# BelveNex Management Server: install what is needed, start the database, then test or start the server.
+# BelveNex Management Server: install what is needed, start the database(s), then test or start the server.
 #   ./run.sh test    builds and runs the tests
 #   ./run.sh start   starts BPAS_MAN against MariaDB (Ctrl+C stops it)
 set -euo pipefail
@@ -8,16 +8,17 @@ cd "$(dirname "$0")"
 need=()
 command -v mono >/dev/null || need+=(mono-complete)
 command -v mysqld >/dev/null || need+=(mariadb-server)
+[ "${1:-test}" = test ] && ! command -v pg_ctlcluster >/dev/null && need+=(postgresql)
 if [ ${#need[@]} -gt 0 ]; then
     apt-get update -qq
     DEBIAN_FRONTEND=noninteractive apt-get install -y -qq "${need[@]}" >/dev/null
 fi
 
 # MariaDB, with the database and user that the settings' default connection string names
-if ! mysqladmin ping --silent 2>/dev/null; then
+if ! mysqladmin ping >/dev/null 2>&1; then
     (service mariadb start || service mysql start) >/dev/null
 fi
-for i in $(seq 30); do mysqladmin ping --silent 2>/dev/null && break; sleep 1; done
+for i in $(seq 30); do mysqladmin ping >/dev/null 2>&1 && break; sleep 1; done
 mysql -u root <<SQL
 CREATE DATABASE IF NOT EXISTS bpas;
 CREATE DATABASE IF NOT EXISTS bpas_test;
@@ -31,6 +32,13 @@ SQL
 
 case "${1:-test}" in
     test)
+        # PostgreSQL too, for the tests of the PostgreSQLORM data store
+        pg_isready -q 2>/dev/null || service postgresql start >/dev/null
+        for i in $(seq 30); do pg_isready -q && break; sleep 1; done
+        su postgres -c "psql -tAc \"SELECT 1 FROM pg_roles WHERE rolname = 'bpas'\"" | grep -q 1 ||
+            su postgres -c "psql -qc \"CREATE ROLE bpas LOGIN PASSWORD 'bpas'\""
+        su postgres -c "psql -tAc \"SELECT 1 FROM pg_database WHERE datname = 'bpas_test'\"" | grep -q 1 ||
+            su postgres -c "createdb -O bpas bpas_test"
         dotnet test tests/BPAS_MAN.Tests
         ;;
     start)

@@ -15,11 +15,14 @@ namespace BPAS_MAN.Tests
     [Collection("Database")]
     public class StartTests
     {
-        [Fact]
-        public void StartOpensTheServiceAndAClientGetsTheLicenceAnswer()
+        [Theory]
+        [InlineData(DataStoreType.MySQL)]
+        [InlineData(DataStoreType.PostgreSQLORM)]
+        public void StartOpensTheServiceAndAClientGetsTheLicenceAnswer(DataStoreType DataStore)
         {
             TestDatabase.Reset();
-            ManagementServerPropertiesConstruct aProperties = TestDatabase.UseDataFolder();
+            TestDatabase.ResetPostgreSQL();
+            ManagementServerPropertiesConstruct aProperties = TestDatabase.UseDataFolder(DataStore);
             StringWriter anOutput = CaptureConsole();
 
             ManagementServer aServer = new ManagementServer();

@@ -4,6 +4,7 @@ using System.Net;
 using System.Net.Sockets;
 
 using MySqlConnector;
+using Npgsql;
 using Xunit;
 
 using BelveNex.Constructs.v11;
@@ -23,10 +24,31 @@ namespace BPAS_MAN.Tests
     {
         public const String ConnectionString = "Server=127.0.0.1;Port=3306;Database=bpas_test;Uid=bpas;Pwd=bpas;AutoEnlist=false;";
 
+        public const String PostgreSQLConnectionString = "Host=127.0.0.1;Port=5432;Database=bpas_test;Username=bpas;Password=bpas;Enlist=false";
+
+        private const String Tables = "bpasystem, constructs, snapshots, executionevents, generalevents, instances, taskstepevents";
+
         public static void Reset()
         {
-            Execute("DROP TABLE IF EXISTS bpasystem, constructs, snapshots, executionevents, generalevents, instances, taskstepevents");
-            Execute(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Schema", "mariadb.sql")));
+            Execute("DROP TABLE IF EXISTS " + Tables);
+            Execute(Schema("mariadb.sql"));
+        }
+
+        public static void ResetPostgreSQL()
+        {
+            using (NpgsqlConnection aConnection = new NpgsqlConnection(PostgreSQLConnectionString))
+            {
+                aConnection.Open();
+                using (NpgsqlCommand aCommand = new NpgsqlCommand("DROP TABLE IF EXISTS " + Tables + ";" + Schema("postgresql.sql"), aConnection))
+                {
+                    aCommand.ExecuteNonQuery();
+                }
+            }
+        }
+
+        private static String Schema(String Name)
+        {
+            return File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Schema", Name));
         }
 
         public static void Execute(String Sql)
@@ -47,7 +69,7 @@ namespace BPAS_MAN.Tests
             Environment.SetEnvironmentVariable("BPAS_DATA", aFolder);
             ManagementServerPropertiesConstruct aProperties = new ManagementServerPropertiesConstruct();
             aProperties.DataStore = DataStore;
-            aProperties.ConnectionString = ConnectionString;
+            aProperties.ConnectionString = DataStore == DataStoreType.PostgreSQLORM ? PostgreSQLConnectionString : ConnectionString;
             aProperties.ManagementServerPort = FreePort();
             aProperties.HTTPPort = FreePort();
             aProperties.RESTPort = FreePort();
