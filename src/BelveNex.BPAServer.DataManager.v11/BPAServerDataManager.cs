@@ -374,7 +374,7 @@ namespace BelveNex.BPAServer.DataManager.v11
         {
             ConstructCollection aConstructs = theType == ConstructType.Undefined
                 ? SelectConstructs("WHERE \"ID\" = @ID", ID)
-                : SelectConstructs("WHERE \"ID\" = @ID AND \"ConstructType\" IN (@Type, @Also)", ID, theType, theType == ConstructType.Trigger ? ConstructType.Schedule : theType);
+                : SelectConstructs("WHERE \"ID\" = @ID AND \"ConstructType\" IN (@Type, @Also)", ID, theType, AlsoOfKind(theType));
             return aConstructs.Count == 0 ? null : aConstructs[0];
         }
 
@@ -461,10 +461,16 @@ namespace BelveNex.BPAServer.DataManager.v11
                 NewID(), UserID, DateTime.UtcNow, RecycleBin, ID, ConstructType.Workflow, ConstructType.Task, ConstructType.Trigger, ConstructType.Schedule, ConstructType.Process);
         }
 
-        /// <summary>Every construct of a kind.</summary>
+        /// <summary>Every construct of a kind (triggers: schedules too).</summary>
         public ConstructCollection GetAllConstructs(ConstructType theType)
         {
-            return SelectConstructs("WHERE \"ConstructType\" = @Type", theType);
+            return SelectConstructs("WHERE \"ConstructType\" IN (@Type, @Also)", theType, AlsoOfKind(theType));
+        }
+
+        /// <summary>The kind kept beside theType that is of its kind too: schedules are triggers.</summary>
+        private static ConstructType AlsoOfKind(ConstructType theType)
+        {
+            return theType == ConstructType.Trigger ? ConstructType.Schedule : theType;
         }
 
         /// <summary>The constructs of a kind (events: newest first) a condition on their table's columns selects (all when empty).</summary>
@@ -484,23 +490,28 @@ namespace BelveNex.BPAServer.DataManager.v11
             return Select(null, "WHERE \"ConstructType\" = @Type AND (" + Condition(WhereClause) + ")", PageSize, MinimumIndex, theType);
         }
 
-        /// <summary>Every construct of a kind, for listings (the constructs themselves, as the listings read their fields).</summary>
+        /// <summary>The infos (<see cref="AutomationObjectInfoConstruct"/>) of every construct of a kind, for listings.</summary>
         public ConstructCollection GetAllConstructInfos(ConstructType theType)
         {
-            return GetAllConstructs(theType);
+            return ToInfos(GetAllConstructs(theType));
         }
 
         /// <summary>The constructs of a kind in a folder (or, for properties, owned by a construct).</summary>
         public ConstructCollection GetConstructsByParentID(ConstructType theType, String ParentID)
         {
-            return SelectConstructs("WHERE \"ConstructType\" = @Type AND \"ParentID\" = @ParentID", theType, ParentID);
+            return SelectConstructs("WHERE \"ConstructType\" IN (@Type, @Also) AND \"ParentID\" = @ParentID", theType, AlsoOfKind(theType), ParentID);
         }
 
         /// <summary>The infos (<see cref="AutomationObjectInfoConstruct"/>) of the constructs of a kind in a folder.</summary>
         public ConstructCollection GetConstructInfosByParentID(ConstructType theType, String ParentID)
         {
+            return ToInfos(GetConstructsByParentID(theType, ParentID));
+        }
+
+        private static ConstructCollection ToInfos(ConstructCollection Constructs)
+        {
             ConstructCollection anInfos = new ConstructCollection();
-            foreach (ObjectConstruct aConstruct in GetConstructsByParentID(theType, ParentID))
+            foreach (ObjectConstruct aConstruct in Constructs)
             {
                 anInfos.Add(new AutomationObjectInfoConstruct((AutomationConstruct)aConstruct));
             }

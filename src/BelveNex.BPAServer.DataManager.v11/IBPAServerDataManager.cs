@@ -61,7 +61,7 @@ namespace BelveNex.BPAServer.DataManager.v11
         /// <summary>A page of <see cref="GetConstructsWithWhereClause"/>: PageSize constructs (0: all) from the MinimumIndex-th (0 first).</summary>
         ConstructCollection GetConstructsWithPagedWhereClause(ConstructType theType, String WhereClause, Int32 PageSize, Int32 MinimumIndex);
 
-        /// <summary>Every construct of a kind, for listings.</summary>
+        /// <summary>The infos (<see cref="AutomationObjectInfoConstruct"/>) of every construct of a kind, for listings.</summary>
         ConstructCollection GetAllConstructInfos(ConstructType theType);
 
         /// <summary>The constructs of a kind in a folder.</summary>

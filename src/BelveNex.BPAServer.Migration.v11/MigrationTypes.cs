@@ -120,7 +120,6 @@ namespace BelveNex.BPAServer.Migration.v11
     /// </summary>
     public class ImportPackagesRequest
     {
-        /// <summary>the packages (XML)</summary>
         public List<String> PackagesXml { get; set; } = new List<String>();
 
         /// <summary>the folder that receives the packages' constructs of kind FolderContentsType</summary>

@@ -113,9 +113,6 @@ namespace BelveNex.Constructs.v11
     /// </summary>
     public class AutomationObjectInfoConstruct : AutomationConstruct
     {
-        /// <summary>
-        /// Creates an empty info.
-        /// </summary>
         public AutomationObjectInfoConstruct()
         {
         }
@@ -165,23 +162,14 @@ namespace BelveNex.Constructs.v11
     /// </summary>
     public class FolderConstruct : AutomationConstruct
     {
-        /// <summary>
-        /// Creates a folder.
-        /// </summary>
         public FolderConstruct()
         {
             Type = ConstructType.Folder;
         }
     }
 
-    /// <summary>
-    /// A task.
-    /// </summary>
     public class TaskConstruct : AutomationConstruct
     {
-        /// <summary>
-        /// Creates a task.
-        /// </summary>
         public TaskConstruct()
         {
             Type = ConstructType.Task;
@@ -191,42 +179,24 @@ namespace BelveNex.Constructs.v11
         public string AML { get; set; }
     }
 
-    /// <summary>
-    /// A process.
-    /// </summary>
     public class ProcessConstruct : AutomationConstruct
     {
-        /// <summary>
-        /// Creates a process.
-        /// </summary>
         public ProcessConstruct()
         {
             Type = ConstructType.Process;
         }
     }
 
-    /// <summary>
-    /// An agent.
-    /// </summary>
     public class AgentConstruct : AutomationConstruct
     {
-        /// <summary>
-        /// Creates an agent.
-        /// </summary>
         public AgentConstruct()
         {
             Type = ConstructType.Agent;
         }
     }
 
-    /// <summary>
-    /// A group of agents.
-    /// </summary>
     public class AgentGroupConstruct : AutomationConstruct
     {
-        /// <summary>
-        /// Creates an agent group.
-        /// </summary>
         public AgentGroupConstruct()
         {
             Type = ConstructType.AgentGroup;
@@ -238,9 +208,6 @@ namespace BelveNex.Constructs.v11
     /// </summary>
     public class CredentialConstruct : AutomationConstruct
     {
-        /// <summary>
-        /// Creates a credential.
-        /// </summary>
         public CredentialConstruct()
         {
             Type = ConstructType.Credential;
@@ -283,9 +250,6 @@ namespace BelveNex.Constructs.v11
     /// </summary>
     public class UserConstruct : AutomationConstruct
     {
-        /// <summary>
-        /// Creates a user.
-        /// </summary>
         public UserConstruct()
         {
             Type = ConstructType.User;
@@ -343,14 +307,8 @@ namespace BelveNex.Constructs.v11
         }
     }
 
-    /// <summary>
-    /// A group of users.
-    /// </summary>
     public class UserGroupConstruct : AutomationConstruct
     {
-        /// <summary>
-        /// Creates a user group.
-        /// </summary>
         public UserGroupConstruct()
         {
             Type = ConstructType.UserGroup;
@@ -377,9 +335,6 @@ namespace BelveNex.Constructs.v11
     /// </summary>
     public class TriggerConstruct : AutomationConstruct
     {
-        /// <summary>
-        /// Creates a trigger.
-        /// </summary>
         public TriggerConstruct()
         {
             Type = ConstructType.Trigger;
@@ -392,7 +347,6 @@ namespace BelveNex.Constructs.v11
         public string Description { get; set; }
     }
 
-    /// <summary>A database trigger.</summary>
     public class DatabaseTriggerConstruct : TriggerConstruct
     {
     }
@@ -402,42 +356,34 @@ namespace BelveNex.Constructs.v11
     {
     }
 
-    /// <summary>An event log trigger.</summary>
     public class EventLogTriggerConstruct : TriggerConstruct
     {
     }
 
-    /// <summary>A file trigger.</summary>
     public class FileTriggerConstruct : TriggerConstruct
     {
     }
 
-    /// <summary>An idle trigger.</summary>
     public class IdleTriggerConstruct : TriggerConstruct
     {
     }
 
-    /// <summary>A key trigger.</summary>
     public class KeyTriggerConstruct : TriggerConstruct
     {
     }
 
-    /// <summary>A performance trigger.</summary>
     public class PerformanceTriggerConstruct : TriggerConstruct
     {
     }
 
-    /// <summary>A process trigger.</summary>
     public class ProcessTriggerConstruct : TriggerConstruct
     {
     }
 
-    /// <summary>A service trigger.</summary>
     public class ServiceTriggerConstruct : TriggerConstruct
     {
     }
 
-    /// <summary>A SharePoint trigger.</summary>
     public class SharePointTriggerConstruct : TriggerConstruct
     {
     }
@@ -447,12 +393,10 @@ namespace BelveNex.Constructs.v11
     {
     }
 
-    /// <summary>A startup trigger.</summary>
     public class StartupTriggerConstruct : TriggerConstruct
     {
     }
 
-    /// <summary>A window trigger.</summary>
     public class WindowTriggerConstruct : TriggerConstruct
     {
     }
@@ -467,9 +411,6 @@ namespace BelveNex.Constructs.v11
     /// </summary>
     public class ScheduleTriggerConstruct : TriggerConstruct
     {
-        /// <summary>
-        /// Creates a schedule trigger.
-        /// </summary>
         public ScheduleTriggerConstruct()
         {
             Type = ConstructType.Schedule;
@@ -605,9 +546,6 @@ namespace BelveNex.Constructs.v11
     /// <summary>The properties of a task (ParentID: the task, workflow or agent they are set on).</summary>
     public class TaskPropertiesConstruct : ObjectConstruct
     {
-        /// <summary>
-        /// Creates task properties.
-        /// </summary>
         public TaskPropertiesConstruct()
         {
             Type = ConstructType.TaskProperties;
@@ -620,9 +558,6 @@ namespace BelveNex.Constructs.v11
     /// <summary>The properties of a workflow (ParentID: the workflow they are set on).</summary>
     public class WorkflowPropertiesConstruct : ObjectConstruct
     {
-        /// <summary>
-        /// Creates workflow properties.
-        /// </summary>
         public WorkflowPropertiesConstruct()
         {
             Type = ConstructType.WorkflowProperties;
@@ -635,9 +570,6 @@ namespace BelveNex.Constructs.v11
     /// <summary>The properties of a workflow item (ParentID: the workflow).</summary>
     public class WorkflowItemPropertiesConstruct : ObjectConstruct
     {
-        /// <summary>
-        /// Creates workflow item properties.
-        /// </summary>
         public WorkflowItemPropertiesConstruct()
         {
             Type = ConstructType.WorkflowItemProperties;
@@ -650,9 +582,6 @@ namespace BelveNex.Constructs.v11
     /// <summary>The properties of an agent (ParentID: the agent).</summary>
     public class AgentPropertiesConstruct : ObjectConstruct
     {
-        /// <summary>
-        /// Creates agent properties.
-        /// </summary>
         public AgentPropertiesConstruct()
         {
             Type = ConstructType.AgentProperties;
@@ -691,7 +620,6 @@ namespace BelveNex.Constructs.v11
     /// </summary>
     public class ObjectSearchResult
     {
-        /// <summary>The object.</summary>
         public AutomationObjectInfoConstruct ObjectInfo { get; set; }
 
         /// <summary>The places the terms were found.</summary>
@@ -721,8 +649,6 @@ namespace BelveNex.Constructs.v11
     /// </summary>
     public class ConnectionInformation
     {
-        /// <summary>The agent.</summary>
-        public string AgentID { get; set; }
     }
 
     #endregion Listings

@@ -10,15 +10,12 @@ namespace BelveNex.Constructs.v11
     {
         /// <summary>No particular kind (all kinds where a filter is asked for).</summary>
         Undefined = 0,
-        /// <summary>A folder.</summary>
         Folder = 1,
         /// <summary>Alias of <see cref="Folder"/>.</summary>
         FolderConstruct = Folder,
-        /// <summary>A workflow.</summary>
         Workflow = 2,
         /// <summary>Alias of <see cref="Workflow"/>.</summary>
         WorkFlow = Workflow,
-        /// <summary>A task.</summary>
         Task = 3,
         /// <summary>A trigger (also called condition).</summary>
         Trigger = 4,
@@ -30,59 +27,42 @@ namespace BelveNex.Constructs.v11
         Schedule = 5,
         /// <summary>Alias of <see cref="Schedule"/>.</summary>
         ScheduleTrigger = Schedule,
-        /// <summary>A process.</summary>
         Process = 6,
         /// <summary>Alias of <see cref="Process"/>.</summary>
         AgentProcessDefinition = Process,
-        /// <summary>A user.</summary>
         User = 7,
         /// <summary>Alias of <see cref="User"/>.</summary>
         UserConstruct = User,
-        /// <summary>A user group.</summary>
         UserGroup = 8,
-        /// <summary>An agent.</summary>
         Agent = 9,
         /// <summary>Alias of <see cref="Agent"/>.</summary>
         AgentConstruct = Agent,
-        /// <summary>An agent group.</summary>
         AgentGroup = 10,
         /// <summary>Alias of <see cref="AgentGroup"/>.</summary>
         AgentGroupConstruct = AgentGroup,
-        /// <summary>A credential.</summary>
         Credential = 11,
         /// <summary>Alias of <see cref="Credential"/>.</summary>
         CredentialConstruct = Credential,
-        /// <summary>A template.</summary>
         Template = 12,
-        /// <summary>A value list.</summary>
         ValueList = 13,
-        /// <summary>An execution environment.</summary>
         ExecutionEnvironment = 14,
-        /// <summary>A function.</summary>
         Function = 15,
         /// <summary>An e-mail.</summary>
         Email = 16,
-        /// <summary>A dashboard.</summary>
         Dashboard = 17,
-        /// <summary>A data type.</summary>
         DataType = 18,
         /// <summary>An exclusion period.</summary>
         Exclusion = 19,
         /// <summary>An automation object of no more particular kind.</summary>
         Automation = 20,
-        /// <summary>An execution event.</summary>
         ExecutionEvent = 21,
         /// <summary>A general (audit) event.</summary>
         GeneralEvent = 22,
         /// <summary>A revision (snapshot) of a construct.</summary>
         Revision = 23,
-        /// <summary>Task properties.</summary>
         TaskProperties = 24,
-        /// <summary>Workflow properties.</summary>
         WorkflowProperties = 25,
-        /// <summary>Workflow item properties.</summary>
         WorkflowItemProperties = 26,
-        /// <summary>Agent properties.</summary>
         AgentProperties = 27
     }
 
@@ -103,7 +83,6 @@ namespace BelveNex.Constructs.v11
         SQLServer = 2,
         /// <summary>MySQL / MariaDB.</summary>
         MySQL = 3,
-        /// <summary>Oracle.</summary>
         Oracle = 4,
         /// <summary>Microsoft SQL Server, ORM layout.</summary>
         SQLServerORM = 5,
@@ -132,11 +111,9 @@ namespace BelveNex.Constructs.v11
         Supervisor = 3,
         /// <summary>The API, enterprise edition.</summary>
         API_Enterprise = 4,
-        /// <summary>The remote API.</summary>
         API_Remote = 5,
         /// <summary>The remote API, enterprise edition.</summary>
         API_Remote_Enterprise = 6,
-        /// <summary>The supervisor API.</summary>
         API_Supervisor = 7,
         /// <summary>The wizard client.</summary>
         Wizard = 8,
@@ -229,11 +206,8 @@ namespace BelveNex.Constructs.v11
     /// </summary>
     public enum TableToTrim
     {
-        /// <summary>The execution events.</summary>
         ExecutionEvent = 0,
-        /// <summary>The instances.</summary>
         Instance = 1,
-        /// <summary>The task step events.</summary>
         TaskStepEvent = 2,
         /// <summary>The general (audit) events.</summary>
         AuditEvent = 3
@@ -331,9 +305,7 @@ namespace BelveNex.Constructs.v11
     /// </summary>
     public enum EventStatusType
     {
-        /// <summary>Information.</summary>
         Information = 0,
-        /// <summary>An error.</summary>
         Error = 1
     }
 

@@ -45,7 +45,6 @@ namespace BelveNex.Constructs.v11
     /// </summary>
     public class GeneralEventConstruct : ObjectConstruct
     {
-        /// <summary>The text of the event.</summary>
         public string EventText { get; set; }
 
         /// <summary>The severity of the event.</summary>
@@ -76,7 +75,6 @@ namespace BelveNex.Constructs.v11
     /// </summary>
     public class InstanceConstruct : ObjectConstruct
     {
-        /// <summary>The instance ID.</summary>
         public string InstanceID { get; set; }
 
         /// <summary>The transaction the instance belongs to.</summary>
@@ -176,7 +174,6 @@ namespace BelveNex.Constructs.v11
         /// <summary>The workflow launched.</summary>
         public string WorkflowID { get; set; }
 
-        /// <summary>The name of the workflow.</summary>
         public string WorkflowName { get; set; }
 
         /// <summary>The folder path of the workflow.</summary>
@@ -188,7 +185,6 @@ namespace BelveNex.Constructs.v11
         /// <summary>The schedule that launches.</summary>
         public string ScheduleID { get; set; }
 
-        /// <summary>The name of the schedule.</summary>
         public string ScheduleName { get; set; }
 
         /// <summary>The folder path of the schedule.</summary>

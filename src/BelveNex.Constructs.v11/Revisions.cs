@@ -61,15 +61,12 @@ namespace BelveNex.Constructs.v11
         [XmlArrayItem(typeof(ObjectConstruct))]
         public ArrayList WorkFlows { get; set; } = new ArrayList();
 
-        /// <summary>The tasks.</summary>
         [XmlArrayItem(typeof(ObjectConstruct))]
         public ArrayList Tasks { get; set; } = new ArrayList();
 
-        /// <summary>The triggers.</summary>
         [XmlArrayItem(typeof(ObjectConstruct))]
         public ArrayList Triggers { get; set; } = new ArrayList();
 
-        /// <summary>The processes.</summary>
         [XmlArrayItem(typeof(ObjectConstruct))]
         public ArrayList Processes { get; set; } = new ArrayList();
 
@@ -89,7 +86,6 @@ namespace BelveNex.Constructs.v11
         [XmlArrayItem(typeof(ObjectConstruct))]
         public ArrayList WorkFlowProperties { get; set; } = new ArrayList();
 
-        /// <summary>The workflow item properties of the workflows.</summary>
         [XmlArrayItem(typeof(ObjectConstruct))]
         public ArrayList WorkflowItemProperties { get; set; } = new ArrayList();
 
@@ -122,7 +118,6 @@ namespace BelveNex.Constructs.v11
     /// </summary>
     public class ImportConflict
     {
-        /// <summary>The ID of the construct.</summary>
         public string ConstructID { get; set; }
 
         /// <summary>Why it conflicts.</summary>

@@ -99,10 +99,8 @@ namespace BelveNex.Constructs.v11
         /// <summary>The port of the REST service.</summary>
         public int RESTPort { get; set; } = 8812;
 
-        /// <summary>The host of the Execution Server.</summary>
         public string ExecutionServerHost { get; set; } = "127.0.0.1";
 
-        /// <summary>The ID of this server.</summary>
         public string ServerID { get; set; } = string.Empty;
 
         #endregion Properties
@@ -164,10 +162,8 @@ namespace BelveNex.Constructs.v11
         /// <summary>The port the credential broker listens on unless its settings file names another.</summary>
         public const int DEFAULT_PORT = 8813;
 
-        /// <summary>The host of the credential broker.</summary>
         public string CredentialBrokerHost { get; set; }
 
-        /// <summary>The port of the credential broker.</summary>
         public int CredentialBrokerPort { get; set; } = DEFAULT_PORT;
 
         /// <summary>

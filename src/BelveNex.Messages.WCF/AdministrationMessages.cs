@@ -90,7 +90,6 @@ namespace BelveNex.Messages.WCF
     /// </summary>
     public class ValidateItemPermissionRequestMessage : RequestMessageBase
     {
-        /// <summary>The ID of the item.</summary>
         public String ItemID { get; set; }
 
         /// <summary>The ID of the item's folder (for an item not stored yet).</summary>
@@ -99,7 +98,6 @@ namespace BelveNex.Messages.WCF
         /// <summary>The ID of the user (the session's user is checked).</summary>
         public String UserID { get; set; }
 
-        /// <summary>The operation.</summary>
         public ItemPermissionType Operation { get; set; }
     }
 
@@ -282,7 +280,6 @@ namespace BelveNex.Messages.WCF
     /// </summary>
     public class GetLogEventsResponseMessage : ResponseMessageBase
     {
-        /// <summary>The events.</summary>
         public List<GeneralEventConstruct> GeneralEvents { get; set; } = new List<GeneralEventConstruct>();
     }
 
@@ -306,7 +303,6 @@ namespace BelveNex.Messages.WCF
     /// </summary>
     public class GetExecutedConstructsEventsResponseMessage : ResponseMessageBase
     {
-        /// <summary>The events.</summary>
         public List<ExecutionEventConstruct> ExecutionEvents { get; set; } = new List<ExecutionEventConstruct>();
     }
 
@@ -315,7 +311,6 @@ namespace BelveNex.Messages.WCF
     /// </summary>
     public class TrimLoggingTableRequestMessage : RequestMessageBase
     {
-        /// <summary>The table.</summary>
         public TableToTrim TableToTrim { get; set; }
     }
 

@@ -63,10 +63,8 @@ namespace BelveNex.Messages.WCF
     /// </summary>
     public class ResumeWorkflowItemsRequestMessage : RequestMessageBase
     {
-        /// <summary>The IDs of the workflow instances.</summary>
         public List<String> WorkflowInstanceIDs { get; set; } = new List<String>();
 
-        /// <summary>The IDs of the workflow item instances.</summary>
         public List<String> WorkflowItemInstanceIDs { get; set; } = new List<String>();
     }
 
@@ -82,10 +80,8 @@ namespace BelveNex.Messages.WCF
     /// </summary>
     public class StepWorkflowItemRequestMessage : RequestMessageBase
     {
-        /// <summary>The ID of the workflow instance.</summary>
         public String WorkflowInstanceID { get; set; }
 
-        /// <summary>The ID of the workflow item.</summary>
         public String WorkflowItemID { get; set; }
     }
 
@@ -101,10 +97,8 @@ namespace BelveNex.Messages.WCF
     /// </summary>
     public class AddWorkflowBreakpointRequestMessage : RequestMessageBase
     {
-        /// <summary>The ID of the workflow instance.</summary>
         public String WorkflowInstanceID { get; set; }
 
-        /// <summary>The ID of the workflow item.</summary>
         public String WorkflowItemID { get; set; }
 
         /// <summary>When the breakpoint stops the instance.</summary>
@@ -123,10 +117,8 @@ namespace BelveNex.Messages.WCF
     /// </summary>
     public class RemoveWorkflowBreakpointRequestMessage : RequestMessageBase
     {
-        /// <summary>The ID of the workflow instance.</summary>
         public String WorkflowInstanceID { get; set; }
 
-        /// <summary>The ID of the workflow item.</summary>
         public String WorkflowItemID { get; set; }
     }
 
@@ -142,7 +134,6 @@ namespace BelveNex.Messages.WCF
     /// </summary>
     public class ResumeFailedWorkflowRequestMessage : RequestMessageBase
     {
-        /// <summary>The ID of the workflow.</summary>
         public String WorkflowID { get; set; }
     }
 
@@ -162,7 +153,6 @@ namespace BelveNex.Messages.WCF
     /// </summary>
     public class UpgradeAgentRequestMessage : RequestMessageBase
     {
-        /// <summary>The ID of the agent.</summary>
         public String AgentID { get; set; }
     }
 
@@ -181,7 +171,6 @@ namespace BelveNex.Messages.WCF
         /// <summary>The start of the period.</summary>
         public DateTime BeginPeriod { get; set; }
 
-        /// <summary>The end of the period.</summary>
         public DateTime EndPeriod { get; set; }
 
         /// <summary>The IDs of the workflows; empty for all.</summary>

@@ -17,7 +17,6 @@ namespace BelveNex.Messages.WCF
         /// <summary>The kind of client asking.</summary>
         public ClientType ClientType { get; set; }
 
-        /// <summary>The version of the client.</summary>
         public String ClientVersion { get; set; }
 
         /// <summary>The name of the client (its machine).</summary>
@@ -151,19 +150,14 @@ namespace BelveNex.Messages.WCF
         /// <summary>Requests to close the session.</summary>
         public List<CloseSessionRequestMessage> CloseSessionMessages { get; set; } = new List<CloseSessionRequestMessage>();
 
-        /// <summary>Metrics reported.</summary>
         public List<NotifyOfMetricsReportedRequestMessage> NotifyOfMetricsReportedMessages { get; set; } = new List<NotifyOfMetricsReportedRequestMessage>();
 
-        /// <summary>Execution events logged.</summary>
         public List<NotifyOfExecutionEventLoggedRequestMessage> NotifyOfExecutionEventLoggedMessages { get; set; } = new List<NotifyOfExecutionEventLoggedRequestMessage>();
 
-        /// <summary>General events logged.</summary>
         public List<NotifyOfGeneralEventLoggedRequestMessage> NotifyOfGeneralEventLoggedMessages { get; set; } = new List<NotifyOfGeneralEventLoggedRequestMessage>();
 
-        /// <summary>Variables changed.</summary>
         public List<NotifyOfVariablesChangedRequestMessage> NotifyOfVariablesChangedMessages { get; set; } = new List<NotifyOfVariablesChangedRequestMessage>();
 
-        /// <summary>Agent events.</summary>
         public List<NotifyOfAgentEventRequestMessage> NotifyOfAgentEventMessages { get; set; } = new List<NotifyOfAgentEventRequestMessage>();
 
         /// <summary>Licence changes.</summary>

@@ -13,9 +13,6 @@ namespace BelveNex.Messages.WCF
     {
     }
 
-    /// <summary>
-    /// The contents of the repository.
-    /// </summary>
     public class GetAllRepositoryContentsResponseMessage : ResponseMessageBase
     {
         /// <summary>The folders, workflows, tasks, triggers and processes.</summary>
@@ -29,12 +26,8 @@ namespace BelveNex.Messages.WCF
     {
     }
 
-    /// <summary>
-    /// All the agents.
-    /// </summary>
     public class GetAllAgentsResponseMessage : ResponseMessageBase
     {
-        /// <summary>The agents.</summary>
         public List<AgentConstruct> Agents { get; set; } = new List<AgentConstruct>();
     }
 
@@ -61,12 +54,8 @@ namespace BelveNex.Messages.WCF
     {
     }
 
-    /// <summary>
-    /// All the agent groups.
-    /// </summary>
     public class GetAllAgentGroupsResponseMessage : ResponseMessageBase
     {
-        /// <summary>The agent groups.</summary>
         public List<AgentGroupConstruct> AgentGroups { get; set; } = new List<AgentGroupConstruct>();
     }
 
@@ -77,12 +66,8 @@ namespace BelveNex.Messages.WCF
     {
     }
 
-    /// <summary>
-    /// All the users.
-    /// </summary>
     public class GetAllUsersResponseMessage : ResponseMessageBase
     {
-        /// <summary>The users.</summary>
         public List<UserConstruct> Users { get; set; } = new List<UserConstruct>();
     }
 
@@ -93,12 +78,8 @@ namespace BelveNex.Messages.WCF
     {
     }
 
-    /// <summary>
-    /// All the user groups.
-    /// </summary>
     public class GetAllUserGroupsResponseMessage : ResponseMessageBase
     {
-        /// <summary>The user groups.</summary>
         public List<UserGroupConstruct> UserGroups { get; set; } = new List<UserGroupConstruct>();
     }
 
@@ -138,7 +119,6 @@ namespace BelveNex.Messages.WCF
         /// <summary>What to do.</summary>
         public ActionType Action { get; set; }
 
-        /// <summary>The folder.</summary>
         public FolderConstruct Folder { get; set; }
 
         /// <summary>True to have the answer queued for the session too.</summary>
@@ -210,16 +190,11 @@ namespace BelveNex.Messages.WCF
     /// </summary>
     public class GetReportForUserRequestMessage : RequestMessageBase
     {
-        /// <summary>The ID of the user.</summary>
         public String UserID { get; set; }
     }
 
-    /// <summary>
-    /// The report of a user.
-    /// </summary>
     public class GetReportForUserResponseMessage : ResponseMessageBase
     {
-        /// <summary>The user.</summary>
         public UserConstruct User { get; set; }
 
         /// <summary>The folders above the user, nearest first.</summary>
@@ -234,16 +209,11 @@ namespace BelveNex.Messages.WCF
     /// </summary>
     public class GetReportForTaskRequestMessage : RequestMessageBase
     {
-        /// <summary>The ID of the task.</summary>
         public String TaskID { get; set; }
     }
 
-    /// <summary>
-    /// The report of a task.
-    /// </summary>
     public class GetReportForTaskResponseMessage : ResponseMessageBase
     {
-        /// <summary>The task.</summary>
         public TaskConstruct Task { get; set; }
 
         /// <summary>The folders above the task, nearest first.</summary>
@@ -295,7 +265,6 @@ namespace BelveNex.Messages.WCF
     /// </summary>
     public class ImportPackagesRequestMessage : RequestMessageBase
     {
-        /// <summary>The packages (XML).</summary>
         public List<String> PackagesXml { get; set; } = new List<String>();
 
         /// <summary>The folder that receives the packages' items.</summary>

@@ -5,7 +5,6 @@ namespace BelveNex.Utilities.v11
     /// </summary>
     public class AgentMetrics
     {
-        /// <summary>the agent's ID</summary>
         public string AgentID { get; set; }
         /// <summary>task instances running on the agent</summary>
         public int TaskInstanceCount { get; set; }

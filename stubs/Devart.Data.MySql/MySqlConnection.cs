@@ -13,11 +13,6 @@ namespace Devart.Data.MySql
     {
         private readonly MySqlConnector.MySqlConnection m_Connection;
 
-        /// <summary>Creates a connection without a connection string.</summary>
-        public MySqlConnection() : this(String.Empty)
-        {
-        }
-
         /// <summary>Creates a connection for a connection string.</summary>
         public MySqlConnection(String ConnectionString)
         {

@@ -208,32 +208,32 @@ namespace BelveNex.Communications.Server
 
         #region Licensing
 
-        /// <summary>the Execution Server holds no licence key: none is listed</summary>
+        /// <summary>refused: the Execution Server holds no licence key</summary>
         public override GetLicenseKeyInfoResponseMessage GetLicenseKeyInfoRequested(GetLicenseKeyInfoRequestMessage Request)
         {
-            return Answer<GetLicenseKeyInfoResponseMessage>(Request, true, String.Empty);
+            return Refuse<GetLicenseKeyInfoResponseMessage>(Request, "The Execution Server holds no licence key.");
         }
 
-        /// <summary>the Execution Server does not apply licence keys: the key is refused</summary>
+        /// <summary>refused: the Execution Server does not apply licence keys</summary>
         public override ApplyLicenseKeyResponseMessage ApplyLicenseKeyRequested(ApplyLicenseKeyRequestMessage Request)
         {
-            return Answer<ApplyLicenseKeyResponseMessage>(Request, false, "The Execution Server holds no licence: the key was not applied.");
+            return Refuse<ApplyLicenseKeyResponseMessage>(Request, "The Execution Server holds no licence: the key was not applied.");
         }
 
-        /// <summary>the Execution Server gets no trial key</summary>
+        /// <summary>refused: the Execution Server gets no trial key</summary>
         public override GetTrialLicenseKeyResponseMessage GetTrialLicenseKeyRequested(GetTrialLicenseKeyRequestMessage Request)
         {
-            return Answer<GetTrialLicenseKeyResponseMessage>(Request, false, "The Execution Server cannot request a trial licence key.");
+            return Refuse<GetTrialLicenseKeyResponseMessage>(Request, "The Execution Server cannot request a trial licence key.");
         }
 
-        private T Answer<T>(RequestMessageBase Request, bool Result, string ErrorText) where T : ResponseMessageBase, new()
+        private T Refuse<T>(RequestMessageBase Request, string ErrorText) where T : ResponseMessageBase, new()
         {
             CheckConnected();
             T aResponse = new T();
             aResponse.MessageID = Request.MessageID;
             aResponse.ConnectionID = Request.ConnectionID;
-            aResponse.ResponseResult = Result;
-            aResponse.ResponseResultType = Result ? ResponseResultTypes.Success : ResponseResultTypes.Failed;
+            aResponse.ResponseResult = false;
+            aResponse.ResponseResultType = ResponseResultTypes.Failed;
             aResponse.ResponseErrorText = ErrorText;
             return aResponse;
         }

@@ -14,11 +14,6 @@ namespace Oracle.ManagedDataAccess.Client
     {
         private String m_ConnectionString;
 
-        /// <summary>Creates a connection without a connection string.</summary>
-        public OracleConnection() : this(String.Empty)
-        {
-        }
-
         /// <summary>Creates a connection for a connection string.</summary>
         public OracleConnection(String ConnectionString)
         {
@@ -65,7 +60,7 @@ namespace Oracle.ManagedDataAccess.Client
         /// <summary>Fails: the connection is not open.</summary>
         public override void ChangeDatabase(String DatabaseName)
         {
-            throw new InvalidOperationException("The Oracle connection is not open");
+            throw OracleCommand.NotOpen();
         }
 
         /// <summary>Fails plainly: no Oracle server is available here.</summary>
@@ -82,7 +77,7 @@ namespace Oracle.ManagedDataAccess.Client
         /// <summary>Fails: the connection is not open.</summary>
         protected override DbTransaction BeginDbTransaction(IsolationLevel Level)
         {
-            throw new InvalidOperationException("The Oracle connection is not open");
+            throw OracleCommand.NotOpen();
         }
 
         /// <summary>Creates a command on this connection.</summary>
@@ -168,7 +163,7 @@ namespace Oracle.ManagedDataAccess.Client
             throw NotOpen();
         }
 
-        private static Exception NotOpen()
+        internal static Exception NotOpen()
         {
             return new InvalidOperationException("The Oracle connection is not open: no Oracle server is available");
         }

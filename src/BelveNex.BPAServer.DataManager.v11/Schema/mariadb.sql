@@ -1,4 +1,4 @@
--- BelveNex Management Server schema 22.1.0.64 for MariaDB / MySQL (DataStore MySQL or MySQLORM).
+-- BelveNex Management Server schema 22.1.0.64 for MariaDB (DataStore MySQL or MySQLORM).
 -- Apply to an existing database:  mysql --user=USER --password DATABASE < mariadb.sql
 -- The server's SQL quotes identifiers with double quotes, so this script (and each server connection) runs with ANSI_QUOTES.
 -- Running it again changes nothing that is there.
