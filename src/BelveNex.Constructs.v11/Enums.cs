@@ -17,6 +17,8 @@ namespace BelveNex.Constructs.v11
         /// <summary>Alias of <see cref="Workflow"/>.</summary>
         WorkFlow = Workflow,
         Task = 3,
+        /// <summary>Alias of <see cref="Task"/>.</summary>
+        TaskConstruct = Task,
         /// <summary>A trigger (also called condition).</summary>
         Trigger = 4,
         /// <summary>Alias of <see cref="Trigger"/>.</summary>
@@ -30,13 +32,21 @@ namespace BelveNex.Constructs.v11
         Process = 6,
         /// <summary>Alias of <see cref="Process"/>.</summary>
         AgentProcessDefinition = Process,
+        /// <summary>Alias of <see cref="Process"/>.</summary>
+        BelvenexProcess = Process,
+        /// <summary>Alias of <see cref="Process"/>.</summary>
+        ProcessConstruct = Process,
         User = 7,
         /// <summary>Alias of <see cref="User"/>.</summary>
         UserConstruct = User,
         UserGroup = 8,
+        /// <summary>Alias of <see cref="UserGroup"/>.</summary>
+        UserGroupConstruct = UserGroup,
         Agent = 9,
         /// <summary>Alias of <see cref="Agent"/>.</summary>
         AgentConstruct = Agent,
+        /// <summary>Alias of <see cref="Agent"/> (a bot runs automation).</summary>
+        BOT = Agent,
         AgentGroup = 10,
         /// <summary>Alias of <see cref="AgentGroup"/>.</summary>
         AgentGroupConstruct = AgentGroup,
@@ -60,10 +70,22 @@ namespace BelveNex.Constructs.v11
         GeneralEvent = 22,
         /// <summary>A revision (snapshot) of a construct.</summary>
         Revision = 23,
+        /// <summary>Alias of <see cref="Revision"/>.</summary>
+        ConstructGeneric = Revision,
         TaskProperties = 24,
+        /// <summary>Alias of <see cref="TaskProperties"/>.</summary>
+        TaskPropertiesConstruct = TaskProperties,
         WorkflowProperties = 25,
+        /// <summary>Alias of <see cref="WorkflowProperties"/>.</summary>
+        WorkflowPropertiesConstruct = WorkflowProperties,
         WorkflowItemProperties = 26,
-        AgentProperties = 27
+        /// <summary>Alias of <see cref="WorkflowItemProperties"/>.</summary>
+        WorkflowItemPropertiesConstruct = WorkflowItemProperties,
+        AgentProperties = 27,
+        /// <summary>Alias of <see cref="AgentProperties"/>.</summary>
+        AgentPropertiesConstruct = AgentProperties,
+        /// <summary>A connection to a credential vault.</summary>
+        VaultConnection = 28
     }
 
     #endregion ConstructType
@@ -103,8 +125,12 @@ namespace BelveNex.Constructs.v11
         Admin = 0,
         /// <summary>Alias of <see cref="Admin"/>.</summary>
         Administrator = Admin,
+        /// <summary>Alias of <see cref="Admin"/>.</summary>
+        ManagementConsole = Admin,
         /// <summary>The designer (developer) client.</summary>
         User = 1,
+        /// <summary>Alias of <see cref="User"/>.</summary>
+        AssetConfigurationManager = User,
         /// <summary>The web client.</summary>
         Web = 2,
         /// <summary>The supervisor client.</summary>
@@ -128,14 +154,30 @@ namespace BelveNex.Constructs.v11
     /// </summary>
     public enum SystemPermissionType
     {
-        /// <summary>May read system information (licensing among it).</summary>
+        /// <summary>May read system information (licensing and the system permissions among it).</summary>
         AccessSystemInformation = 0,
-        /// <summary>May change system settings (licensing among it).</summary>
+        /// <summary>Alias of <see cref="AccessSystemInformation"/>.</summary>
+        ViewSystemPermissions = AccessSystemInformation,
+        /// <summary>May change system settings (licensing, server properties and system permissions among them).</summary>
         ModifySystemSettings = 1,
-        /// <summary>May do the administrator's tasks (trimming the logs among them).</summary>
+        /// <summary>Alias of <see cref="ModifySystemSettings"/>.</summary>
+        Modify = ModifySystemSettings,
+        /// <summary>Alias of <see cref="ModifySystemSettings"/>.</summary>
+        ModifyServerProperties = ModifySystemSettings,
+        /// <summary>Alias of <see cref="ModifySystemSettings"/>.</summary>
+        ReadWrite = ModifySystemSettings,
+        /// <summary>Alias of <see cref="ModifySystemSettings"/>.</summary>
+        ModifySystemPermissions = ModifySystemSettings,
+        /// <summary>May do the administrator's tasks (trimming the logs and revisions among them).</summary>
         Administrator = 2,
+        /// <summary>Alias of <see cref="Administrator"/>.</summary>
+        AdministratorPermissions = Administrator,
         /// <summary>May apply licence keys.</summary>
-        ManageLicenseKeys = 3
+        ManageLicenseKeys = 3,
+        /// <summary>May switch the triggering of the whole server on and off.</summary>
+        ToggleServerTriggering = 4,
+        /// <summary>May change how revisions are kept.</summary>
+        ModifyRevisionManagement = 5
     }
 
     /// <summary>
@@ -145,32 +187,78 @@ namespace BelveNex.Constructs.v11
     {
         /// <summary>May see the item.</summary>
         View = 0,
+        /// <summary>Alias of <see cref="View"/>: reading the item needs no more.</summary>
+        None = View,
         /// <summary>May change the item.</summary>
         Modify = 1,
+        /// <summary>Alias of <see cref="Modify"/>.</summary>
+        Edit = Modify,
+        /// <summary>Alias of <see cref="Modify"/>.</summary>
+        Write = Modify,
+        /// <summary>Alias of <see cref="Modify"/>.</summary>
+        Modifiable = Modify,
         /// <summary>May create items in the folder.</summary>
         Create = 2,
         /// <summary>May delete the item.</summary>
         Delete = 3,
         /// <summary>May run the item (and move items into the folder).</summary>
         Execute = 4,
+        /// <summary>Alias of <see cref="Execute"/>.</summary>
+        Start = Execute,
         /// <summary>May enable and disable the item.</summary>
         EnableDisable = 5,
+        /// <summary>Alias of <see cref="EnableDisable"/>.</summary>
+        Enable = EnableDisable,
+        /// <summary>Alias of <see cref="EnableDisable"/>.</summary>
+        Disable = EnableDisable,
+        /// <summary>Alias of <see cref="EnableDisable"/>.</summary>
+        ToggleEnabled = EnableDisable,
         /// <summary>May lock and unlock the item.</summary>
         LockUnlock = 6,
+        /// <summary>Alias of <see cref="LockUnlock"/>.</summary>
+        Lock = LockUnlock,
+        /// <summary>Alias of <see cref="LockUnlock"/>.</summary>
+        CheckOut = LockUnlock,
         /// <summary>May do everything with the item.</summary>
         FullControl = 7,
-        /// <summary>May add users or agents to the folder.</summary>
+        /// <summary>May add users, agents and other items to the folder.</summary>
         Add = 8,
         /// <summary>May remove users or agents.</summary>
         Remove = 9,
         /// <summary>May change the settings of users and agents.</summary>
         ModifyUserAgentSettings = 10,
-        /// <summary>May restore revisions of the item.</summary>
+        /// <summary>May restore revisions of the item and change their comments.</summary>
         VersionControl = 11,
+        /// <summary>Alias of <see cref="VersionControl"/>.</summary>
+        UpdateVersion = VersionControl,
         /// <summary>May restore the item from the recycle bin.</summary>
         RestoreDeleted = 12,
         /// <summary>May change the folder the item is in (an import that overwrites the item places it in the import's folder).</summary>
-        ManageParents = 13
+        ManageParents = 13,
+        /// <summary>May change the item's settings: its properties, permissions and exclusion periods.</summary>
+        WriteSettings = 14,
+        /// <summary>Alias of <see cref="WriteSettings"/>.</summary>
+        EditSettings = WriteSettings,
+        /// <summary>Alias of <see cref="WriteSettings"/>.</summary>
+        EditProperties = WriteSettings,
+        /// <summary>Alias of <see cref="WriteSettings"/>.</summary>
+        Manage = WriteSettings,
+        /// <summary>May delete revisions of the item.</summary>
+        DeleteRevisions = 15,
+        /// <summary>May delete the item from the recycle bin for good.</summary>
+        DeleteFromRecycleBin = 16,
+        /// <summary>May change the staging state of the item.</summary>
+        Staging = 17,
+        /// <summary>Alias of <see cref="Staging"/>.</summary>
+        Stage = Staging,
+        /// <summary>Alias of <see cref="Staging"/>.</summary>
+        ModifyStaging = Staging,
+        /// <summary>Alias of <see cref="Staging"/>.</summary>
+        ToggleStaging = Staging,
+        /// <summary>May start a workflow at an item other than its first.</summary>
+        StartAtItem = 18,
+        /// <summary>May stop running instances of the item.</summary>
+        Stop = 19
     }
 
     /// <summary>
@@ -189,16 +277,32 @@ namespace BelveNex.Constructs.v11
     {
         /// <summary>Reads the objects.</summary>
         Read = 0,
+        /// <summary>Alias of <see cref="Read"/>.</summary>
+        Get = Read,
+        /// <summary>Alias of <see cref="Read"/>.</summary>
+        Retrieve = Read,
+        /// <summary>Alias of <see cref="Read"/>.</summary>
+        Fetch = Read,
+        /// <summary>Alias of <see cref="Read"/> (the record is read back).</summary>
+        AddRecord = Read,
+        /// <summary>Lists every object of the kind.</summary>
+        List = 1,
         /// <summary>Creates the objects.</summary>
-        Create = 1,
-        /// <summary>Alias of <see cref="Create"/>.</summary>
-        Add = Create,
+        Add = 2,
+        /// <summary>Alias of <see cref="Add"/>.</summary>
+        Create = Add,
         /// <summary>Changes the objects.</summary>
-        Update = 2,
-        /// <summary>Alias of <see cref="Update"/>.</summary>
-        Write = Update,
+        Edit = 3,
+        /// <summary>Alias of <see cref="Edit"/>.</summary>
+        Update = Edit,
+        /// <summary>Alias of <see cref="Edit"/>.</summary>
+        Write = Edit,
+        /// <summary>Alias of <see cref="Edit"/>.</summary>
+        Modify = Edit,
         /// <summary>Deletes the objects.</summary>
-        Delete = 3
+        Delete = 4,
+        /// <summary>Reads the objects with what is kept beside them (their folder path).</summary>
+        Extended = 5
     }
 
     /// <summary>
@@ -219,7 +323,9 @@ namespace BelveNex.Constructs.v11
     public enum SearchTypes
     {
         /// <summary>In the value of a property.</summary>
-        Property = 0
+        Property = 0,
+        /// <summary>In an argument (a property's value) of the object.</summary>
+        ArgumentSearch = 1
     }
 
     /// <summary>
@@ -252,7 +358,28 @@ namespace BelveNex.Constructs.v11
         /// <summary>A schedule trigger.</summary>
         Schedule = 0,
         /// <summary>Alias of <see cref="Schedule"/>.</summary>
-        ScheduledTrigger = Schedule
+        ScheduledTrigger = Schedule,
+        /// <summary>Alias of <see cref="Schedule"/>.</summary>
+        ScheduleTrigger = Schedule,
+        DatabaseTrigger = 1,
+        EmailTrigger = 2,
+        EventLogTrigger = 3,
+        /// <summary>A file or folder trigger.</summary>
+        FileTrigger = 4,
+        /// <summary>Alias of <see cref="FileTrigger"/>.</summary>
+        FileFolder = FileTrigger,
+        IdleTrigger = 5,
+        KeyTrigger = 6,
+        PerformanceTrigger = 7,
+        ProcessTrigger = 8,
+        ServiceTrigger = 9,
+        SNMPTrigger = 10,
+        StartupTrigger = 11,
+        WindowTrigger = 12,
+        WMITrigger = 13,
+        SharePointTrigger = 14,
+        /// <summary>A trigger that fires when it is run by hand.</summary>
+        Run = 15
     }
 
     /// <summary>
@@ -287,6 +414,17 @@ namespace BelveNex.Constructs.v11
         OperationFailed = 1,
         /// <summary>A construct ran on an agent.</summary>
         ExecutionEvent = 2
+    }
+
+    /// <summary>
+    /// What a logged general event records, where its kind alone does not tell.
+    /// </summary>
+    public enum GeneralEventCode
+    {
+        /// <summary>A user was added to a user group.</summary>
+        AddedUserToUserGroup = 0,
+        /// <summary>A user was removed from a user group.</summary>
+        RemovedUserFromUserGroup = 1
     }
 
     /// <summary>
