@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
+using System.Runtime.ExceptionServices;
 
 using MySqlConnector;
 using Npgsql;
@@ -83,6 +85,35 @@ namespace BPAS_MAN.Tests
             UserConstruct aUser = new UserConstruct { ID = Guid.NewGuid().ToString("B"), Name = Name, ParentID = "{CF0A8EFD-08A7-47b1-9A2A-335B743D284A}", Enabled = Enabled, Password = UserConstruct.HashPassword("pw") };
             Data.CreateRecord(aUser);
             return aUser;
+        }
+
+        /// <summary>
+        /// Calls a method of Target that is not public (the checks the server's handlers share), found by its name and
+        /// arguments; what a ref or out parameter gives back is in Arguments afterwards.
+        /// </summary>
+        public static T Invoke<T>(Object Target, String Name, params Object[] Arguments)
+        {
+            foreach (MethodInfo aMethod in Target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+            {
+                ParameterInfo[] aParameters = aMethod.GetParameters();
+                if (aMethod.Name != Name || aParameters.Length != Arguments.Length) { continue; }
+                Boolean aFits = true;
+                for (Int32 i = 0; i < aParameters.Length; i++)
+                {
+                    Type aType = aParameters[i].ParameterType;
+                    aFits &= Arguments[i] == null || (aType.IsByRef ? aType.GetElementType() : aType).IsInstanceOfType(Arguments[i]);
+                }
+                if (!aFits) { continue; }
+                try
+                {
+                    return (T)aMethod.Invoke(Target, Arguments);
+                }
+                catch (TargetInvocationException ex)
+                {
+                    ExceptionDispatchInfo.Capture(ex.InnerException).Throw();
+                }
+            }
+            throw new MissingMethodException(Target.GetType().Name, Name);
         }
 
         private static Int32 FreePort()
