@@ -569,6 +569,12 @@ namespace BelveNex.BPAServer.DataManager.v11
             return SelectConstructs("WHERE \"ClassName\" = @ClassName AND \"ParentID\" = @ConstructID", typeof(ItemPermissionsConstruct).FullName, ConstructID).ConvertAll(aConstruct => (ItemPermissionsConstruct)aConstruct);
         }
 
+        /// <summary>The item permissions granted on an item to a user or user group (not case sensitive), or null.</summary>
+        public ItemPermissionsConstruct GetItemPermissionsByItemAndGroup(String ConstructID, String GroupID)
+        {
+            return GetAllItemPermissionsForItem(ConstructID).Find(aPermissions => String.Equals(aPermissions.GroupID, GroupID, StringComparison.OrdinalIgnoreCase));
+        }
+
         /// <summary>Every grant of API permissions (to users and user groups).</summary>
         public List<ApiPermissionsConstruct> GetAllApiPermissions()
         {

@@ -88,6 +88,9 @@ namespace BelveNex.BPAServer.DataManager.v11
         /// <summary>The item permissions granted on an item (to users and user groups).</summary>
         List<ItemPermissionsConstruct> GetAllItemPermissionsForItem(String ConstructID);
 
+        /// <summary>The item permissions granted on an item to a user or user group, or null.</summary>
+        ItemPermissionsConstruct GetItemPermissionsByItemAndGroup(String ConstructID, String GroupID);
+
         /// <summary>Every grant of API permissions (to users and user groups).</summary>
         List<ApiPermissionsConstruct> GetAllApiPermissions();
 

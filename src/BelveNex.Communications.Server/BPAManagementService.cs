@@ -290,6 +290,56 @@ namespace BelveNex.Communications.Server
             m_Server.NotifyOfLicenseChangedRequested(Request);
         }
 
+        public ModifyWorkflowPropertiesResponseMessage ModifyWorkflowProperties(ModifyWorkflowPropertiesRequestMessage Request)
+        {
+            return Call(Request, m_Server.ModifyWorkflowPropertiesRequest);
+        }
+
+        public ModifyTaskPropertiesResponseMessage ModifyTaskProperties(ModifyTaskPropertiesRequestMessage Request)
+        {
+            return Call(Request, m_Server.ModifyTaskPropertiesRequest);
+        }
+
+        public ModifyAgentPropertiesResponseMessage ModifyAgentProperties(ModifyAgentPropertiesRequestMessage Request)
+        {
+            return Call(Request, m_Server.ModifyAgentPropertiesRequest);
+        }
+
+        public ModifyWorkflowItemPropertiesResponseMessage ModifyWorkflowItemProperties(ModifyWorkflowItemPropertiesRequestMessage Request)
+        {
+            return Call(Request, m_Server.ModifyWorkflowItemPropertiesRequest);
+        }
+
+        public ModifyItemPermissionsResponseMessage ModifyItemPermissions(ModifyItemPermissionsRequestMessage Request)
+        {
+            return Call(Request, m_Server.ModifyItemPermissionsRequest);
+        }
+
+        public ModifySystemPermissionsResponseMessage ModifySystemPermissions(ModifySystemPermissionsRequestMessage Request)
+        {
+            return Call(Request, m_Server.ModifySystemPermissionsRequest);
+        }
+
+        public ModifyApiPermissionsResponseMessage ModifyApiPermissions(ModifyApiPermissionsRequestMessage Request)
+        {
+            return Call(Request, m_Server.ModifyApiPermissionsRequest);
+        }
+
+        public ModifyItemExclusionsResponseMessage ModifyItemExclusions(ModifyItemExclusionsRequestMessage Request)
+        {
+            return Call(Request, m_Server.ModifyItemExclusionsRequest);
+        }
+
+        public GetAllFoldersResponseMessage GetAllFolders(GetAllFoldersRequestMessage Request)
+        {
+            return Call(Request, m_Server.GetAllFoldersRequest);
+        }
+
+        public GetFolderContentsResponseMessage GetFolderContents(GetFolderContentsRequestMessage Request)
+        {
+            return Call(Request, m_Server.GetFolderContentsRequest);
+        }
+
         #endregion Operations Calling A Handler
 
         #region Helpers

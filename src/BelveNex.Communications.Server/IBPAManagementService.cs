@@ -193,5 +193,45 @@ namespace BelveNex.Communications.Server
         /// <summary>tells the server that the licence changed</summary>
         [OperationContract]
         void NotifyOfLicenseChanged(NotifyOfLicenseChangedRequestMessage Request);
+
+        /// <summary>reads the composite properties of a workflow, or adds, changes or deletes a workflow's or the server's default workflow properties</summary>
+        [OperationContract]
+        ModifyWorkflowPropertiesResponseMessage ModifyWorkflowProperties(ModifyWorkflowPropertiesRequestMessage Request);
+
+        /// <summary>reads the composite properties of a task, or adds, changes or deletes a task's or the server's default task properties</summary>
+        [OperationContract]
+        ModifyTaskPropertiesResponseMessage ModifyTaskProperties(ModifyTaskPropertiesRequestMessage Request);
+
+        /// <summary>reads the composite properties of an agent, or adds, changes or deletes an agent's or the server's default agent properties</summary>
+        [OperationContract]
+        ModifyAgentPropertiesResponseMessage ModifyAgentProperties(ModifyAgentPropertiesRequestMessage Request);
+
+        /// <summary>reads the composite properties of a workflow item, or adds, changes or deletes them</summary>
+        [OperationContract]
+        ModifyWorkflowItemPropertiesResponseMessage ModifyWorkflowItemProperties(ModifyWorkflowItemPropertiesRequestMessage Request);
+
+        /// <summary>reads, adds, changes or deletes the permissions on items</summary>
+        [OperationContract]
+        ModifyItemPermissionsResponseMessage ModifyItemPermissions(ModifyItemPermissionsRequestMessage Request);
+
+        /// <summary>reads, adds, changes or deletes system permissions</summary>
+        [OperationContract]
+        ModifySystemPermissionsResponseMessage ModifySystemPermissions(ModifySystemPermissionsRequestMessage Request);
+
+        /// <summary>reads, adds, changes or deletes API permissions</summary>
+        [OperationContract]
+        ModifyApiPermissionsResponseMessage ModifyApiPermissions(ModifyApiPermissionsRequestMessage Request);
+
+        /// <summary>reads the exclusion periods in force for an item, or adds, changes or deletes exclusion periods</summary>
+        [OperationContract]
+        ModifyItemExclusionsResponseMessage ModifyItemExclusions(ModifyItemExclusionsRequestMessage Request);
+
+        /// <summary>every folder</summary>
+        [OperationContract]
+        GetAllFoldersResponseMessage GetAllFolders(GetAllFoldersRequestMessage Request);
+
+        /// <summary>what a folder holds</summary>
+        [OperationContract]
+        GetFolderContentsResponseMessage GetFolderContents(GetFolderContentsRequestMessage Request);
     }
 }

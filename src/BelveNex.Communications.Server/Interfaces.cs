@@ -131,6 +131,36 @@ namespace BelveNex.Communications.Server
 
         /// <summary>resumes a failed workflow</summary>
         ResumeFailedWorkflowResponseMessage ResumeFailedWorkflowRequest(ResumeFailedWorkflowRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>reads the composite properties of a workflow, or adds, changes or deletes a workflow's or the server's default workflow properties</summary>
+        ModifyWorkflowPropertiesResponseMessage ModifyWorkflowPropertiesRequest(ModifyWorkflowPropertiesRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>reads the composite properties of a task, or adds, changes or deletes a task's or the server's default task properties</summary>
+        ModifyTaskPropertiesResponseMessage ModifyTaskPropertiesRequest(ModifyTaskPropertiesRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>reads the composite properties of an agent, or adds, changes or deletes an agent's or the server's default agent properties</summary>
+        ModifyAgentPropertiesResponseMessage ModifyAgentPropertiesRequest(ModifyAgentPropertiesRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>reads the composite properties of a workflow item, or adds, changes or deletes them</summary>
+        ModifyWorkflowItemPropertiesResponseMessage ModifyWorkflowItemPropertiesRequest(ModifyWorkflowItemPropertiesRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>reads, adds, changes or deletes the permissions on items</summary>
+        ModifyItemPermissionsResponseMessage ModifyItemPermissionsRequest(ModifyItemPermissionsRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>reads, adds, changes or deletes system permissions</summary>
+        ModifySystemPermissionsResponseMessage ModifySystemPermissionsRequest(ModifySystemPermissionsRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>reads, adds, changes or deletes API permissions</summary>
+        ModifyApiPermissionsResponseMessage ModifyApiPermissionsRequest(ModifyApiPermissionsRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>reads the exclusion periods in force for an item, or adds, changes or deletes exclusion periods</summary>
+        ModifyItemExclusionsResponseMessage ModifyItemExclusionsRequest(ModifyItemExclusionsRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>every folder</summary>
+        GetAllFoldersResponseMessage GetAllFoldersRequest(GetAllFoldersRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>what a folder holds</summary>
+        GetFolderContentsResponseMessage GetFolderContentsRequest(GetFolderContentsRequestMessage Request, BPAManagementServerSession theSession);
     }
 
     /// <summary>

@@ -172,6 +172,54 @@ namespace BelveNex.Communications.Server
         }
 
         /// <summary>
+        /// records that the user changed the properties (or exclusion periods) of a construct
+        /// </summary>
+        public void LogPropertiesEditEvent(AutomationConstruct theConstruct, UserConstruct theUser, String SessionID)
+        {
+            LogConstructEvent(theConstruct, "Properties of {0} changed by {1}.", theUser);
+        }
+
+        /// <summary>
+        /// records that the user UserID changed the properties (or exclusion periods) of a construct: the same event as the form taking the user
+        /// </summary>
+        public void LogPropertiesEditEvent(AutomationConstruct theConstruct, String UserID, String SessionID)
+        {
+            LogPropertiesEditEvent(theConstruct, m_DataManager.GetRecord(UserID, ConstructType.User) as UserConstruct, SessionID);
+        }
+
+        /// <summary>
+        /// records that the user changed the permissions on a construct
+        /// </summary>
+        public void LogPermissionsEditEvent(AutomationConstruct theConstruct, UserConstruct theUser, String SessionID)
+        {
+            LogConstructEvent(theConstruct, "Permissions on {0} changed by {1}.", theUser);
+        }
+
+        /// <summary>
+        /// records that the user changed the server's default properties
+        /// </summary>
+        public void LogSystemPropertiesEditEvent(UserConstruct theUser, String SessionID)
+        {
+            LogServerEvent("Server default properties changed by {0}.", theUser);
+        }
+
+        /// <summary>
+        /// records that the user changed the system permissions
+        /// </summary>
+        public void LogSystemPermissionsEditEvent(UserConstruct theUser, String SessionID)
+        {
+            LogServerEvent("System permissions changed by {0}.", theUser);
+        }
+
+        /// <summary>
+        /// records that the user changed the API permissions
+        /// </summary>
+        public void LogApiPermissionsEditEvent(UserConstruct theUser, String SessionID)
+        {
+            LogServerEvent("API permissions changed by {0}.", theUser);
+        }
+
+        /// <summary>
         /// records that the user renamed a construct from OldName
         /// </summary>
         public void LogRenameEvent(AutomationConstruct theConstruct, String OldName, UserConstruct theUser, String SessionID)
@@ -238,13 +286,26 @@ namespace BelveNex.Communications.Server
             AutomationConstruct anAutomationConstruct = theConstruct as AutomationConstruct;
             Object[] aValues = new Object[Arguments.Length + 2];
             aValues[0] = anAutomationConstruct == null ? theConstruct.GetType().Name.Replace("Construct", String.Empty) : String.Format("{0} '{1}'", anAutomationConstruct.Type, anAutomationConstruct.Name);
-            aValues[1] = theUser == null || String.IsNullOrEmpty(theUser.Name) ? "the server" : String.Format("'{0}'", theUser.Name);
+            aValues[1] = DescribeUser(theUser);
             Arguments.CopyTo(aValues, 2);
 
             GeneralEventConstruct anEvent = NewEvent(String.Format(Format, aValues), EventStatusType.Information, EventTypes.OperationSuccessful, theUser == null ? null : theUser.ID);
             anEvent.ConstructID = theConstruct.ID;
             anEvent.ConstructType = anAutomationConstruct == null ? ConstructType.Undefined : anAutomationConstruct.Type;
             Log(anEvent);
+        }
+
+        /// <summary>
+        /// records a successful operation of a user on the server as a whole: Format gets the user as {0}
+        /// </summary>
+        private void LogServerEvent(String Format, UserConstruct theUser)
+        {
+            Log(NewEvent(String.Format(Format, DescribeUser(theUser)), EventStatusType.Information, EventTypes.OperationSuccessful, theUser == null ? null : theUser.ID));
+        }
+
+        private static String DescribeUser(UserConstruct theUser)
+        {
+            return theUser == null || String.IsNullOrEmpty(theUser.Name) ? "the server" : String.Format("'{0}'", theUser.Name);
         }
 
         private static String DescribeClient(ClientType theClientType, AgentConstruct theAgent, String ClientIP, UserConstruct theUser, String ClientName, String OSUser)

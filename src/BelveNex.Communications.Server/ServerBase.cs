@@ -382,6 +382,24 @@ namespace BelveNex.Communications.Server
         }
 
         /// <summary>
+        /// the agent properties in force for an agent running a workflow: each group of properties comes from Prototype when
+        /// specified there, otherwise from the first of the agent, the workflow and the server that specifies it
+        /// </summary>
+        protected AgentPropertiesConstruct GetCompositeAgentProperties(String AgentID, String WorkflowID, String ServerID, AgentPropertiesConstruct Prototype)
+        {
+            return GetCompositeProperties(ConstructType.AgentProperties, Prototype, AgentID, WorkflowID, ServerID);
+        }
+
+        /// <summary>
+        /// the workflow item properties in force for an item of a workflow: each group of properties comes from Prototype when
+        /// specified there, otherwise from the first of the item, the workflow and the server that specifies it
+        /// </summary>
+        protected WorkflowItemPropertiesConstruct GetCompositeWorkflowItemProperties(String WorkflowItemID, String WorkflowID, String ServerID, WorkflowItemPropertiesConstruct Prototype)
+        {
+            return GetCompositeProperties(ConstructType.WorkflowItemProperties, Prototype, WorkflowItemID, WorkflowID, ServerID);
+        }
+
+        /// <summary>
         /// composes properties group by group. A group G is the properties named G..., flagged by GPropertiesSpecified;
         /// GPropertiesInheritancePath names the owner a group was taken from (empty when it comes from Prototype).
         /// </summary>

@@ -323,6 +323,9 @@ namespace BelveNex.Constructs.v11
     /// </summary>
     public class SystemPermissionsConstruct : ObjectConstruct
     {
+        /// <summary>The kind of the construct (none of its own: Undefined), under which the data manager stores it.</summary>
+        public ConstructType Type { get; set; }
+
         /// <summary>The user or user group the permissions are granted to.</summary>
         public string GroupID { get; set; }
 
@@ -447,6 +450,14 @@ namespace BelveNex.Constructs.v11
     /// </summary>
     public class ExclusionPeriod : ObjectConstruct
     {
+        public ExclusionPeriod()
+        {
+            Type = ConstructType.Exclusion;
+        }
+
+        /// <summary>The kind of the construct (Exclusion), under which the data manager stores it.</summary>
+        public ConstructType Type { get; set; }
+
         /// <summary>The construct the period applies to.</summary>
         public string ConstructID { get; set; }
 
@@ -524,6 +535,9 @@ namespace BelveNex.Constructs.v11
             set { ParentID = value; }
         }
 
+        /// <summary>The kind of the construct (none of its own: Undefined), under which the data manager stores it.</summary>
+        public ConstructType Type { get; set; }
+
         /// <summary>The user or user group the permissions are granted to.</summary>
         public string GroupID { get; set; }
 
@@ -536,6 +550,9 @@ namespace BelveNex.Constructs.v11
     /// </summary>
     public class ApiPermissionsConstruct : ObjectConstruct
     {
+        /// <summary>The kind of the construct (none of its own: Undefined), under which the data manager stores it.</summary>
+        public ConstructType Type { get; set; }
+
         /// <summary>The user or user group the permissions are granted to.</summary>
         public string GroupID { get; set; }
 
@@ -543,7 +560,11 @@ namespace BelveNex.Constructs.v11
         public List<ApiPermissionType> Permissions { get; set; } = new List<ApiPermissionType>();
     }
 
-    /// <summary>The properties of a task (ParentID: the task, workflow or agent they are set on).</summary>
+    /// <summary>
+    /// The properties of a task (ParentID: the task, workflow or agent they are set on, or the server properties for the defaults).
+    /// Each group G of properties is the members named G..., with GPropertiesSpecified set where this row sets the group and
+    /// GPropertiesInheritancePath naming, in a composite, the construct the group was taken from.
+    /// </summary>
     public class TaskPropertiesConstruct : ObjectConstruct
     {
         public TaskPropertiesConstruct()
@@ -553,9 +574,31 @@ namespace BelveNex.Constructs.v11
 
         /// <summary>The kind of the construct (TaskProperties), under which the data manager stores it.</summary>
         public ConstructType Type { get; set; }
+
+        /// <summary>The user who created the row.</summary>
+        public string CreatedBy { get; set; }
+
+        public bool LogonPropertiesSpecified { get; set; }
+
+        public string LogonPropertiesInheritancePath { get; set; }
+
+        /// <summary>The account the task runs as: user name, domain and password (encrypted on the way to and from clients).</summary>
+        public string LogonUsername { get; set; }
+
+        public string LogonDomain { get; set; }
+
+        public string LogonPassword { get; set; }
+
+        public bool PriorityPropertiesSpecified { get; set; }
+
+        public string PriorityPropertiesInheritancePath { get; set; }
+
+        public bool ErrorNotificationPropertiesSpecified { get; set; }
+
+        public string ErrorNotificationPropertiesInheritancePath { get; set; }
     }
 
-    /// <summary>The properties of a workflow (ParentID: the workflow they are set on).</summary>
+    /// <summary>The properties of a workflow (ParentID: the workflow they are set on); groups as in <see cref="TaskPropertiesConstruct"/>.</summary>
     public class WorkflowPropertiesConstruct : ObjectConstruct
     {
         public WorkflowPropertiesConstruct()
@@ -565,9 +608,20 @@ namespace BelveNex.Constructs.v11
 
         /// <summary>The kind of the construct (WorkflowProperties), under which the data manager stores it.</summary>
         public ConstructType Type { get; set; }
+
+        /// <summary>The user who created the row.</summary>
+        public string CreatedBy { get; set; }
+
+        public bool ErrorNotificationPropertiesSpecified { get; set; }
+
+        public string ErrorNotificationPropertiesInheritancePath { get; set; }
+
+        public bool DefaultAgentPropertiesSpecified { get; set; }
+
+        public string DefaultAgentPropertiesInheritancePath { get; set; }
     }
 
-    /// <summary>The properties of a workflow item (ParentID: the workflow).</summary>
+    /// <summary>The properties of a workflow item (ParentID: the item, or the workflow or server properties for defaults); groups as in <see cref="TaskPropertiesConstruct"/>.</summary>
     public class WorkflowItemPropertiesConstruct : ObjectConstruct
     {
         public WorkflowItemPropertiesConstruct()
@@ -577,9 +631,29 @@ namespace BelveNex.Constructs.v11
 
         /// <summary>The kind of the construct (WorkflowItemProperties), under which the data manager stores it.</summary>
         public ConstructType Type { get; set; }
+
+        /// <summary>The user who created the row.</summary>
+        public string CreatedBy { get; set; }
+
+        public bool ErrorCausesPropertiesSpecified { get; set; }
+
+        public string ErrorCausesPropertiesInheritancePath { get; set; }
+
+        public bool OnErrorPropertiesSpecified { get; set; }
+
+        public string OnErrorPropertiesInheritancePath { get; set; }
+
+        public bool DistributionPropertiesSpecified { get; set; }
+
+        public string DistributionPropertiesInheritancePath { get; set; }
     }
 
-    /// <summary>The properties of an agent (ParentID: the agent).</summary>
+    /// <summary>The configuration an agent is given with its properties.</summary>
+    public class ConfigurationConstruct
+    {
+    }
+
+    /// <summary>The properties of an agent (ParentID: the agent); groups as in <see cref="TaskPropertiesConstruct"/>.</summary>
     public class AgentPropertiesConstruct : ObjectConstruct
     {
         public AgentPropertiesConstruct()
@@ -589,6 +663,36 @@ namespace BelveNex.Constructs.v11
 
         /// <summary>The kind of the construct (AgentProperties), under which the data manager stores it.</summary>
         public ConstructType Type { get; set; }
+
+        /// <summary>The user who created the row.</summary>
+        public string CreatedBy { get; set; }
+
+        /// <summary>The agent's configuration.</summary>
+        public ConfigurationConstruct ConfigurationConstruct { get; set; }
+
+        public bool DefaultUserPropertiesSpecified { get; set; }
+
+        public string DefaultUserPropertiesInheritancePath { get; set; }
+
+        public bool IndicatorsPropertiesSpecified { get; set; }
+
+        public string IndicatorsPropertiesInheritancePath { get; set; }
+
+        public bool SNMPPropertiesSpecified { get; set; }
+
+        public string SNMPPropertiesInheritancePath { get; set; }
+
+        public bool SystemPropertiesSpecified { get; set; }
+
+        public string SystemPropertiesInheritancePath { get; set; }
+
+        public bool SMTPPropertiesSpecified { get; set; }
+
+        public string SMTPPropertiesInheritancePath { get; set; }
+
+        public bool ProxyPropertiesSpecified { get; set; }
+
+        public string ProxyPropertiesInheritancePath { get; set; }
     }
 
     /// <summary>

@@ -115,6 +115,10 @@ namespace BelveNex.Messages.WCF
     /// </summary>
     public class ModifySystemPermissionsResponseMessage : ResponseMessageBase
     {
+        public ActionType Action { get; set; }
+
+        /// <summary>The permissions read.</summary>
+        public List<SystemPermissionsConstruct> SystemPermissions { get; set; } = new List<SystemPermissionsConstruct>();
     }
 
     #endregion Permission Messages

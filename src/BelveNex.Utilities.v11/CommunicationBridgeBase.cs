@@ -68,6 +68,17 @@ namespace BelveNex.Utilities.v11
             return Task.Run(() => WorkflowsModified(WorkFlows));
         }
 
+        /// <summary>tells the Execution Server (and through it the agents) that agent properties changed</summary>
+        public abstract void AgentPropertiesModified(AgentPropertiesConstruct AgentProperties);
+
+        /// <summary>
+        /// <see cref="AgentPropertiesModified"/> on a pool thread, so the caller does not wait for the agents
+        /// </summary>
+        public Task AgentPropertiesModifiedAsync(AgentPropertiesConstruct AgentProperties)
+        {
+            return Task.Run(() => AgentPropertiesModified(AgentProperties));
+        }
+
         /// <summary>the metrics of every connected agent</summary>
         public abstract List<AgentMetrics> GetAllAgentMetricsRequested();
 

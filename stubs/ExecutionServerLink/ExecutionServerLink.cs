@@ -95,6 +95,12 @@ namespace BelveNex.Communications.Server
             CheckConnected();
         }
 
+        /// <summary>takes note of changed agent properties: with no agents connected there is no agent to pass them on to</summary>
+        public override void AgentPropertiesModified(AgentPropertiesConstruct AgentProperties)
+        {
+            CheckConnected();
+        }
+
         /// <summary>no agents are connected: no metrics</summary>
         public override List<AgentMetrics> GetAllAgentMetricsRequested()
         {

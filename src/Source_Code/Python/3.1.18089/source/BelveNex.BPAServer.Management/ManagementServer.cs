@@ -1,18 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BelveNex.Common.Utility;
-using BelveNex.Communications.Client;
-using BelveNex.Communications.Common;
 using BelveNex.Communications.Server;
 using BelveNex.Messages.WCF;
 using BelveNex.BPAServer.DataManager.v11;
 using BelveNex.Constructs.v11;
-using BelveNex.Server.Utility.v11;
-using BelveNex.WCF;
 using BelveNex.Utilities.v11;
-using BelveNex.BPAServer.Logging;
-using BelveNex.Common;
 using BelveNex.Communications.CredentialBroker.Client;
 using BelveNex.Messages;
 
