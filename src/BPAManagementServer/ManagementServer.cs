@@ -15,9 +15,6 @@ using BelveNex.Triggers.Stock.Runtime;
 using BelveNex.BPAServer.Migration.v11;
 using BelveNex.BPAServer.Management.Properties;
 using BelveNex.Communications.CredentialBroker.Client;
-using BelveNex.Communications.Server.Helpers;
-using BelveNex.BPAServer.DataManager.v11.Queue_DataManager.Transaction;
-using BelveNex.BPAServer.DataManager.v11.Queue_DataManager;
 
 namespace BelveNex.BPAServer.Management
 {
@@ -44,7 +41,7 @@ namespace BelveNex.BPAServer.Management
                     return Response;
                 }
 
-                UserConstruct User = m_DataManager.GetRecord(theSession.User.ID, ConstructType.User);
+                UserConstruct User = (UserConstruct)m_DataManager.GetRecord(theSession.User.ID, ConstructType.User);
                 if (User == null)
                 {
                     Response.ResponseErrorText = Resources.YourUserAccountIsNoLongerRegisteredInTheSystem;

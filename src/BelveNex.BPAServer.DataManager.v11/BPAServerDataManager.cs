@@ -47,6 +47,7 @@ namespace BelveNex.BPAServer.DataManager.v11
         private String m_ConnectionString;
         private Boolean m_Initialized;
         private Int32 m_VersionTrimValue;
+        private VersioningBehavior m_VersionBehavior;
 
         #endregion Variables
 
@@ -63,6 +64,13 @@ namespace BelveNex.BPAServer.DataManager.v11
         {
             get { return m_VersionTrimValue; }
             set { m_VersionTrimValue = value; }
+        }
+
+        /// <summary>When revisions of constructs are kept (the server properties' setting).</summary>
+        public VersioningBehavior VersionBehavior
+        {
+            get { return m_VersionBehavior; }
+            set { m_VersionBehavior = value; }
         }
 
         #endregion Properties
@@ -123,6 +131,12 @@ namespace BelveNex.BPAServer.DataManager.v11
                 if (aVersion != SCHEMA_VERSION)
                 {
                     throw new DataException(String.Format("The data store has schema version {0}, {1} is needed", aVersion, SCHEMA_VERSION));
+                }
+                ServerPropertiesConstruct aProperties = GetServerProperties(BPASERVERPROPERTIESGUID);
+                if (aProperties != null)
+                {
+                    m_VersionTrimValue = aProperties.VersionTrimValue;
+                    m_VersionBehavior = aProperties.VersionBehavior;
                 }
             }
             catch
@@ -368,20 +382,20 @@ namespace BelveNex.BPAServer.DataManager.v11
         }
 
         /// <summary>
-        /// The construct with the given ID and kind, or null. Undefined takes any kind; Trigger takes schedule triggers too.
+        /// The repository object with the given ID and kind, or null. Undefined takes any kind; Trigger takes schedule triggers too.
         /// </summary>
-        public ObjectConstruct GetRecord(String ID, ConstructType theType)
+        public AutomationConstruct GetRecord(String ID, ConstructType theType)
         {
             ConstructCollection aConstructs = theType == ConstructType.Undefined
                 ? SelectConstructs("WHERE \"ID\" = @ID", ID)
                 : SelectConstructs("WHERE \"ID\" = @ID AND \"ConstructType\" IN (@Type, @Also)", ID, theType, AlsoOfKind(theType));
-            return aConstructs.Count == 0 ? null : aConstructs[0];
+            return aConstructs.Count == 0 ? null : aConstructs[0] as AutomationConstruct;
         }
 
         /// <summary>The repository object with the given ID, of any kind, or null.</summary>
         public AutomationConstruct GetRecord(String ID)
         {
-            return GetRecord(ID, ConstructType.Undefined) as AutomationConstruct;
+            return GetRecord(ID, ConstructType.Undefined);
         }
 
         /// <summary>Adds a construct; execution events, audit events and instances go to their own tables.</summary>
@@ -604,7 +618,8 @@ namespace BelveNex.BPAServer.DataManager.v11
         /// <summary>The server properties with the given ID, or null.</summary>
         public ServerPropertiesConstruct GetServerProperties(String ID)
         {
-            return (ServerPropertiesConstruct)GetRecord(ID, ConstructType.Undefined);
+            ConstructCollection aConstructs = SelectConstructs("WHERE \"ID\" = @ID", ID);
+            return aConstructs.Count == 0 ? null : (ServerPropertiesConstruct)aConstructs[0];
         }
 
         /// <summary>The system row of the data store (its schema version).</summary>

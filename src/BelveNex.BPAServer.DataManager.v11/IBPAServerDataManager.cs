@@ -31,8 +31,8 @@ namespace BelveNex.BPAServer.DataManager.v11
 
         #region Records
 
-        /// <summary>The construct with the given ID and kind (any kind when Undefined), or null.</summary>
-        ObjectConstruct GetRecord(String ID, ConstructType theType);
+        /// <summary>The repository object with the given ID and kind (any kind when Undefined), or null.</summary>
+        AutomationConstruct GetRecord(String ID, ConstructType theType);
 
         /// <summary>The repository object with the given ID, of any kind, or null.</summary>
         AutomationConstruct GetRecord(String ID);
@@ -122,6 +122,9 @@ namespace BelveNex.BPAServer.DataManager.v11
 
         /// <summary>How many revisions are kept of each construct by <see cref="TrimSnapshots"/> (0: all).</summary>
         Int32 VersionTrimValue { get; set; }
+
+        /// <summary>When revisions of constructs are kept (the server properties' setting).</summary>
+        VersioningBehavior VersionBehavior { get; set; }
 
         /// <summary>Removes the oldest revisions of each construct beyond <see cref="VersionTrimValue"/>.</summary>
         void TrimSnapshots();

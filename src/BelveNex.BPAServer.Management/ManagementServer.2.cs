@@ -320,7 +320,7 @@ namespace BelveNex.BPAServer.Management
                             {
                                 if(trig.AgentID.ToLower() == agentGroup.ID.ToLower())
                                 {
-                                    WorkFlowConstruct workflow = (WorkFlowConstruct)m_DataManager.GetRecord(entry.ID, ConstructType.WorkSpace);
+                                    WorkFlowConstruct workflow = (WorkFlowConstruct)m_DataManager.GetRecord(entry.ID, ConstructType.Workflow);
                                     workflows.Add(workflow);
                                     break;
                                 }

@@ -18,7 +18,6 @@ using BelveNex.Utilities.v11;
 using BelveNex.BPAServer.DataManager.v11;
 using BelveNex.BPAServer.Migration.v11;
 
-using DataConnection = BelveNex.BPAServer.DataManager.v11.DataConnection;
 
 namespace BelveNex.BPAServer.Management
 {

@@ -278,16 +278,56 @@ namespace BelveNex.Communications.Server
             return Call(Request, (aRequest, aSession) => m_Server.ModifyFolderRequested(aRequest));
         }
 
-        public void ModifyServerProperties(ModifyServerPropertiesRequestMessage Request)
+        public ModifyServerPropertiesResponseMessage ModifyServerProperties(ModifyServerPropertiesRequestMessage Request)
         {
-            CheckSession(Request);
-            m_Server.ModifyServerPropertiesRequested(Request);
+            return Call(Request, m_Server.ModifyServerPropertiesRequest);
         }
 
         public void NotifyOfLicenseChanged(NotifyOfLicenseChangedRequestMessage Request)
         {
             CheckSession(Request);
             m_Server.NotifyOfLicenseChangedRequested(Request);
+        }
+
+        public ModifyUserResponseMessage ModifyUser(ModifyUserRequestMessage Request)
+        {
+            return Call(Request, m_Server.ModifyUserRequest);
+        }
+
+        public ModifyUserGroupResponseMessage ModifyUserGroup(ModifyUserGroupRequestMessage Request)
+        {
+            return Call(Request, m_Server.ModifyUserGroupRequest);
+        }
+
+        public ModifyAgentResponseMessage ModifyAgent(ModifyAgentRequestMessage Request)
+        {
+            return Call(Request, m_Server.ModifyAgentRequest);
+        }
+
+        public ModifyAgentGroupResponseMessage ModifyAgentGroup(ModifyAgentGroupRequestMessage Request)
+        {
+            return Call(Request, m_Server.ModifyAgentGroupRequest);
+        }
+
+        public RenameConstructResponseMessage RenameConstruct(RenameConstructRequestMessage Request)
+        {
+            return Call(Request, m_Server.RenameConstructRequest);
+        }
+
+        public ModifyConstructInfosResponseMessage ModifyConstructInfos(ModifyConstructInfosRequestMessage Request)
+        {
+            return Call(Request, m_Server.ModifyConstructInfosRequest);
+        }
+
+        public ModifyConstructsResponseMessage ModifyConstructs(ModifyConstructsRequestMessage Request)
+        {
+            return Call(Request, m_Server.ModifyConstructsRequest);
+        }
+
+        public void ModifyServerPropertiesRequested(ModifyServerPropertiesRequestMessage Request)
+        {
+            CheckSession(Request);
+            m_Server.ModifyServerPropertiesRequested(Request);
         }
 
         #endregion Operations Calling A Handler

@@ -186,12 +186,44 @@ namespace BelveNex.Communications.Server
         [OperationContract]
         ModifyFolderResponseMessage ModifyFolder(ModifyFolderRequestMessage Request);
 
-        /// <summary>changes the server properties</summary>
+        /// <summary>reads the server properties (AddRecord) or stores changed ones (Modify)</summary>
         [OperationContract]
-        void ModifyServerProperties(ModifyServerPropertiesRequestMessage Request);
+        ModifyServerPropertiesResponseMessage ModifyServerProperties(ModifyServerPropertiesRequestMessage Request);
 
         /// <summary>tells the server that the licence changed</summary>
         [OperationContract]
         void NotifyOfLicenseChanged(NotifyOfLicenseChangedRequestMessage Request);
+
+        /// <summary>reads, adds, deletes or changes a user</summary>
+        [OperationContract]
+        ModifyUserResponseMessage ModifyUser(ModifyUserRequestMessage Request);
+
+        /// <summary>reads, adds, deletes or changes a user group</summary>
+        [OperationContract]
+        ModifyUserGroupResponseMessage ModifyUserGroup(ModifyUserGroupRequestMessage Request);
+
+        /// <summary>reads, adds, deletes or changes an agent</summary>
+        [OperationContract]
+        ModifyAgentResponseMessage ModifyAgent(ModifyAgentRequestMessage Request);
+
+        /// <summary>reads, adds, deletes or changes an agent group</summary>
+        [OperationContract]
+        ModifyAgentGroupResponseMessage ModifyAgentGroup(ModifyAgentGroupRequestMessage Request);
+
+        /// <summary>renames an item</summary>
+        [OperationContract]
+        RenameConstructResponseMessage RenameConstruct(RenameConstructRequestMessage Request);
+
+        /// <summary>reads or changes the infos (name, folder, staging, notes, lock, enabled) of items</summary>
+        [OperationContract]
+        ModifyConstructInfosResponseMessage ModifyConstructInfos(ModifyConstructInfosRequestMessage Request);
+
+        /// <summary>deletes items</summary>
+        [OperationContract]
+        ModifyConstructsResponseMessage ModifyConstructs(ModifyConstructsRequestMessage Request);
+
+        /// <summary>stores changed server properties and re-saves the triggers that use a changed server constant</summary>
+        [OperationContract]
+        void ModifyServerPropertiesRequested(ModifyServerPropertiesRequestMessage Request);
     }
 }

@@ -131,6 +131,30 @@ namespace BelveNex.Communications.Server
 
         /// <summary>resumes a failed workflow</summary>
         ResumeFailedWorkflowResponseMessage ResumeFailedWorkflowRequest(ResumeFailedWorkflowRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>reads, adds, deletes or changes a user</summary>
+        ModifyUserResponseMessage ModifyUserRequest(ModifyUserRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>reads, adds, deletes or changes a user group</summary>
+        ModifyUserGroupResponseMessage ModifyUserGroupRequest(ModifyUserGroupRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>reads, adds, deletes or changes an agent</summary>
+        ModifyAgentResponseMessage ModifyAgentRequest(ModifyAgentRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>reads, adds, deletes or changes an agent group</summary>
+        ModifyAgentGroupResponseMessage ModifyAgentGroupRequest(ModifyAgentGroupRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>renames an item</summary>
+        RenameConstructResponseMessage RenameConstructRequest(RenameConstructRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>reads or changes the infos (name, folder, staging, notes, lock, enabled) of items</summary>
+        ModifyConstructInfosResponseMessage ModifyConstructInfosRequest(ModifyConstructInfosRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>deletes items</summary>
+        ModifyConstructsResponseMessage ModifyConstructsRequest(ModifyConstructsRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>reads the server properties (AddRecord) or stores changed ones (Modify)</summary>
+        ModifyServerPropertiesResponseMessage ModifyServerPropertiesRequest(ModifyServerPropertiesRequestMessage Request, BPAManagementServerSession theSession);
     }
 
     /// <summary>

@@ -156,6 +156,22 @@ namespace BelveNex.Communications.Server
         }
 
         /// <summary>
+        /// records that the user enabled a construct
+        /// </summary>
+        public void LogEnableEvent(AutomationConstruct theConstruct, UserConstruct theUser, String SessionID)
+        {
+            LogConstructEvent(theConstruct, "{0} enabled by {1}.", theUser);
+        }
+
+        /// <summary>
+        /// records that the user disabled a construct
+        /// </summary>
+        public void LogDisableEvent(AutomationConstruct theConstruct, UserConstruct theUser, String SessionID)
+        {
+            LogConstructEvent(theConstruct, "{0} disabled by {1}.", theUser);
+        }
+
+        /// <summary>
         /// records that the user added a construct
         /// </summary>
         public void LogAddEvent(AutomationConstruct theConstruct, UserConstruct theUser, String SessionID)
@@ -177,6 +193,31 @@ namespace BelveNex.Communications.Server
         public void LogRenameEvent(AutomationConstruct theConstruct, String OldName, UserConstruct theUser, String SessionID)
         {
             LogConstructEvent(theConstruct, "{0} renamed from '{2}' by {1}.", theUser, OldName);
+        }
+
+        /// <summary>
+        /// records that the user added a user (Member) to a user group or removed one from it, as theEventCode says
+        /// </summary>
+        public void LogUserGroupPropertiesEditEvent(AutomationConstruct Member, UserGroupConstruct theUserGroup, UserConstruct theUser, String SessionID, GeneralEventCode theEventCode)
+        {
+            LogConstructEvent(theUserGroup, theEventCode == GeneralEventCode.AddedUserToUserGroup ? "User '{2}' added to {0} by {1}." : "User '{2}' removed from {0} by {1}.",
+                theUser, Member == null ? String.Empty : Member.Name);
+        }
+
+        /// <summary>
+        /// records that the user changed the revision management settings of the server
+        /// </summary>
+        public void LogRevisionManagementPropertiesEditEvent(UserConstruct theUser, String SessionID)
+        {
+            Log(NewEvent(String.Format("Revision management settings changed by {0}.", DescribeUser(theUser)), EventStatusType.Information, EventTypes.OperationSuccessful, theUser == null ? null : theUser.ID));
+        }
+
+        /// <summary>
+        /// records that the user changed the system properties of the server
+        /// </summary>
+        public void LogSystemPropertiesEditEvent(UserConstruct theUser, String SessionID)
+        {
+            Log(NewEvent(String.Format("System properties changed by {0}.", DescribeUser(theUser)), EventStatusType.Information, EventTypes.OperationSuccessful, theUser == null ? null : theUser.ID));
         }
 
         /// <summary>
@@ -238,13 +279,18 @@ namespace BelveNex.Communications.Server
             AutomationConstruct anAutomationConstruct = theConstruct as AutomationConstruct;
             Object[] aValues = new Object[Arguments.Length + 2];
             aValues[0] = anAutomationConstruct == null ? theConstruct.GetType().Name.Replace("Construct", String.Empty) : String.Format("{0} '{1}'", anAutomationConstruct.Type, anAutomationConstruct.Name);
-            aValues[1] = theUser == null || String.IsNullOrEmpty(theUser.Name) ? "the server" : String.Format("'{0}'", theUser.Name);
+            aValues[1] = DescribeUser(theUser);
             Arguments.CopyTo(aValues, 2);
 
             GeneralEventConstruct anEvent = NewEvent(String.Format(Format, aValues), EventStatusType.Information, EventTypes.OperationSuccessful, theUser == null ? null : theUser.ID);
             anEvent.ConstructID = theConstruct.ID;
             anEvent.ConstructType = anAutomationConstruct == null ? ConstructType.Undefined : anAutomationConstruct.Type;
             Log(anEvent);
+        }
+
+        private static String DescribeUser(UserConstruct theUser)
+        {
+            return theUser == null || String.IsNullOrEmpty(theUser.Name) ? "the server" : String.Format("'{0}'", theUser.Name);
         }
 
         private static String DescribeClient(ClientType theClientType, AgentConstruct theAgent, String ClientIP, UserConstruct theUser, String ClientName, String OSUser)

@@ -90,7 +90,7 @@ namespace BelveNex.Communications.Server
         /// <summary>
         /// answers Request: copies its IDs to Response and marks Response as successful
         /// </summary>
-        protected void SetDefaultResponseMessage(RequestMessageBase Request, ResponseMessageBase Response)
+        protected void SetDefaultResponseMessage(MessageBase Request, ResponseMessageBase Response)
         {
             Response.MessageID = Request.MessageID;
             Response.ConnectionID = Request.ConnectionID;
@@ -299,6 +299,21 @@ namespace BelveNex.Communications.Server
                     return false;
             }
             return Array.Exists(aRootIDs, anID => String.Equals(anID, aRootID, StringComparison.OrdinalIgnoreCase));
+        }
+
+        /// <summary>
+        /// a name no construct of a type has anywhere (case ignored): Name itself when it is free, otherwise "Name (n)" with the lowest n that is
+        /// </summary>
+        protected String FindGloballyUniqueName(String Name, ConstructType theType)
+        {
+            HashSet<String> aTakenNames = new HashSet<String>(StringComparer.OrdinalIgnoreCase);
+            foreach (ObjectConstruct aConstruct in m_DataManager.GetAllConstructs(theType))
+                aTakenNames.Add(aConstruct.Name ?? String.Empty);
+
+            String aName = Name;
+            for (Int32 aCount = 1; aTakenNames.Contains(aName); aCount++)
+                aName = String.Format("{0} ({1})", Name, aCount);
+            return aName;
         }
 
         /// <summary>

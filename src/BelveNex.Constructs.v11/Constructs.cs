@@ -69,6 +69,9 @@ namespace BelveNex.Constructs.v11
 
         /// <summary>The ID of the parent object (for repository objects: the folder).</summary>
         public string ParentID { get; set; }
+
+        /// <summary>The name of the object.</summary>
+        public string Name { get; set; }
     }
 
     /// <summary>
@@ -83,9 +86,6 @@ namespace BelveNex.Constructs.v11
     /// </summary>
     public class AutomationConstruct : ObjectConstruct
     {
-        /// <summary>The name of the object.</summary>
-        public string Name { get; set; }
-
         /// <summary>The folder path of the object, filled in where the server builds it.</summary>
         public string Path { get; set; }
 
@@ -106,6 +106,18 @@ namespace BelveNex.Constructs.v11
 
         /// <summary>When the object was last written to the data store (the data manager sets it).</summary>
         public DateTime ModifiedOn { get; set; }
+
+        /// <summary>The user's notes on the object.</summary>
+        public string Notes { get; set; }
+
+        /// <summary>The revision number of the object.</summary>
+        public int Version { get; set; }
+
+        /// <summary>When the revision was made.</summary>
+        public DateTime VersionDate { get; set; }
+
+        /// <summary>Whether the object has nothing set up yet.</summary>
+        public bool Empty { get; set; }
     }
 
     /// <summary>
@@ -132,6 +144,10 @@ namespace BelveNex.Constructs.v11
             LockedBy = theConstruct.LockedBy;
             CompletionState = theConstruct.CompletionState;
             ModifiedOn = theConstruct.ModifiedOn;
+            Notes = theConstruct.Notes;
+            Version = theConstruct.Version;
+            VersionDate = theConstruct.VersionDate;
+            Empty = theConstruct.Empty;
         }
 
         /// <summary>The kind of the object (the same value as <see cref="AutomationConstruct.Type"/>).</summary>
@@ -261,6 +277,14 @@ namespace BelveNex.Constructs.v11
         /// PostgreSQL encode(sha256(convert_to(pw, 'UTF8')), 'hex')). The clear password is never kept.
         /// </summary>
         public string Password { get; set; }
+
+        /// <summary>The user name the user logs in with (the same value as <see cref="ObjectConstruct.Name"/>).</summary>
+        [XmlIgnore, IgnoreDataMember]
+        public string Username
+        {
+            get { return Name; }
+            set { Name = value; }
+        }
 
         /// <summary>The user's own workflow folder (empty when none).</summary>
         public string WorkflowFolderID { get; set; }
@@ -432,9 +456,6 @@ namespace BelveNex.Constructs.v11
         /// <summary>The dates of a <see cref="ScheduleType.Holidays"/> schedule (launched at the time of day of the start).</summary>
         public List<DateTime> HolidayDates { get; set; } = new List<DateTime>();
 
-        /// <summary>Whether the schedule has nothing set up yet.</summary>
-        public bool Empty { get; set; }
-
         /// <summary>The instance the schedule runs as in a schedule chain.</summary>
         public string InstanceID { get; set; }
 
@@ -475,9 +496,6 @@ namespace BelveNex.Constructs.v11
 
         /// <summary>The triggers that start the workflow.</summary>
         public List<WorkFlowTriggerConstruct> Triggers { get; set; } = new List<WorkFlowTriggerConstruct>();
-
-        /// <summary>Whether the workflow has nothing to run.</summary>
-        public bool Empty { get; set; }
     }
 
     /// <summary>
@@ -529,6 +547,19 @@ namespace BelveNex.Constructs.v11
 
         /// <summary>The permissions granted.</summary>
         public List<ItemPermissionType> Permissions { get; set; } = new List<ItemPermissionType>();
+
+        /// <summary>Whether <see cref="ItemPermissionType.FullControl"/> (every permission) is granted; set to grant or withdraw it.</summary>
+        [XmlIgnore, IgnoreDataMember]
+        public bool FullControlPermission
+        {
+            get { return Permissions.Contains(ItemPermissionType.FullControl); }
+            set
+            {
+                Permissions.RemoveAll(aPermission => aPermission == ItemPermissionType.FullControl);
+                if (value)
+                    Permissions.Add(ItemPermissionType.FullControl);
+            }
+        }
     }
 
     /// <summary>
@@ -596,9 +627,6 @@ namespace BelveNex.Constructs.v11
     /// </summary>
     public class ConstantConstruct : ObjectConstruct
     {
-        /// <summary>The name of the constant.</summary>
-        public string Name { get; set; }
-
         /// <summary>The value of the constant.</summary>
         public string Value { get; set; }
 

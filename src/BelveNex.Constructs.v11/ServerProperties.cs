@@ -1,5 +1,7 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Runtime.Serialization;
 using System.Security.Cryptography.X509Certificates;
 using System.Xml.Serialization;
 
@@ -68,6 +70,15 @@ namespace BelveNex.Constructs.v11
         /// <summary>When revisions of constructs are kept.</summary>
         public VersioningBehavior VersionBehavior { get; set; }
 
+        /// <summary>How many revisions are kept of each construct (0: all).</summary>
+        public int VersionTrimValue { get; set; }
+
+        /// <summary>The date the revision settings refer to.</summary>
+        public DateTime VersionDate { get; set; }
+
+        /// <summary>The default holidays of schedules, as written to Holidays.aho.</summary>
+        public string DefaultHolidays { get; set; }
+
         /// <summary>The server constants.</summary>
         public List<ConstantConstruct> Constants { get; set; } = new List<ConstantConstruct>();
 
@@ -75,6 +86,58 @@ namespace BelveNex.Constructs.v11
         public int MaximumLogEntrySize { get; set; }
 
         #endregion Repository and Logging
+
+        #region Triggering and Execution Server
+
+        /// <summary>Whether triggers start workflows anywhere on the server.</summary>
+        public bool GlobalTriggering { get; set; }
+
+        /// <summary>The server's triggering switch (the same value as <see cref="GlobalTriggering"/>).</summary>
+        [XmlIgnore, IgnoreDataMember]
+        public bool Enabled
+        {
+            get { return GlobalTriggering; }
+            set { GlobalTriggering = value; }
+        }
+
+        /// <summary>The endpoints the Execution Server is bound at.</summary>
+        public List<AutomationServerEndpoint> ExecutionServerDnsNames { get; set; } = new List<AutomationServerEndpoint>();
+
+        /// <summary>The kind of data store (filled in from the Management Server's settings when read).</summary>
+        public DataStoreType DataStore { get; set; }
+
+        /// <summary>The connection string of the data store (filled in from the Management Server's settings when read).</summary>
+        public string ConnectionString { get; set; }
+
+        #endregion Triggering and Execution Server
+    }
+
+    /// <summary>
+    /// A host and port an Execution Server is reached at.
+    /// </summary>
+    public class AutomationServerEndpoint
+    {
+        public string Host { get; set; }
+
+        public int Port { get; set; }
+    }
+
+    /// <summary>
+    /// The properties of the Execution Server, kept by it and passed through the Execution Server link.
+    /// </summary>
+    public class ExecutionServerPropertiesConstruct
+    {
+        /// <summary>The kind of data store.</summary>
+        public DataStoreType DataStore { get; set; }
+
+        /// <summary>The connection string of the data store.</summary>
+        public string ConnectionString { get; set; }
+
+        /// <summary>The port the Execution Server listens on for the Management Server.</summary>
+        public int InterServerPort { get; set; }
+
+        /// <summary>The endpoints the Execution Server is bound at.</summary>
+        public List<AutomationServerEndpoint> ExecutionServerDnsNames { get; set; } = new List<AutomationServerEndpoint>();
     }
 
     /// <summary>
@@ -100,6 +163,9 @@ namespace BelveNex.Constructs.v11
         public int RESTPort { get; set; } = 8812;
 
         public string ExecutionServerHost { get; set; } = "127.0.0.1";
+
+        /// <summary>The port the Execution Server listens on for the Management Server.</summary>
+        public int InterServerPort { get; set; } = 8814;
 
         public string ServerID { get; set; } = string.Empty;
 
@@ -130,6 +196,7 @@ namespace BelveNex.Constructs.v11
             HTTPPort = aLoaded.HTTPPort;
             RESTPort = aLoaded.RESTPort;
             ExecutionServerHost = aLoaded.ExecutionServerHost;
+            InterServerPort = aLoaded.InterServerPort;
             ServerID = aLoaded.ServerID;
         }
 

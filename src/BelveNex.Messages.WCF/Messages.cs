@@ -122,6 +122,8 @@ namespace BelveNex.Messages.WCF
     /// </summary>
     public class NotifyOfTriggeringToggleRequestMessage : RequestMessageBase
     {
+        /// <summary>Whether triggering is on now.</summary>
+        public Boolean TriggeringEnabled { get; set; }
     }
 
     /// <summary>

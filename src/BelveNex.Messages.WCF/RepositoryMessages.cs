@@ -177,8 +177,17 @@ namespace BelveNex.Messages.WCF
     /// </summary>
     public class ModifyServerPropertiesRequestMessage : RequestMessageBase
     {
+        /// <summary>What to do: AddRecord reads the properties, Modify stores them.</summary>
+        public ActionType Action { get; set; }
+
         /// <summary>The server properties to store.</summary>
         public ServerPropertiesConstruct ServerProperties { get; set; }
+
+        /// <summary>The Management Server's settings to save.</summary>
+        public ManagementServerPropertiesConstruct ManagementServerProperties { get; set; }
+
+        /// <summary>The Execution Server's properties to pass on to it.</summary>
+        public ExecutionServerPropertiesConstruct ExecutionServerProperties { get; set; }
     }
 
     #endregion Repository Items

@@ -95,6 +95,9 @@ namespace BelveNex.Utilities.v11
         /// <summary>has an agent upgraded, for the user</summary>
         public abstract void UpgradeAgentRequested(string AgentID, UserConstruct User);
 
+        /// <summary>has the Execution Server rename an agent (Agent carries the new name), for the user UserID</summary>
+        public abstract RenameConstructResponseMessage RenameAgentRequested(AgentConstruct Agent, string UserID, string SessionID);
+
         #endregion Requests
 
         #region Execution Control
@@ -156,5 +159,21 @@ namespace BelveNex.Utilities.v11
         public abstract void MigrateFromPreviousToCurrentDataStoreRequested(DataStoreType CurrentDataStoreType, string CurrentConnectionString, DataStoreType PreviousDataStoreType, string PreviousConnectionString);
 
         #endregion Data Store Administration
+
+        #region Execution Server Properties
+
+        /// <summary>the Execution Server's properties</summary>
+        public abstract ExecutionServerPropertiesConstruct GetExecutionServerPropertiesRequested();
+
+        /// <summary>gives the Execution Server new properties</summary>
+        public abstract void ExecutionServerPropertiesModified(ExecutionServerPropertiesConstruct Properties, string ConnectionID);
+
+        /// <summary>binds the Execution Server at an endpoint</summary>
+        public abstract void BindExecutionServer(string Host, int Port, string ConnectionID);
+
+        /// <summary>unbinds the Execution Server from an endpoint</summary>
+        public abstract void UnbindExecutionServer(string Host, int Port);
+
+        #endregion Execution Server Properties
     }
 }

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Text;
 
 namespace BelveNex.Utilities.v11
 {
@@ -21,6 +22,16 @@ namespace BelveNex.Utilities.v11
         public static string ReadAllText(string Filename)
         {
             return File.ReadAllText(NormalizePath(Filename));
+        }
+
+        /// <summary>
+        /// writes the whole text of a file in an encoding, creating its folder when missing
+        /// </summary>
+        public static void WriteAllText(string Filename, string Text, Encoding theEncoding)
+        {
+            string aFilename = NormalizePath(Filename);
+            Directory.CreateDirectory(Path.GetDirectoryName(aFilename));
+            File.WriteAllText(aFilename, Text, theEncoding);
         }
 
         /// <summary>

@@ -1,9 +1,10 @@
 // STAND-IN for the link to the BelveNex Execution Server (the server that runs workflows on agents), which is not
 // part of this program and cannot be had here. It connects in-process and answers plainly from its own state:
 // no agents are connected to it, so no agent metrics, no connected agents, no running instances and no monitored
-// triggers; commands for instances or agents fail as there are none; it holds no licence key, applies none and gets
-// no trial key; it tests data store connections and looks for the server's tables, but does not create or migrate
-// data stores (the schema scripts shipped with the program do that). Messages it is asked to pass on to clients go to
+// triggers; commands for instances or agents (upgrade, rename) fail as there are none; it holds no licence key, applies
+// none and gets no trial key; it tests data store connections and looks for the server's tables, but does not create or
+// migrate data stores (the schema scripts shipped with the program do that). It keeps the Execution Server properties it
+// is given and the endpoints it is bound at, and answers with them. Messages it is asked to pass on to clients go to
 // the Management Server's own sessions of that kind of client.
 using System;
 using System.Collections.Generic;
@@ -26,6 +27,8 @@ namespace BelveNex.Communications.Server
         private volatile bool m_Connected = false;
         private volatile bool m_Initialized = false;
         private DateTime m_ConnectedSince = DateTime.MinValue;
+        private ExecutionServerPropertiesConstruct m_Properties = new ExecutionServerPropertiesConstruct();
+        private readonly List<AutomationServerEndpoint> m_BoundEndpoints = new List<AutomationServerEndpoint>();
 
         #endregion Variables
 
@@ -163,6 +166,17 @@ namespace BelveNex.Communications.Server
             throw new InvalidOperationException(String.Format("Agent {0} is not connected to the Execution Server.", AgentID));
         }
 
+        /// <summary>refused: no agent is connected to take the new name</summary>
+        public override RenameConstructResponseMessage RenameAgentRequested(AgentConstruct Agent, string UserID, string SessionID)
+        {
+            CheckConnected();
+            RenameConstructResponseMessage aResponse = new RenameConstructResponseMessage();
+            aResponse.ResponseResult = false;
+            aResponse.ResponseResultType = ResponseResultTypes.Failed;
+            aResponse.ResponseErrorText = String.Format("Agent {0} is not connected to the Execution Server: it was not renamed.", Agent.ID);
+            return aResponse;
+        }
+
         #endregion Requests
 
         #region Execution Control
@@ -291,5 +305,55 @@ namespace BelveNex.Communications.Server
         }
 
         #endregion Data Store Administration
+
+        #region Execution Server Properties
+
+        /// <summary>the properties last given, with the endpoints the Execution Server is bound at</summary>
+        public override ExecutionServerPropertiesConstruct GetExecutionServerPropertiesRequested()
+        {
+            CheckConnected();
+            lock (m_BoundEndpoints)
+            {
+                ExecutionServerPropertiesConstruct aProperties = new ExecutionServerPropertiesConstruct();
+                aProperties.DataStore = m_Properties.DataStore;
+                aProperties.ConnectionString = m_Properties.ConnectionString;
+                aProperties.InterServerPort = m_Properties.InterServerPort;
+                aProperties.ExecutionServerDnsNames.AddRange(m_BoundEndpoints);
+                return aProperties;
+            }
+        }
+
+        /// <summary>keeps the new properties</summary>
+        public override void ExecutionServerPropertiesModified(ExecutionServerPropertiesConstruct Properties, string ConnectionID)
+        {
+            CheckConnected();
+            lock (m_BoundEndpoints)
+            {
+                m_Properties = Properties;
+            }
+        }
+
+        /// <summary>adds the endpoint to those the Execution Server is bound at</summary>
+        public override void BindExecutionServer(string Host, int Port, string ConnectionID)
+        {
+            CheckConnected();
+            lock (m_BoundEndpoints)
+            {
+                if (!m_BoundEndpoints.Exists(anEndpoint => anEndpoint.Host == Host && anEndpoint.Port == Port))
+                    m_BoundEndpoints.Add(new AutomationServerEndpoint { Host = Host, Port = Port });
+            }
+        }
+
+        /// <summary>removes the endpoint from those the Execution Server is bound at</summary>
+        public override void UnbindExecutionServer(string Host, int Port)
+        {
+            CheckConnected();
+            lock (m_BoundEndpoints)
+            {
+                m_BoundEndpoints.RemoveAll(anEndpoint => anEndpoint.Host == Host && anEndpoint.Port == Port);
+            }
+        }
+
+        #endregion Execution Server Properties
     }
 }

@@ -3,7 +3,6 @@ using System;
 using System.Diagnostics;
 using System.Threading;
 using System.Xml.XPath;
-using DataTools;
 using System.Collections.Generic;
 using System.ServiceModel;
 
@@ -11,24 +10,13 @@ using BelveNex.Constructs.v11;
 using BelveNex.Utilities.v11;
 
 using BelveNex.Communications.Server;
-using BelveNex.Communications.Broker;
-using BelveNex.Constructs.v11.Permissions;
-using BelveNex.Communications.Management;
-using BelveNex.Communications.Runner;
-using BelveNex.BPAServer.Utilities;
 using BelveNex.BPAServer.DataManager;
 using BelveNex.Messages.WCF;
-using BelveNex.Messages.WCF.Log;
-using BelveNex.Communications.Agent2;
-using BelveNex.BPAServer.Transaction;
 using BelveNex.BPAServer.Management.Properties;
 using System.Net.Sockets;
-using BelveNex.Constructs.v11.RevisionFields;
 using BelveNex.Constructs.v11.Licensing;
-using BelveNex.Constructs.v11.DynamicRequestMessages;
 using System.Collections.Concurrent;
 using System.Security.Cryptography.X509Certificates;
-using System.Deployment.Internal.CodeSigning;
 using BelveNex.BPAServer.Migration.v11;
 using BelveNex.Triggers;
 #endregion
