@@ -651,6 +651,12 @@ namespace BelveNex.BPAServer.DataManager.v11
             return aPath;
         }
 
+        /// <summary>The folder path of an object info ("\Workflows\Sub"), built from a folder dictionary.</summary>
+        public String BuildFolderPath(AutomationObjectInfoConstruct ObjectInfo, Dictionary<String, AutomationConstruct> FolderIDToFolder)
+        {
+            return BuildFolderPathV2(ObjectInfo, FolderIDToFolder);
+        }
+
         /// <summary>The folder path of a construct ("\Workflows\Sub").</summary>
         public String GetPath(ObjectConstruct Construct)
         {

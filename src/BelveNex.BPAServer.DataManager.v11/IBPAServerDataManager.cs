@@ -113,6 +113,9 @@ namespace BelveNex.BPAServer.DataManager.v11
         /// <summary>The folder path of a construct ("\Workflows\Sub"), built from a folder dictionary.</summary>
         String BuildFolderPathV2(ObjectConstruct Construct, Dictionary<String, AutomationConstruct> FolderIDToFolder);
 
+        /// <summary>The folder path of an object info ("\Workflows\Sub"), built from a folder dictionary.</summary>
+        String BuildFolderPath(AutomationObjectInfoConstruct ObjectInfo, Dictionary<String, AutomationConstruct> FolderIDToFolder);
+
         /// <summary>The folder path of a construct ("\Workflows\Sub").</summary>
         String GetPath(ObjectConstruct Construct);
 

@@ -9,14 +9,9 @@ using BelveNex.Communications.Server;
 using BelveNex.Constructs.v11;
 using BelveNex.Messages.WCF;
 using BelveNex.Utilities.v11;
-using BelveNex.BPAServer.Messages.v11;
 using BelveNex.Licensing;
-using BelveNex.DataManager.v11;
 using System.Threading.Tasks;
 using BelveNex.BPAServer.Migration.v11;
-using BelveNex.BPAServer.Constants.v11;
-using BelveNex.Triggers.Stock.v11;
-using ConnectionStringFactory = BelveNex.Triggers.Stock.Runtime.v11.ConnectionStringFactory;
 namespace BelveNex.BPAServer.Management
 {
     public partial class ManagementServer : ServerBase, IBPAManagementServer, IServiceImplementor, IManagementServer, IImportHelper, IExportHelper

@@ -290,6 +290,36 @@ namespace BelveNex.Communications.Server
             m_Server.NotifyOfLicenseChangedRequested(Request);
         }
 
+        public SearchResponseMessage Search(SearchRequestMessage Request)
+        {
+            return Call(Request, m_Server.SearchRequest);
+        }
+
+        public GetReportForProcessResponseMessage GetReportForProcess(GetReportForProcessRequestMessage Request)
+        {
+            return Call(Request, m_Server.GetReportForProcessRequest);
+        }
+
+        public GetReportForWorkflowResponseMessage GetReportForWorkflow(GetReportForWorkflowRequestMessage Request)
+        {
+            return Call(Request, m_Server.GetReportForWorkflowRequest);
+        }
+
+        public GetReportForTriggerResponseMessage GetReportForTrigger(GetReportForTriggerRequestMessage Request)
+        {
+            return Call(Request, m_Server.GetReportForTriggerRequest);
+        }
+
+        public GetReportForAgentResponseMessage GetReportForAgent(GetReportForAgentRequestMessage Request)
+        {
+            return Call(Request, m_Server.GetReportForAgentRequest);
+        }
+
+        public GetReportForAgentGroupResponseMessage GetReportForAgentGroup(GetReportForAgentGroupRequestMessage Request)
+        {
+            return Call(Request, m_Server.GetReportForAgentGroupRequest);
+        }
+
         #endregion Operations Calling A Handler
 
         #region Helpers

@@ -193,5 +193,29 @@ namespace BelveNex.Communications.Server
         /// <summary>tells the server that the licence changed</summary>
         [OperationContract]
         void NotifyOfLicenseChanged(NotifyOfLicenseChangedRequestMessage Request);
+
+        /// <summary>the objects whose properties hold the words and quoted phrases of a query</summary>
+        [OperationContract]
+        SearchResponseMessage Search(SearchRequestMessage Request);
+
+        /// <summary>the report on a process</summary>
+        [OperationContract]
+        GetReportForProcessResponseMessage GetReportForProcess(GetReportForProcessRequestMessage Request);
+
+        /// <summary>the report on a workflow</summary>
+        [OperationContract]
+        GetReportForWorkflowResponseMessage GetReportForWorkflow(GetReportForWorkflowRequestMessage Request);
+
+        /// <summary>the report on a trigger</summary>
+        [OperationContract]
+        GetReportForTriggerResponseMessage GetReportForTrigger(GetReportForTriggerRequestMessage Request);
+
+        /// <summary>the report on an agent</summary>
+        [OperationContract]
+        GetReportForAgentResponseMessage GetReportForAgent(GetReportForAgentRequestMessage Request);
+
+        /// <summary>the report on an agent group</summary>
+        [OperationContract]
+        GetReportForAgentGroupResponseMessage GetReportForAgentGroup(GetReportForAgentGroupRequestMessage Request);
     }
 }

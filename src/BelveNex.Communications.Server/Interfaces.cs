@@ -131,6 +131,24 @@ namespace BelveNex.Communications.Server
 
         /// <summary>resumes a failed workflow</summary>
         ResumeFailedWorkflowResponseMessage ResumeFailedWorkflowRequest(ResumeFailedWorkflowRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>the objects whose properties hold the words and quoted phrases of a query</summary>
+        SearchResponseMessage SearchRequest(SearchRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>the report on a process</summary>
+        GetReportForProcessResponseMessage GetReportForProcessRequest(GetReportForProcessRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>the report on a workflow</summary>
+        GetReportForWorkflowResponseMessage GetReportForWorkflowRequest(GetReportForWorkflowRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>the report on a trigger</summary>
+        GetReportForTriggerResponseMessage GetReportForTriggerRequest(GetReportForTriggerRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>the report on an agent</summary>
+        GetReportForAgentResponseMessage GetReportForAgentRequest(GetReportForAgentRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>the report on an agent group</summary>
+        GetReportForAgentGroupResponseMessage GetReportForAgentGroupRequest(GetReportForAgentGroupRequestMessage Request, BPAManagementServerSession theSession);
     }
 
     /// <summary>

@@ -185,6 +185,9 @@ namespace BelveNex.Constructs.v11
         {
             Type = ConstructType.Process;
         }
+
+        /// <summary>The command line the process runs.</summary>
+        public string CommandLine { get; set; }
     }
 
     public class AgentConstruct : AutomationConstruct
@@ -193,6 +196,9 @@ namespace BelveNex.Constructs.v11
         {
             Type = ConstructType.Agent;
         }
+
+        /// <summary>Whether the agent runs tasks or processes.</summary>
+        public AgentType AgentType { get; set; }
     }
 
     public class AgentGroupConstruct : AutomationConstruct
@@ -201,6 +207,9 @@ namespace BelveNex.Constructs.v11
         {
             Type = ConstructType.AgentGroup;
         }
+
+        /// <summary>The IDs of the agents in the group.</summary>
+        public List<string> AgentIDs { get; set; } = new List<string>();
     }
 
     /// <summary>
@@ -476,6 +485,9 @@ namespace BelveNex.Constructs.v11
         /// <summary>The triggers that start the workflow.</summary>
         public List<WorkFlowTriggerConstruct> Triggers { get; set; } = new List<WorkFlowTriggerConstruct>();
 
+        /// <summary>The variables of the workflow.</summary>
+        public List<VariableConstruct> Variables { get; set; } = new List<VariableConstruct>();
+
         /// <summary>Whether the workflow has nothing to run.</summary>
         public bool Empty { get; set; }
     }
@@ -553,6 +565,9 @@ namespace BelveNex.Constructs.v11
 
         /// <summary>The kind of the construct (TaskProperties), under which the data manager stores it.</summary>
         public ConstructType Type { get; set; }
+
+        /// <summary>The constants set with the properties.</summary>
+        public List<ConstantConstruct> Constants { get; set; } = new List<ConstantConstruct>();
     }
 
     /// <summary>The properties of a workflow (ParentID: the workflow they are set on).</summary>
@@ -565,6 +580,9 @@ namespace BelveNex.Constructs.v11
 
         /// <summary>The kind of the construct (WorkflowProperties), under which the data manager stores it.</summary>
         public ConstructType Type { get; set; }
+
+        /// <summary>The constants set with the properties.</summary>
+        public List<ConstantConstruct> Constants { get; set; } = new List<ConstantConstruct>();
     }
 
     /// <summary>The properties of a workflow item (ParentID: the workflow).</summary>
@@ -589,6 +607,12 @@ namespace BelveNex.Constructs.v11
 
         /// <summary>The kind of the construct (AgentProperties), under which the data manager stores it.</summary>
         public ConstructType Type { get; set; }
+
+        /// <summary>The constants set with the properties.</summary>
+        public List<ConstantConstruct> Constants { get; set; } = new List<ConstantConstruct>();
+
+        /// <summary>The SQL connection strings set with the properties, as constants.</summary>
+        public List<ConstantConstruct> SqlConnectionConstants { get; set; } = new List<ConstantConstruct>();
     }
 
     /// <summary>
@@ -621,6 +645,9 @@ namespace BelveNex.Constructs.v11
     public class ObjectSearchResult
     {
         public AutomationObjectInfoConstruct ObjectInfo { get; set; }
+
+        /// <summary>The folder path of the object.</summary>
+        public string FolderPath { get; set; }
 
         /// <summary>The places the terms were found.</summary>
         public List<SearchResult> Matches { get; set; } = new List<SearchResult>();
