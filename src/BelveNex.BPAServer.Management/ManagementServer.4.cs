@@ -138,12 +138,12 @@ namespace BelveNex.BPAServer.Management
                                     if (theType == ConstructType.Task)
                                     {
                                         ReturnResponse.ResponseErrorText = string.Format(Properties.Resources.MultipleTasksWithTheNameXFound, NameToDelete);
-                                        ((ReturnResponse as RunTasksResponseMessage).PathsOfNonuniqueTasks = matchingPaths);
+                                        (ReturnResponse as RunTasksResponseMessage).PathsOfNonuniqueTasks = matchingPaths;
                                     }
                                     else if (theType == ConstructType.BelvenexProcess)
                                     {
                                         ReturnResponse.ResponseErrorText = string.Format("Multiple processes with the name '{0}' found", NameToDelete);
-                                        ((ReturnResponse as RunProcessesResponseMessage).PathsOfNonuniqueProcesses = matchingPaths);
+                                        (ReturnResponse as RunProcessesResponseMessage).PathsOfNonuniqueProcesses = matchingPaths;
                                     }
                                     ReturnResponse.ResponseResult = false;
                                     ReturnResponse.ResponseResultType = ResponseResultTypes.ObjectNameInvalid;
@@ -153,7 +153,7 @@ namespace BelveNex.BPAServer.Management
                         }
                         else
                         {
-                            string thePath = PathsToRun[0];
+                            string thePath = PathsToRun[i];
                             string[] splits = thePath.Split(new string[] { @"\" }, StringSplitOptions.RemoveEmptyEntries);
                             string currentParent = string.Empty;
                             string ParentToSearch = "{E893A7FD-2758-4315-9181-93F8728332E5}";

@@ -290,6 +290,51 @@ namespace BelveNex.Communications.Server
             m_Server.NotifyOfLicenseChangedRequested(Request);
         }
 
+        public RunWorkflowResponseMessage RunWorkflow(RunWorkflowRequestMessage Request)
+        {
+            return Call(Request, m_Server.RunWorkflowRequest);
+        }
+
+        public RunTasksResponseMessage RunTasks(RunTasksRequestMessage Request)
+        {
+            return Call(Request, m_Server.RunTasksRequest);
+        }
+
+        public RunProcessesResponseMessage RunProcesses(RunProcessesRequestMessage Request)
+        {
+            return Call(Request, m_Server.RunProcessesRequest);
+        }
+
+        public StopWorkflowsResponseMessage StopWorkflows(StopWorkflowsRequestMessage Request)
+        {
+            return Call(Request, m_Server.StopWorkflowsRequest);
+        }
+
+        public StopAllWorkflowsResponseMessage StopAllWorkflows(StopAllWorkflowsRequestMessage Request)
+        {
+            return Call(Request, m_Server.StopAllWorkflowsRequest);
+        }
+
+        public StopWorkflowItemsResponseMessage StopWorkflowItems(StopWorkflowItemsRequestMessage Request)
+        {
+            return Call(Request, m_Server.StopWorkflowItemsRequest);
+        }
+
+        public PauseWorkflowResponseMessage PauseWorkflow(PauseWorkflowRequestMessage Request)
+        {
+            return Call(Request, m_Server.PauseWorkflowRequest);
+        }
+
+        public PauseWorkflowItemsResponseMessage PauseWorkflowItems(PauseWorkflowItemsRequestMessage Request)
+        {
+            return Call(Request, m_Server.PauseWorkflowItemsRequest);
+        }
+
+        public ResumeWorkflowResponseMessage ResumeWorkflow(ResumeWorkflowRequestMessage Request)
+        {
+            return Call(Request, m_Server.ResumeWorkflowRequest);
+        }
+
         #endregion Operations Calling A Handler
 
         #region Helpers

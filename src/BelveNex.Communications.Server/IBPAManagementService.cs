@@ -193,5 +193,41 @@ namespace BelveNex.Communications.Server
         /// <summary>tells the server that the licence changed</summary>
         [OperationContract]
         void NotifyOfLicenseChanged(NotifyOfLicenseChangedRequestMessage Request);
+
+        /// <summary>runs a workflow: the client's copy, or a stored one named by ID, by name or by path</summary>
+        [OperationContract]
+        RunWorkflowResponseMessage RunWorkflow(RunWorkflowRequestMessage Request);
+
+        /// <summary>runs tasks on agents or agent groups</summary>
+        [OperationContract]
+        RunTasksResponseMessage RunTasks(RunTasksRequestMessage Request);
+
+        /// <summary>runs processes on agents or agent groups</summary>
+        [OperationContract]
+        RunProcessesResponseMessage RunProcesses(RunProcessesRequestMessage Request);
+
+        /// <summary>stops workflow instances</summary>
+        [OperationContract]
+        StopWorkflowsResponseMessage StopWorkflows(StopWorkflowsRequestMessage Request);
+
+        /// <summary>stops every running workflow instance</summary>
+        [OperationContract]
+        StopAllWorkflowsResponseMessage StopAllWorkflows(StopAllWorkflowsRequestMessage Request);
+
+        /// <summary>stops workflow item instances</summary>
+        [OperationContract]
+        StopWorkflowItemsResponseMessage StopWorkflowItems(StopWorkflowItemsRequestMessage Request);
+
+        /// <summary>pauses a workflow instance</summary>
+        [OperationContract]
+        PauseWorkflowResponseMessage PauseWorkflow(PauseWorkflowRequestMessage Request);
+
+        /// <summary>pauses a workflow item instance</summary>
+        [OperationContract]
+        PauseWorkflowItemsResponseMessage PauseWorkflowItems(PauseWorkflowItemsRequestMessage Request);
+
+        /// <summary>resumes a paused workflow instance</summary>
+        [OperationContract]
+        ResumeWorkflowResponseMessage ResumeWorkflow(ResumeWorkflowRequestMessage Request);
     }
 }

@@ -131,6 +131,33 @@ namespace BelveNex.Communications.Server
 
         /// <summary>resumes a failed workflow</summary>
         ResumeFailedWorkflowResponseMessage ResumeFailedWorkflowRequest(ResumeFailedWorkflowRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>runs a workflow: the client's copy, or a stored one named by ID, by name or by path</summary>
+        RunWorkflowResponseMessage RunWorkflowRequest(RunWorkflowRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>runs tasks on agents or agent groups</summary>
+        RunTasksResponseMessage RunTasksRequest(RunTasksRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>runs processes on agents or agent groups</summary>
+        RunProcessesResponseMessage RunProcessesRequest(RunProcessesRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>stops workflow instances</summary>
+        StopWorkflowsResponseMessage StopWorkflowsRequest(StopWorkflowsRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>stops every running workflow instance</summary>
+        StopAllWorkflowsResponseMessage StopAllWorkflowsRequest(StopAllWorkflowsRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>stops workflow item instances</summary>
+        StopWorkflowItemsResponseMessage StopWorkflowItemsRequest(StopWorkflowItemsRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>pauses a workflow instance</summary>
+        PauseWorkflowResponseMessage PauseWorkflowRequest(PauseWorkflowRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>pauses a workflow item instance</summary>
+        PauseWorkflowItemsResponseMessage PauseWorkflowItemsRequest(PauseWorkflowItemsRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>resumes a paused workflow instance</summary>
+        ResumeWorkflowResponseMessage ResumeWorkflowRequest(ResumeWorkflowRequestMessage Request, BPAManagementServerSession theSession);
     }
 
     /// <summary>

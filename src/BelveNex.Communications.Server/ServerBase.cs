@@ -90,7 +90,7 @@ namespace BelveNex.Communications.Server
         /// <summary>
         /// answers Request: copies its IDs to Response and marks Response as successful
         /// </summary>
-        protected void SetDefaultResponseMessage(RequestMessageBase Request, ResponseMessageBase Response)
+        protected void SetDefaultResponseMessage(MessageBase Request, ResponseMessageBase Response)
         {
             Response.MessageID = Request.MessageID;
             Response.ConnectionID = Request.ConnectionID;

@@ -106,6 +106,14 @@ namespace BelveNex.Constructs.v11
 
         /// <summary>When the object was last written to the data store (the data manager sets it).</summary>
         public DateTime ModifiedOn { get; set; }
+
+        /// <summary>The same value as <see cref="ModifiedOn"/>.</summary>
+        [XmlIgnore, IgnoreDataMember]
+        public DateTime LastModifiedOn
+        {
+            get { return ModifiedOn; }
+            set { ModifiedOn = value; }
+        }
     }
 
     /// <summary>
@@ -193,6 +201,9 @@ namespace BelveNex.Constructs.v11
         {
             Type = ConstructType.Agent;
         }
+
+        /// <summary>Whether the agent runs tasks or processes.</summary>
+        public AgentType AgentType { get; set; }
     }
 
     public class AgentGroupConstruct : AutomationConstruct
@@ -485,6 +496,9 @@ namespace BelveNex.Constructs.v11
     /// </summary>
     public class WorkFlowItemConstruct
     {
+        /// <summary>The workflow the step belongs to.</summary>
+        public string WorkflowID { get; set; }
+
         /// <summary>The construct the step runs.</summary>
         public string ConstructID { get; set; }
 
@@ -649,6 +663,8 @@ namespace BelveNex.Constructs.v11
     /// </summary>
     public class ConnectionInformation
     {
+        /// <summary>The agent connected.</summary>
+        public string AgentID { get; set; }
     }
 
     #endregion Listings

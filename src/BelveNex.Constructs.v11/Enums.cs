@@ -90,6 +90,23 @@ namespace BelveNex.Constructs.v11
 
     #endregion ConstructType
 
+    #region AgentType
+
+    /// <summary>
+    /// What an agent runs.
+    /// </summary>
+    public enum AgentType
+    {
+        /// <summary>A task agent.</summary>
+        Task = 0,
+        /// <summary>Alias of <see cref="Task"/> (an agent that works through tasks).</summary>
+        WorkAgent = Task,
+        /// <summary>A process agent.</summary>
+        Process = 1
+    }
+
+    #endregion AgentType
+
     #region Server Enums
 
     /// <summary>

@@ -155,6 +155,18 @@ namespace BelveNex.Constructs.v11
     /// </summary>
     public class RunningWorkflowItemInstanceInfo
     {
+        /// <summary>The construct the item runs.</summary>
+        public string ConstructID { get; set; }
+
+        /// <summary>The kind of that construct (Workflow for a workflow instance itself).</summary>
+        public ConstructType ConstructType { get; set; }
+
+        /// <summary>The workflow instance the item runs in.</summary>
+        public string WorkflowInstanceID { get; set; }
+
+        /// <summary>The instance of the item.</summary>
+        public string WorkflowItemInstanceID { get; set; }
+
         /// <summary>The state of the item.</summary>
         public WorkFlowItemExecutionStatus Status { get; set; }
 

@@ -126,6 +126,31 @@ namespace BelveNex.Utilities.v11
             return Task.Run(() => RemoveWorkflowBreakpointRequested(WorkflowInstanceID, WorkflowItemID));
         }
 
+        /// <summary>
+        /// starts a workflow for a client's session (at StartingItemIDs when there are any, with its breakpoints by item ID and
+        /// the values of its variables); gives the IDs of the instances started
+        /// </summary>
+        public abstract List<string> StartWorkflowFromGUIRequested(WorkFlowConstruct Workflow, Dictionary<string, List<WorkflowBreakpoint>> Breakpoints, List<string> StartingItemIDs,
+            string SessionID, bool ResumeFromFailure, string RequestID, UserConstruct User, Dictionary<string, string> Variables);
+
+        /// <summary>stops a workflow instance</summary>
+        public abstract void StopWorkflowInstanceRequested(string WorkflowInstanceID);
+
+        /// <summary>stops every running workflow instance</summary>
+        public abstract void StopAllWorkflowInstancesRequested();
+
+        /// <summary>stops an item instance of a workflow instance</summary>
+        public abstract void StopWorkflowItemInstanceRequested(string WorkflowInstanceID, string WorkflowItemInstanceID);
+
+        /// <summary>pauses a workflow instance</summary>
+        public abstract void PauseWorkflowInstanceRequested(string WorkflowInstanceID);
+
+        /// <summary>pauses an item instance of a workflow instance</summary>
+        public abstract void PauseWorkflowItemInstanceRequested(string WorkflowInstanceID, string WorkflowItemInstanceID);
+
+        /// <summary>resumes a paused workflow instance</summary>
+        public abstract void ResumeWorkflowInstanceRequested(string WorkflowInstanceID);
+
         #endregion Execution Control
 
         #region Licensing

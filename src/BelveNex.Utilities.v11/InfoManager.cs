@@ -99,5 +99,17 @@ namespace BelveNex.Utilities.v11
         }
 
         #endregion
+
+        #region IDs
+
+        /// <summary>
+        /// a new ID: a new GUID in upper case in braces, as the constructs' IDs are written
+        /// </summary>
+        public static string NewGUID()
+        {
+            return "{" + Guid.NewGuid().ToString().ToUpper() + "}";
+        }
+
+        #endregion
     }
 }

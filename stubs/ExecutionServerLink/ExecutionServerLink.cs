@@ -1,7 +1,8 @@
 // STAND-IN for the link to the BelveNex Execution Server (the server that runs workflows on agents), which is not
 // part of this program and cannot be had here. It connects in-process and answers plainly from its own state:
 // no agents are connected to it, so no agent metrics, no connected agents, no running instances and no monitored
-// triggers; commands for instances or agents fail as there are none; it holds no licence key, applies none and gets
+// triggers; a workflow, task or process start fails as no agent is connected; commands for instances or agents fail
+// as there are none (stopping all instances stops nothing); it holds no licence key, applies none and gets
 // no trial key; it tests data store connections and looks for the server's tables, but does not create or migrate
 // data stores (the schema scripts shipped with the program do that). Messages it is asked to pass on to clients go to
 // the Management Server's own sessions of that kind of client.
@@ -194,6 +195,50 @@ namespace BelveNex.Communications.Server
 
         /// <summary>fails: no workflow instance is running</summary>
         public override void RemoveWorkflowBreakpointRequested(string WorkflowInstanceID, string WorkflowItemID)
+        {
+            throw NotRunning(WorkflowInstanceID);
+        }
+
+        /// <summary>fails: no agent is connected to run the workflow's items</summary>
+        public override List<string> StartWorkflowFromGUIRequested(WorkFlowConstruct Workflow, Dictionary<string, List<WorkflowBreakpoint>> Breakpoints, List<string> StartingItemIDs,
+            string SessionID, bool ResumeFromFailure, string RequestID, UserConstruct User, Dictionary<string, string> Variables)
+        {
+            CheckConnected();
+            throw new InvalidOperationException(String.Format("Workflow '{0}' cannot start: no agent is connected to the Execution Server.", Workflow.Name));
+        }
+
+        /// <summary>fails: no workflow instance is running</summary>
+        public override void StopWorkflowInstanceRequested(string WorkflowInstanceID)
+        {
+            throw NotRunning(WorkflowInstanceID);
+        }
+
+        /// <summary>stops nothing: no workflow instance is running</summary>
+        public override void StopAllWorkflowInstancesRequested()
+        {
+            CheckConnected();
+        }
+
+        /// <summary>fails: no workflow instance is running</summary>
+        public override void StopWorkflowItemInstanceRequested(string WorkflowInstanceID, string WorkflowItemInstanceID)
+        {
+            throw NotRunning(WorkflowInstanceID);
+        }
+
+        /// <summary>fails: no workflow instance is running</summary>
+        public override void PauseWorkflowInstanceRequested(string WorkflowInstanceID)
+        {
+            throw NotRunning(WorkflowInstanceID);
+        }
+
+        /// <summary>fails: no workflow instance is running</summary>
+        public override void PauseWorkflowItemInstanceRequested(string WorkflowInstanceID, string WorkflowItemInstanceID)
+        {
+            throw NotRunning(WorkflowInstanceID);
+        }
+
+        /// <summary>fails: no workflow instance is running</summary>
+        public override void ResumeWorkflowInstanceRequested(string WorkflowInstanceID)
         {
             throw NotRunning(WorkflowInstanceID);
         }

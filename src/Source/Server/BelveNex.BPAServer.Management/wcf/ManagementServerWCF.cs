@@ -358,7 +358,6 @@ namespace BelveNex.BPAServer.Management
                     catch { }
                 }
 
-                Request.WorkflowInstanceIDs.Clear();
                 for (int i = 0; i < Request.WorkflowItemInstanceIDs.Count; i++)
                 {
                     string workflowInstanceID = string.Empty;
@@ -386,6 +385,7 @@ namespace BelveNex.BPAServer.Management
 
                     m_CommBridge.StopWorkflowItemInstanceRequested(workflowInstanceID, itemInstanceID);
                 }
+                Request.WorkflowInstanceIDs.Clear();
             }
             catch (Exception ex)
             {
