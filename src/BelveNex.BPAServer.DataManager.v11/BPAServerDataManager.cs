@@ -386,6 +386,12 @@ namespace BelveNex.BPAServer.DataManager.v11
         /// </summary>
         public AutomationConstruct GetRecord(String ID, ConstructType theType)
         {
+            return GetConstruct(ID, theType) as AutomationConstruct;
+        }
+
+        /// <summary>The construct (of any class) with the given ID and kind, or null.</summary>
+        private ObjectConstruct GetConstruct(String ID, ConstructType theType)
+        {
             ConstructCollection aConstructs = theType == ConstructType.Undefined
                 ? SelectConstructs("WHERE \"ID\" = @ID", ID)
                 : SelectConstructs("WHERE \"ID\" = @ID AND \"ConstructType\" IN (@Type, @Also)", ID, theType, AlsoOfKind(theType));
@@ -618,8 +624,7 @@ namespace BelveNex.BPAServer.DataManager.v11
         /// <summary>The server properties with the given ID, or null.</summary>
         public ServerPropertiesConstruct GetServerProperties(String ID)
         {
-            ConstructCollection aConstructs = SelectConstructs("WHERE \"ID\" = @ID", ID);
-            return aConstructs.Count == 0 ? null : (ServerPropertiesConstruct)aConstructs[0];
+            return (ServerPropertiesConstruct)GetConstruct(ID, ConstructType.Undefined);
         }
 
         /// <summary>The system row of the data store (its schema version).</summary>
@@ -664,6 +669,12 @@ namespace BelveNex.BPAServer.DataManager.v11
                 aParentID = aFolder.ParentID;
             }
             return aPath;
+        }
+
+        /// <summary>The folder path of an object info ("\Workflows\Sub"), built from a folder dictionary.</summary>
+        public String BuildFolderPath(AutomationObjectInfoConstruct ObjectInfo, Dictionary<String, AutomationConstruct> FolderIDToFolder)
+        {
+            return BuildFolderPathV2(ObjectInfo, FolderIDToFolder);
         }
 
         /// <summary>The folder path of a construct ("\Workflows\Sub").</summary>

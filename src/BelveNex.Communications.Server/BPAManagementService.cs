@@ -289,6 +289,81 @@ namespace BelveNex.Communications.Server
             m_Server.NotifyOfLicenseChangedRequested(Request);
         }
 
+        public RunWorkflowResponseMessage RunWorkflow(RunWorkflowRequestMessage Request)
+        {
+            return Call(Request, m_Server.RunWorkflowRequest);
+        }
+
+        public RunTasksResponseMessage RunTasks(RunTasksRequestMessage Request)
+        {
+            return Call(Request, m_Server.RunTasksRequest);
+        }
+
+        public RunProcessesResponseMessage RunProcesses(RunProcessesRequestMessage Request)
+        {
+            return Call(Request, m_Server.RunProcessesRequest);
+        }
+
+        public StopWorkflowsResponseMessage StopWorkflows(StopWorkflowsRequestMessage Request)
+        {
+            return Call(Request, m_Server.StopWorkflowsRequest);
+        }
+
+        public StopAllWorkflowsResponseMessage StopAllWorkflows(StopAllWorkflowsRequestMessage Request)
+        {
+            return Call(Request, m_Server.StopAllWorkflowsRequest);
+        }
+
+        public StopWorkflowItemsResponseMessage StopWorkflowItems(StopWorkflowItemsRequestMessage Request)
+        {
+            return Call(Request, m_Server.StopWorkflowItemsRequest);
+        }
+
+        public PauseWorkflowResponseMessage PauseWorkflow(PauseWorkflowRequestMessage Request)
+        {
+            return Call(Request, m_Server.PauseWorkflowRequest);
+        }
+
+        public PauseWorkflowItemsResponseMessage PauseWorkflowItems(PauseWorkflowItemsRequestMessage Request)
+        {
+            return Call(Request, m_Server.PauseWorkflowItemsRequest);
+        }
+
+        public ResumeWorkflowResponseMessage ResumeWorkflow(ResumeWorkflowRequestMessage Request)
+        {
+            return Call(Request, m_Server.ResumeWorkflowRequest);
+        }
+
+        public SearchResponseMessage Search(SearchRequestMessage Request)
+        {
+            return Call(Request, m_Server.SearchRequest);
+        }
+
+        public GetReportForProcessResponseMessage GetReportForProcess(GetReportForProcessRequestMessage Request)
+        {
+            return Call(Request, m_Server.GetReportForProcessRequest);
+        }
+
+        public GetReportForWorkflowResponseMessage GetReportForWorkflow(GetReportForWorkflowRequestMessage Request)
+        {
+            return Call(Request, m_Server.GetReportForWorkflowRequest);
+        }
+
+        public GetReportForTriggerResponseMessage GetReportForTrigger(GetReportForTriggerRequestMessage Request)
+        {
+            return Call(Request, m_Server.GetReportForTriggerRequest);
+        }
+
+        public GetReportForAgentResponseMessage GetReportForAgent(GetReportForAgentRequestMessage Request)
+        {
+            return Call(Request, m_Server.GetReportForAgentRequest);
+        }
+
+        public GetReportForAgentGroupResponseMessage GetReportForAgentGroup(GetReportForAgentGroupRequestMessage Request)
+        {
+            return Call(Request, m_Server.GetReportForAgentGroupRequest);
+        }
+
         public ModifyUserResponseMessage ModifyUser(ModifyUserRequestMessage Request)
         {
             return Call(Request, m_Server.ModifyUserRequest);
