@@ -368,9 +368,15 @@ namespace BelveNex.BPAServer.DataManager.v11
         }
 
         /// <summary>
-        /// The construct with the given ID and kind, or null. Undefined takes any kind; Trigger takes schedule triggers too.
+        /// The repository object with the given ID and kind, or null. Undefined takes any kind; Trigger takes schedule triggers too.
         /// </summary>
-        public ObjectConstruct GetRecord(String ID, ConstructType theType)
+        public AutomationConstruct GetRecord(String ID, ConstructType theType)
+        {
+            return GetConstruct(ID, theType) as AutomationConstruct;
+        }
+
+        /// <summary>The construct (of any class) with the given ID and kind, or null.</summary>
+        private ObjectConstruct GetConstruct(String ID, ConstructType theType)
         {
             ConstructCollection aConstructs = theType == ConstructType.Undefined
                 ? SelectConstructs("WHERE \"ID\" = @ID", ID)
@@ -381,7 +387,7 @@ namespace BelveNex.BPAServer.DataManager.v11
         /// <summary>The repository object with the given ID, of any kind, or null.</summary>
         public AutomationConstruct GetRecord(String ID)
         {
-            return GetRecord(ID, ConstructType.Undefined) as AutomationConstruct;
+            return GetRecord(ID, ConstructType.Undefined);
         }
 
         /// <summary>Adds a construct; execution events, audit events and instances go to their own tables.</summary>
@@ -604,7 +610,7 @@ namespace BelveNex.BPAServer.DataManager.v11
         /// <summary>The server properties with the given ID, or null.</summary>
         public ServerPropertiesConstruct GetServerProperties(String ID)
         {
-            return (ServerPropertiesConstruct)GetRecord(ID, ConstructType.Undefined);
+            return (ServerPropertiesConstruct)GetConstruct(ID, ConstructType.Undefined);
         }
 
         /// <summary>The system row of the data store (its schema version).</summary>

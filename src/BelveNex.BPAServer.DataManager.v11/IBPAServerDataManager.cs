@@ -31,8 +31,8 @@ namespace BelveNex.BPAServer.DataManager.v11
 
         #region Records
 
-        /// <summary>The construct with the given ID and kind (any kind when Undefined), or null.</summary>
-        ObjectConstruct GetRecord(String ID, ConstructType theType);
+        /// <summary>The repository object with the given ID and kind (any kind when Undefined), or null.</summary>
+        AutomationConstruct GetRecord(String ID, ConstructType theType);
 
         /// <summary>The repository object with the given ID, of any kind, or null.</summary>
         AutomationConstruct GetRecord(String ID);

@@ -290,6 +290,26 @@ namespace BelveNex.Communications.Server
             m_Server.NotifyOfLicenseChangedRequested(Request);
         }
 
+        public ModifyWorkflowResponseMessage ModifyWorkflow(ModifyWorkflowRequestMessage Request)
+        {
+            return Call(Request, m_Server.ModifyWorkflowRequest);
+        }
+
+        public ModifyProcessResponseMessage ModifyProcess(ModifyProcessRequestMessage Request)
+        {
+            return Call(Request, m_Server.ModifyProcessRequest);
+        }
+
+        public ModifyTaskResponseMessage ModifyTask(ModifyTaskRequestMessage Request)
+        {
+            return Call(Request, m_Server.ModifyTaskRequest);
+        }
+
+        public ModifyTriggerResponseMessage ModifyTrigger(ModifyTriggerRequestMessage Request)
+        {
+            return Call(Request, m_Server.ModifyTriggerRequest);
+        }
+
         #endregion Operations Calling A Handler
 
         #region Helpers

@@ -193,5 +193,21 @@ namespace BelveNex.Communications.Server
         /// <summary>tells the server that the licence changed</summary>
         [OperationContract]
         void NotifyOfLicenseChanged(NotifyOfLicenseChangedRequestMessage Request);
+
+        /// <summary>reads, adds, deletes or changes a workflow</summary>
+        [OperationContract]
+        ModifyWorkflowResponseMessage ModifyWorkflow(ModifyWorkflowRequestMessage Request);
+
+        /// <summary>reads, adds, deletes or changes a process</summary>
+        [OperationContract]
+        ModifyProcessResponseMessage ModifyProcess(ModifyProcessRequestMessage Request);
+
+        /// <summary>reads (Extended), adds, deletes or changes a task</summary>
+        [OperationContract]
+        ModifyTaskResponseMessage ModifyTask(ModifyTaskRequestMessage Request);
+
+        /// <summary>reads (Extended), adds, deletes or changes a trigger (condition)</summary>
+        [OperationContract]
+        ModifyTriggerResponseMessage ModifyTrigger(ModifyTriggerRequestMessage Request);
     }
 }

@@ -131,6 +131,18 @@ namespace BelveNex.Communications.Server
 
         /// <summary>resumes a failed workflow</summary>
         ResumeFailedWorkflowResponseMessage ResumeFailedWorkflowRequest(ResumeFailedWorkflowRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>reads, adds, deletes or changes a workflow</summary>
+        ModifyWorkflowResponseMessage ModifyWorkflowRequest(ModifyWorkflowRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>reads, adds, deletes or changes a process</summary>
+        ModifyProcessResponseMessage ModifyProcessRequest(ModifyProcessRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>reads (Extended), adds, deletes or changes a task</summary>
+        ModifyTaskResponseMessage ModifyTaskRequest(ModifyTaskRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>reads (Extended), adds, deletes or changes a trigger (condition)</summary>
+        ModifyTriggerResponseMessage ModifyTriggerRequest(ModifyTriggerRequestMessage Request, BPAManagementServerSession theSession);
     }
 
     /// <summary>

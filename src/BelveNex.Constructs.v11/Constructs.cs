@@ -69,6 +69,12 @@ namespace BelveNex.Constructs.v11
 
         /// <summary>The ID of the parent object (for repository objects: the folder).</summary>
         public string ParentID { get; set; }
+
+        /// <summary>Gives the object a new ID (a new GUID in braces).</summary>
+        public void NewID()
+        {
+            ID = "{" + Guid.NewGuid().ToString().ToUpper() + "}";
+        }
     }
 
     /// <summary>
@@ -354,6 +360,11 @@ namespace BelveNex.Constructs.v11
     /// <summary>An e-mail trigger.</summary>
     public class EmailTriggerConstruct : TriggerConstruct
     {
+        /// <summary>The user name the trigger logs on to the mailbox with.</summary>
+        public string Username { get; set; }
+
+        /// <summary>The password the trigger logs on to the mailbox with.</summary>
+        public string Password { get; set; }
     }
 
     public class EventLogTriggerConstruct : TriggerConstruct

@@ -109,6 +109,31 @@ namespace BelveNex.Utilities.v11
             }
         }
 
+        /// <summary>
+        /// Text encrypted with the most advanced scheme for a client, in the form <see cref="DecryptWithMostAdvanced"/> reads
+        /// (with a new IV each time); null stays null
+        /// </summary>
+        public static string EncryptWithMostAdvanced(string Text)
+        {
+            if (Text == null)
+                return null;
+            using (SHA256 aSha = SHA256.Create())
+            using (Aes anAes = Aes.Create())
+            {
+                anAes.Key = aSha.ComputeHash(Encoding.UTF8.GetBytes(AES256_PASSPHRASE));
+                anAes.GenerateIV();
+                byte[] aClear = Encoding.UTF8.GetBytes(Text);
+                using (ICryptoTransform anEncryptor = anAes.CreateEncryptor())
+                {
+                    byte[] aCipher = anEncryptor.TransformFinalBlock(aClear, 0, aClear.Length);
+                    byte[] aData = new byte[anAes.IV.Length + aCipher.Length];
+                    anAes.IV.CopyTo(aData, 0);
+                    aCipher.CopyTo(aData, anAes.IV.Length);
+                    return AES256_MARKER + Convert.ToBase64String(aData);
+                }
+            }
+        }
+
         #endregion
     }
 }

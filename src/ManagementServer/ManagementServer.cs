@@ -471,6 +471,15 @@ namespace BelveNex.BPAServer.Management
                 }
             }
 
+            foreach (ConstructType aKind in new ConstructType[] { ConstructType.Workflow, ConstructType.Task, ConstructType.Process })
+            {
+                if ((theType == aKind) || (theType == ConstructType.Undefined))
+                {
+                    foreach (AutomationObjectInfoConstruct anInfo in m_DataManager.GetConstructInfosByParentID(aKind, FolderID))
+                        anInfos.Add(anInfo);
+                }
+            }
+
             if ((theType == ConstructType.User) || (theType == ConstructType.Undefined))
             {
 
