@@ -45,7 +45,7 @@ namespace BelveNex.BPAServer.Management
             }
             catch (Exception e)
             {
-                BelveNex.Utilities.v11.StringManager.GuardedWriteToEventLog(m_EventLogSourceName, string.Format("{0}{1}{2}", CredentialBrokerErrorMessage, Environment.NewLine, e), EventLogEntryType.Error);
+                BelveNex.Utilities.v11.StringManager.GuardedWriteToEventLog(m_EventLogSourceName, string.Format("{0}{1}{2}", CredentialBrokerClientErrorMessage, Environment.NewLine, e), EventLogEntryType.Error);
             }
         }
 

@@ -1,7 +1,6 @@
 using BelveNex.BPAServer.Management.Properties;
 using BelveNex.Communications.Server;
 using BelveNex.Constructs.v11;
-using BelveNex.Constructs.v11.Constructs;
 using BelveNex.Communications.CredentialBroker.Client;
 using BelveNex.Messages.WCF;
 using BelveNex.Utilities.v11;

@@ -384,6 +384,12 @@ namespace BelveNex.BPAServer.DataManager.v11
             return GetRecord(ID, ConstructType.Undefined) as AutomationConstruct;
         }
 
+        /// <summary>The construct with the given ID and kind (a credential, a vault connection ...), or null.</summary>
+        public ObjectConstruct GetObjectConstruct(String ID, ConstructType theType)
+        {
+            return GetRecord(ID, theType);
+        }
+
         /// <summary>Adds a construct; execution events, audit events and instances go to their own tables.</summary>
         public void CreateRecord(ObjectConstruct Construct)
         {

@@ -37,6 +37,9 @@ namespace BelveNex.BPAServer.DataManager.v11
         /// <summary>The repository object with the given ID, of any kind, or null.</summary>
         AutomationConstruct GetRecord(String ID);
 
+        /// <summary>The construct with the given ID and kind (a credential, a vault connection ...), or null.</summary>
+        ObjectConstruct GetObjectConstruct(String ID, ConstructType theType);
+
         /// <summary>Adds a construct (events go to their own tables).</summary>
         void CreateRecord(ObjectConstruct Construct);
 

@@ -290,6 +290,16 @@ namespace BelveNex.Communications.Server
             m_Server.NotifyOfLicenseChangedRequested(Request);
         }
 
+        public ModifyCredentialsResponseMessage ModifyCredentials(ModifyCredentialsRequestMessage Request)
+        {
+            return Call(Request, m_Server.ModifyCredentialsRequest);
+        }
+
+        public ModifyVaultConnectionsResponseMessage ModifyVaultConnections(ModifyVaultConnectionsRequestMessage Request)
+        {
+            return Call(Request, m_Server.ModifyVaultConnectionsRequest);
+        }
+
         #endregion Operations Calling A Handler
 
         #region Helpers

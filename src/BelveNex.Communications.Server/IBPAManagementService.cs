@@ -193,5 +193,13 @@ namespace BelveNex.Communications.Server
         /// <summary>tells the server that the licence changed</summary>
         [OperationContract]
         void NotifyOfLicenseChanged(NotifyOfLicenseChangedRequestMessage Request);
+
+        /// <summary>lists, reads, adds, deletes or changes credentials</summary>
+        [OperationContract]
+        ModifyCredentialsResponseMessage ModifyCredentials(ModifyCredentialsRequestMessage Request);
+
+        /// <summary>lists, reads, adds, deletes or changes vault connections</summary>
+        [OperationContract]
+        ModifyVaultConnectionsResponseMessage ModifyVaultConnections(ModifyVaultConnectionsRequestMessage Request);
     }
 }

@@ -131,6 +131,12 @@ namespace BelveNex.Communications.Server
 
         /// <summary>resumes a failed workflow</summary>
         ResumeFailedWorkflowResponseMessage ResumeFailedWorkflowRequest(ResumeFailedWorkflowRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>lists, reads, adds, deletes or changes credentials</summary>
+        ModifyCredentialsResponseMessage ModifyCredentialsRequest(ModifyCredentialsRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>lists, reads, adds, deletes or changes vault connections</summary>
+        ModifyVaultConnectionsResponseMessage ModifyVaultConnectionsRequest(ModifyVaultConnectionsRequestMessage Request, BPAManagementServerSession theSession);
     }
 
     /// <summary>

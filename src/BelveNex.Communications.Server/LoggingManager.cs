@@ -197,6 +197,38 @@ namespace BelveNex.Communications.Server
         }
 
         /// <summary>
+        /// records that the user added a construct (a credential, a vault connection)
+        /// </summary>
+        public void LogObjectConstrucAddEvent(ObjectConstruct theConstruct, UserConstruct theUser, String SessionID)
+        {
+            LogConstructEvent(theConstruct, "{0} added by {1}.", theUser);
+        }
+
+        /// <summary>
+        /// records that the user changed a construct (a credential, a vault connection)
+        /// </summary>
+        public void LogObjectConstructEditEvent(ObjectConstruct theConstruct, UserConstruct theUser, String SessionID)
+        {
+            LogConstructEvent(theConstruct, "{0} changed by {1}.", theUser);
+        }
+
+        /// <summary>
+        /// records that the user deleted a construct (a credential, a vault connection)
+        /// </summary>
+        public void LogObjectConstructRemoveEvent(ObjectConstruct theConstruct, UserConstruct theUser, String SessionID)
+        {
+            LogConstructEvent(theConstruct, "{0} deleted by {1}.", theUser);
+        }
+
+        /// <summary>
+        /// records that the credential broker could not be asked or answered with an error
+        /// </summary>
+        public void LogCredentialBrokerClientErrorEvent(String ErrorMessage, String ConnectionID)
+        {
+            Log(NewEvent(ErrorMessage, EventStatusType.Error, EventTypes.OperationFailed, null));
+        }
+
+        /// <summary>
         /// records that the user UserID imported a construct
         /// </summary>
         public void LogImportEvent(AutomationConstruct theConstruct, String UserID, String ConnectionID)

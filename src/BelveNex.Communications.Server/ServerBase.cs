@@ -42,9 +42,14 @@ namespace BelveNex.Communications.Server
         protected CredentialBrokerPropertiesConstruct m_CredentialBrokerPropertiesConstruct = null;
 
         /// <summary>
-        /// reported when the credential broker settings cannot be loaded
+        /// how long the credential broker client waits for the broker, in seconds (from the credential broker settings)
         /// </summary>
-        protected const String CredentialBrokerErrorMessage = "The credential broker settings could not be loaded: credentials and vault connections will not be available.";
+        protected Int32 m_CredentialBrokerClientTimeout;
+
+        /// <summary>
+        /// reported when the credential broker settings cannot be loaded or the broker cannot be asked
+        /// </summary>
+        protected const String CredentialBrokerClientErrorMessage = "The credential broker could not be reached or its settings could not be loaded: the credentials kept in vaults are not available.";
 
         /// <summary>
         /// set once the server is stopping; waits and retries give up when it is set

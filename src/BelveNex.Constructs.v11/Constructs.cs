@@ -213,8 +213,17 @@ namespace BelveNex.Constructs.v11
             Type = ConstructType.Credential;
         }
 
-        /// <summary>The users and user groups that may use the credential (the users root folder: everyone).</summary>
-        public List<string> AllowedUsers { get; set; } = new List<string>();
+        /// <summary>The IDs of the users and user groups that may use the credential, in one text (the users root folder: everyone).</summary>
+        public string AllowedUsers { get; set; } = string.Empty;
+
+        /// <summary>The kind of vault the credential is kept in (empty for a credential stored here).</summary>
+        public string VaultType { get; set; }
+
+        /// <summary>The value of the credential (for a key of the credential broker: its name there).</summary>
+        public string Value { get; set; }
+
+        /// <summary>A comment on the credential.</summary>
+        public string Comment { get; set; }
 
         /// <summary>
         /// Removes from Text each %credential:Name% whose Name is not in AllowedNames (case ignored); gives how many were removed.
@@ -243,6 +252,10 @@ namespace BelveNex.Constructs.v11
     /// </summary>
     public class VaultConnectionConstruct : AutomationConstruct
     {
+        public VaultConnectionConstruct()
+        {
+            Type = ConstructType.VaultConnection;
+        }
     }
 
     /// <summary>

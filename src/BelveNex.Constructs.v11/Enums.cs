@@ -346,6 +346,15 @@ namespace BelveNex.Constructs.v11
         BPAManagementServer = 0
     }
 
+    /// <summary>
+    /// The protocol a client speaks to a service over HTTP (the credential broker).
+    /// </summary>
+    public enum HttpProtocol
+    {
+        /// <summary>None named: the client's own choice.</summary>
+        NotSpecified = 0
+    }
+
     #endregion Server Enums
 
     #region Trigger Enums

@@ -162,9 +162,15 @@ namespace BelveNex.Constructs.v11
         /// <summary>The port the credential broker listens on unless its settings file names another.</summary>
         public const int DEFAULT_PORT = 8813;
 
+        /// <summary>How long the credential broker client waits for the broker (in seconds) unless its settings file names another time.</summary>
+        public const int DEFAULT_CLIENT_TIMEOUT = 10;
+
         public string CredentialBrokerHost { get; set; }
 
         public int CredentialBrokerPort { get; set; } = DEFAULT_PORT;
+
+        /// <summary>How long the credential broker client waits for the broker, in seconds.</summary>
+        public int CredentialBrokerClientTimeout { get; set; } = DEFAULT_CLIENT_TIMEOUT;
 
         /// <summary>
         /// Loads the settings from the file theFile in theFolder. When the file does not exist it is created
@@ -181,6 +187,7 @@ namespace BelveNex.Constructs.v11
                     CredentialBrokerPropertiesConstruct aLoaded = (CredentialBrokerPropertiesConstruct)aSerializer.Deserialize(aStream);
                     CredentialBrokerHost = aLoaded.CredentialBrokerHost;
                     CredentialBrokerPort = aLoaded.CredentialBrokerPort;
+                    CredentialBrokerClientTimeout = aLoaded.CredentialBrokerClientTimeout;
                 }
                 return;
             }

@@ -139,6 +139,8 @@ namespace BelveNex.Messages.WCF
     [KnownType(typeof(QueryScheduleForecastResponseMessage))]
     [KnownType(typeof(ModifyFolderResponseMessage))]
     [KnownType(typeof(GetAllRepositoryContentsResponseMessage))]
+    [KnownType(typeof(ModifyCredentialsResponseMessage))]
+    [KnownType(typeof(ModifyVaultConnectionsResponseMessage))]
     public class QueryMessageQueueResponseMessage : ResponseMessageBase
     {
         /// <summary>The ID of the last message returned (the request's when none is).</summary>

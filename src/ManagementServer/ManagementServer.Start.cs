@@ -50,6 +50,7 @@ namespace BelveNex.BPAServer.Management
             m_ManagementServerProperties = new ManagementServerPropertiesConstruct();
             LoadManagementServerProperties();
             LoadCredentialBrokerInfo();
+            m_CredentialBrokerClientTimeout = m_CredentialBrokerPropertiesConstruct.CredentialBrokerClientTimeout;
 
             m_DataManager = new BPAServerDataManager();
             switch (m_ManagementServerProperties.DataStore)
