@@ -31,8 +31,8 @@ namespace BelveNex.BPAServer.DataManager.v11
 
         #region Records
 
-        /// <summary>The construct with the given ID and kind (any kind when Undefined), or null.</summary>
-        ObjectConstruct GetRecord(String ID, ConstructType theType);
+        /// <summary>The repository object with the given ID and kind (any kind when Undefined), or null.</summary>
+        AutomationConstruct GetRecord(String ID, ConstructType theType);
 
         /// <summary>The repository object with the given ID, of any kind, or null.</summary>
         AutomationConstruct GetRecord(String ID);
@@ -115,6 +115,9 @@ namespace BelveNex.BPAServer.DataManager.v11
 
         /// <summary>The folder path of a construct ("\Workflows\Sub"), built from a folder dictionary.</summary>
         String BuildFolderPathV2(ObjectConstruct Construct, Dictionary<String, AutomationConstruct> FolderIDToFolder);
+
+        /// <summary>The folder path of an object info ("\Workflows\Sub"), built from a folder dictionary.</summary>
+        String BuildFolderPath(AutomationObjectInfoConstruct ObjectInfo, Dictionary<String, AutomationConstruct> FolderIDToFolder);
 
         /// <summary>The folder path of a construct ("\Workflows\Sub").</summary>
         String GetPath(ObjectConstruct Construct);

@@ -106,6 +106,14 @@ namespace BelveNex.Constructs.v11
 
         /// <summary>When the object was last written to the data store (the data manager sets it).</summary>
         public DateTime ModifiedOn { get; set; }
+
+        /// <summary>The same value as <see cref="ModifiedOn"/>.</summary>
+        [XmlIgnore, IgnoreDataMember]
+        public DateTime LastModifiedOn
+        {
+            get { return ModifiedOn; }
+            set { ModifiedOn = value; }
+        }
     }
 
     /// <summary>
@@ -185,6 +193,9 @@ namespace BelveNex.Constructs.v11
         {
             Type = ConstructType.Process;
         }
+
+        /// <summary>The command line the process runs.</summary>
+        public string CommandLine { get; set; }
     }
 
     public class AgentConstruct : AutomationConstruct
@@ -193,6 +204,9 @@ namespace BelveNex.Constructs.v11
         {
             Type = ConstructType.Agent;
         }
+
+        /// <summary>Whether the agent runs tasks or processes.</summary>
+        public AgentType AgentType { get; set; }
     }
 
     public class AgentGroupConstruct : AutomationConstruct
@@ -201,6 +215,9 @@ namespace BelveNex.Constructs.v11
         {
             Type = ConstructType.AgentGroup;
         }
+
+        /// <summary>The IDs of the agents in the group.</summary>
+        public List<string> AgentIDs { get; set; } = new List<string>();
     }
 
     /// <summary>
@@ -489,6 +506,9 @@ namespace BelveNex.Constructs.v11
         /// <summary>The triggers that start the workflow.</summary>
         public List<WorkFlowTriggerConstruct> Triggers { get; set; } = new List<WorkFlowTriggerConstruct>();
 
+        /// <summary>The variables of the workflow.</summary>
+        public List<VariableConstruct> Variables { get; set; } = new List<VariableConstruct>();
+
         /// <summary>Whether the workflow has nothing to run.</summary>
         public bool Empty { get; set; }
     }
@@ -498,6 +518,9 @@ namespace BelveNex.Constructs.v11
     /// </summary>
     public class WorkFlowItemConstruct
     {
+        /// <summary>The workflow the step belongs to.</summary>
+        public string WorkflowID { get; set; }
+
         /// <summary>The construct the step runs.</summary>
         public string ConstructID { get; set; }
 
@@ -566,6 +589,9 @@ namespace BelveNex.Constructs.v11
 
         /// <summary>The kind of the construct (TaskProperties), under which the data manager stores it.</summary>
         public ConstructType Type { get; set; }
+
+        /// <summary>The constants set with the properties.</summary>
+        public List<ConstantConstruct> Constants { get; set; } = new List<ConstantConstruct>();
     }
 
     /// <summary>The properties of a workflow (ParentID: the workflow they are set on).</summary>
@@ -578,6 +604,9 @@ namespace BelveNex.Constructs.v11
 
         /// <summary>The kind of the construct (WorkflowProperties), under which the data manager stores it.</summary>
         public ConstructType Type { get; set; }
+
+        /// <summary>The constants set with the properties.</summary>
+        public List<ConstantConstruct> Constants { get; set; } = new List<ConstantConstruct>();
     }
 
     /// <summary>The properties of a workflow item (ParentID: the workflow).</summary>
@@ -602,6 +631,12 @@ namespace BelveNex.Constructs.v11
 
         /// <summary>The kind of the construct (AgentProperties), under which the data manager stores it.</summary>
         public ConstructType Type { get; set; }
+
+        /// <summary>The constants set with the properties.</summary>
+        public List<ConstantConstruct> Constants { get; set; } = new List<ConstantConstruct>();
+
+        /// <summary>The SQL connection strings set with the properties, as constants.</summary>
+        public List<ConstantConstruct> SqlConnectionConstants { get; set; } = new List<ConstantConstruct>();
     }
 
     /// <summary>
@@ -635,6 +670,9 @@ namespace BelveNex.Constructs.v11
     {
         public AutomationObjectInfoConstruct ObjectInfo { get; set; }
 
+        /// <summary>The folder path of the object.</summary>
+        public string FolderPath { get; set; }
+
         /// <summary>The places the terms were found.</summary>
         public List<SearchResult> Matches { get; set; } = new List<SearchResult>();
     }
@@ -662,6 +700,8 @@ namespace BelveNex.Constructs.v11
     /// </summary>
     public class ConnectionInformation
     {
+        /// <summary>The agent connected.</summary>
+        public string AgentID { get; set; }
     }
 
     #endregion Listings
