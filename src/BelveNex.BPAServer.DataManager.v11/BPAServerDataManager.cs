@@ -390,6 +390,12 @@ namespace BelveNex.BPAServer.DataManager.v11
             return GetRecord(ID, ConstructType.Undefined);
         }
 
+        /// <summary>The construct with the given ID and kind (a credential, a vault connection ...), or null.</summary>
+        public ObjectConstruct GetObjectConstruct(String ID, ConstructType theType)
+        {
+            return GetRecord(ID, theType);
+        }
+
         /// <summary>Adds a construct; execution events, audit events and instances go to their own tables.</summary>
         public void CreateRecord(ObjectConstruct Construct)
         {
@@ -655,6 +661,12 @@ namespace BelveNex.BPAServer.DataManager.v11
                 aParentID = aFolder.ParentID;
             }
             return aPath;
+        }
+
+        /// <summary>The folder path of an object info ("\Workflows\Sub"), built from a folder dictionary.</summary>
+        public String BuildFolderPath(AutomationObjectInfoConstruct ObjectInfo, Dictionary<String, AutomationConstruct> FolderIDToFolder)
+        {
+            return BuildFolderPathV2(ObjectInfo, FolderIDToFolder);
         }
 
         /// <summary>The folder path of a construct ("\Workflows\Sub").</summary>

@@ -335,6 +335,46 @@ namespace BelveNex.Communications.Server
             return Call(Request, m_Server.ResumeWorkflowRequest);
         }
 
+        public SearchResponseMessage Search(SearchRequestMessage Request)
+        {
+            return Call(Request, m_Server.SearchRequest);
+        }
+
+        public GetReportForProcessResponseMessage GetReportForProcess(GetReportForProcessRequestMessage Request)
+        {
+            return Call(Request, m_Server.GetReportForProcessRequest);
+        }
+
+        public GetReportForWorkflowResponseMessage GetReportForWorkflow(GetReportForWorkflowRequestMessage Request)
+        {
+            return Call(Request, m_Server.GetReportForWorkflowRequest);
+        }
+
+        public GetReportForTriggerResponseMessage GetReportForTrigger(GetReportForTriggerRequestMessage Request)
+        {
+            return Call(Request, m_Server.GetReportForTriggerRequest);
+        }
+
+        public GetReportForAgentResponseMessage GetReportForAgent(GetReportForAgentRequestMessage Request)
+        {
+            return Call(Request, m_Server.GetReportForAgentRequest);
+        }
+
+        public GetReportForAgentGroupResponseMessage GetReportForAgentGroup(GetReportForAgentGroupRequestMessage Request)
+        {
+            return Call(Request, m_Server.GetReportForAgentGroupRequest);
+        }
+
+        public ModifyCredentialsResponseMessage ModifyCredentials(ModifyCredentialsRequestMessage Request)
+        {
+            return Call(Request, m_Server.ModifyCredentialsRequest);
+        }
+
+        public ModifyVaultConnectionsResponseMessage ModifyVaultConnections(ModifyVaultConnectionsRequestMessage Request)
+        {
+            return Call(Request, m_Server.ModifyVaultConnectionsRequest);
+        }
+
         public ModifyWorkflowResponseMessage ModifyWorkflow(ModifyWorkflowRequestMessage Request)
         {
             return Call(Request, m_Server.ModifyWorkflowRequest);

@@ -230,6 +230,38 @@ namespace BelveNex.Communications.Server
         [OperationContract]
         ResumeWorkflowResponseMessage ResumeWorkflow(ResumeWorkflowRequestMessage Request);
 
+        /// <summary>the objects whose properties hold the words and quoted phrases of a query</summary>
+        [OperationContract]
+        SearchResponseMessage Search(SearchRequestMessage Request);
+
+        /// <summary>the report on a process</summary>
+        [OperationContract]
+        GetReportForProcessResponseMessage GetReportForProcess(GetReportForProcessRequestMessage Request);
+
+        /// <summary>the report on a workflow</summary>
+        [OperationContract]
+        GetReportForWorkflowResponseMessage GetReportForWorkflow(GetReportForWorkflowRequestMessage Request);
+
+        /// <summary>the report on a trigger</summary>
+        [OperationContract]
+        GetReportForTriggerResponseMessage GetReportForTrigger(GetReportForTriggerRequestMessage Request);
+
+        /// <summary>the report on an agent</summary>
+        [OperationContract]
+        GetReportForAgentResponseMessage GetReportForAgent(GetReportForAgentRequestMessage Request);
+
+        /// <summary>the report on an agent group</summary>
+        [OperationContract]
+        GetReportForAgentGroupResponseMessage GetReportForAgentGroup(GetReportForAgentGroupRequestMessage Request);
+
+        /// <summary>lists, reads, adds, deletes or changes credentials</summary>
+        [OperationContract]
+        ModifyCredentialsResponseMessage ModifyCredentials(ModifyCredentialsRequestMessage Request);
+
+        /// <summary>lists, reads, adds, deletes or changes vault connections</summary>
+        [OperationContract]
+        ModifyVaultConnectionsResponseMessage ModifyVaultConnections(ModifyVaultConnectionsRequestMessage Request);
+
         /// <summary>reads, adds, deletes or changes a workflow</summary>
         [OperationContract]
         ModifyWorkflowResponseMessage ModifyWorkflow(ModifyWorkflowRequestMessage Request);

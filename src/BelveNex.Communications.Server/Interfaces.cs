@@ -159,6 +159,30 @@ namespace BelveNex.Communications.Server
         /// <summary>resumes a paused workflow instance</summary>
         ResumeWorkflowResponseMessage ResumeWorkflowRequest(ResumeWorkflowRequestMessage Request, BPAManagementServerSession theSession);
 
+        /// <summary>the objects whose properties hold the words and quoted phrases of a query</summary>
+        SearchResponseMessage SearchRequest(SearchRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>the report on a process</summary>
+        GetReportForProcessResponseMessage GetReportForProcessRequest(GetReportForProcessRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>the report on a workflow</summary>
+        GetReportForWorkflowResponseMessage GetReportForWorkflowRequest(GetReportForWorkflowRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>the report on a trigger</summary>
+        GetReportForTriggerResponseMessage GetReportForTriggerRequest(GetReportForTriggerRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>the report on an agent</summary>
+        GetReportForAgentResponseMessage GetReportForAgentRequest(GetReportForAgentRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>the report on an agent group</summary>
+        GetReportForAgentGroupResponseMessage GetReportForAgentGroupRequest(GetReportForAgentGroupRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>lists, reads, adds, deletes or changes credentials</summary>
+        ModifyCredentialsResponseMessage ModifyCredentialsRequest(ModifyCredentialsRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>lists, reads, adds, deletes or changes vault connections</summary>
+        ModifyVaultConnectionsResponseMessage ModifyVaultConnectionsRequest(ModifyVaultConnectionsRequestMessage Request, BPAManagementServerSession theSession);
+
         /// <summary>reads, adds, deletes or changes a workflow</summary>
         ModifyWorkflowResponseMessage ModifyWorkflowRequest(ModifyWorkflowRequestMessage Request, BPAManagementServerSession theSession);
 

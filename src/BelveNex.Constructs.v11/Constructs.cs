@@ -199,6 +199,9 @@ namespace BelveNex.Constructs.v11
         {
             Type = ConstructType.Process;
         }
+
+        /// <summary>The command line the process runs.</summary>
+        public string CommandLine { get; set; }
     }
 
     public class AgentConstruct : AutomationConstruct
@@ -218,6 +221,9 @@ namespace BelveNex.Constructs.v11
         {
             Type = ConstructType.AgentGroup;
         }
+
+        /// <summary>The IDs of the agents in the group.</summary>
+        public List<string> AgentIDs { get; set; } = new List<string>();
     }
 
     /// <summary>
@@ -230,8 +236,17 @@ namespace BelveNex.Constructs.v11
             Type = ConstructType.Credential;
         }
 
-        /// <summary>The users and user groups that may use the credential (the users root folder: everyone).</summary>
-        public List<string> AllowedUsers { get; set; } = new List<string>();
+        /// <summary>The IDs of the users and user groups that may use the credential, in one text (the users root folder: everyone).</summary>
+        public string AllowedUsers { get; set; } = string.Empty;
+
+        /// <summary>The kind of vault the credential is kept in (empty for a credential stored here).</summary>
+        public string VaultType { get; set; }
+
+        /// <summary>The value of the credential (for a key of the credential broker: its name there).</summary>
+        public string Value { get; set; }
+
+        /// <summary>A comment on the credential.</summary>
+        public string Comment { get; set; }
 
         /// <summary>
         /// Removes from Text each %credential:Name% whose Name is not in AllowedNames (case ignored); gives how many were removed.
@@ -260,6 +275,10 @@ namespace BelveNex.Constructs.v11
     /// </summary>
     public class VaultConnectionConstruct : AutomationConstruct
     {
+        public VaultConnectionConstruct()
+        {
+            Type = ConstructType.VaultConnection;
+        }
     }
 
     /// <summary>
@@ -498,6 +517,9 @@ namespace BelveNex.Constructs.v11
         /// <summary>The triggers that start the workflow.</summary>
         public List<WorkFlowTriggerConstruct> Triggers { get; set; } = new List<WorkFlowTriggerConstruct>();
 
+        /// <summary>The variables of the workflow.</summary>
+        public List<VariableConstruct> Variables { get; set; } = new List<VariableConstruct>();
+
         /// <summary>Whether the workflow has nothing to run.</summary>
         public bool Empty { get; set; }
     }
@@ -578,6 +600,9 @@ namespace BelveNex.Constructs.v11
 
         /// <summary>The kind of the construct (TaskProperties), under which the data manager stores it.</summary>
         public ConstructType Type { get; set; }
+
+        /// <summary>The constants set with the properties.</summary>
+        public List<ConstantConstruct> Constants { get; set; } = new List<ConstantConstruct>();
     }
 
     /// <summary>The properties of a workflow (ParentID: the workflow they are set on).</summary>
@@ -590,6 +615,9 @@ namespace BelveNex.Constructs.v11
 
         /// <summary>The kind of the construct (WorkflowProperties), under which the data manager stores it.</summary>
         public ConstructType Type { get; set; }
+
+        /// <summary>The constants set with the properties.</summary>
+        public List<ConstantConstruct> Constants { get; set; } = new List<ConstantConstruct>();
     }
 
     /// <summary>The properties of a workflow item (ParentID: the workflow).</summary>
@@ -614,6 +642,12 @@ namespace BelveNex.Constructs.v11
 
         /// <summary>The kind of the construct (AgentProperties), under which the data manager stores it.</summary>
         public ConstructType Type { get; set; }
+
+        /// <summary>The constants set with the properties.</summary>
+        public List<ConstantConstruct> Constants { get; set; } = new List<ConstantConstruct>();
+
+        /// <summary>The SQL connection strings set with the properties, as constants.</summary>
+        public List<ConstantConstruct> SqlConnectionConstants { get; set; } = new List<ConstantConstruct>();
     }
 
     /// <summary>
@@ -646,6 +680,9 @@ namespace BelveNex.Constructs.v11
     public class ObjectSearchResult
     {
         public AutomationObjectInfoConstruct ObjectInfo { get; set; }
+
+        /// <summary>The folder path of the object.</summary>
+        public string FolderPath { get; set; }
 
         /// <summary>The places the terms were found.</summary>
         public List<SearchResult> Matches { get; set; } = new List<SearchResult>();
