@@ -395,13 +395,19 @@ namespace BelveNex.BPAServer.DataManager.v11
             ConstructCollection aConstructs = theType == ConstructType.Undefined
                 ? SelectConstructs("WHERE \"ID\" = @ID", ID)
                 : SelectConstructs("WHERE \"ID\" = @ID AND \"ConstructType\" IN (@Type, @Also)", ID, theType, AlsoOfKind(theType));
-            return aConstructs.Count == 0 ? null : aConstructs[0] as AutomationConstruct;
+            return aConstructs.Count == 0 ? null : aConstructs[0];
         }
 
         /// <summary>The repository object with the given ID, of any kind, or null.</summary>
         public AutomationConstruct GetRecord(String ID)
         {
             return GetRecord(ID, ConstructType.Undefined);
+        }
+
+        /// <summary>The construct with the given ID and kind (a credential, a vault connection ...), or null.</summary>
+        public ObjectConstruct GetObjectConstruct(String ID, ConstructType theType)
+        {
+            return GetRecord(ID, theType);
         }
 
         /// <summary>Adds a construct; execution events, audit events and instances go to their own tables.</summary>

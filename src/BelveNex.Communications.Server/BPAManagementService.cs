@@ -364,6 +364,36 @@ namespace BelveNex.Communications.Server
             return Call(Request, m_Server.GetReportForAgentGroupRequest);
         }
 
+        public ModifyCredentialsResponseMessage ModifyCredentials(ModifyCredentialsRequestMessage Request)
+        {
+            return Call(Request, m_Server.ModifyCredentialsRequest);
+        }
+
+        public ModifyVaultConnectionsResponseMessage ModifyVaultConnections(ModifyVaultConnectionsRequestMessage Request)
+        {
+            return Call(Request, m_Server.ModifyVaultConnectionsRequest);
+        }
+
+        public ModifyWorkflowResponseMessage ModifyWorkflow(ModifyWorkflowRequestMessage Request)
+        {
+            return Call(Request, m_Server.ModifyWorkflowRequest);
+        }
+
+        public ModifyProcessResponseMessage ModifyProcess(ModifyProcessRequestMessage Request)
+        {
+            return Call(Request, m_Server.ModifyProcessRequest);
+        }
+
+        public ModifyTaskResponseMessage ModifyTask(ModifyTaskRequestMessage Request)
+        {
+            return Call(Request, m_Server.ModifyTaskRequest);
+        }
+
+        public ModifyTriggerResponseMessage ModifyTrigger(ModifyTriggerRequestMessage Request)
+        {
+            return Call(Request, m_Server.ModifyTriggerRequest);
+        }
+
         public ModifyUserResponseMessage ModifyUser(ModifyUserRequestMessage Request)
         {
             return Call(Request, m_Server.ModifyUserRequest);

@@ -254,6 +254,30 @@ namespace BelveNex.Communications.Server
         [OperationContract]
         GetReportForAgentGroupResponseMessage GetReportForAgentGroup(GetReportForAgentGroupRequestMessage Request);
 
+        /// <summary>lists, reads, adds, deletes or changes credentials</summary>
+        [OperationContract]
+        ModifyCredentialsResponseMessage ModifyCredentials(ModifyCredentialsRequestMessage Request);
+
+        /// <summary>lists, reads, adds, deletes or changes vault connections</summary>
+        [OperationContract]
+        ModifyVaultConnectionsResponseMessage ModifyVaultConnections(ModifyVaultConnectionsRequestMessage Request);
+
+        /// <summary>reads, adds, deletes or changes a workflow</summary>
+        [OperationContract]
+        ModifyWorkflowResponseMessage ModifyWorkflow(ModifyWorkflowRequestMessage Request);
+
+        /// <summary>reads, adds, deletes or changes a process</summary>
+        [OperationContract]
+        ModifyProcessResponseMessage ModifyProcess(ModifyProcessRequestMessage Request);
+
+        /// <summary>reads (Extended), adds, deletes or changes a task</summary>
+        [OperationContract]
+        ModifyTaskResponseMessage ModifyTask(ModifyTaskRequestMessage Request);
+
+        /// <summary>reads (Extended), adds, deletes or changes a trigger (condition)</summary>
+        [OperationContract]
+        ModifyTriggerResponseMessage ModifyTrigger(ModifyTriggerRequestMessage Request);
+
         /// <summary>reads, adds, deletes or changes a user</summary>
         [OperationContract]
         ModifyUserResponseMessage ModifyUser(ModifyUserRequestMessage Request);

@@ -177,6 +177,24 @@ namespace BelveNex.Communications.Server
         /// <summary>the report on an agent group</summary>
         GetReportForAgentGroupResponseMessage GetReportForAgentGroupRequest(GetReportForAgentGroupRequestMessage Request, BPAManagementServerSession theSession);
 
+        /// <summary>lists, reads, adds, deletes or changes credentials</summary>
+        ModifyCredentialsResponseMessage ModifyCredentialsRequest(ModifyCredentialsRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>lists, reads, adds, deletes or changes vault connections</summary>
+        ModifyVaultConnectionsResponseMessage ModifyVaultConnectionsRequest(ModifyVaultConnectionsRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>reads, adds, deletes or changes a workflow</summary>
+        ModifyWorkflowResponseMessage ModifyWorkflowRequest(ModifyWorkflowRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>reads, adds, deletes or changes a process</summary>
+        ModifyProcessResponseMessage ModifyProcessRequest(ModifyProcessRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>reads (Extended), adds, deletes or changes a task</summary>
+        ModifyTaskResponseMessage ModifyTaskRequest(ModifyTaskRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>reads (Extended), adds, deletes or changes a trigger (condition)</summary>
+        ModifyTriggerResponseMessage ModifyTriggerRequest(ModifyTriggerRequestMessage Request, BPAManagementServerSession theSession);
+
         /// <summary>reads, adds, deletes or changes a user</summary>
         ModifyUserResponseMessage ModifyUserRequest(ModifyUserRequestMessage Request, BPAManagementServerSession theSession);
 

@@ -72,6 +72,12 @@ namespace BelveNex.Constructs.v11
 
         /// <summary>The name of the object.</summary>
         public string Name { get; set; }
+
+        /// <summary>Gives the object a new ID (a new GUID in braces).</summary>
+        public void NewID()
+        {
+            ID = "{" + Guid.NewGuid().ToString().ToUpper() + "}";
+        }
     }
 
     /// <summary>
@@ -246,8 +252,17 @@ namespace BelveNex.Constructs.v11
             Type = ConstructType.Credential;
         }
 
-        /// <summary>The users and user groups that may use the credential (the users root folder: everyone).</summary>
-        public List<string> AllowedUsers { get; set; } = new List<string>();
+        /// <summary>The IDs of the users and user groups that may use the credential, in one text (the users root folder: everyone).</summary>
+        public string AllowedUsers { get; set; } = string.Empty;
+
+        /// <summary>The kind of vault the credential is kept in (empty for a credential stored here).</summary>
+        public string VaultType { get; set; }
+
+        /// <summary>The value of the credential (for a key of the credential broker: its name there).</summary>
+        public string Value { get; set; }
+
+        /// <summary>A comment on the credential.</summary>
+        public string Comment { get; set; }
 
         /// <summary>
         /// Removes from Text each %credential:Name% whose Name is not in AllowedNames (case ignored); gives how many were removed.
@@ -276,6 +291,10 @@ namespace BelveNex.Constructs.v11
     /// </summary>
     public class VaultConnectionConstruct : AutomationConstruct
     {
+        public VaultConnectionConstruct()
+        {
+            Type = ConstructType.VaultConnection;
+        }
     }
 
     /// <summary>
@@ -295,9 +314,8 @@ namespace BelveNex.Constructs.v11
         /// </summary>
         public string Password { get; set; }
 
-        /// <summary>The user name the user logs in with (the same value as <see cref="ObjectConstruct.Name"/>).</summary>
-        [XmlIgnore, IgnoreDataMember]
-        public string Username
+        /// <summary>The user name the user logs in with (the same value as <see cref="ObjectConstruct.Name"/>; not public, so lists and searches of properties do not show it twice).</summary>
+        internal string Username
         {
             get { return Name; }
             set { Name = value; }
@@ -395,6 +413,11 @@ namespace BelveNex.Constructs.v11
     /// <summary>An e-mail trigger.</summary>
     public class EmailTriggerConstruct : TriggerConstruct
     {
+        /// <summary>The user name the trigger logs on to the mailbox with.</summary>
+        public string Username { get; set; }
+
+        /// <summary>The password the trigger logs on to the mailbox with.</summary>
+        public string Password { get; set; }
     }
 
     public class EventLogTriggerConstruct : TriggerConstruct
