@@ -47,6 +47,7 @@ namespace BelveNex.BPAServer.DataManager.v11
         private String m_ConnectionString;
         private Boolean m_Initialized;
         private Int32 m_VersionTrimValue;
+        private VersioningBehavior m_VersionBehavior;
 
         #endregion Variables
 
@@ -63,6 +64,13 @@ namespace BelveNex.BPAServer.DataManager.v11
         {
             get { return m_VersionTrimValue; }
             set { m_VersionTrimValue = value; }
+        }
+
+        /// <summary>When revisions of constructs are kept (the server properties' setting).</summary>
+        public VersioningBehavior VersionBehavior
+        {
+            get { return m_VersionBehavior; }
+            set { m_VersionBehavior = value; }
         }
 
         #endregion Properties
@@ -123,6 +131,12 @@ namespace BelveNex.BPAServer.DataManager.v11
                 if (aVersion != SCHEMA_VERSION)
                 {
                     throw new DataException(String.Format("The data store has schema version {0}, {1} is needed", aVersion, SCHEMA_VERSION));
+                }
+                ServerPropertiesConstruct aProperties = GetServerProperties(BPASERVERPROPERTIESGUID);
+                if (aProperties != null)
+                {
+                    m_VersionTrimValue = aProperties.VersionTrimValue;
+                    m_VersionBehavior = aProperties.VersionBehavior;
                 }
             }
             catch
@@ -368,9 +382,15 @@ namespace BelveNex.BPAServer.DataManager.v11
         }
 
         /// <summary>
-        /// The construct with the given ID and kind, or null. Undefined takes any kind; Trigger takes schedule triggers too.
+        /// The repository object with the given ID and kind, or null. Undefined takes any kind; Trigger takes schedule triggers too.
         /// </summary>
-        public ObjectConstruct GetRecord(String ID, ConstructType theType)
+        public AutomationConstruct GetRecord(String ID, ConstructType theType)
+        {
+            return GetConstruct(ID, theType) as AutomationConstruct;
+        }
+
+        /// <summary>The construct (of any class) with the given ID and kind, or null.</summary>
+        private ObjectConstruct GetConstruct(String ID, ConstructType theType)
         {
             ConstructCollection aConstructs = theType == ConstructType.Undefined
                 ? SelectConstructs("WHERE \"ID\" = @ID", ID)
@@ -381,7 +401,13 @@ namespace BelveNex.BPAServer.DataManager.v11
         /// <summary>The repository object with the given ID, of any kind, or null.</summary>
         public AutomationConstruct GetRecord(String ID)
         {
-            return GetRecord(ID, ConstructType.Undefined) as AutomationConstruct;
+            return GetRecord(ID, ConstructType.Undefined);
+        }
+
+        /// <summary>The construct with the given ID and kind (a credential, a vault connection ...), or null.</summary>
+        public ObjectConstruct GetObjectConstruct(String ID, ConstructType theType)
+        {
+            return GetRecord(ID, theType);
         }
 
         /// <summary>Adds a construct; execution events, audit events and instances go to their own tables.</summary>
@@ -610,7 +636,7 @@ namespace BelveNex.BPAServer.DataManager.v11
         /// <summary>The server properties with the given ID, or null.</summary>
         public ServerPropertiesConstruct GetServerProperties(String ID)
         {
-            return (ServerPropertiesConstruct)GetRecord(ID, ConstructType.Undefined);
+            return (ServerPropertiesConstruct)GetConstruct(ID, ConstructType.Undefined);
         }
 
         /// <summary>The system row of the data store (its schema version).</summary>
@@ -655,6 +681,12 @@ namespace BelveNex.BPAServer.DataManager.v11
                 aParentID = aFolder.ParentID;
             }
             return aPath;
+        }
+
+        /// <summary>The folder path of an object info ("\Workflows\Sub"), built from a folder dictionary.</summary>
+        public String BuildFolderPath(AutomationObjectInfoConstruct ObjectInfo, Dictionary<String, AutomationConstruct> FolderIDToFolder)
+        {
+            return BuildFolderPathV2(ObjectInfo, FolderIDToFolder);
         }
 
         /// <summary>The folder path of a construct ("\Workflows\Sub").</summary>

@@ -186,13 +186,129 @@ namespace BelveNex.Communications.Server
         [OperationContract]
         ModifyFolderResponseMessage ModifyFolder(ModifyFolderRequestMessage Request);
 
-        /// <summary>changes the server properties</summary>
+        /// <summary>reads the server properties (AddRecord) or stores changed ones (Modify)</summary>
         [OperationContract]
-        void ModifyServerProperties(ModifyServerPropertiesRequestMessage Request);
+        ModifyServerPropertiesResponseMessage ModifyServerProperties(ModifyServerPropertiesRequestMessage Request);
 
         /// <summary>tells the server that the licence changed</summary>
         [OperationContract]
         void NotifyOfLicenseChanged(NotifyOfLicenseChangedRequestMessage Request);
+
+        /// <summary>runs a workflow: the client's copy, or a stored one named by ID, by name or by path</summary>
+        [OperationContract]
+        RunWorkflowResponseMessage RunWorkflow(RunWorkflowRequestMessage Request);
+
+        /// <summary>runs tasks on agents or agent groups</summary>
+        [OperationContract]
+        RunTasksResponseMessage RunTasks(RunTasksRequestMessage Request);
+
+        /// <summary>runs processes on agents or agent groups</summary>
+        [OperationContract]
+        RunProcessesResponseMessage RunProcesses(RunProcessesRequestMessage Request);
+
+        /// <summary>stops workflow instances</summary>
+        [OperationContract]
+        StopWorkflowsResponseMessage StopWorkflows(StopWorkflowsRequestMessage Request);
+
+        /// <summary>stops every running workflow instance</summary>
+        [OperationContract]
+        StopAllWorkflowsResponseMessage StopAllWorkflows(StopAllWorkflowsRequestMessage Request);
+
+        /// <summary>stops workflow item instances</summary>
+        [OperationContract]
+        StopWorkflowItemsResponseMessage StopWorkflowItems(StopWorkflowItemsRequestMessage Request);
+
+        /// <summary>pauses a workflow instance</summary>
+        [OperationContract]
+        PauseWorkflowResponseMessage PauseWorkflow(PauseWorkflowRequestMessage Request);
+
+        /// <summary>pauses a workflow item instance</summary>
+        [OperationContract]
+        PauseWorkflowItemsResponseMessage PauseWorkflowItems(PauseWorkflowItemsRequestMessage Request);
+
+        /// <summary>resumes a paused workflow instance</summary>
+        [OperationContract]
+        ResumeWorkflowResponseMessage ResumeWorkflow(ResumeWorkflowRequestMessage Request);
+
+        /// <summary>the objects whose properties hold the words and quoted phrases of a query</summary>
+        [OperationContract]
+        SearchResponseMessage Search(SearchRequestMessage Request);
+
+        /// <summary>the report on a process</summary>
+        [OperationContract]
+        GetReportForProcessResponseMessage GetReportForProcess(GetReportForProcessRequestMessage Request);
+
+        /// <summary>the report on a workflow</summary>
+        [OperationContract]
+        GetReportForWorkflowResponseMessage GetReportForWorkflow(GetReportForWorkflowRequestMessage Request);
+
+        /// <summary>the report on a trigger</summary>
+        [OperationContract]
+        GetReportForTriggerResponseMessage GetReportForTrigger(GetReportForTriggerRequestMessage Request);
+
+        /// <summary>the report on an agent</summary>
+        [OperationContract]
+        GetReportForAgentResponseMessage GetReportForAgent(GetReportForAgentRequestMessage Request);
+
+        /// <summary>the report on an agent group</summary>
+        [OperationContract]
+        GetReportForAgentGroupResponseMessage GetReportForAgentGroup(GetReportForAgentGroupRequestMessage Request);
+
+        /// <summary>lists, reads, adds, deletes or changes credentials</summary>
+        [OperationContract]
+        ModifyCredentialsResponseMessage ModifyCredentials(ModifyCredentialsRequestMessage Request);
+
+        /// <summary>lists, reads, adds, deletes or changes vault connections</summary>
+        [OperationContract]
+        ModifyVaultConnectionsResponseMessage ModifyVaultConnections(ModifyVaultConnectionsRequestMessage Request);
+
+        /// <summary>reads, adds, deletes or changes a workflow</summary>
+        [OperationContract]
+        ModifyWorkflowResponseMessage ModifyWorkflow(ModifyWorkflowRequestMessage Request);
+
+        /// <summary>reads, adds, deletes or changes a process</summary>
+        [OperationContract]
+        ModifyProcessResponseMessage ModifyProcess(ModifyProcessRequestMessage Request);
+
+        /// <summary>reads (Extended), adds, deletes or changes a task</summary>
+        [OperationContract]
+        ModifyTaskResponseMessage ModifyTask(ModifyTaskRequestMessage Request);
+
+        /// <summary>reads (Extended), adds, deletes or changes a trigger (condition)</summary>
+        [OperationContract]
+        ModifyTriggerResponseMessage ModifyTrigger(ModifyTriggerRequestMessage Request);
+
+        /// <summary>reads, adds, deletes or changes a user</summary>
+        [OperationContract]
+        ModifyUserResponseMessage ModifyUser(ModifyUserRequestMessage Request);
+
+        /// <summary>reads, adds, deletes or changes a user group</summary>
+        [OperationContract]
+        ModifyUserGroupResponseMessage ModifyUserGroup(ModifyUserGroupRequestMessage Request);
+
+        /// <summary>reads, adds, deletes or changes an agent</summary>
+        [OperationContract]
+        ModifyAgentResponseMessage ModifyAgent(ModifyAgentRequestMessage Request);
+
+        /// <summary>reads, adds, deletes or changes an agent group</summary>
+        [OperationContract]
+        ModifyAgentGroupResponseMessage ModifyAgentGroup(ModifyAgentGroupRequestMessage Request);
+
+        /// <summary>renames an item</summary>
+        [OperationContract]
+        RenameConstructResponseMessage RenameConstruct(RenameConstructRequestMessage Request);
+
+        /// <summary>reads or changes the infos (name, folder, staging, notes, lock, enabled) of items</summary>
+        [OperationContract]
+        ModifyConstructInfosResponseMessage ModifyConstructInfos(ModifyConstructInfosRequestMessage Request);
+
+        /// <summary>deletes items</summary>
+        [OperationContract]
+        ModifyConstructsResponseMessage ModifyConstructs(ModifyConstructsRequestMessage Request);
+
+        /// <summary>stores changed server properties and re-saves the triggers that use a changed server constant</summary>
+        [OperationContract]
+        void ModifyServerPropertiesRequested(ModifyServerPropertiesRequestMessage Request);
 
         /// <summary>reads the composite properties of a workflow, or adds, changes or deletes a workflow's or the server's default workflow properties</summary>
         [OperationContract]

@@ -156,6 +156,22 @@ namespace BelveNex.Communications.Server
         }
 
         /// <summary>
+        /// records that the user enabled a construct
+        /// </summary>
+        public void LogEnableEvent(AutomationConstruct theConstruct, UserConstruct theUser, String SessionID)
+        {
+            LogConstructEvent(theConstruct, "{0} enabled by {1}.", theUser);
+        }
+
+        /// <summary>
+        /// records that the user disabled a construct
+        /// </summary>
+        public void LogDisableEvent(AutomationConstruct theConstruct, UserConstruct theUser, String SessionID)
+        {
+            LogConstructEvent(theConstruct, "{0} disabled by {1}.", theUser);
+        }
+
+        /// <summary>
         /// records that the user added a construct
         /// </summary>
         public void LogAddEvent(AutomationConstruct theConstruct, UserConstruct theUser, String SessionID)
@@ -196,11 +212,36 @@ namespace BelveNex.Communications.Server
         }
 
         /// <summary>
-        /// records that the user changed the server's default properties
+        /// records that the user renamed a construct from OldName
+        /// </summary>
+        public void LogRenameEvent(AutomationConstruct theConstruct, String OldName, UserConstruct theUser, String SessionID)
+        {
+            LogConstructEvent(theConstruct, "{0} renamed from '{2}' by {1}.", theUser, OldName);
+        }
+
+        /// <summary>
+        /// records that the user added a user (Member) to a user group or removed one from it, as theEventCode says
+        /// </summary>
+        public void LogUserGroupPropertiesEditEvent(AutomationConstruct Member, UserGroupConstruct theUserGroup, UserConstruct theUser, String SessionID, GeneralEventCode theEventCode)
+        {
+            LogConstructEvent(theUserGroup, theEventCode == GeneralEventCode.AddedUserToUserGroup ? "User '{2}' added to {0} by {1}." : "User '{2}' removed from {0} by {1}.",
+                theUser, Member == null ? String.Empty : Member.Name);
+        }
+
+        /// <summary>
+        /// records that the user changed the revision management settings of the server
+        /// </summary>
+        public void LogRevisionManagementPropertiesEditEvent(UserConstruct theUser, String SessionID)
+        {
+            Log(NewEvent(String.Format("Revision management settings changed by {0}.", DescribeUser(theUser)), EventStatusType.Information, EventTypes.OperationSuccessful, theUser == null ? null : theUser.ID));
+        }
+
+        /// <summary>
+        /// records that the user changed the system properties of the server
         /// </summary>
         public void LogSystemPropertiesEditEvent(UserConstruct theUser, String SessionID)
         {
-            LogServerEvent("Server default properties changed by {0}.", theUser);
+            Log(NewEvent(String.Format("System properties changed by {0}.", DescribeUser(theUser)), EventStatusType.Information, EventTypes.OperationSuccessful, theUser == null ? null : theUser.ID));
         }
 
         /// <summary>
@@ -208,7 +249,7 @@ namespace BelveNex.Communications.Server
         /// </summary>
         public void LogSystemPermissionsEditEvent(UserConstruct theUser, String SessionID)
         {
-            LogServerEvent("System permissions changed by {0}.", theUser);
+            Log(NewEvent(String.Format("System permissions changed by {0}.", DescribeUser(theUser)), EventStatusType.Information, EventTypes.OperationSuccessful, theUser == null ? null : theUser.ID));
         }
 
         /// <summary>
@@ -216,15 +257,7 @@ namespace BelveNex.Communications.Server
         /// </summary>
         public void LogApiPermissionsEditEvent(UserConstruct theUser, String SessionID)
         {
-            LogServerEvent("API permissions changed by {0}.", theUser);
-        }
-
-        /// <summary>
-        /// records that the user renamed a construct from OldName
-        /// </summary>
-        public void LogRenameEvent(AutomationConstruct theConstruct, String OldName, UserConstruct theUser, String SessionID)
-        {
-            LogConstructEvent(theConstruct, "{0} renamed from '{2}' by {1}.", theUser, OldName);
+            Log(NewEvent(String.Format("API permissions changed by {0}.", DescribeUser(theUser)), EventStatusType.Information, EventTypes.OperationSuccessful, theUser == null ? null : theUser.ID));
         }
 
         /// <summary>
@@ -242,6 +275,38 @@ namespace BelveNex.Communications.Server
         public void LogDeleteEvent(AutomationConstruct theConstruct, UserConstruct theUser, String SessionID)
         {
             LogConstructEvent(theConstruct, "{0} deleted by {1}.", theUser);
+        }
+
+        /// <summary>
+        /// records that the user added a construct (a credential, a vault connection)
+        /// </summary>
+        public void LogObjectConstrucAddEvent(ObjectConstruct theConstruct, UserConstruct theUser, String SessionID)
+        {
+            LogConstructEvent(theConstruct, "{0} added by {1}.", theUser);
+        }
+
+        /// <summary>
+        /// records that the user changed a construct (a credential, a vault connection)
+        /// </summary>
+        public void LogObjectConstructEditEvent(ObjectConstruct theConstruct, UserConstruct theUser, String SessionID)
+        {
+            LogConstructEvent(theConstruct, "{0} changed by {1}.", theUser);
+        }
+
+        /// <summary>
+        /// records that the user deleted a construct (a credential, a vault connection)
+        /// </summary>
+        public void LogObjectConstructRemoveEvent(ObjectConstruct theConstruct, UserConstruct theUser, String SessionID)
+        {
+            LogConstructEvent(theConstruct, "{0} deleted by {1}.", theUser);
+        }
+
+        /// <summary>
+        /// records that the credential broker could not be asked or answered with an error
+        /// </summary>
+        public void LogCredentialBrokerClientErrorEvent(String ErrorMessage, String ConnectionID)
+        {
+            Log(NewEvent(ErrorMessage, EventStatusType.Error, EventTypes.OperationFailed, null));
         }
 
         /// <summary>
@@ -293,14 +358,6 @@ namespace BelveNex.Communications.Server
             anEvent.ConstructID = theConstruct.ID;
             anEvent.ConstructType = anAutomationConstruct == null ? ConstructType.Undefined : anAutomationConstruct.Type;
             Log(anEvent);
-        }
-
-        /// <summary>
-        /// records a successful operation of a user on the server as a whole: Format gets the user as {0}
-        /// </summary>
-        private void LogServerEvent(String Format, UserConstruct theUser)
-        {
-            Log(NewEvent(String.Format(Format, DescribeUser(theUser)), EventStatusType.Information, EventTypes.OperationSuccessful, theUser == null ? null : theUser.ID));
         }
 
         private static String DescribeUser(UserConstruct theUser)

@@ -106,6 +106,9 @@ namespace BelveNex.Utilities.v11
         /// <summary>has an agent upgraded, for the user</summary>
         public abstract void UpgradeAgentRequested(string AgentID, UserConstruct User);
 
+        /// <summary>has the Execution Server rename an agent (Agent carries the new name), for the user UserID</summary>
+        public abstract RenameConstructResponseMessage RenameAgentRequested(AgentConstruct Agent, string UserID, string SessionID);
+
         #endregion Requests
 
         #region Execution Control
@@ -137,6 +140,31 @@ namespace BelveNex.Utilities.v11
             return Task.Run(() => RemoveWorkflowBreakpointRequested(WorkflowInstanceID, WorkflowItemID));
         }
 
+        /// <summary>
+        /// starts a workflow for a client's session (at StartingItemIDs when there are any, with its breakpoints by item ID and
+        /// the values of its variables); gives the IDs of the instances started
+        /// </summary>
+        public abstract List<string> StartWorkflowFromGUIRequested(WorkFlowConstruct Workflow, Dictionary<string, List<WorkflowBreakpoint>> Breakpoints, List<string> StartingItemIDs,
+            string SessionID, bool ResumeFromFailure, string RequestID, UserConstruct User, Dictionary<string, string> Variables);
+
+        /// <summary>stops a workflow instance</summary>
+        public abstract void StopWorkflowInstanceRequested(string WorkflowInstanceID);
+
+        /// <summary>stops every running workflow instance</summary>
+        public abstract void StopAllWorkflowInstancesRequested();
+
+        /// <summary>stops an item instance of a workflow instance</summary>
+        public abstract void StopWorkflowItemInstanceRequested(string WorkflowInstanceID, string WorkflowItemInstanceID);
+
+        /// <summary>pauses a workflow instance</summary>
+        public abstract void PauseWorkflowInstanceRequested(string WorkflowInstanceID);
+
+        /// <summary>pauses an item instance of a workflow instance</summary>
+        public abstract void PauseWorkflowItemInstanceRequested(string WorkflowInstanceID, string WorkflowItemInstanceID);
+
+        /// <summary>resumes a paused workflow instance</summary>
+        public abstract void ResumeWorkflowInstanceRequested(string WorkflowInstanceID);
+
         #endregion Execution Control
 
         #region Licensing
@@ -167,5 +195,21 @@ namespace BelveNex.Utilities.v11
         public abstract void MigrateFromPreviousToCurrentDataStoreRequested(DataStoreType CurrentDataStoreType, string CurrentConnectionString, DataStoreType PreviousDataStoreType, string PreviousConnectionString);
 
         #endregion Data Store Administration
+
+        #region Execution Server Properties
+
+        /// <summary>the Execution Server's properties</summary>
+        public abstract ExecutionServerPropertiesConstruct GetExecutionServerPropertiesRequested();
+
+        /// <summary>gives the Execution Server new properties</summary>
+        public abstract void ExecutionServerPropertiesModified(ExecutionServerPropertiesConstruct Properties, string ConnectionID);
+
+        /// <summary>binds the Execution Server at an endpoint</summary>
+        public abstract void BindExecutionServer(string Host, int Port, string ConnectionID);
+
+        /// <summary>unbinds the Execution Server from an endpoint</summary>
+        public abstract void UnbindExecutionServer(string Host, int Port);
+
+        #endregion Execution Server Properties
     }
 }
