@@ -1,8 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 
+using BelveNex.Constructs.v11;
 using BelveNex.Messages.WCF;
+using BelveNex.Utilities.v11;
 
 namespace BelveNex.Communications.Server
 {
@@ -292,6 +295,149 @@ namespace BelveNex.Communications.Server
 
         #endregion Operations Calling A Handler
 
+        #region IManagementServer Operations
+        // each is documented on IManagementServer
+
+        public List<CalendarEventConstruct> QueryCalendar(String SessionID, DateTime BeginPeriod, DateTime EndPeriod, String FolderID, String theScheduleType)
+        {
+            return Reach(SessionID, () => m_Server.QueryCalendar(BeginPeriod, EndPeriod, FolderID, theScheduleType));
+        }
+
+        public List<InstanceConstruct> GetInstances(String SessionID, String FolderID, DateTime RangeStart, DateTime RangeEnd)
+        {
+            return Reach(SessionID, () => m_Server.GetInstances(FolderID, RangeStart, RangeEnd));
+        }
+
+        public List<InstanceConstruct> GetInstancesOfConstruct(String SessionID, String ConstructID, String FolderID, DateTime RangeStart, DateTime RangeEnd)
+        {
+            return Reach(SessionID, () => m_Server.GetInstances(ConstructID, FolderID, RangeStart, RangeEnd));
+        }
+
+        public List<InstanceConstruct> GetInstancesOfTransactions(String SessionID, List<String> TransactionIDs)
+        {
+            return Reach(SessionID, () => m_Server.GetInstances(TransactionIDs));
+        }
+
+        public List<InstanceConstruct> GetQueuedInstances(String SessionID, String FolderID, DateTime RangeStart, DateTime RangeEnd)
+        {
+            return Reach(SessionID, () => m_Server.GetQueuedInstances(FolderID, RangeStart, RangeEnd));
+        }
+
+        public List<InstanceConstruct> GetAgentInstances(String SessionID, String AgentID)
+        {
+            return Reach(SessionID, () => m_Server.GetAgentInstances(AgentID));
+        }
+
+        public List<AgentMetrics> GetMetricsForAllAgents(String SessionID)
+        {
+            return Reach(SessionID, () => m_Server.GetMetricsForAllAgents());
+        }
+
+        public AgentMetrics GetMetricsForAgent(String SessionID, String AgentID)
+        {
+            return Reach(SessionID, () => m_Server.GetMetricsForAgent(AgentID));
+        }
+
+        public ExecutionServerMetrics GetMetricsFromExecutionServer(String SessionID)
+        {
+            return Reach(SessionID, () => m_Server.GetMetricsFromExecutionServer());
+        }
+
+        public ManagementServerMetrics GetMetricsFromManagementServer(String SessionID)
+        {
+            return Reach(SessionID, () => m_Server.GetMetricsFromManagementServer());
+        }
+
+        public List<OutputLineItem> GetOutputMessages(String SessionID, UInt32 StartIndex, UInt32 PageSize, Boolean ErrorsOnly, out UInt32 LastIndexReturned)
+        {
+            UInt32 aLastIndex = 0;
+            List<OutputLineItem> aLines = Reach(SessionID, () => m_Server.GetOutputMessages(StartIndex, PageSize, ErrorsOnly, out aLastIndex));
+            LastIndexReturned = aLastIndex;
+            return aLines;
+        }
+
+        public List<Dictionary<String, AutomationConstruct>> GetWhereConstructIsUsed(String SessionID, String ConstructID)
+        {
+            return Reach(SessionID, () => m_Server.GetWhereConstructIsUsed(ConstructID));
+        }
+
+        public List<Dictionary<String, AutomationConstruct>> GetWhereTriggerIsUsed(String SessionID, String ConditionID)
+        {
+            return Reach(SessionID, () => m_Server.GetWhereTriggerIsUsed(ConditionID));
+        }
+
+        public List<TriggerConstruct> GetWhereTriggerIsUsedByAgent(String SessionID, String AgentID)
+        {
+            return Reach(SessionID, () => m_Server.GetWhereTriggerIsUsedByAgent(AgentID));
+        }
+
+        public UserConstruct GetUserRequest(String SessionID, String Username)
+        {
+            return Reach(SessionID, () => m_Server.GetUserRequest(Username));
+        }
+
+        public List<String> GetListOfSubfolderIDs(String SessionID, String FolderID)
+        {
+            return Reach(SessionID, () => m_Server.GetListOfSubfolderIDs(FolderID));
+        }
+
+        public List<AutomationObjectInfoConstruct> GetObjectInfosOfFolderContents(String SessionID, String FolderID)
+        {
+            return Reach(SessionID, () => m_Server.GetObjectInfosOfFolderContents(FolderID));
+        }
+
+        public List<AutomationConstruct> GetAllConstructsOfAType(String SessionID, ConstructType theType)
+        {
+            return Reach(SessionID, () => m_Server.GetAllConstructsOfAType(theType));
+        }
+
+        public String FindLocallyUniqueName(String SessionID, String FolderID, String ConstructName, ConstructType ConstructType)
+        {
+            return Reach(SessionID, () => m_Server.FindLocallyUniqueName(FolderID, ConstructName, ConstructType));
+        }
+
+        public Boolean AuthorizeAction(String SessionID, String userID, ConstructType theType, ActionType theAction)
+        {
+            return Reach(SessionID, () => m_Server.AuthorizeAction(userID, theType, theAction));
+        }
+
+        public Boolean AuthorizeSystemAndItemAction(String SessionID, String theUserID, String theConstructID, ConstructType theConstructType, SystemPermissionType theSystemPermissionType, ItemPermissionType thePermissionType)
+        {
+            return Reach(SessionID, () => m_Server.AuthorizeAction(theUserID, theConstructID, theConstructType, theSystemPermissionType, thePermissionType));
+        }
+
+        public Boolean AuthorizeSystemAction(String SessionID, String theUserID, SystemPermissionType theSystemPermissionType)
+        {
+            return Reach(SessionID, () => m_Server.AuthorizeAction(theUserID, theSystemPermissionType));
+        }
+
+        public Boolean AuthorizeItemAction(String SessionID, String theUserID, String theConstructID, ConstructType theConstructType, ItemPermissionType thePermissionType)
+        {
+            return Reach(SessionID, () => m_Server.AuthorizeAction(theUserID, theConstructID, theConstructType, thePermissionType));
+        }
+
+        public Boolean AuthorizeApiAction(String SessionID, String theUserID, ApiPermissionType theApiPermissionType)
+        {
+            return Reach(SessionID, () => m_Server.AuthorizeAction(theUserID, theApiPermissionType));
+        }
+
+        public Boolean APIEnabled(String SessionID)
+        {
+            return Reach(SessionID, () => m_Server.APIEnabled());
+        }
+
+        public Boolean IsValidAPIUser(String SessionID, String userName)
+        {
+            return Reach(SessionID, () => m_Server.IsValidAPIUser(userName));
+        }
+
+        public Boolean IsValidAPILicense(String SessionID)
+        {
+            return Reach(SessionID, () => m_Server.IsValidAPILicense());
+        }
+
+        #endregion IManagementServer Operations
+
         #region Helpers
 
         /// <summary>
@@ -321,6 +467,24 @@ namespace BelveNex.Communications.Server
         {
             if (m_WCFServer.GetSessionFromSessionID(Request.SessionID) == null)
                 throw new FaultException(NO_SESSION);
+        }
+
+        /// <summary>
+        /// calls a method of the server for the session SessionID; a request naming no open session, and a method that throws,
+        /// give the client a fault with the message
+        /// </summary>
+        private T Reach<T>(String SessionID, Func<T> Method)
+        {
+            if (m_WCFServer.GetSessionFromSessionID(SessionID) == null)
+                throw new FaultException<String>(NO_SESSION, NO_SESSION);
+            try
+            {
+                return Method();
+            }
+            catch (Exception ex)
+            {
+                throw new FaultException<String>(ex.Message, ex.Message);
+            }
         }
 
         /// <summary>

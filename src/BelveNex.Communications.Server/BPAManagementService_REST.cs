@@ -9,7 +9,8 @@ namespace BelveNex.Communications.Server
 {
     /// <summary>
     /// The REST face of <see cref="IBPAManagementService"/>: the same operations as JSON over WebHttpBinding on its own port
-    /// (POST http://host:RESTPort/BPAManagementService/OperationName with the request message as JSON)
+    /// (POST http://host:RESTPort/BPAManagementService/OperationName with the request message as JSON; an operation of several
+    /// parameters takes a JSON object with a member a parameter, see <see cref="WrappedJsonWebHttpBehavior"/>)
     /// </summary>
     public class BPAManagementService_REST
     {
@@ -49,7 +50,7 @@ namespace BelveNex.Communications.Server
 
             ServiceHost aHost = new ServiceHost(m_Service, new Uri(anAddress));
             ServiceEndpoint anEndpoint = aHost.AddServiceEndpoint(typeof(IBPAManagementService), aBinding, String.Empty);
-            WebHttpBehavior aBehavior = new WebHttpBehavior();
+            WebHttpBehavior aBehavior = new WrappedJsonWebHttpBehavior();
             aBehavior.DefaultOutgoingResponseFormat = WebMessageFormat.Json;
             aBehavior.DefaultBodyStyle = WebMessageBodyStyle.Bare;
             anEndpoint.Behaviors.Add(aBehavior);

@@ -1,7 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.ServiceModel;
+using System.ServiceModel.Web;
 
+using BelveNex.Constructs.v11;
 using BelveNex.Messages.WCF;
+using BelveNex.Utilities.v11;
 
 namespace BelveNex.Communications.Server
 {
@@ -193,5 +197,92 @@ namespace BelveNex.Communications.Server
         /// <summary>tells the server that the licence changed</summary>
         [OperationContract]
         void NotifyOfLicenseChanged(NotifyOfLicenseChangedRequestMessage Request);
+
+        #region IManagementServer Operations
+        // each calls the IManagementServer method (with the same parameters after the SessionID) documented there;
+        // a request naming no open session, and a method that throws, give the client a fault with the message
+
+        [OperationContract, FaultContract(typeof(String)), WebInvoke(BodyStyle = WebMessageBodyStyle.WrappedRequest)]
+        List<CalendarEventConstruct> QueryCalendar(String SessionID, DateTime BeginPeriod, DateTime EndPeriod, String FolderID, String theScheduleType);
+
+        [OperationContract, FaultContract(typeof(String)), WebInvoke(BodyStyle = WebMessageBodyStyle.WrappedRequest)]
+        List<InstanceConstruct> GetInstances(String SessionID, String FolderID, DateTime RangeStart, DateTime RangeEnd);
+
+        [OperationContract, FaultContract(typeof(String)), WebInvoke(BodyStyle = WebMessageBodyStyle.WrappedRequest)]
+        List<InstanceConstruct> GetInstancesOfConstruct(String SessionID, String ConstructID, String FolderID, DateTime RangeStart, DateTime RangeEnd);
+
+        [OperationContract, FaultContract(typeof(String)), WebInvoke(BodyStyle = WebMessageBodyStyle.WrappedRequest)]
+        List<InstanceConstruct> GetInstancesOfTransactions(String SessionID, List<String> TransactionIDs);
+
+        [OperationContract, FaultContract(typeof(String)), WebInvoke(BodyStyle = WebMessageBodyStyle.WrappedRequest)]
+        List<InstanceConstruct> GetQueuedInstances(String SessionID, String FolderID, DateTime RangeStart, DateTime RangeEnd);
+
+        [OperationContract, FaultContract(typeof(String)), WebInvoke(BodyStyle = WebMessageBodyStyle.WrappedRequest)]
+        List<InstanceConstruct> GetAgentInstances(String SessionID, String AgentID);
+
+        [OperationContract, FaultContract(typeof(String)), WebInvoke(BodyStyle = WebMessageBodyStyle.WrappedRequest)]
+        List<AgentMetrics> GetMetricsForAllAgents(String SessionID);
+
+        [OperationContract, FaultContract(typeof(String)), WebInvoke(BodyStyle = WebMessageBodyStyle.WrappedRequest)]
+        AgentMetrics GetMetricsForAgent(String SessionID, String AgentID);
+
+        [OperationContract, FaultContract(typeof(String)), WebInvoke(BodyStyle = WebMessageBodyStyle.WrappedRequest)]
+        ExecutionServerMetrics GetMetricsFromExecutionServer(String SessionID);
+
+        [OperationContract, FaultContract(typeof(String)), WebInvoke(BodyStyle = WebMessageBodyStyle.WrappedRequest)]
+        ManagementServerMetrics GetMetricsFromManagementServer(String SessionID);
+
+        [OperationContract, FaultContract(typeof(String)), WebInvoke(BodyStyle = WebMessageBodyStyle.Wrapped)]
+        List<OutputLineItem> GetOutputMessages(String SessionID, UInt32 StartIndex, UInt32 PageSize, Boolean ErrorsOnly, out UInt32 LastIndexReturned);
+
+        [OperationContract, FaultContract(typeof(String)), WebInvoke(BodyStyle = WebMessageBodyStyle.WrappedRequest)]
+        List<Dictionary<String, AutomationConstruct>> GetWhereConstructIsUsed(String SessionID, String ConstructID);
+
+        [OperationContract, FaultContract(typeof(String)), WebInvoke(BodyStyle = WebMessageBodyStyle.WrappedRequest)]
+        List<Dictionary<String, AutomationConstruct>> GetWhereTriggerIsUsed(String SessionID, String ConditionID);
+
+        [OperationContract, FaultContract(typeof(String)), WebInvoke(BodyStyle = WebMessageBodyStyle.WrappedRequest)]
+        List<TriggerConstruct> GetWhereTriggerIsUsedByAgent(String SessionID, String AgentID);
+
+        [OperationContract, FaultContract(typeof(String)), WebInvoke(BodyStyle = WebMessageBodyStyle.WrappedRequest)]
+        UserConstruct GetUserRequest(String SessionID, String Username);
+
+        [OperationContract, FaultContract(typeof(String)), WebInvoke(BodyStyle = WebMessageBodyStyle.WrappedRequest)]
+        List<String> GetListOfSubfolderIDs(String SessionID, String FolderID);
+
+        [OperationContract, FaultContract(typeof(String)), WebInvoke(BodyStyle = WebMessageBodyStyle.WrappedRequest)]
+        List<AutomationObjectInfoConstruct> GetObjectInfosOfFolderContents(String SessionID, String FolderID);
+
+        [OperationContract, FaultContract(typeof(String)), WebInvoke(BodyStyle = WebMessageBodyStyle.WrappedRequest)]
+        List<AutomationConstruct> GetAllConstructsOfAType(String SessionID, ConstructType theType);
+
+        [OperationContract, FaultContract(typeof(String)), WebInvoke(BodyStyle = WebMessageBodyStyle.WrappedRequest)]
+        String FindLocallyUniqueName(String SessionID, String FolderID, String ConstructName, ConstructType ConstructType);
+
+        [OperationContract, FaultContract(typeof(String)), WebInvoke(BodyStyle = WebMessageBodyStyle.WrappedRequest)]
+        Boolean AuthorizeAction(String SessionID, String userID, ConstructType theType, ActionType theAction);
+
+        [OperationContract, FaultContract(typeof(String)), WebInvoke(BodyStyle = WebMessageBodyStyle.WrappedRequest)]
+        Boolean AuthorizeSystemAndItemAction(String SessionID, String theUserID, String theConstructID, ConstructType theConstructType, SystemPermissionType theSystemPermissionType, ItemPermissionType thePermissionType);
+
+        [OperationContract, FaultContract(typeof(String)), WebInvoke(BodyStyle = WebMessageBodyStyle.WrappedRequest)]
+        Boolean AuthorizeSystemAction(String SessionID, String theUserID, SystemPermissionType theSystemPermissionType);
+
+        [OperationContract, FaultContract(typeof(String)), WebInvoke(BodyStyle = WebMessageBodyStyle.WrappedRequest)]
+        Boolean AuthorizeItemAction(String SessionID, String theUserID, String theConstructID, ConstructType theConstructType, ItemPermissionType thePermissionType);
+
+        [OperationContract, FaultContract(typeof(String)), WebInvoke(BodyStyle = WebMessageBodyStyle.WrappedRequest)]
+        Boolean AuthorizeApiAction(String SessionID, String theUserID, ApiPermissionType theApiPermissionType);
+
+        [OperationContract, FaultContract(typeof(String)), WebInvoke(BodyStyle = WebMessageBodyStyle.WrappedRequest)]
+        Boolean APIEnabled(String SessionID);
+
+        [OperationContract, FaultContract(typeof(String)), WebInvoke(BodyStyle = WebMessageBodyStyle.WrappedRequest)]
+        Boolean IsValidAPIUser(String SessionID, String userName);
+
+        [OperationContract, FaultContract(typeof(String)), WebInvoke(BodyStyle = WebMessageBodyStyle.WrappedRequest)]
+        Boolean IsValidAPILicense(String SessionID);
+
+        #endregion IManagementServer Operations
     }
 }

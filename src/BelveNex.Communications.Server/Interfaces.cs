@@ -1,13 +1,17 @@
+using System;
+using System.Collections.Generic;
+
 using BelveNex.Constructs.v11;
 using BelveNex.Messages.WCF;
+using BelveNex.Utilities.v11;
 
 namespace BelveNex.Communications.Server
 {
     /// <summary>
     /// The request handlers of the Management Server that the WCF service calls (and, through <see cref="IServiceImplementor"/>,
-    /// the entry points that take a request message alone)
+    /// the entry points that take a request message alone; through <see cref="IManagementServer"/>, the public methods that take no session)
     /// </summary>
-    public interface IBPAManagementServer : IServiceImplementor
+    public interface IBPAManagementServer : IServiceImplementor, IManagementServer
     {
         /// <summary>logs the client of theSession on</summary>
         OpenSessionResponseMessage OpenSessionRequest(OpenSessionRequestMessage Request, ref BPAManagementServerSession theSession);
@@ -162,9 +166,89 @@ namespace BelveNex.Communications.Server
     }
 
     /// <summary>
-    /// The public methods of the Management Server that other parts call (none of the compiled parts calls them through it yet)
+    /// The public methods of the Management Server that take no session; the WCF service reaches each through an operation of its own
     /// </summary>
     public interface IManagementServer
     {
+        /// <summary>the launches the schedules of the workflows below FolderID bring in a period (theScheduleType: null for every kind)</summary>
+        List<CalendarEventConstruct> QueryCalendar(DateTime BeginPeriod, DateTime EndPeriod, string FolderID, string theScheduleType);
+
+        /// <summary>the instances of the workflows below FolderID that ran in a period</summary>
+        List<InstanceConstruct> GetInstances(string FolderID, DateTime RangeStart, DateTime RangeEnd);
+
+        /// <summary>the instances of one construct that ran in a period</summary>
+        List<InstanceConstruct> GetInstances(string ConstructID, string FolderID, DateTime RangeStart, DateTime RangeEnd);
+
+        /// <summary>the instances of the transactions</summary>
+        List<InstanceConstruct> GetInstances(List<string> TransactionIDs);
+
+        /// <summary>the instances of the workflows below FolderID that wait in the queue</summary>
+        List<InstanceConstruct> GetQueuedInstances(string FolderID, DateTime RangeStart, DateTime RangeEnd);
+
+        /// <summary>the instances running on an agent</summary>
+        List<InstanceConstruct> GetAgentInstances(string AgentID);
+
+        /// <summary>the figures of every agent</summary>
+        List<AgentMetrics> GetMetricsForAllAgents();
+
+        /// <summary>the figures of an agent (null when it reports none)</summary>
+        AgentMetrics GetMetricsForAgent(string AgentID);
+
+        /// <summary>the Execution Server's figures (null when it cannot be asked)</summary>
+        ExecutionServerMetrics GetMetricsFromExecutionServer();
+
+        /// <summary>the figures the reporting thread gathered last</summary>
+        ManagementServerMetrics GetMetricsFromManagementServer();
+
+        /// <summary>a page of the output window from StartIndex (PageSize 0: all); LastIndexReturned: the index of the last line</summary>
+        List<OutputLineItem> GetOutputMessages(uint StartIndex, uint PageSize, bool ErrorsOnly, out uint LastIndexReturned);
+
+        /// <summary>the workflows, agents, agent groups and schedules that use a construct</summary>
+        List<Dictionary<string, AutomationConstruct>> GetWhereConstructIsUsed(string ConstructID);
+
+        /// <summary>the workflows, agents, agent groups and triggers that use a trigger</summary>
+        List<Dictionary<string, AutomationConstruct>> GetWhereTriggerIsUsed(string ConditionID);
+
+        /// <summary>the triggers an agent monitors</summary>
+        List<TriggerConstruct> GetWhereTriggerIsUsedByAgent(string AgentID);
+
+        /// <summary>the user of a name</summary>
+        UserConstruct GetUserRequest(string Username);
+
+        /// <summary>a folder and every folder below it</summary>
+        List<string> GetListOfSubfolderIDs(string FolderID);
+
+        /// <summary>the infos of what a folder holds</summary>
+        List<AutomationObjectInfoConstruct> GetObjectInfosOfFolderContents(String FolderID);
+
+        /// <summary>every construct of a kind, with its path</summary>
+        List<AutomationConstruct> GetAllConstructsOfAType(ConstructType theType);
+
+        /// <summary>ConstructName, numbered where a folder already holds it</summary>
+        String FindLocallyUniqueName(String FolderID, String ConstructName, ConstructType ConstructType);
+
+        /// <summary>whether a user may carry out an action: the item permission it needs, on the user's (or user group's) own record</summary>
+        bool AuthorizeAction(string userID, ConstructType theType, ActionType theAction);
+
+        /// <summary>whether a user holds a system permission and an item permission on a construct</summary>
+        bool AuthorizeAction(string theUserID, string theConstructID, ConstructType theConstructType, SystemPermissionType theSystemPermissionType, ItemPermissionType thePermissionType);
+
+        /// <summary>whether a user holds a system permission</summary>
+        bool AuthorizeAction(string theUserID, SystemPermissionType theSystemPermissionType);
+
+        /// <summary>whether a user holds an item permission on a construct</summary>
+        bool AuthorizeAction(string theUserID, string theConstructID, ConstructType theConstructType, ItemPermissionType thePermissionType);
+
+        /// <summary>whether a user holds an API permission</summary>
+        bool AuthorizeAction(string theUserID, ApiPermissionType theApiPermissionType);
+
+        /// <summary>whether the licence enables the API</summary>
+        bool APIEnabled();
+
+        /// <summary>whether a user may use the API</summary>
+        bool IsValidAPIUser(string userName);
+
+        /// <summary>whether the licence is valid and enables the API</summary>
+        bool IsValidAPILicense();
     }
 }
