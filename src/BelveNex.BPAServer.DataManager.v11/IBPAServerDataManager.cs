@@ -31,11 +31,14 @@ namespace BelveNex.BPAServer.DataManager.v11
 
         #region Records
 
-        /// <summary>The construct with the given ID and kind (any kind when Undefined), or null.</summary>
-        ObjectConstruct GetRecord(String ID, ConstructType theType);
+        /// <summary>The repository object with the given ID and kind (any kind when Undefined), or null.</summary>
+        AutomationConstruct GetRecord(String ID, ConstructType theType);
 
         /// <summary>The repository object with the given ID, of any kind, or null.</summary>
         AutomationConstruct GetRecord(String ID);
+
+        /// <summary>The construct with the given ID and kind (a credential, a vault connection ...), or null.</summary>
+        ObjectConstruct GetObjectConstruct(String ID, ConstructType theType);
 
         /// <summary>Adds a construct (events go to their own tables).</summary>
         void CreateRecord(ObjectConstruct Construct);
@@ -113,6 +116,9 @@ namespace BelveNex.BPAServer.DataManager.v11
         /// <summary>The folder path of a construct ("\Workflows\Sub"), built from a folder dictionary.</summary>
         String BuildFolderPathV2(ObjectConstruct Construct, Dictionary<String, AutomationConstruct> FolderIDToFolder);
 
+        /// <summary>The folder path of an object info ("\Workflows\Sub"), built from a folder dictionary.</summary>
+        String BuildFolderPath(AutomationObjectInfoConstruct ObjectInfo, Dictionary<String, AutomationConstruct> FolderIDToFolder);
+
         /// <summary>The folder path of a construct ("\Workflows\Sub").</summary>
         String GetPath(ObjectConstruct Construct);
 
@@ -122,6 +128,9 @@ namespace BelveNex.BPAServer.DataManager.v11
 
         /// <summary>How many revisions are kept of each construct by <see cref="TrimSnapshots"/> (0: all).</summary>
         Int32 VersionTrimValue { get; set; }
+
+        /// <summary>When revisions of constructs are kept (the server properties' setting).</summary>
+        VersioningBehavior VersionBehavior { get; set; }
 
         /// <summary>Removes the oldest revisions of each construct beyond <see cref="VersionTrimValue"/>.</summary>
         void TrimSnapshots();

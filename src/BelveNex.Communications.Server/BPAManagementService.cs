@@ -281,16 +281,161 @@ namespace BelveNex.Communications.Server
             return Call(Request, (aRequest, aSession) => m_Server.ModifyFolderRequested(aRequest));
         }
 
-        public void ModifyServerProperties(ModifyServerPropertiesRequestMessage Request)
+        public ModifyServerPropertiesResponseMessage ModifyServerProperties(ModifyServerPropertiesRequestMessage Request)
         {
-            CheckSession(Request);
-            m_Server.ModifyServerPropertiesRequested(Request);
+            return Call(Request, m_Server.ModifyServerPropertiesRequest);
         }
 
         public void NotifyOfLicenseChanged(NotifyOfLicenseChangedRequestMessage Request)
         {
             CheckSession(Request);
             m_Server.NotifyOfLicenseChangedRequested(Request);
+        }
+
+        public RunWorkflowResponseMessage RunWorkflow(RunWorkflowRequestMessage Request)
+        {
+            return Call(Request, m_Server.RunWorkflowRequest);
+        }
+
+        public RunTasksResponseMessage RunTasks(RunTasksRequestMessage Request)
+        {
+            return Call(Request, m_Server.RunTasksRequest);
+        }
+
+        public RunProcessesResponseMessage RunProcesses(RunProcessesRequestMessage Request)
+        {
+            return Call(Request, m_Server.RunProcessesRequest);
+        }
+
+        public StopWorkflowsResponseMessage StopWorkflows(StopWorkflowsRequestMessage Request)
+        {
+            return Call(Request, m_Server.StopWorkflowsRequest);
+        }
+
+        public StopAllWorkflowsResponseMessage StopAllWorkflows(StopAllWorkflowsRequestMessage Request)
+        {
+            return Call(Request, m_Server.StopAllWorkflowsRequest);
+        }
+
+        public StopWorkflowItemsResponseMessage StopWorkflowItems(StopWorkflowItemsRequestMessage Request)
+        {
+            return Call(Request, m_Server.StopWorkflowItemsRequest);
+        }
+
+        public PauseWorkflowResponseMessage PauseWorkflow(PauseWorkflowRequestMessage Request)
+        {
+            return Call(Request, m_Server.PauseWorkflowRequest);
+        }
+
+        public PauseWorkflowItemsResponseMessage PauseWorkflowItems(PauseWorkflowItemsRequestMessage Request)
+        {
+            return Call(Request, m_Server.PauseWorkflowItemsRequest);
+        }
+
+        public ResumeWorkflowResponseMessage ResumeWorkflow(ResumeWorkflowRequestMessage Request)
+        {
+            return Call(Request, m_Server.ResumeWorkflowRequest);
+        }
+
+        public SearchResponseMessage Search(SearchRequestMessage Request)
+        {
+            return Call(Request, m_Server.SearchRequest);
+        }
+
+        public GetReportForProcessResponseMessage GetReportForProcess(GetReportForProcessRequestMessage Request)
+        {
+            return Call(Request, m_Server.GetReportForProcessRequest);
+        }
+
+        public GetReportForWorkflowResponseMessage GetReportForWorkflow(GetReportForWorkflowRequestMessage Request)
+        {
+            return Call(Request, m_Server.GetReportForWorkflowRequest);
+        }
+
+        public GetReportForTriggerResponseMessage GetReportForTrigger(GetReportForTriggerRequestMessage Request)
+        {
+            return Call(Request, m_Server.GetReportForTriggerRequest);
+        }
+
+        public GetReportForAgentResponseMessage GetReportForAgent(GetReportForAgentRequestMessage Request)
+        {
+            return Call(Request, m_Server.GetReportForAgentRequest);
+        }
+
+        public GetReportForAgentGroupResponseMessage GetReportForAgentGroup(GetReportForAgentGroupRequestMessage Request)
+        {
+            return Call(Request, m_Server.GetReportForAgentGroupRequest);
+        }
+
+        public ModifyCredentialsResponseMessage ModifyCredentials(ModifyCredentialsRequestMessage Request)
+        {
+            return Call(Request, m_Server.ModifyCredentialsRequest);
+        }
+
+        public ModifyVaultConnectionsResponseMessage ModifyVaultConnections(ModifyVaultConnectionsRequestMessage Request)
+        {
+            return Call(Request, m_Server.ModifyVaultConnectionsRequest);
+        }
+
+        public ModifyWorkflowResponseMessage ModifyWorkflow(ModifyWorkflowRequestMessage Request)
+        {
+            return Call(Request, m_Server.ModifyWorkflowRequest);
+        }
+
+        public ModifyProcessResponseMessage ModifyProcess(ModifyProcessRequestMessage Request)
+        {
+            return Call(Request, m_Server.ModifyProcessRequest);
+        }
+
+        public ModifyTaskResponseMessage ModifyTask(ModifyTaskRequestMessage Request)
+        {
+            return Call(Request, m_Server.ModifyTaskRequest);
+        }
+
+        public ModifyTriggerResponseMessage ModifyTrigger(ModifyTriggerRequestMessage Request)
+        {
+            return Call(Request, m_Server.ModifyTriggerRequest);
+        }
+
+        public ModifyUserResponseMessage ModifyUser(ModifyUserRequestMessage Request)
+        {
+            return Call(Request, m_Server.ModifyUserRequest);
+        }
+
+        public ModifyUserGroupResponseMessage ModifyUserGroup(ModifyUserGroupRequestMessage Request)
+        {
+            return Call(Request, m_Server.ModifyUserGroupRequest);
+        }
+
+        public ModifyAgentResponseMessage ModifyAgent(ModifyAgentRequestMessage Request)
+        {
+            return Call(Request, m_Server.ModifyAgentRequest);
+        }
+
+        public ModifyAgentGroupResponseMessage ModifyAgentGroup(ModifyAgentGroupRequestMessage Request)
+        {
+            return Call(Request, m_Server.ModifyAgentGroupRequest);
+        }
+
+        public RenameConstructResponseMessage RenameConstruct(RenameConstructRequestMessage Request)
+        {
+            return Call(Request, m_Server.RenameConstructRequest);
+        }
+
+        public ModifyConstructInfosResponseMessage ModifyConstructInfos(ModifyConstructInfosRequestMessage Request)
+        {
+            return Call(Request, m_Server.ModifyConstructInfosRequest);
+        }
+
+        public ModifyConstructsResponseMessage ModifyConstructs(ModifyConstructsRequestMessage Request)
+        {
+            return Call(Request, m_Server.ModifyConstructsRequest);
+        }
+
+        public void ModifyServerPropertiesRequested(ModifyServerPropertiesRequestMessage Request)
+        {
+            CheckSession(Request);
+            m_Server.ModifyServerPropertiesRequested(Request);
         }
 
         #endregion Operations Calling A Handler

@@ -135,6 +135,93 @@ namespace BelveNex.Communications.Server
 
         /// <summary>resumes a failed workflow</summary>
         ResumeFailedWorkflowResponseMessage ResumeFailedWorkflowRequest(ResumeFailedWorkflowRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>runs a workflow: the client's copy, or a stored one named by ID, by name or by path</summary>
+        RunWorkflowResponseMessage RunWorkflowRequest(RunWorkflowRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>runs tasks on agents or agent groups</summary>
+        RunTasksResponseMessage RunTasksRequest(RunTasksRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>runs processes on agents or agent groups</summary>
+        RunProcessesResponseMessage RunProcessesRequest(RunProcessesRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>stops workflow instances</summary>
+        StopWorkflowsResponseMessage StopWorkflowsRequest(StopWorkflowsRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>stops every running workflow instance</summary>
+        StopAllWorkflowsResponseMessage StopAllWorkflowsRequest(StopAllWorkflowsRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>stops workflow item instances</summary>
+        StopWorkflowItemsResponseMessage StopWorkflowItemsRequest(StopWorkflowItemsRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>pauses a workflow instance</summary>
+        PauseWorkflowResponseMessage PauseWorkflowRequest(PauseWorkflowRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>pauses a workflow item instance</summary>
+        PauseWorkflowItemsResponseMessage PauseWorkflowItemsRequest(PauseWorkflowItemsRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>resumes a paused workflow instance</summary>
+        ResumeWorkflowResponseMessage ResumeWorkflowRequest(ResumeWorkflowRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>the objects whose properties hold the words and quoted phrases of a query</summary>
+        SearchResponseMessage SearchRequest(SearchRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>the report on a process</summary>
+        GetReportForProcessResponseMessage GetReportForProcessRequest(GetReportForProcessRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>the report on a workflow</summary>
+        GetReportForWorkflowResponseMessage GetReportForWorkflowRequest(GetReportForWorkflowRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>the report on a trigger</summary>
+        GetReportForTriggerResponseMessage GetReportForTriggerRequest(GetReportForTriggerRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>the report on an agent</summary>
+        GetReportForAgentResponseMessage GetReportForAgentRequest(GetReportForAgentRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>the report on an agent group</summary>
+        GetReportForAgentGroupResponseMessage GetReportForAgentGroupRequest(GetReportForAgentGroupRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>lists, reads, adds, deletes or changes credentials</summary>
+        ModifyCredentialsResponseMessage ModifyCredentialsRequest(ModifyCredentialsRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>lists, reads, adds, deletes or changes vault connections</summary>
+        ModifyVaultConnectionsResponseMessage ModifyVaultConnectionsRequest(ModifyVaultConnectionsRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>reads, adds, deletes or changes a workflow</summary>
+        ModifyWorkflowResponseMessage ModifyWorkflowRequest(ModifyWorkflowRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>reads, adds, deletes or changes a process</summary>
+        ModifyProcessResponseMessage ModifyProcessRequest(ModifyProcessRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>reads (Extended), adds, deletes or changes a task</summary>
+        ModifyTaskResponseMessage ModifyTaskRequest(ModifyTaskRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>reads (Extended), adds, deletes or changes a trigger (condition)</summary>
+        ModifyTriggerResponseMessage ModifyTriggerRequest(ModifyTriggerRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>reads, adds, deletes or changes a user</summary>
+        ModifyUserResponseMessage ModifyUserRequest(ModifyUserRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>reads, adds, deletes or changes a user group</summary>
+        ModifyUserGroupResponseMessage ModifyUserGroupRequest(ModifyUserGroupRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>reads, adds, deletes or changes an agent</summary>
+        ModifyAgentResponseMessage ModifyAgentRequest(ModifyAgentRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>reads, adds, deletes or changes an agent group</summary>
+        ModifyAgentGroupResponseMessage ModifyAgentGroupRequest(ModifyAgentGroupRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>renames an item</summary>
+        RenameConstructResponseMessage RenameConstructRequest(RenameConstructRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>reads or changes the infos (name, folder, staging, notes, lock, enabled) of items</summary>
+        ModifyConstructInfosResponseMessage ModifyConstructInfosRequest(ModifyConstructInfosRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>deletes items</summary>
+        ModifyConstructsResponseMessage ModifyConstructsRequest(ModifyConstructsRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>reads the server properties (AddRecord) or stores changed ones (Modify)</summary>
+        ModifyServerPropertiesResponseMessage ModifyServerPropertiesRequest(ModifyServerPropertiesRequestMessage Request, BPAManagementServerSession theSession);
     }
 
     /// <summary>

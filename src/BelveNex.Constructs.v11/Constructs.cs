@@ -69,6 +69,15 @@ namespace BelveNex.Constructs.v11
 
         /// <summary>The ID of the parent object (for repository objects: the folder).</summary>
         public string ParentID { get; set; }
+
+        /// <summary>The name of the object.</summary>
+        public string Name { get; set; }
+
+        /// <summary>Gives the object a new ID (a new GUID in braces).</summary>
+        public void NewID()
+        {
+            ID = "{" + Guid.NewGuid().ToString().ToUpper() + "}";
+        }
     }
 
     /// <summary>
@@ -83,9 +92,6 @@ namespace BelveNex.Constructs.v11
     /// </summary>
     public class AutomationConstruct : ObjectConstruct
     {
-        /// <summary>The name of the object.</summary>
-        public string Name { get; set; }
-
         /// <summary>The folder path of the object, filled in where the server builds it.</summary>
         public string Path { get; set; }
 
@@ -106,6 +112,26 @@ namespace BelveNex.Constructs.v11
 
         /// <summary>When the object was last written to the data store (the data manager sets it).</summary>
         public DateTime ModifiedOn { get; set; }
+
+        /// <summary>The user's notes on the object.</summary>
+        public string Notes { get; set; }
+
+        /// <summary>The revision number of the object.</summary>
+        public int Version { get; set; }
+
+        /// <summary>When the revision was made.</summary>
+        public DateTime VersionDate { get; set; }
+
+        /// <summary>Whether the object has nothing set up yet.</summary>
+        public bool Empty { get; set; }
+
+        /// <summary>The same value as <see cref="ModifiedOn"/>.</summary>
+        [XmlIgnore, IgnoreDataMember]
+        public DateTime LastModifiedOn
+        {
+            get { return ModifiedOn; }
+            set { ModifiedOn = value; }
+        }
     }
 
     /// <summary>
@@ -132,6 +158,10 @@ namespace BelveNex.Constructs.v11
             LockedBy = theConstruct.LockedBy;
             CompletionState = theConstruct.CompletionState;
             ModifiedOn = theConstruct.ModifiedOn;
+            Notes = theConstruct.Notes;
+            Version = theConstruct.Version;
+            VersionDate = theConstruct.VersionDate;
+            Empty = theConstruct.Empty;
         }
 
         /// <summary>The kind of the object (the same value as <see cref="AutomationConstruct.Type"/>).</summary>
@@ -185,6 +215,9 @@ namespace BelveNex.Constructs.v11
         {
             Type = ConstructType.Process;
         }
+
+        /// <summary>The command line the process runs.</summary>
+        public string CommandLine { get; set; }
     }
 
     public class AgentConstruct : AutomationConstruct
@@ -193,6 +226,9 @@ namespace BelveNex.Constructs.v11
         {
             Type = ConstructType.Agent;
         }
+
+        /// <summary>Whether the agent runs tasks or processes.</summary>
+        public AgentType AgentType { get; set; }
     }
 
     public class AgentGroupConstruct : AutomationConstruct
@@ -201,6 +237,9 @@ namespace BelveNex.Constructs.v11
         {
             Type = ConstructType.AgentGroup;
         }
+
+        /// <summary>The IDs of the agents in the group.</summary>
+        public List<string> AgentIDs { get; set; } = new List<string>();
     }
 
     /// <summary>
@@ -213,8 +252,17 @@ namespace BelveNex.Constructs.v11
             Type = ConstructType.Credential;
         }
 
-        /// <summary>The users and user groups that may use the credential (the users root folder: everyone).</summary>
-        public List<string> AllowedUsers { get; set; } = new List<string>();
+        /// <summary>The IDs of the users and user groups that may use the credential, in one text (the users root folder: everyone).</summary>
+        public string AllowedUsers { get; set; } = string.Empty;
+
+        /// <summary>The kind of vault the credential is kept in (empty for a credential stored here).</summary>
+        public string VaultType { get; set; }
+
+        /// <summary>The value of the credential (for a key of the credential broker: its name there).</summary>
+        public string Value { get; set; }
+
+        /// <summary>A comment on the credential.</summary>
+        public string Comment { get; set; }
 
         /// <summary>
         /// Removes from Text each %credential:Name% whose Name is not in AllowedNames (case ignored); gives how many were removed.
@@ -243,6 +291,10 @@ namespace BelveNex.Constructs.v11
     /// </summary>
     public class VaultConnectionConstruct : AutomationConstruct
     {
+        public VaultConnectionConstruct()
+        {
+            Type = ConstructType.VaultConnection;
+        }
     }
 
     /// <summary>
@@ -261,6 +313,13 @@ namespace BelveNex.Constructs.v11
         /// PostgreSQL encode(sha256(convert_to(pw, 'UTF8')), 'hex')). The clear password is never kept.
         /// </summary>
         public string Password { get; set; }
+
+        /// <summary>The user name the user logs in with (the same value as <see cref="ObjectConstruct.Name"/>; not public, so lists and searches of properties do not show it twice).</summary>
+        internal string Username
+        {
+            get { return Name; }
+            set { Name = value; }
+        }
 
         /// <summary>The user's own workflow folder (empty when none).</summary>
         public string WorkflowFolderID { get; set; }
@@ -354,6 +413,11 @@ namespace BelveNex.Constructs.v11
     /// <summary>An e-mail trigger.</summary>
     public class EmailTriggerConstruct : TriggerConstruct
     {
+        /// <summary>The user name the trigger logs on to the mailbox with.</summary>
+        public string Username { get; set; }
+
+        /// <summary>The password the trigger logs on to the mailbox with.</summary>
+        public string Password { get; set; }
     }
 
     public class EventLogTriggerConstruct : TriggerConstruct
@@ -432,9 +496,6 @@ namespace BelveNex.Constructs.v11
         /// <summary>The dates of a <see cref="ScheduleType.Holidays"/> schedule (launched at the time of day of the start).</summary>
         public List<DateTime> HolidayDates { get; set; } = new List<DateTime>();
 
-        /// <summary>Whether the schedule has nothing set up yet.</summary>
-        public bool Empty { get; set; }
-
         /// <summary>The instance the schedule runs as in a schedule chain.</summary>
         public string InstanceID { get; set; }
 
@@ -476,8 +537,8 @@ namespace BelveNex.Constructs.v11
         /// <summary>The triggers that start the workflow.</summary>
         public List<WorkFlowTriggerConstruct> Triggers { get; set; } = new List<WorkFlowTriggerConstruct>();
 
-        /// <summary>Whether the workflow has nothing to run.</summary>
-        public bool Empty { get; set; }
+        /// <summary>The variables of the workflow.</summary>
+        public List<VariableConstruct> Variables { get; set; } = new List<VariableConstruct>();
     }
 
     /// <summary>
@@ -485,6 +546,9 @@ namespace BelveNex.Constructs.v11
     /// </summary>
     public class WorkFlowItemConstruct
     {
+        /// <summary>The workflow the step belongs to.</summary>
+        public string WorkflowID { get; set; }
+
         /// <summary>The construct the step runs.</summary>
         public string ConstructID { get; set; }
 
@@ -529,6 +593,19 @@ namespace BelveNex.Constructs.v11
 
         /// <summary>The permissions granted.</summary>
         public List<ItemPermissionType> Permissions { get; set; } = new List<ItemPermissionType>();
+
+        /// <summary>Whether <see cref="ItemPermissionType.FullControl"/> (every permission) is granted; set to grant or withdraw it.</summary>
+        [XmlIgnore, IgnoreDataMember]
+        public bool FullControlPermission
+        {
+            get { return Permissions.Contains(ItemPermissionType.FullControl); }
+            set
+            {
+                Permissions.RemoveAll(aPermission => aPermission == ItemPermissionType.FullControl);
+                if (value)
+                    Permissions.Add(ItemPermissionType.FullControl);
+            }
+        }
     }
 
     /// <summary>
@@ -553,6 +630,9 @@ namespace BelveNex.Constructs.v11
 
         /// <summary>The kind of the construct (TaskProperties), under which the data manager stores it.</summary>
         public ConstructType Type { get; set; }
+
+        /// <summary>The constants set with the properties.</summary>
+        public List<ConstantConstruct> Constants { get; set; } = new List<ConstantConstruct>();
     }
 
     /// <summary>The properties of a workflow (ParentID: the workflow they are set on).</summary>
@@ -565,6 +645,9 @@ namespace BelveNex.Constructs.v11
 
         /// <summary>The kind of the construct (WorkflowProperties), under which the data manager stores it.</summary>
         public ConstructType Type { get; set; }
+
+        /// <summary>The constants set with the properties.</summary>
+        public List<ConstantConstruct> Constants { get; set; } = new List<ConstantConstruct>();
     }
 
     /// <summary>The properties of a workflow item (ParentID: the workflow).</summary>
@@ -589,6 +672,12 @@ namespace BelveNex.Constructs.v11
 
         /// <summary>The kind of the construct (AgentProperties), under which the data manager stores it.</summary>
         public ConstructType Type { get; set; }
+
+        /// <summary>The constants set with the properties.</summary>
+        public List<ConstantConstruct> Constants { get; set; } = new List<ConstantConstruct>();
+
+        /// <summary>The SQL connection strings set with the properties, as constants.</summary>
+        public List<ConstantConstruct> SqlConnectionConstants { get; set; } = new List<ConstantConstruct>();
     }
 
     /// <summary>
@@ -596,9 +685,6 @@ namespace BelveNex.Constructs.v11
     /// </summary>
     public class ConstantConstruct : ObjectConstruct
     {
-        /// <summary>The name of the constant.</summary>
-        public string Name { get; set; }
-
         /// <summary>The value of the constant.</summary>
         public string Value { get; set; }
 
@@ -621,6 +707,9 @@ namespace BelveNex.Constructs.v11
     public class ObjectSearchResult
     {
         public AutomationObjectInfoConstruct ObjectInfo { get; set; }
+
+        /// <summary>The folder path of the object.</summary>
+        public string FolderPath { get; set; }
 
         /// <summary>The places the terms were found.</summary>
         public List<SearchResult> Matches { get; set; } = new List<SearchResult>();
@@ -649,6 +738,8 @@ namespace BelveNex.Constructs.v11
     /// </summary>
     public class ConnectionInformation
     {
+        /// <summary>The agent connected.</summary>
+        public string AgentID { get; set; }
     }
 
     #endregion Listings

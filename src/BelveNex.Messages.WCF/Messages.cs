@@ -122,6 +122,8 @@ namespace BelveNex.Messages.WCF
     /// </summary>
     public class NotifyOfTriggeringToggleRequestMessage : RequestMessageBase
     {
+        /// <summary>Whether triggering is on now.</summary>
+        public Boolean TriggeringEnabled { get; set; }
     }
 
     /// <summary>
@@ -139,6 +141,8 @@ namespace BelveNex.Messages.WCF
     [KnownType(typeof(QueryScheduleForecastResponseMessage))]
     [KnownType(typeof(ModifyFolderResponseMessage))]
     [KnownType(typeof(GetAllRepositoryContentsResponseMessage))]
+    [KnownType(typeof(ModifyCredentialsResponseMessage))]
+    [KnownType(typeof(ModifyVaultConnectionsResponseMessage))]
     public class QueryMessageQueueResponseMessage : ResponseMessageBase
     {
         /// <summary>The ID of the last message returned (the request's when none is).</summary>
