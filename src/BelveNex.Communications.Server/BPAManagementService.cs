@@ -436,6 +436,7 @@ namespace BelveNex.Communications.Server
         {
             CheckSession(Request);
             m_Server.ModifyServerPropertiesRequested(Request);
+        }
 
         public ModifyWorkflowPropertiesResponseMessage ModifyWorkflowProperties(ModifyWorkflowPropertiesRequestMessage Request)
         {

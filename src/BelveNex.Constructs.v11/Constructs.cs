@@ -76,7 +76,13 @@ namespace BelveNex.Constructs.v11
         /// <summary>Gives the object a new ID (a new GUID in braces).</summary>
         public void NewID()
         {
-            ID = "{" + Guid.NewGuid().ToString().ToUpper() + "}";
+            ID = GenerateID();
+        }
+
+        /// <summary>A new ID (a new GUID in braces).</summary>
+        public static string GenerateID()
+        {
+            return "{" + Guid.NewGuid().ToString().ToUpper() + "}";
         }
     }
 

@@ -415,7 +415,7 @@ namespace BelveNex.BPAServer.Management
                             }
 
                             string message = string.Empty;
-                            if (!ValidateAutomationConstructForLockedBy(itemConstruct, theUser.ID, out message))
+                            if (!ValidateAutomationConstructForLockedBy(itemConstruct, theUser.ID, ref message))
                             {
                                 theResponseMessage.ResponseResult = false;
                                 theResponseMessage.ResponseResultType = ResponseResultTypes.ObjectLocked;
@@ -471,7 +471,7 @@ namespace BelveNex.BPAServer.Management
                             }
 
                             string message = string.Empty;
-                            if (!ValidateAutomationConstructForLockedBy(itemConstruct, theUser.ID, out message))
+                            if (!ValidateAutomationConstructForLockedBy(itemConstruct, theUser.ID, ref message))
                             {
                                 theResponseMessage.ResponseResult = false;
                                 theResponseMessage.ResponseResultType = ResponseResultTypes.ObjectLocked;
@@ -528,7 +528,7 @@ namespace BelveNex.BPAServer.Management
                             }
 
                             string message = string.Empty;
-                            if (!ValidateAutomationConstructForLockedBy(itemConstruct, theUser.ID, out message))
+                            if (!ValidateAutomationConstructForLockedBy(itemConstruct, theUser.ID, ref message))
                             {
                                 theResponseMessage.ResponseResult = false;
                                 theResponseMessage.ResponseResultType = ResponseResultTypes.ObjectLocked;
