@@ -664,11 +664,20 @@ namespace BelveNex.BPAServer.DataManager.v11
         /// <summary>Removes the oldest revisions of each construct beyond <see cref="VersionTrimValue"/> (none when it is 0); the recycle bin stays.</summary>
         public void TrimSnapshots()
         {
-            if (m_VersionTrimValue <= 0) { return; }
+            TrimSnapshots(VersioningBehavior.Manual, m_VersionTrimValue);
+        }
+
+        /// <summary>
+        /// Removes the oldest revisions of each construct beyond TrimValue (none when it is 0); the recycle bin stays.
+        /// Revisions are kept by number under every versioning behaviour there is (Manual), so Behavior leaves the rule as it is.
+        /// </summary>
+        public void TrimSnapshots(VersioningBehavior Behavior, Int32 TrimValue)
+        {
+            if (TrimValue <= 0) { return; }
             List<String> anOldIDs = new List<String>();
             using (DbConnection aConnection = OpenConnection())
             {
-                using (DbCommand aCommand = CreateCommand(aConnection, "SELECT \"ID\", \"ConstructID\" FROM \"snapshots\" WHERE \"RecycleBin\" = @No ORDER BY \"ConstructID\", \"CreatedOn\" DESC", false))
+                using (DbCommand aCommand = CreateCommand(aConnection, "SELECT \"ID\", \"ConstructID\" FROM \"snapshots\" WHERE \"RecycleBin\" = @No ORDER BY \"ConstructID\", \"CreatedOn\" DESC, \"ID\"", false))
                 using (DbDataReader aReader = aCommand.ExecuteReader())
                 {
                     String aConstructID = null;
@@ -676,7 +685,7 @@ namespace BelveNex.BPAServer.DataManager.v11
                     while (aReader.Read())
                     {
                         if (aReader.GetString(1) != aConstructID) { aConstructID = aReader.GetString(1); aCount = 0; }
-                        if (++aCount > m_VersionTrimValue) { anOldIDs.Add(aReader.GetString(0)); }
+                        if (++aCount > TrimValue) { anOldIDs.Add(aReader.GetString(0)); }
                     }
                 }
                 foreach (String anID in anOldIDs)
@@ -692,42 +701,72 @@ namespace BelveNex.BPAServer.DataManager.v11
         /// <summary>A revision or recycle bin entry, without its package, or null.</summary>
         public SnapshotInfoConstruct GetSnapshotInfo(String SnapshotID)
         {
-            return ReadSnapshot(SnapshotID, new SnapshotInfoConstruct());
+            List<SnapshotInfoConstruct> aSnapshots = SelectSnapshots(false, "WHERE \"ID\" = @ID", SnapshotID);
+            return aSnapshots.Count == 0 ? null : aSnapshots[0];
         }
 
         /// <summary>A revision or recycle bin entry with its package (holding the construct as it was), or null.</summary>
         public SnapshotConstruct GetSnapshot(String SnapshotID)
         {
-            return (SnapshotConstruct)ReadSnapshot(SnapshotID, new SnapshotConstruct());
+            List<SnapshotInfoConstruct> aSnapshots = SelectSnapshots(true, "WHERE \"ID\" = @ID", SnapshotID);
+            return aSnapshots.Count == 0 ? null : (SnapshotConstruct)aSnapshots[0];
         }
 
-        /// <summary>Fills Snapshot from the "snapshots" row with the ID (a schedule counts as a trigger); null when there is none.</summary>
-        private SnapshotInfoConstruct ReadSnapshot(String SnapshotID, SnapshotInfoConstruct Snapshot)
+        /// <summary>The revisions of a construct (not its recycle bin entries), without their packages, newest first; every revision is listed whoever asks (UserID).</summary>
+        public List<SnapshotInfoConstruct> GetConstructSnapshotInfos(String ConstructID, String UserID)
         {
+            return SelectSnapshots(false, "WHERE \"ConstructID\" = @ConstructID AND \"RecycleBin\" = @No", ConstructID, false);
+        }
+
+        /// <summary>Sets the comments of a revision.</summary>
+        public void UpdateSnapshot(String SnapshotID, String Comments)
+        {
+            ExecuteNonQuery("UPDATE \"snapshots\" SET \"Comments\" = @Comments WHERE \"ID\" = @ID", Comments, SnapshotID);
+        }
+
+        /// <summary>The recycle bin entries of a kind of construct (all when Undefined; triggers: schedules too), without their packages, newest first.</summary>
+        public List<SnapshotInfoConstruct> GetRecycleBinContents(ConstructType theType)
+        {
+            return theType == ConstructType.Undefined ? SelectSnapshots(false, "WHERE \"RecycleBin\" = @Yes", true)
+                : SelectSnapshots(false, "WHERE \"RecycleBin\" = @Yes AND \"ConstructType\" IN (@Type, @Also)", true, theType, AlsoOfKind(theType));
+        }
+
+        /// <summary>
+        /// The "snapshots" rows a WHERE clause selects (parameters as @Name), newest first (a schedule counts as a trigger);
+        /// WithPackage: as <see cref="SnapshotConstruct"/>s with their package.
+        /// </summary>
+        private List<SnapshotInfoConstruct> SelectSnapshots(Boolean WithPackage, String WhereClause, params Object[] Values)
+        {
+            List<SnapshotInfoConstruct> aSnapshots = new List<SnapshotInfoConstruct>();
             using (DbConnection aConnection = OpenConnection())
-            using (DbCommand aCommand = CreateCommand(aConnection,
-                "SELECT \"ConstructID\", \"ConstructType\", \"ParentID\", \"CreatedOn\", \"RecycleBin\", \"ClassName\", \"Data\" FROM \"snapshots\" WHERE \"ID\" = @ID", SnapshotID))
+            using (DbCommand aCommand = CreateCommand(aConnection, "SELECT \"ID\", \"ConstructID\", \"ConstructType\", \"ParentID\", \"CreatedOn\", \"RecycleBin\", \"Name\", \"Comments\", \"ClassName\", "
+                + (WithPackage ? "\"Data\"" : "''") + " FROM \"snapshots\" " + WhereClause + " ORDER BY \"CreatedOn\" DESC, \"ID\"", Values))
             using (DbDataReader aReader = aCommand.ExecuteReader())
             {
-                if (!aReader.Read()) { return null; }
-                Snapshot.ID = SnapshotID;
-                Snapshot.ConstructID = aReader.GetString(0);
-                Snapshot.ConstructType = (ConstructType)Convert.ToInt32(aReader.GetValue(1));
-                if (Snapshot.ConstructType == ConstructType.Schedule) { Snapshot.ConstructType = ConstructType.Trigger; }
-                Snapshot.ConstructParentID = aReader.GetString(2);
-                Snapshot.ArchivedOn = DateTime.SpecifyKind(Convert.ToDateTime(aReader.GetValue(3)), DateTimeKind.Utc);
-                Snapshot.RecycleBin = Convert.ToBoolean(aReader.GetValue(4));
-                SnapshotConstruct aWithPackage = Snapshot as SnapshotConstruct;
-                if (aWithPackage != null)
+                while (aReader.Read())
                 {
-                    PackageConstruct1100 aPackage = new PackageConstruct1100();
-                    ArrayList aList = Snapshot.ConstructType == ConstructType.Workflow ? aPackage.WorkFlows : Snapshot.ConstructType == ConstructType.Task ? aPackage.Tasks
-                        : Snapshot.ConstructType == ConstructType.Trigger ? aPackage.Triggers : aPackage.Processes;
-                    aList.Add(Deserialise(aReader.GetString(5), aReader.GetString(6)));
-                    aWithPackage.Snapshot = aPackage.SerializeToXml();
+                    SnapshotInfoConstruct aSnapshot = WithPackage ? new SnapshotConstruct() : new SnapshotInfoConstruct();
+                    aSnapshot.ID = aReader.GetString(0);
+                    aSnapshot.ConstructID = aReader.GetString(1);
+                    aSnapshot.ConstructType = (ConstructType)Convert.ToInt32(aReader.GetValue(2));
+                    if (aSnapshot.ConstructType == ConstructType.Schedule) { aSnapshot.ConstructType = ConstructType.Trigger; }
+                    aSnapshot.ConstructParentID = aReader.GetString(3);
+                    aSnapshot.ArchivedOn = DateTime.SpecifyKind(Convert.ToDateTime(aReader.GetValue(4)), DateTimeKind.Utc);
+                    aSnapshot.RecycleBin = Convert.ToBoolean(aReader.GetValue(5));
+                    aSnapshot.ConstructName = aReader.GetString(6);
+                    aSnapshot.Comments = aReader.GetString(7);
+                    if (WithPackage)
+                    {
+                        PackageConstruct1100 aPackage = new PackageConstruct1100();
+                        ArrayList aList = aSnapshot.ConstructType == ConstructType.Workflow ? aPackage.WorkFlows : aSnapshot.ConstructType == ConstructType.Task ? aPackage.Tasks
+                            : aSnapshot.ConstructType == ConstructType.Trigger ? aPackage.Triggers : aPackage.Processes;
+                        aList.Add(Deserialise(aReader.GetString(8), aReader.GetString(9)));
+                        ((SnapshotConstruct)aSnapshot).Snapshot = aPackage.SerializeToXml();
+                    }
+                    aSnapshots.Add(aSnapshot);
                 }
-                return Snapshot;
             }
+            return aSnapshots;
         }
 
         /// <summary>Removes the execution events a condition selects (all when empty).</summary>

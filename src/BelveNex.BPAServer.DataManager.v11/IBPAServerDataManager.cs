@@ -126,6 +126,18 @@ namespace BelveNex.BPAServer.DataManager.v11
         /// <summary>Removes the oldest revisions of each construct beyond <see cref="VersionTrimValue"/>.</summary>
         void TrimSnapshots();
 
+        /// <summary>Removes the oldest revisions of each construct beyond TrimValue (0: none), for the versioning behaviour Behavior.</summary>
+        void TrimSnapshots(VersioningBehavior Behavior, Int32 TrimValue);
+
+        /// <summary>The revisions of a construct (not its recycle bin entries), without their packages, newest first.</summary>
+        List<SnapshotInfoConstruct> GetConstructSnapshotInfos(String ConstructID, String UserID);
+
+        /// <summary>Sets the comments of a revision.</summary>
+        void UpdateSnapshot(String SnapshotID, String Comments);
+
+        /// <summary>The recycle bin entries of a kind of construct (all when Undefined), without their packages, newest first.</summary>
+        List<SnapshotInfoConstruct> GetRecycleBinContents(ConstructType theType);
+
         /// <summary>A revision or recycle bin entry, without its package, or null.</summary>
         SnapshotInfoConstruct GetSnapshotInfo(String SnapshotID);
 

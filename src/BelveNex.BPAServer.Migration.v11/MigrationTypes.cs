@@ -66,50 +66,68 @@ namespace BelveNex.BPAServer.Migration.v11
         /// <summary>
         /// Puts into Package the workflows, tasks, triggers and processes ConstructIDs names, with what they need: of a folder,
         /// everything in it; of a workflow, the constructs its items and triggers run; of each, its exclusions, item permissions
-        /// and properties. A construct the user UserID may not View is left out (with what it would bring), as is one of
-        /// another kind; their names are given back.
+        /// and properties. A construct the user may not View is left out (with what it would bring), as is one of another kind;
+        /// their names are added to NamesOfConstructsNotExported. Level is 0 for the constructs a caller names (what they need
+        /// is exported at the levels below): there the file name suggestion becomes the name of the first of them, and the
+        /// export type their kind ("Workflow", "Task", "Trigger", "Process", "Folder"; "Mixed" when of several kinds).
+        /// True when nothing was left out.
         /// </summary>
-        public List<String> ExportConstructs(List<String> ConstructIDs, PackageConstruct1100 Package, String UserID)
+        public Boolean ExportConstructs(List<String> ConstructIDs, PackageConstruct1100 Package, UserConstruct User, Int32 Level,
+            ref String FilenameSuggestion, ref String ExportType, ref List<String> NamesOfConstructsNotExported)
         {
-            List<String> aNotExported = new List<String>();
-            HashSet<String> aSeen = new HashSet<String>(StringComparer.OrdinalIgnoreCase);
-            Queue<String> aToDo = new Queue<String>(ConstructIDs);
-            while (aToDo.Count > 0)
+            Int32 aNotExported = NamesOfConstructsNotExported.Count;
+            foreach (String anID in ConstructIDs)
             {
-                AutomationConstruct aConstruct = DataManager.GetRecord(aToDo.Dequeue());
-                if (aConstruct == null || !aSeen.Add(aConstruct.ID))
+                AutomationConstruct aConstruct = DataManager.GetRecord(anID);
+                if (aConstruct == null || Exported(Package, aConstruct.ID))
                     continue;
 
                 ConstructType aKind = aConstruct.Type;
                 ArrayList aList = aKind == ConstructType.Workflow ? Package.WorkFlows : aKind == ConstructType.Task ? Package.Tasks
                     : aKind == ConstructType.Trigger || aKind == ConstructType.Schedule ? Package.Triggers : aKind == ConstructType.Process ? Package.Processes : null;
-                if ((aList == null && aKind != ConstructType.Folder) || !ExportHelper.ValidateOperation(aConstruct, UserID, ItemPermissionType.View))
+                if (Level == 0)
                 {
-                    aNotExported.Add(aConstruct.Name);
-                    continue;
+                    String aKindName = aList == Package.WorkFlows ? "Workflow" : aList == Package.Tasks ? "Task" : aList == Package.Triggers ? "Trigger"
+                        : aList == Package.Processes ? "Process" : "Folder";
+                    FilenameSuggestion = String.IsNullOrEmpty(FilenameSuggestion) ? aConstruct.Name : FilenameSuggestion;
+                    ExportType = String.IsNullOrEmpty(ExportType) || ExportType == aKindName ? aKindName : "Mixed";
                 }
-                if (aList == null)
+                if ((aList == null && aKind != ConstructType.Folder) || !ExportHelper.ValidateOperation(aConstruct, User.ID, ItemPermissionType.View))
                 {
-                    foreach (ConstructType aContentKind in FOLDER_CONTENT_TYPES)
-                        foreach (ObjectConstruct aContent in DataManager.GetConstructsByParentID(aContentKind, aConstruct.ID))
-                            aToDo.Enqueue(aContent.ID);
+                    NamesOfConstructsNotExported.Add(aConstruct.Name);
                     continue;
                 }
 
-                aList.Add(aConstruct);
-                Package.Exclusions.AddRange(DataManager.GetAllItemExclusionsForItem(aConstruct.ID, aKind));
-                Package.ItemPermissions.AddRange(DataManager.GetAllItemPermissionsForItem(aConstruct.ID));
-                Package.TaskProperties.AddRange(DataManager.GetConstructsByParentID(ConstructType.TaskProperties, aConstruct.ID));
-                WorkFlowConstruct aWorkflow = aConstruct as WorkFlowConstruct;
-                if (aWorkflow != null)
+                List<String> aNeeded = new List<String>();
+                if (aList == null)
                 {
-                    Package.WorkFlowProperties.AddRange(DataManager.GetConstructsByParentID(ConstructType.WorkflowProperties, aWorkflow.ID));
-                    Package.WorkflowItemProperties.AddRange(DataManager.GetConstructsByParentID(ConstructType.WorkflowItemProperties, aWorkflow.ID));
-                    foreach (WorkFlowItemConstruct anItem in aWorkflow.Items.Concat(aWorkflow.Triggers))
-                        aToDo.Enqueue(anItem.ConstructID);
+                    foreach (ConstructType aContentKind in FOLDER_CONTENT_TYPES)
+                        aNeeded.AddRange(DataManager.GetConstructsByParentID(aContentKind, aConstruct.ID).Select(c => c.ID));
                 }
+                else
+                {
+                    aList.Add(aConstruct);
+                    Package.Exclusions.AddRange(DataManager.GetAllItemExclusionsForItem(aConstruct.ID, aKind));
+                    Package.ItemPermissions.AddRange(DataManager.GetAllItemPermissionsForItem(aConstruct.ID));
+                    Package.TaskProperties.AddRange(DataManager.GetConstructsByParentID(ConstructType.TaskProperties, aConstruct.ID));
+                    WorkFlowConstruct aWorkflow = aConstruct as WorkFlowConstruct;
+                    if (aWorkflow != null)
+                    {
+                        Package.WorkFlowProperties.AddRange(DataManager.GetConstructsByParentID(ConstructType.WorkflowProperties, aWorkflow.ID));
+                        Package.WorkflowItemProperties.AddRange(DataManager.GetConstructsByParentID(ConstructType.WorkflowItemProperties, aWorkflow.ID));
+                        aNeeded.AddRange(aWorkflow.Items.Concat(aWorkflow.Triggers).Select(i => i.ConstructID));
+                    }
+                }
+                ExportConstructs(aNeeded, Package, User, Level + 1, ref FilenameSuggestion, ref ExportType, ref NamesOfConstructsNotExported);
             }
-            return aNotExported;
+            return NamesOfConstructsNotExported.Count == aNotExported;
+        }
+
+        /// <summary>whether Package holds the workflow, task, trigger or process with the ID</summary>
+        private static Boolean Exported(PackageConstruct1100 Package, String ID)
+        {
+            return Package.WorkFlows.Cast<ObjectConstruct>().Concat(Package.Tasks.Cast<ObjectConstruct>()).Concat(Package.Triggers.Cast<ObjectConstruct>())
+                .Concat(Package.Processes.Cast<ObjectConstruct>()).Any(c => String.Equals(c.ID, ID, StringComparison.OrdinalIgnoreCase));
         }
 
         #endregion

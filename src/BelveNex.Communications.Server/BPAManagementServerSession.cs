@@ -8,9 +8,28 @@ using BelveNex.Messages.WCF;
 namespace BelveNex.Communications.Server
 {
     /// <summary>
+    /// A client session of a server, named by its SessionID
+    /// </summary>
+    public class Session
+    {
+        /// <summary>
+        /// creates a session with a new SessionID
+        /// </summary>
+        public Session()
+        {
+            SessionID = "{" + Guid.NewGuid().ToString().ToUpper() + "}";
+        }
+
+        /// <summary>
+        /// the ID the client names the session by
+        /// </summary>
+        public String SessionID { get; private set; }
+    }
+
+    /// <summary>
     /// A client session of the Management Server: opened by OpenSession, named by its SessionID in every later request
     /// </summary>
-    public class BPAManagementServerSession
+    public class BPAManagementServerSession : Session
     {
         #region Initialization
 
@@ -19,18 +38,12 @@ namespace BelveNex.Communications.Server
         /// </summary>
         public BPAManagementServerSession()
         {
-            SessionID = "{" + Guid.NewGuid().ToString().ToUpper() + "}";
             MessagesToClient = new List<MessageBase>();
         }
 
         #endregion Initialization
 
         #region Accessors
-
-        /// <summary>
-        /// the ID the client names the session by
-        /// </summary>
-        public String SessionID { get; private set; }
 
         /// <summary>
         /// the logged on user (null until the login is accepted)

@@ -290,6 +290,46 @@ namespace BelveNex.Communications.Server
             m_Server.NotifyOfLicenseChangedRequested(Request);
         }
 
+        public CopyConstructsResponseMessage CopyConstructs(CopyConstructsRequestMessage Request)
+        {
+            return Call(Request, m_Server.CopyConstructsRequest);
+        }
+
+        public GetSnapshotInfosResponseMessage GetSnapshotInfos(GetSnapshotInfosRequestMessage Request)
+        {
+            return Call(Request, m_Server.GetSnapshotInfosRequest);
+        }
+
+        public GetSnapshotResponseMessage GetSnapshot(GetSnapshotRequestMessage Request)
+        {
+            return Call(Request, m_Server.GetSnapshotRequest);
+        }
+
+        public DeleteSnapshotResponseMessage DeleteSnapshot(DeleteSnapshotRequestMessage Request)
+        {
+            return Call(Request, m_Server.DeleteSnapshotRequest);
+        }
+
+        public DeleteSnapshotsResponseMessage DeleteSnapshots(DeleteSnapshotsRequestMessage Request)
+        {
+            return Call(Request, m_Server.DeleteSnapshotsRequest);
+        }
+
+        public GetRecycleBinContentsResponseMessage GetRecycleBinContents(GetRecycleBinContentsRequestMessage Request)
+        {
+            return Call(Request, m_Server.GetRecycleBinContentsRequest);
+        }
+
+        public TrimRevisionResponseMessage TrimRevision(TrimRevisionRequestMessage Request)
+        {
+            return Call(Request, m_Server.TrimRevisionRequest);
+        }
+
+        public UpdateRevisionResponseMessage UpdateRevision(UpdateRevisionRequestMessage Request)
+        {
+            return Call(Request, m_Server.UpdateRevisionRequest);
+        }
+
         #endregion Operations Calling A Handler
 
         #region Helpers

@@ -193,5 +193,37 @@ namespace BelveNex.Communications.Server
         /// <summary>tells the server that the licence changed</summary>
         [OperationContract]
         void NotifyOfLicenseChanged(NotifyOfLicenseChangedRequestMessage Request);
+
+        /// <summary>copies constructs into a folder with new IDs</summary>
+        [OperationContract]
+        CopyConstructsResponseMessage CopyConstructs(CopyConstructsRequestMessage Request);
+
+        /// <summary>the revisions of a construct</summary>
+        [OperationContract]
+        GetSnapshotInfosResponseMessage GetSnapshotInfos(GetSnapshotInfosRequestMessage Request);
+
+        /// <summary>a revision with its package</summary>
+        [OperationContract]
+        GetSnapshotResponseMessage GetSnapshot(GetSnapshotRequestMessage Request);
+
+        /// <summary>deletes revisions of a construct, or a construct from the recycle bin for good</summary>
+        [OperationContract]
+        DeleteSnapshotResponseMessage DeleteSnapshot(DeleteSnapshotRequestMessage Request);
+
+        /// <summary>deletes entries of the recycle bin</summary>
+        [OperationContract]
+        DeleteSnapshotsResponseMessage DeleteSnapshots(DeleteSnapshotsRequestMessage Request);
+
+        /// <summary>the entries of the recycle bin</summary>
+        [OperationContract]
+        GetRecycleBinContentsResponseMessage GetRecycleBinContents(GetRecycleBinContentsRequestMessage Request);
+
+        /// <summary>trims the revisions of every construct</summary>
+        [OperationContract]
+        TrimRevisionResponseMessage TrimRevision(TrimRevisionRequestMessage Request);
+
+        /// <summary>changes the comments of a revision</summary>
+        [OperationContract]
+        UpdateRevisionResponseMessage UpdateRevision(UpdateRevisionRequestMessage Request);
     }
 }

@@ -131,6 +131,30 @@ namespace BelveNex.Communications.Server
 
         /// <summary>resumes a failed workflow</summary>
         ResumeFailedWorkflowResponseMessage ResumeFailedWorkflowRequest(ResumeFailedWorkflowRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>copies constructs into a folder with new IDs</summary>
+        CopyConstructsResponseMessage CopyConstructsRequest(CopyConstructsRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>the revisions of a construct</summary>
+        GetSnapshotInfosResponseMessage GetSnapshotInfosRequest(GetSnapshotInfosRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>a revision with its package</summary>
+        GetSnapshotResponseMessage GetSnapshotRequest(GetSnapshotRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>deletes revisions of a construct, or a construct from the recycle bin for good</summary>
+        DeleteSnapshotResponseMessage DeleteSnapshotRequest(DeleteSnapshotRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>deletes entries of the recycle bin</summary>
+        DeleteSnapshotsResponseMessage DeleteSnapshotsRequest(DeleteSnapshotsRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>the entries of the recycle bin</summary>
+        GetRecycleBinContentsResponseMessage GetRecycleBinContentsRequest(GetRecycleBinContentsRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>trims the revisions of every construct</summary>
+        TrimRevisionResponseMessage TrimRevisionRequest(TrimRevisionRequestMessage Request, BPAManagementServerSession theSession);
+
+        /// <summary>changes the comments of a revision</summary>
+        UpdateRevisionResponseMessage UpdateRevisionRequest(UpdateRevisionRequestMessage Request, BPAManagementServerSession theSession);
     }
 
     /// <summary>

@@ -231,6 +231,30 @@ namespace BelveNex.Communications.Server
         }
 
         /// <summary>
+        /// records that the user changed the comments of a revision of a construct
+        /// </summary>
+        public void LogUpdateRevisionEvent(SnapshotInfoConstruct theSnapshot, AutomationConstruct theConstruct, UserConstruct theUser, String SessionID)
+        {
+            LogConstructEvent(theConstruct, "{0}: comments of revision {2} changed by {1}.", theUser, theSnapshot.ID);
+        }
+
+        /// <summary>
+        /// records that the user deleted a revision of a construct
+        /// </summary>
+        public void LogDeleteRevisionEvent(SnapshotInfoConstruct theSnapshot, AutomationConstruct theConstruct, UserConstruct theUser, String SessionID)
+        {
+            LogConstructEvent(theConstruct, "{0}: revision {2} deleted by {1}.", theUser, theSnapshot.ID);
+        }
+
+        /// <summary>
+        /// records that the user deleted a construct from the recycle bin (revision theSnapshot) for good
+        /// </summary>
+        public void LogDeleteRevisionFromRecycleBinEvent(SnapshotInfoConstruct theSnapshot, AutomationConstruct theConstruct, UserConstruct theUser, String SessionID)
+        {
+            LogConstructEvent(theConstruct, "{0} deleted from the recycle bin (revision {2}) by {1}.", theUser, theSnapshot.ID);
+        }
+
+        /// <summary>
         /// records a successful operation of a user on a construct: Format gets the construct as {0}, the user as {1}, then Arguments
         /// </summary>
         private void LogConstructEvent(ObjectConstruct theConstruct, String Format, UserConstruct theUser, params Object[] Arguments)

@@ -338,17 +338,26 @@ namespace BelveNex.Communications.Server
         /// </summary>
         protected Boolean DeleteConstruct(AutomationConstruct Construct, UserConstruct User, String SessionID)
         {
+            return DeleteConstruct(Construct, User, SessionID, false);
+        }
+
+        /// <summary>
+        /// deletes a construct for the user (a folder with everything in it) and logs each deletion; with Permanently it is
+        /// deleted for good, else it goes to the recycle bin; false when it failed
+        /// </summary>
+        protected Boolean DeleteConstruct(AutomationConstruct Construct, UserConstruct User, String SessionID, Boolean Permanently)
+        {
             try
             {
                 for (Int32 aKind = 0; Construct.Type == ConstructType.Folder && aKind < FOLDER_CONTENT_TYPES.Length; aKind++)
                 {
                     foreach (AutomationConstruct aContent in m_DataManager.GetConstructsByParentID(FOLDER_CONTENT_TYPES[aKind], Construct.ID))
                     {
-                        if (!DeleteConstruct(aContent, User, SessionID))
+                        if (!DeleteConstruct(aContent, User, SessionID, Permanently))
                             return false;
                     }
                 }
-                m_DataManager.DeleteRecord(Construct.ID, Construct.Type, User.ID, true);
+                m_DataManager.DeleteRecord(Construct.ID, Construct.Type, User.ID, !Permanently);
                 m_LoggingManager.LogDeleteEvent(Construct, User, SessionID);
                 return true;
             }

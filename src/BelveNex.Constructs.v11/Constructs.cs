@@ -69,6 +69,14 @@ namespace BelveNex.Constructs.v11
 
         /// <summary>The ID of the parent object (for repository objects: the folder).</summary>
         public string ParentID { get; set; }
+
+        /// <summary>
+        /// Gives the object a new ID.
+        /// </summary>
+        public void NewID()
+        {
+            ID = InfoManager.NewGUID();
+        }
     }
 
     /// <summary>
@@ -106,6 +114,24 @@ namespace BelveNex.Constructs.v11
 
         /// <summary>When the object was last written to the data store (the data manager sets it).</summary>
         public DateTime ModifiedOn { get; set; }
+
+        /// <summary>When the object last started running.</summary>
+        public DateTime StartedOn { get; set; }
+
+        /// <summary>When the object last ended running.</summary>
+        public DateTime EndedOn { get; set; }
+
+        /// <summary>The result code of the object's last run.</summary>
+        public int ResultCode { get; set; }
+
+        /// <summary>The result text of the object's last run.</summary>
+        public string ResultText { get; set; }
+
+        /// <summary>The version of the object.</summary>
+        public int Version { get; set; }
+
+        /// <summary>When the object's version was set.</summary>
+        public DateTime VersionDate { get; set; }
     }
 
     /// <summary>
@@ -354,6 +380,17 @@ namespace BelveNex.Constructs.v11
     /// <summary>An e-mail trigger.</summary>
     public class EmailTriggerConstruct : TriggerConstruct
     {
+        /// <summary>The filters the e-mails are matched with.</summary>
+        public List<EmailFilter> EmailFilters { get; set; } = new List<EmailFilter>();
+    }
+
+    /// <summary>A filter of an e-mail trigger.</summary>
+    public class EmailFilter
+    {
+        public string ID { get; set; }
+
+        /// <summary>The e-mail trigger the filter belongs to.</summary>
+        public string EmailTriggerID { get; set; }
     }
 
     public class EventLogTriggerConstruct : TriggerConstruct
@@ -476,6 +513,12 @@ namespace BelveNex.Constructs.v11
         /// <summary>The triggers that start the workflow.</summary>
         public List<WorkFlowTriggerConstruct> Triggers { get; set; } = new List<WorkFlowTriggerConstruct>();
 
+        /// <summary>The links between the items and triggers.</summary>
+        public List<WorkFlowLinkConstruct> Links { get; set; } = new List<WorkFlowLinkConstruct>();
+
+        /// <summary>The variables of the workflow.</summary>
+        public List<VariableConstruct> Variables { get; set; } = new List<VariableConstruct>();
+
         /// <summary>Whether the workflow has nothing to run.</summary>
         public bool Empty { get; set; }
     }
@@ -483,8 +526,11 @@ namespace BelveNex.Constructs.v11
     /// <summary>
     /// A step of a workflow: a construct run on an agent or agent group.
     /// </summary>
-    public class WorkFlowItemConstruct
+    public class WorkFlowItemConstruct : ObjectConstruct
     {
+        /// <summary>The workflow the step belongs to.</summary>
+        public string WorkflowID { get; set; }
+
         /// <summary>The construct the step runs.</summary>
         public string ConstructID { get; set; }
 
@@ -505,6 +551,21 @@ namespace BelveNex.Constructs.v11
 
         /// <summary>Whether the trigger is active in the workflow.</summary>
         public bool Enabled { get; set; }
+    }
+
+    /// <summary>
+    /// A link from one item (or trigger) of a workflow to the next.
+    /// </summary>
+    public class WorkFlowLinkConstruct : ObjectConstruct
+    {
+        /// <summary>The workflow the link belongs to.</summary>
+        public string WorkflowID { get; set; }
+
+        /// <summary>The item the link starts from.</summary>
+        public string SourceID { get; set; }
+
+        /// <summary>The item the link leads to.</summary>
+        public string DestinationID { get; set; }
     }
 
     #endregion Repository Constructs
@@ -553,6 +614,9 @@ namespace BelveNex.Constructs.v11
 
         /// <summary>The kind of the construct (TaskProperties), under which the data manager stores it.</summary>
         public ConstructType Type { get; set; }
+
+        /// <summary>The user who created the properties.</summary>
+        public string CreatedBy { get; set; }
     }
 
     /// <summary>The properties of a workflow (ParentID: the workflow they are set on).</summary>
@@ -565,6 +629,9 @@ namespace BelveNex.Constructs.v11
 
         /// <summary>The kind of the construct (WorkflowProperties), under which the data manager stores it.</summary>
         public ConstructType Type { get; set; }
+
+        /// <summary>The user who created the properties.</summary>
+        public string CreatedBy { get; set; }
     }
 
     /// <summary>The properties of a workflow item (ParentID: the workflow).</summary>
@@ -577,6 +644,9 @@ namespace BelveNex.Constructs.v11
 
         /// <summary>The kind of the construct (WorkflowItemProperties), under which the data manager stores it.</summary>
         public ConstructType Type { get; set; }
+
+        /// <summary>The user who created the properties.</summary>
+        public string CreatedBy { get; set; }
     }
 
     /// <summary>The properties of an agent (ParentID: the agent).</summary>

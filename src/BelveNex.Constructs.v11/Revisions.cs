@@ -30,6 +30,12 @@ namespace BelveNex.Constructs.v11
         /// <summary>The folder the construct was in.</summary>
         public string ConstructParentID { get; set; }
 
+        /// <summary>The name the construct had.</summary>
+        public string ConstructName { get; set; }
+
+        /// <summary>The comments on the revision.</summary>
+        public string Comments { get; set; }
+
         /// <summary>When the revision was taken (UTC).</summary>
         public DateTime ArchivedOn { get; set; }
 

@@ -139,6 +139,7 @@ namespace BelveNex.Messages.WCF
     [KnownType(typeof(QueryScheduleForecastResponseMessage))]
     [KnownType(typeof(ModifyFolderResponseMessage))]
     [KnownType(typeof(GetAllRepositoryContentsResponseMessage))]
+    [KnownType(typeof(ExportConstructsResponseMessage))]
     public class QueryMessageQueueResponseMessage : ResponseMessageBase
     {
         /// <summary>The ID of the last message returned (the request's when none is).</summary>

@@ -318,6 +318,9 @@ namespace BelveNex.Messages.WCF
         /// <summary>The package (XML) that <see cref="ImportPackagesRequestMessage"/> takes back.</summary>
         public String PackageXml { get; set; }
 
+        /// <summary>The file name suggested for the package.</summary>
+        public String Filename { get; set; }
+
         /// <summary>The names of the items left out because the user may not see them.</summary>
         public List<String> NamesOfConstructsNotExported { get; set; } = new List<String>();
     }

@@ -99,5 +99,17 @@ namespace BelveNex.Utilities.v11
         }
 
         #endregion
+
+        #region IDs
+
+        /// <summary>
+        /// a new ID as the constructs carry them: a GUID in braces, upper case
+        /// </summary>
+        public static string NewGUID()
+        {
+            return "{" + Guid.NewGuid().ToString().ToUpper() + "}";
+        }
+
+        #endregion
     }
 }

@@ -5,9 +5,7 @@ using System.Threading.Tasks;
 
 using BelveNex.Communications.Server;
 using BelveNex.Utilities.v11;
-using BelveNex.Constructs.v11;
 using BelveNex.Messages.WCF;
-using BelveNex.BPAServer.Migration.v11;
 
 #endregion Using Directives
 
@@ -18,38 +16,19 @@ namespace BelveNex.BPAServer.Management
         #region Export
 
         /// <summary>
-        /// Exports the constructs Request names (see ExportManager.ExportConstructs) for the session's user into ReturnResponse;
-        /// when Timeout was reached meanwhile, the response is sent to the session. An export that fails is run once more
-        /// through Restart when one is given.
+        /// Exports the constructs Request names for the session's user into ReturnResponse, through the export body (v.ch).
+        /// When Timeout was set meanwhile (by ExportConstructsRequest, which stopped waiting), the response is queued for the
+        /// session. An export that fails is run once more through Restart when one is given.
         /// </summary>
         private void RestartableExportConstructsRequest(ExportConstructsRequestMessage Request, BPAManagementServerSession theSession, ref bool Timeout,
             ref ExportConstructsResponseMessage ReturnResponse, Func<Task> Restart = null)
         {
-            ExportConstructsResponseMessage aResponse = new ExportConstructsResponseMessage();
-            SetDefaultResponseMessage(Request, aResponse);
+            v anExport = new v { cg = this, Request = Request, theSession = theSession, Timeout = Timeout, ReturnResponse = ReturnResponse };
+            ExportConstructsResponseMessage aResponse = ReturnResponse;
             try
             {
-                UserConstruct theUser = null;
-                if (!IsValidLicense())
-                {
-                    aResponse.ResponseResult = false;
-                    aResponse.ResponseResultType = ResponseResultTypes.InvalidLicense;
-                }
-                else if ((theUser = (UserConstruct)m_DataManager.GetRecord(theSession.User.ID, ConstructType.User)) == null)
-                {
-                    aResponse.ResponseResult = false;
-                    aResponse.ResponseResultType = ResponseResultTypes.UserDoesNotExist;
-                    aResponse.ResponseErrorText = Properties.Resources.YourUserAccountIsNoLongerRegisteredInTheSystem;
-                }
-                else
-                {
-                    ExportManager anExportManager = new ExportManager();
-                    anExportManager.DataManager = m_DataManager;
-                    anExportManager.ExportHelper = this;
-                    PackageConstruct1100 aPackage = new PackageConstruct1100();
-                    aResponse.NamesOfConstructsNotExported = anExportManager.ExportConstructs(Request.ConstructIDs, aPackage, theUser.ID);
-                    aResponse.PackageXml = aPackage.SerializeToXml();
-                }
+                //ch answers on every path (its early answers it keeps out of anExport.ReturnResponse)
+                aResponse = anExport.ch();
             }
             catch (Exception ex)
             {
@@ -59,13 +38,12 @@ namespace BelveNex.BPAServer.Management
                     Restart().Wait();
                     return;
                 }
-                aResponse.ResponseResult = false;
-                aResponse.ResponseResultType = ResponseResultTypes.GeneralError;
-                aResponse.ResponseErrorText = ex.Message;
             }
 
-            //if timeout was reached, then send the message already
-            if (Timeout)
+            //ch queues the answer itself only when it reaches its end with its copy of the flag set; ExportConstructsRequest
+            //sets the flag later, so the late answer is queued here
+            Boolean aQueued = anExport.Timeout && anExport.ReturnResponse == aResponse;
+            if (Timeout && !aQueued)
             {
                 SendMessageToSpecificClientRequested(aResponse, theSession.SessionID);
             }

@@ -25,7 +25,7 @@ CREATE INDEX IF NOT EXISTS "IX_constructs_Type" ON "constructs" ("ConstructType"
 CREATE INDEX IF NOT EXISTS "IX_constructs_Class" ON "constructs" ("ClassName");
 
 -- Revisions: earlier versions of workflows, tasks, triggers and processes, kept when one is written again;
--- with RecycleBin, the last version of one that was deleted.
+-- with RecycleBin, the last version of one that was deleted. Comments: what users noted on a revision.
 CREATE TABLE IF NOT EXISTS "snapshots"
 (
     "ID" VARCHAR(64) NOT NULL PRIMARY KEY,
@@ -37,6 +37,7 @@ CREATE TABLE IF NOT EXISTS "snapshots"
     "CreatedBy" VARCHAR(64) NOT NULL DEFAULT '',
     "CreatedOn" TIMESTAMP(3) NOT NULL DEFAULT (now() AT TIME ZONE 'utc'),
     "RecycleBin" BOOLEAN NOT NULL DEFAULT FALSE,
+    "Comments" TEXT NOT NULL DEFAULT '',
     "Data" TEXT NOT NULL
 );
 CREATE INDEX IF NOT EXISTS "IX_snapshots_Construct" ON "snapshots" ("ConstructID", "CreatedOn");

@@ -11,16 +11,10 @@ using BelveNex.Communications.Server;
 using BelveNex.BPAServer.DataManager.v11;
 using BelveNex.BPAServer.Migration.v11;
 using BelveNex.Constructs.v11;
-using BelveNex.BPAServer.Reporting;
 using BelveNex.Utilities.v11;
 using BelveNex.Messages.WCF;
-using BelveNex.BPAServer.Validation;
 
 using BelveNex.BPAServer;
-using BelveNex.BPAServer.ScheduleManager;
-using BelveNex.Utilities.v11.Database;
-using BelveNex.BPAServer.Communication;
-using BelveNex.Communications.Server.LogParser;
 
 namespace BelveNex.BPAServer.Management
 {
