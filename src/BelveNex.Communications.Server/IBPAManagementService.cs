@@ -1,7 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.ServiceModel;
+using System.ServiceModel.Web;
 
+using BelveNex.Constructs.v11;
 using BelveNex.Messages.WCF;
+using BelveNex.Utilities.v11;
 
 namespace BelveNex.Communications.Server
 {
@@ -186,13 +190,129 @@ namespace BelveNex.Communications.Server
         [OperationContract]
         ModifyFolderResponseMessage ModifyFolder(ModifyFolderRequestMessage Request);
 
-        /// <summary>changes the server properties</summary>
+        /// <summary>reads the server properties (AddRecord) or stores changed ones (Modify)</summary>
         [OperationContract]
-        void ModifyServerProperties(ModifyServerPropertiesRequestMessage Request);
+        ModifyServerPropertiesResponseMessage ModifyServerProperties(ModifyServerPropertiesRequestMessage Request);
 
         /// <summary>tells the server that the licence changed</summary>
         [OperationContract]
         void NotifyOfLicenseChanged(NotifyOfLicenseChangedRequestMessage Request);
+
+        /// <summary>runs a workflow: the client's copy, or a stored one named by ID, by name or by path</summary>
+        [OperationContract]
+        RunWorkflowResponseMessage RunWorkflow(RunWorkflowRequestMessage Request);
+
+        /// <summary>runs tasks on agents or agent groups</summary>
+        [OperationContract]
+        RunTasksResponseMessage RunTasks(RunTasksRequestMessage Request);
+
+        /// <summary>runs processes on agents or agent groups</summary>
+        [OperationContract]
+        RunProcessesResponseMessage RunProcesses(RunProcessesRequestMessage Request);
+
+        /// <summary>stops workflow instances</summary>
+        [OperationContract]
+        StopWorkflowsResponseMessage StopWorkflows(StopWorkflowsRequestMessage Request);
+
+        /// <summary>stops every running workflow instance</summary>
+        [OperationContract]
+        StopAllWorkflowsResponseMessage StopAllWorkflows(StopAllWorkflowsRequestMessage Request);
+
+        /// <summary>stops workflow item instances</summary>
+        [OperationContract]
+        StopWorkflowItemsResponseMessage StopWorkflowItems(StopWorkflowItemsRequestMessage Request);
+
+        /// <summary>pauses a workflow instance</summary>
+        [OperationContract]
+        PauseWorkflowResponseMessage PauseWorkflow(PauseWorkflowRequestMessage Request);
+
+        /// <summary>pauses a workflow item instance</summary>
+        [OperationContract]
+        PauseWorkflowItemsResponseMessage PauseWorkflowItems(PauseWorkflowItemsRequestMessage Request);
+
+        /// <summary>resumes a paused workflow instance</summary>
+        [OperationContract]
+        ResumeWorkflowResponseMessage ResumeWorkflow(ResumeWorkflowRequestMessage Request);
+
+        /// <summary>the objects whose properties hold the words and quoted phrases of a query</summary>
+        [OperationContract]
+        SearchResponseMessage Search(SearchRequestMessage Request);
+
+        /// <summary>the report on a process</summary>
+        [OperationContract]
+        GetReportForProcessResponseMessage GetReportForProcess(GetReportForProcessRequestMessage Request);
+
+        /// <summary>the report on a workflow</summary>
+        [OperationContract]
+        GetReportForWorkflowResponseMessage GetReportForWorkflow(GetReportForWorkflowRequestMessage Request);
+
+        /// <summary>the report on a trigger</summary>
+        [OperationContract]
+        GetReportForTriggerResponseMessage GetReportForTrigger(GetReportForTriggerRequestMessage Request);
+
+        /// <summary>the report on an agent</summary>
+        [OperationContract]
+        GetReportForAgentResponseMessage GetReportForAgent(GetReportForAgentRequestMessage Request);
+
+        /// <summary>the report on an agent group</summary>
+        [OperationContract]
+        GetReportForAgentGroupResponseMessage GetReportForAgentGroup(GetReportForAgentGroupRequestMessage Request);
+
+        /// <summary>lists, reads, adds, deletes or changes credentials</summary>
+        [OperationContract]
+        ModifyCredentialsResponseMessage ModifyCredentials(ModifyCredentialsRequestMessage Request);
+
+        /// <summary>lists, reads, adds, deletes or changes vault connections</summary>
+        [OperationContract]
+        ModifyVaultConnectionsResponseMessage ModifyVaultConnections(ModifyVaultConnectionsRequestMessage Request);
+
+        /// <summary>reads, adds, deletes or changes a workflow</summary>
+        [OperationContract]
+        ModifyWorkflowResponseMessage ModifyWorkflow(ModifyWorkflowRequestMessage Request);
+
+        /// <summary>reads, adds, deletes or changes a process</summary>
+        [OperationContract]
+        ModifyProcessResponseMessage ModifyProcess(ModifyProcessRequestMessage Request);
+
+        /// <summary>reads (Extended), adds, deletes or changes a task</summary>
+        [OperationContract]
+        ModifyTaskResponseMessage ModifyTask(ModifyTaskRequestMessage Request);
+
+        /// <summary>reads (Extended), adds, deletes or changes a trigger (condition)</summary>
+        [OperationContract]
+        ModifyTriggerResponseMessage ModifyTrigger(ModifyTriggerRequestMessage Request);
+
+        /// <summary>reads, adds, deletes or changes a user</summary>
+        [OperationContract]
+        ModifyUserResponseMessage ModifyUser(ModifyUserRequestMessage Request);
+
+        /// <summary>reads, adds, deletes or changes a user group</summary>
+        [OperationContract]
+        ModifyUserGroupResponseMessage ModifyUserGroup(ModifyUserGroupRequestMessage Request);
+
+        /// <summary>reads, adds, deletes or changes an agent</summary>
+        [OperationContract]
+        ModifyAgentResponseMessage ModifyAgent(ModifyAgentRequestMessage Request);
+
+        /// <summary>reads, adds, deletes or changes an agent group</summary>
+        [OperationContract]
+        ModifyAgentGroupResponseMessage ModifyAgentGroup(ModifyAgentGroupRequestMessage Request);
+
+        /// <summary>renames an item</summary>
+        [OperationContract]
+        RenameConstructResponseMessage RenameConstruct(RenameConstructRequestMessage Request);
+
+        /// <summary>reads or changes the infos (name, folder, staging, notes, lock, enabled) of items</summary>
+        [OperationContract]
+        ModifyConstructInfosResponseMessage ModifyConstructInfos(ModifyConstructInfosRequestMessage Request);
+
+        /// <summary>deletes items</summary>
+        [OperationContract]
+        ModifyConstructsResponseMessage ModifyConstructs(ModifyConstructsRequestMessage Request);
+
+        /// <summary>stores changed server properties and re-saves the triggers that use a changed server constant</summary>
+        [OperationContract]
+        void ModifyServerPropertiesRequested(ModifyServerPropertiesRequestMessage Request);
 
         /// <summary>copies constructs into a folder with new IDs</summary>
         [OperationContract]
@@ -225,5 +345,92 @@ namespace BelveNex.Communications.Server
         /// <summary>changes the comments of a revision</summary>
         [OperationContract]
         UpdateRevisionResponseMessage UpdateRevision(UpdateRevisionRequestMessage Request);
+
+        #region IManagementServer Operations
+        // each calls the IManagementServer method (with the same parameters after the SessionID) documented there;
+        // a request naming no open session, and a method that throws, give the client a fault with the message
+
+        [OperationContract, FaultContract(typeof(String)), WebInvoke(BodyStyle = WebMessageBodyStyle.WrappedRequest)]
+        List<CalendarEventConstruct> QueryCalendar(String SessionID, DateTime BeginPeriod, DateTime EndPeriod, String FolderID, String theScheduleType);
+
+        [OperationContract, FaultContract(typeof(String)), WebInvoke(BodyStyle = WebMessageBodyStyle.WrappedRequest)]
+        List<InstanceConstruct> GetInstances(String SessionID, String FolderID, DateTime RangeStart, DateTime RangeEnd);
+
+        [OperationContract, FaultContract(typeof(String)), WebInvoke(BodyStyle = WebMessageBodyStyle.WrappedRequest)]
+        List<InstanceConstruct> GetInstancesOfConstruct(String SessionID, String ConstructID, String FolderID, DateTime RangeStart, DateTime RangeEnd);
+
+        [OperationContract, FaultContract(typeof(String)), WebInvoke(BodyStyle = WebMessageBodyStyle.WrappedRequest)]
+        List<InstanceConstruct> GetInstancesOfTransactions(String SessionID, List<String> TransactionIDs);
+
+        [OperationContract, FaultContract(typeof(String)), WebInvoke(BodyStyle = WebMessageBodyStyle.WrappedRequest)]
+        List<InstanceConstruct> GetQueuedInstances(String SessionID, String FolderID, DateTime RangeStart, DateTime RangeEnd);
+
+        [OperationContract, FaultContract(typeof(String)), WebInvoke(BodyStyle = WebMessageBodyStyle.WrappedRequest)]
+        List<InstanceConstruct> GetAgentInstances(String SessionID, String AgentID);
+
+        [OperationContract, FaultContract(typeof(String)), WebInvoke(BodyStyle = WebMessageBodyStyle.WrappedRequest)]
+        List<AgentMetrics> GetMetricsForAllAgents(String SessionID);
+
+        [OperationContract, FaultContract(typeof(String)), WebInvoke(BodyStyle = WebMessageBodyStyle.WrappedRequest)]
+        AgentMetrics GetMetricsForAgent(String SessionID, String AgentID);
+
+        [OperationContract, FaultContract(typeof(String)), WebInvoke(BodyStyle = WebMessageBodyStyle.WrappedRequest)]
+        ExecutionServerMetrics GetMetricsFromExecutionServer(String SessionID);
+
+        [OperationContract, FaultContract(typeof(String)), WebInvoke(BodyStyle = WebMessageBodyStyle.WrappedRequest)]
+        ManagementServerMetrics GetMetricsFromManagementServer(String SessionID);
+
+        [OperationContract, FaultContract(typeof(String)), WebInvoke(BodyStyle = WebMessageBodyStyle.Wrapped)]
+        List<OutputLineItem> GetOutputMessages(String SessionID, UInt32 StartIndex, UInt32 PageSize, Boolean ErrorsOnly, out UInt32 LastIndexReturned);
+
+        [OperationContract, FaultContract(typeof(String)), WebInvoke(BodyStyle = WebMessageBodyStyle.WrappedRequest)]
+        List<Dictionary<String, AutomationConstruct>> GetWhereConstructIsUsed(String SessionID, String ConstructID);
+
+        [OperationContract, FaultContract(typeof(String)), WebInvoke(BodyStyle = WebMessageBodyStyle.WrappedRequest)]
+        List<Dictionary<String, AutomationConstruct>> GetWhereTriggerIsUsed(String SessionID, String ConditionID);
+
+        [OperationContract, FaultContract(typeof(String)), WebInvoke(BodyStyle = WebMessageBodyStyle.WrappedRequest)]
+        List<TriggerConstruct> GetWhereTriggerIsUsedByAgent(String SessionID, String AgentID);
+
+        [OperationContract, FaultContract(typeof(String)), WebInvoke(BodyStyle = WebMessageBodyStyle.WrappedRequest)]
+        UserConstruct GetUserRequest(String SessionID, String Username);
+
+        [OperationContract, FaultContract(typeof(String)), WebInvoke(BodyStyle = WebMessageBodyStyle.WrappedRequest)]
+        List<String> GetListOfSubfolderIDs(String SessionID, String FolderID);
+
+        [OperationContract, FaultContract(typeof(String)), WebInvoke(BodyStyle = WebMessageBodyStyle.WrappedRequest)]
+        List<AutomationObjectInfoConstruct> GetObjectInfosOfFolderContents(String SessionID, String FolderID);
+
+        [OperationContract, FaultContract(typeof(String)), WebInvoke(BodyStyle = WebMessageBodyStyle.WrappedRequest)]
+        List<AutomationConstruct> GetAllConstructsOfAType(String SessionID, ConstructType theType);
+
+        [OperationContract, FaultContract(typeof(String)), WebInvoke(BodyStyle = WebMessageBodyStyle.WrappedRequest)]
+        String FindLocallyUniqueName(String SessionID, String FolderID, String ConstructName, ConstructType ConstructType);
+
+        [OperationContract, FaultContract(typeof(String)), WebInvoke(BodyStyle = WebMessageBodyStyle.WrappedRequest)]
+        Boolean AuthorizeAction(String SessionID, String userID, ConstructType theType, ActionType theAction);
+
+        [OperationContract, FaultContract(typeof(String)), WebInvoke(BodyStyle = WebMessageBodyStyle.WrappedRequest)]
+        Boolean AuthorizeSystemAndItemAction(String SessionID, String theUserID, String theConstructID, ConstructType theConstructType, SystemPermissionType theSystemPermissionType, ItemPermissionType thePermissionType);
+
+        [OperationContract, FaultContract(typeof(String)), WebInvoke(BodyStyle = WebMessageBodyStyle.WrappedRequest)]
+        Boolean AuthorizeSystemAction(String SessionID, String theUserID, SystemPermissionType theSystemPermissionType);
+
+        [OperationContract, FaultContract(typeof(String)), WebInvoke(BodyStyle = WebMessageBodyStyle.WrappedRequest)]
+        Boolean AuthorizeItemAction(String SessionID, String theUserID, String theConstructID, ConstructType theConstructType, ItemPermissionType thePermissionType);
+
+        [OperationContract, FaultContract(typeof(String)), WebInvoke(BodyStyle = WebMessageBodyStyle.WrappedRequest)]
+        Boolean AuthorizeApiAction(String SessionID, String theUserID, ApiPermissionType theApiPermissionType);
+
+        [OperationContract, FaultContract(typeof(String)), WebInvoke(BodyStyle = WebMessageBodyStyle.WrappedRequest)]
+        Boolean APIEnabled(String SessionID);
+
+        [OperationContract, FaultContract(typeof(String)), WebInvoke(BodyStyle = WebMessageBodyStyle.WrappedRequest)]
+        Boolean IsValidAPIUser(String SessionID, String userName);
+
+        [OperationContract, FaultContract(typeof(String)), WebInvoke(BodyStyle = WebMessageBodyStyle.WrappedRequest)]
+        Boolean IsValidAPILicense(String SessionID);
+
+        #endregion IManagementServer Operations
     }
 }

@@ -42,9 +42,14 @@ namespace BelveNex.Communications.Server
         protected CredentialBrokerPropertiesConstruct m_CredentialBrokerPropertiesConstruct = null;
 
         /// <summary>
-        /// reported when the credential broker settings cannot be loaded
+        /// how long the credential broker client waits for the broker, in seconds (from the credential broker settings)
         /// </summary>
-        protected const String CredentialBrokerErrorMessage = "The credential broker settings could not be loaded: credentials and vault connections will not be available.";
+        protected Int32 m_CredentialBrokerClientTimeout;
+
+        /// <summary>
+        /// reported when the credential broker settings cannot be loaded or the broker cannot be asked
+        /// </summary>
+        protected const String CredentialBrokerClientErrorMessage = "The credential broker could not be reached or its settings could not be loaded: the credentials kept in vaults are not available.";
 
         /// <summary>
         /// set once the server is stopping; waits and retries give up when it is set
@@ -90,7 +95,7 @@ namespace BelveNex.Communications.Server
         /// <summary>
         /// answers Request: copies its IDs to Response and marks Response as successful
         /// </summary>
-        protected void SetDefaultResponseMessage(RequestMessageBase Request, ResponseMessageBase Response)
+        protected void SetDefaultResponseMessage(MessageBase Request, ResponseMessageBase Response)
         {
             Response.MessageID = Request.MessageID;
             Response.ConnectionID = Request.ConnectionID;
@@ -299,6 +304,21 @@ namespace BelveNex.Communications.Server
                     return false;
             }
             return Array.Exists(aRootIDs, anID => String.Equals(anID, aRootID, StringComparison.OrdinalIgnoreCase));
+        }
+
+        /// <summary>
+        /// a name no construct of a type has anywhere (case ignored): Name itself when it is free, otherwise "Name (n)" with the lowest n that is
+        /// </summary>
+        protected String FindGloballyUniqueName(String Name, ConstructType theType)
+        {
+            HashSet<String> aTakenNames = new HashSet<String>(StringComparer.OrdinalIgnoreCase);
+            foreach (ObjectConstruct aConstruct in m_DataManager.GetAllConstructs(theType))
+                aTakenNames.Add(aConstruct.Name ?? String.Empty);
+
+            String aName = Name;
+            for (Int32 aCount = 1; aTakenNames.Contains(aName); aCount++)
+                aName = String.Format("{0} ({1})", Name, aCount);
+            return aName;
         }
 
         /// <summary>

@@ -70,12 +70,13 @@ namespace BelveNex.Constructs.v11
         /// <summary>The ID of the parent object (for repository objects: the folder).</summary>
         public string ParentID { get; set; }
 
-        /// <summary>
-        /// Gives the object a new ID.
-        /// </summary>
+        /// <summary>The name of the object.</summary>
+        public string Name { get; set; }
+
+        /// <summary>Gives the object a new ID (a new GUID in braces).</summary>
         public void NewID()
         {
-            ID = InfoManager.NewGUID();
+            ID = "{" + Guid.NewGuid().ToString().ToUpper() + "}";
         }
     }
 
@@ -91,9 +92,6 @@ namespace BelveNex.Constructs.v11
     /// </summary>
     public class AutomationConstruct : ObjectConstruct
     {
-        /// <summary>The name of the object.</summary>
-        public string Name { get; set; }
-
         /// <summary>The folder path of the object, filled in where the server builds it.</summary>
         public string Path { get; set; }
 
@@ -127,11 +125,25 @@ namespace BelveNex.Constructs.v11
         /// <summary>The result text of the object's last run.</summary>
         public string ResultText { get; set; }
 
-        /// <summary>The version of the object.</summary>
+        /// <summary>The user's notes on the object.</summary>
+        public string Notes { get; set; }
+
+        /// <summary>The revision number of the object.</summary>
         public int Version { get; set; }
 
-        /// <summary>When the object's version was set.</summary>
+        /// <summary>When the revision was made.</summary>
         public DateTime VersionDate { get; set; }
+
+        /// <summary>Whether the object has nothing set up yet.</summary>
+        public bool Empty { get; set; }
+
+        /// <summary>The same value as <see cref="ModifiedOn"/>.</summary>
+        [XmlIgnore, IgnoreDataMember]
+        public DateTime LastModifiedOn
+        {
+            get { return ModifiedOn; }
+            set { ModifiedOn = value; }
+        }
     }
 
     /// <summary>
@@ -158,6 +170,10 @@ namespace BelveNex.Constructs.v11
             LockedBy = theConstruct.LockedBy;
             CompletionState = theConstruct.CompletionState;
             ModifiedOn = theConstruct.ModifiedOn;
+            Notes = theConstruct.Notes;
+            Version = theConstruct.Version;
+            VersionDate = theConstruct.VersionDate;
+            Empty = theConstruct.Empty;
         }
 
         /// <summary>The kind of the object (the same value as <see cref="AutomationConstruct.Type"/>).</summary>
@@ -211,6 +227,9 @@ namespace BelveNex.Constructs.v11
         {
             Type = ConstructType.Process;
         }
+
+        /// <summary>The command line the process runs.</summary>
+        public string CommandLine { get; set; }
     }
 
     public class AgentConstruct : AutomationConstruct
@@ -219,6 +238,9 @@ namespace BelveNex.Constructs.v11
         {
             Type = ConstructType.Agent;
         }
+
+        /// <summary>Whether the agent runs tasks or processes.</summary>
+        public AgentType AgentType { get; set; }
     }
 
     public class AgentGroupConstruct : AutomationConstruct
@@ -227,6 +249,9 @@ namespace BelveNex.Constructs.v11
         {
             Type = ConstructType.AgentGroup;
         }
+
+        /// <summary>The IDs of the agents in the group.</summary>
+        public List<string> AgentIDs { get; set; } = new List<string>();
     }
 
     /// <summary>
@@ -239,8 +264,17 @@ namespace BelveNex.Constructs.v11
             Type = ConstructType.Credential;
         }
 
-        /// <summary>The users and user groups that may use the credential (the users root folder: everyone).</summary>
-        public List<string> AllowedUsers { get; set; } = new List<string>();
+        /// <summary>The IDs of the users and user groups that may use the credential, in one text (the users root folder: everyone).</summary>
+        public string AllowedUsers { get; set; } = string.Empty;
+
+        /// <summary>The kind of vault the credential is kept in (empty for a credential stored here).</summary>
+        public string VaultType { get; set; }
+
+        /// <summary>The value of the credential (for a key of the credential broker: its name there).</summary>
+        public string Value { get; set; }
+
+        /// <summary>A comment on the credential.</summary>
+        public string Comment { get; set; }
 
         /// <summary>
         /// Removes from Text each %credential:Name% whose Name is not in AllowedNames (case ignored); gives how many were removed.
@@ -269,6 +303,10 @@ namespace BelveNex.Constructs.v11
     /// </summary>
     public class VaultConnectionConstruct : AutomationConstruct
     {
+        public VaultConnectionConstruct()
+        {
+            Type = ConstructType.VaultConnection;
+        }
     }
 
     /// <summary>
@@ -287,6 +325,13 @@ namespace BelveNex.Constructs.v11
         /// PostgreSQL encode(sha256(convert_to(pw, 'UTF8')), 'hex')). The clear password is never kept.
         /// </summary>
         public string Password { get; set; }
+
+        /// <summary>The user name the user logs in with (the same value as <see cref="ObjectConstruct.Name"/>; not public, so lists and searches of properties do not show it twice).</summary>
+        internal string Username
+        {
+            get { return Name; }
+            set { Name = value; }
+        }
 
         /// <summary>The user's own workflow folder (empty when none).</summary>
         public string WorkflowFolderID { get; set; }
@@ -380,6 +425,12 @@ namespace BelveNex.Constructs.v11
     /// <summary>An e-mail trigger.</summary>
     public class EmailTriggerConstruct : TriggerConstruct
     {
+        /// <summary>The user name the trigger logs on to the mailbox with.</summary>
+        public string Username { get; set; }
+
+        /// <summary>The password the trigger logs on to the mailbox with.</summary>
+        public string Password { get; set; }
+
         /// <summary>The filters the e-mails are matched with.</summary>
         public List<EmailFilter> EmailFilters { get; set; } = new List<EmailFilter>();
     }
@@ -469,9 +520,6 @@ namespace BelveNex.Constructs.v11
         /// <summary>The dates of a <see cref="ScheduleType.Holidays"/> schedule (launched at the time of day of the start).</summary>
         public List<DateTime> HolidayDates { get; set; } = new List<DateTime>();
 
-        /// <summary>Whether the schedule has nothing set up yet.</summary>
-        public bool Empty { get; set; }
-
         /// <summary>The instance the schedule runs as in a schedule chain.</summary>
         public string InstanceID { get; set; }
 
@@ -518,9 +566,6 @@ namespace BelveNex.Constructs.v11
 
         /// <summary>The variables of the workflow.</summary>
         public List<VariableConstruct> Variables { get; set; } = new List<VariableConstruct>();
-
-        /// <summary>Whether the workflow has nothing to run.</summary>
-        public bool Empty { get; set; }
     }
 
     /// <summary>
@@ -590,6 +635,19 @@ namespace BelveNex.Constructs.v11
 
         /// <summary>The permissions granted.</summary>
         public List<ItemPermissionType> Permissions { get; set; } = new List<ItemPermissionType>();
+
+        /// <summary>Whether <see cref="ItemPermissionType.FullControl"/> (every permission) is granted; set to grant or withdraw it.</summary>
+        [XmlIgnore, IgnoreDataMember]
+        public bool FullControlPermission
+        {
+            get { return Permissions.Contains(ItemPermissionType.FullControl); }
+            set
+            {
+                Permissions.RemoveAll(aPermission => aPermission == ItemPermissionType.FullControl);
+                if (value)
+                    Permissions.Add(ItemPermissionType.FullControl);
+            }
+        }
     }
 
     /// <summary>
@@ -615,6 +673,9 @@ namespace BelveNex.Constructs.v11
         /// <summary>The kind of the construct (TaskProperties), under which the data manager stores it.</summary>
         public ConstructType Type { get; set; }
 
+        /// <summary>The constants set with the properties.</summary>
+        public List<ConstantConstruct> Constants { get; set; } = new List<ConstantConstruct>();
+
         /// <summary>The user who created the properties.</summary>
         public string CreatedBy { get; set; }
     }
@@ -629,6 +690,9 @@ namespace BelveNex.Constructs.v11
 
         /// <summary>The kind of the construct (WorkflowProperties), under which the data manager stores it.</summary>
         public ConstructType Type { get; set; }
+
+        /// <summary>The constants set with the properties.</summary>
+        public List<ConstantConstruct> Constants { get; set; } = new List<ConstantConstruct>();
 
         /// <summary>The user who created the properties.</summary>
         public string CreatedBy { get; set; }
@@ -659,6 +723,12 @@ namespace BelveNex.Constructs.v11
 
         /// <summary>The kind of the construct (AgentProperties), under which the data manager stores it.</summary>
         public ConstructType Type { get; set; }
+
+        /// <summary>The constants set with the properties.</summary>
+        public List<ConstantConstruct> Constants { get; set; } = new List<ConstantConstruct>();
+
+        /// <summary>The SQL connection strings set with the properties, as constants.</summary>
+        public List<ConstantConstruct> SqlConnectionConstants { get; set; } = new List<ConstantConstruct>();
     }
 
     /// <summary>
@@ -666,9 +736,6 @@ namespace BelveNex.Constructs.v11
     /// </summary>
     public class ConstantConstruct : ObjectConstruct
     {
-        /// <summary>The name of the constant.</summary>
-        public string Name { get; set; }
-
         /// <summary>The value of the constant.</summary>
         public string Value { get; set; }
 
@@ -691,6 +758,9 @@ namespace BelveNex.Constructs.v11
     public class ObjectSearchResult
     {
         public AutomationObjectInfoConstruct ObjectInfo { get; set; }
+
+        /// <summary>The folder path of the object.</summary>
+        public string FolderPath { get; set; }
 
         /// <summary>The places the terms were found.</summary>
         public List<SearchResult> Matches { get; set; } = new List<SearchResult>();
@@ -719,6 +789,8 @@ namespace BelveNex.Constructs.v11
     /// </summary>
     public class ConnectionInformation
     {
+        /// <summary>The agent connected.</summary>
+        public string AgentID { get; set; }
     }
 
     #endregion Listings

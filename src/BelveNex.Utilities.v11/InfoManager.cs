@@ -103,7 +103,7 @@ namespace BelveNex.Utilities.v11
         #region IDs
 
         /// <summary>
-        /// a new ID as the constructs carry them: a GUID in braces, upper case
+        /// a new ID: a new GUID in upper case in braces, as the constructs' IDs are written
         /// </summary>
         public static string NewGUID()
         {
