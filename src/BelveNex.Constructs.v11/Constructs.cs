@@ -119,6 +119,18 @@ namespace BelveNex.Constructs.v11
         /// <summary>When the object was last written to the data store (the data manager sets it).</summary>
         public DateTime ModifiedOn { get; set; }
 
+        /// <summary>When the object last started running.</summary>
+        public DateTime StartedOn { get; set; }
+
+        /// <summary>When the object last ended running.</summary>
+        public DateTime EndedOn { get; set; }
+
+        /// <summary>The result code of the object's last run.</summary>
+        public int ResultCode { get; set; }
+
+        /// <summary>The result text of the object's last run.</summary>
+        public string ResultText { get; set; }
+
         /// <summary>The user's notes on the object.</summary>
         public string Notes { get; set; }
 
@@ -427,6 +439,18 @@ namespace BelveNex.Constructs.v11
 
         /// <summary>The password the trigger logs on to the mailbox with.</summary>
         public string Password { get; set; }
+
+        /// <summary>The filters the e-mails are matched with.</summary>
+        public List<EmailFilter> EmailFilters { get; set; } = new List<EmailFilter>();
+    }
+
+    /// <summary>A filter of an e-mail trigger.</summary>
+    public class EmailFilter
+    {
+        public string ID { get; set; }
+
+        /// <summary>The e-mail trigger the filter belongs to.</summary>
+        public string EmailTriggerID { get; set; }
     }
 
     public class EventLogTriggerConstruct : TriggerConstruct
@@ -554,6 +578,9 @@ namespace BelveNex.Constructs.v11
         /// <summary>The triggers that start the workflow.</summary>
         public List<WorkFlowTriggerConstruct> Triggers { get; set; } = new List<WorkFlowTriggerConstruct>();
 
+        /// <summary>The links between the items and triggers.</summary>
+        public List<WorkFlowLinkConstruct> Links { get; set; } = new List<WorkFlowLinkConstruct>();
+
         /// <summary>The variables of the workflow.</summary>
         public List<VariableConstruct> Variables { get; set; } = new List<VariableConstruct>();
     }
@@ -561,7 +588,7 @@ namespace BelveNex.Constructs.v11
     /// <summary>
     /// A step of a workflow: a construct run on an agent or agent group.
     /// </summary>
-    public class WorkFlowItemConstruct
+    public class WorkFlowItemConstruct : ObjectConstruct
     {
         /// <summary>The workflow the step belongs to.</summary>
         public string WorkflowID { get; set; }
@@ -586,6 +613,21 @@ namespace BelveNex.Constructs.v11
 
         /// <summary>Whether the trigger is active in the workflow.</summary>
         public bool Enabled { get; set; }
+    }
+
+    /// <summary>
+    /// A link from one item (or trigger) of a workflow to the next.
+    /// </summary>
+    public class WorkFlowLinkConstruct : ObjectConstruct
+    {
+        /// <summary>The workflow the link belongs to.</summary>
+        public string WorkflowID { get; set; }
+
+        /// <summary>The item the link starts from.</summary>
+        public string SourceID { get; set; }
+
+        /// <summary>The item the link leads to.</summary>
+        public string DestinationID { get; set; }
     }
 
     #endregion Repository Constructs
@@ -661,7 +703,7 @@ namespace BelveNex.Constructs.v11
         /// <summary>The constants set with the properties.</summary>
         public List<ConstantConstruct> Constants { get; set; } = new List<ConstantConstruct>();
 
-        /// <summary>The user who created the row.</summary>
+        /// <summary>The user who created the properties.</summary>
         public string CreatedBy { get; set; }
 
         public bool LogonPropertiesSpecified { get; set; }
@@ -698,7 +740,7 @@ namespace BelveNex.Constructs.v11
         /// <summary>The constants set with the properties.</summary>
         public List<ConstantConstruct> Constants { get; set; } = new List<ConstantConstruct>();
 
-        /// <summary>The user who created the row.</summary>
+        /// <summary>The user who created the properties.</summary>
         public string CreatedBy { get; set; }
 
         public bool ErrorNotificationPropertiesSpecified { get; set; }
@@ -721,7 +763,7 @@ namespace BelveNex.Constructs.v11
         /// <summary>The kind of the construct (WorkflowItemProperties), under which the data manager stores it.</summary>
         public ConstructType Type { get; set; }
 
-        /// <summary>The user who created the row.</summary>
+        /// <summary>The user who created the properties.</summary>
         public string CreatedBy { get; set; }
 
         public bool ErrorCausesPropertiesSpecified { get; set; }

@@ -141,6 +141,7 @@ namespace BelveNex.Messages.WCF
     [KnownType(typeof(QueryScheduleForecastResponseMessage))]
     [KnownType(typeof(ModifyFolderResponseMessage))]
     [KnownType(typeof(GetAllRepositoryContentsResponseMessage))]
+    [KnownType(typeof(ExportConstructsResponseMessage))]
     [KnownType(typeof(ModifyCredentialsResponseMessage))]
     [KnownType(typeof(ModifyVaultConnectionsResponseMessage))]
     public class QueryMessageQueueResponseMessage : ResponseMessageBase
