@@ -43,9 +43,8 @@ case "${1:-test}" in
         ;;
     start)
         dotnet build src/BPAS_MAN.csproj -c Release -o out
-        if ! mysql -u root bpas -e 'SELECT 1 FROM bpasystem' >/dev/null 2>&1; then
-            mysql -u root bpas < out/Schema/mariadb.sql
-        fi
+        # the script adds only what is missing, so a database laid by an earlier version gets the new columns
+        mysql -u root bpas < out/Schema/mariadb.sql
         exec mono out/BPAS_MAN.exe
         ;;
 esac

@@ -136,7 +136,6 @@ namespace BelveNex.BPAServer.DataManager.v11
                 if (aProperties != null)
                 {
                     m_VersionTrimValue = aProperties.VersionTrimValue;
-                    m_VersionBehavior = aProperties.VersionBehavior;
                 }
             }
             catch
@@ -376,11 +375,6 @@ namespace BelveNex.BPAServer.DataManager.v11
             return aNow;
         }
 
-        private static String NewID()
-        {
-            return "{" + Guid.NewGuid().ToString().ToUpper() + "}";
-        }
-
         /// <summary>
         /// The repository object with the given ID and kind, or null. Undefined takes any kind; Trigger takes schedule triggers too.
         /// </summary>
@@ -407,13 +401,13 @@ namespace BelveNex.BPAServer.DataManager.v11
         /// <summary>The construct with the given ID and kind (a credential, a vault connection ...), or null.</summary>
         public ObjectConstruct GetObjectConstruct(String ID, ConstructType theType)
         {
-            return GetRecord(ID, theType);
+            return GetConstruct(ID, theType);
         }
 
         /// <summary>Adds a construct; execution events, audit events and instances go to their own tables.</summary>
         public void CreateRecord(ObjectConstruct Construct)
         {
-            if (String.IsNullOrEmpty(Construct.ID)) { Construct.ID = NewID(); }
+            if (String.IsNullOrEmpty(Construct.ID)) { Construct.ID = ObjectConstruct.GenerateID(); }
             String[] aTable;
             if (EVENT_TABLES.TryGetValue(Construct.GetType(), out aTable))
             {
@@ -484,7 +478,7 @@ namespace BelveNex.BPAServer.DataManager.v11
             ExecuteNonQuery("INSERT INTO \"snapshots\" (\"ID\", \"ConstructID\", \"ConstructType\", \"ParentID\", \"Name\", \"ClassName\", \"CreatedBy\", \"CreatedOn\", \"RecycleBin\", \"Data\") " +
                 "SELECT @SnapshotID, \"ID\", \"ConstructType\", \"ParentID\", \"Name\", \"ClassName\", @UserID, @Now, @RecycleBin, \"Data\" FROM \"constructs\" " +
                 "WHERE \"ID\" = @ID AND \"ConstructType\" IN (@Workflow, @Task, @Trigger, @Schedule, @Process)",
-                NewID(), UserID, DateTime.UtcNow, RecycleBin, ID, ConstructType.Workflow, ConstructType.Task, ConstructType.Trigger, ConstructType.Schedule, ConstructType.Process);
+                ObjectConstruct.GenerateID(), UserID, DateTime.UtcNow, RecycleBin, ID, ConstructType.Workflow, ConstructType.Task, ConstructType.Trigger, ConstructType.Schedule, ConstructType.Process);
         }
 
         /// <summary>Every construct of a kind (triggers: schedules too).</summary>

@@ -79,7 +79,7 @@ namespace BelveNex.BPAServer.Migration.v11
             foreach (String anID in ConstructIDs)
             {
                 AutomationConstruct aConstruct = DataManager.GetRecord(anID);
-                if (aConstruct == null || Exported(Package, aConstruct.ID))
+                if (aConstruct == null)
                     continue;
 
                 ConstructType aKind = aConstruct.Type;
@@ -92,9 +92,12 @@ namespace BelveNex.BPAServer.Migration.v11
                     FilenameSuggestion = String.IsNullOrEmpty(FilenameSuggestion) ? aConstruct.Name : FilenameSuggestion;
                     ExportType = String.IsNullOrEmpty(ExportType) || ExportType == aKindName ? aKindName : "Mixed";
                 }
+                if (Exported(Package, aConstruct.ID))
+                    continue;
                 if ((aList == null && aKind != ConstructType.Folder) || !ExportHelper.ValidateOperation(aConstruct, User.ID, ItemPermissionType.View))
                 {
-                    NamesOfConstructsNotExported.Add(aConstruct.Name);
+                    if (!NamesOfConstructsNotExported.Contains(aConstruct.Name))
+                        NamesOfConstructsNotExported.Add(aConstruct.Name);
                     continue;
                 }
 

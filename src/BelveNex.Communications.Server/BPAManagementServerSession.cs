@@ -4,6 +4,7 @@ using System.Threading;
 
 using BelveNex.Constructs.v11;
 using BelveNex.Messages.WCF;
+using BelveNex.Utilities.v11;
 
 namespace BelveNex.Communications.Server
 {
@@ -12,18 +13,26 @@ namespace BelveNex.Communications.Server
     /// </summary>
     public class Session
     {
+        #region Initialization
+
         /// <summary>
         /// creates a session with a new SessionID
         /// </summary>
         public Session()
         {
-            SessionID = "{" + Guid.NewGuid().ToString().ToUpper() + "}";
+            SessionID = InfoManager.NewGUID();
         }
+
+        #endregion Initialization
+
+        #region Accessors
 
         /// <summary>
         /// the ID the client names the session by
         /// </summary>
         public String SessionID { get; private set; }
+
+        #endregion Accessors
     }
 
     /// <summary>

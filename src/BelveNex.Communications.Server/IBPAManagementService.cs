@@ -396,9 +396,11 @@ namespace BelveNex.Communications.Server
         [OperationContract, FaultContract(typeof(String)), WebInvoke(BodyStyle = WebMessageBodyStyle.WrappedRequest)]
         List<InstanceConstruct> GetInstances(String SessionID, String FolderID, DateTime RangeStart, DateTime RangeEnd);
 
+        /// <summary>GetInstances of a construct</summary>
         [OperationContract, FaultContract(typeof(String)), WebInvoke(BodyStyle = WebMessageBodyStyle.WrappedRequest)]
         List<InstanceConstruct> GetInstancesOfConstruct(String SessionID, String ConstructID, String FolderID, DateTime RangeStart, DateTime RangeEnd);
 
+        /// <summary>GetInstances of transactions</summary>
         [OperationContract, FaultContract(typeof(String)), WebInvoke(BodyStyle = WebMessageBodyStyle.WrappedRequest)]
         List<InstanceConstruct> GetInstancesOfTransactions(String SessionID, List<String> TransactionIDs);
 
@@ -450,15 +452,19 @@ namespace BelveNex.Communications.Server
         [OperationContract, FaultContract(typeof(String)), WebInvoke(BodyStyle = WebMessageBodyStyle.WrappedRequest)]
         Boolean AuthorizeAction(String SessionID, String userID, ConstructType theType, ActionType theAction);
 
+        /// <summary>AuthorizeAction with a system and an item permission</summary>
         [OperationContract, FaultContract(typeof(String)), WebInvoke(BodyStyle = WebMessageBodyStyle.WrappedRequest)]
         Boolean AuthorizeSystemAndItemAction(String SessionID, String theUserID, String theConstructID, ConstructType theConstructType, SystemPermissionType theSystemPermissionType, ItemPermissionType thePermissionType);
 
+        /// <summary>AuthorizeAction with a system permission</summary>
         [OperationContract, FaultContract(typeof(String)), WebInvoke(BodyStyle = WebMessageBodyStyle.WrappedRequest)]
         Boolean AuthorizeSystemAction(String SessionID, String theUserID, SystemPermissionType theSystemPermissionType);
 
+        /// <summary>AuthorizeAction with an item permission</summary>
         [OperationContract, FaultContract(typeof(String)), WebInvoke(BodyStyle = WebMessageBodyStyle.WrappedRequest)]
         Boolean AuthorizeItemAction(String SessionID, String theUserID, String theConstructID, ConstructType theConstructType, ItemPermissionType thePermissionType);
 
+        /// <summary>AuthorizeAction with an API permission</summary>
         [OperationContract, FaultContract(typeof(String)), WebInvoke(BodyStyle = WebMessageBodyStyle.WrappedRequest)]
         Boolean AuthorizeApiAction(String SessionID, String theUserID, ApiPermissionType theApiPermissionType);
 

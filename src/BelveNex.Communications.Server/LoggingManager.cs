@@ -149,10 +149,7 @@ namespace BelveNex.Communications.Server
         /// </summary>
         public void LogDisableEvent(AutomationConstruct theConstruct, String UserID, String SessionID)
         {
-            GeneralEventConstruct anEvent = NewEvent(String.Format("{0} '{1}' disabled.", theConstruct.Type, theConstruct.Name), EventStatusType.Information, EventTypes.OperationSuccessful, UserID);
-            anEvent.ConstructID = theConstruct.ID;
-            anEvent.ConstructType = theConstruct.Type;
-            Log(anEvent);
+            LogDisableEvent(theConstruct, m_DataManager.GetRecord(UserID, ConstructType.User) as UserConstruct, SessionID);
         }
 
         /// <summary>
@@ -174,7 +171,7 @@ namespace BelveNex.Communications.Server
         /// <summary>
         /// records that the user added a construct
         /// </summary>
-        public void LogAddEvent(AutomationConstruct theConstruct, UserConstruct theUser, String SessionID)
+        public void LogAddEvent(ObjectConstruct theConstruct, UserConstruct theUser, String SessionID)
         {
             LogConstructEvent(theConstruct, "{0} added by {1}.", theUser);
         }
@@ -233,7 +230,7 @@ namespace BelveNex.Communications.Server
         /// </summary>
         public void LogRevisionManagementPropertiesEditEvent(UserConstruct theUser, String SessionID)
         {
-            Log(NewEvent(String.Format("Revision management settings changed by {0}.", DescribeUser(theUser)), EventStatusType.Information, EventTypes.OperationSuccessful, theUser == null ? null : theUser.ID));
+            LogServerEvent("Revision management settings changed by {0}.", theUser);
         }
 
         /// <summary>
@@ -241,7 +238,7 @@ namespace BelveNex.Communications.Server
         /// </summary>
         public void LogSystemPropertiesEditEvent(UserConstruct theUser, String SessionID)
         {
-            Log(NewEvent(String.Format("System properties changed by {0}.", DescribeUser(theUser)), EventStatusType.Information, EventTypes.OperationSuccessful, theUser == null ? null : theUser.ID));
+            LogServerEvent("System properties changed by {0}.", theUser);
         }
 
         /// <summary>
@@ -249,7 +246,7 @@ namespace BelveNex.Communications.Server
         /// </summary>
         public void LogSystemPermissionsEditEvent(UserConstruct theUser, String SessionID)
         {
-            Log(NewEvent(String.Format("System permissions changed by {0}.", DescribeUser(theUser)), EventStatusType.Information, EventTypes.OperationSuccessful, theUser == null ? null : theUser.ID));
+            LogServerEvent("System permissions changed by {0}.", theUser);
         }
 
         /// <summary>
@@ -257,7 +254,15 @@ namespace BelveNex.Communications.Server
         /// </summary>
         public void LogApiPermissionsEditEvent(UserConstruct theUser, String SessionID)
         {
-            Log(NewEvent(String.Format("API permissions changed by {0}.", DescribeUser(theUser)), EventStatusType.Information, EventTypes.OperationSuccessful, theUser == null ? null : theUser.ID));
+            LogServerEvent("API permissions changed by {0}.", theUser);
+        }
+
+        /// <summary>
+        /// records a successful change of the user to the server's settings: Format gets the user as {0}
+        /// </summary>
+        private void LogServerEvent(String Format, UserConstruct theUser)
+        {
+            Log(NewEvent(String.Format(Format, DescribeUser(theUser)), EventStatusType.Information, EventTypes.OperationSuccessful, theUser == null ? null : theUser.ID));
         }
 
         /// <summary>
@@ -272,7 +277,7 @@ namespace BelveNex.Communications.Server
         /// <summary>
         /// records that the user deleted a construct
         /// </summary>
-        public void LogDeleteEvent(AutomationConstruct theConstruct, UserConstruct theUser, String SessionID)
+        public void LogDeleteEvent(ObjectConstruct theConstruct, UserConstruct theUser, String SessionID)
         {
             LogConstructEvent(theConstruct, "{0} deleted by {1}.", theUser);
         }
@@ -282,7 +287,7 @@ namespace BelveNex.Communications.Server
         /// </summary>
         public void LogObjectConstrucAddEvent(ObjectConstruct theConstruct, UserConstruct theUser, String SessionID)
         {
-            LogConstructEvent(theConstruct, "{0} added by {1}.", theUser);
+            LogAddEvent(theConstruct, theUser, SessionID);
         }
 
         /// <summary>
@@ -290,7 +295,7 @@ namespace BelveNex.Communications.Server
         /// </summary>
         public void LogObjectConstructEditEvent(ObjectConstruct theConstruct, UserConstruct theUser, String SessionID)
         {
-            LogConstructEvent(theConstruct, "{0} changed by {1}.", theUser);
+            LogEditEvent(theConstruct, theUser, SessionID);
         }
 
         /// <summary>
@@ -298,7 +303,7 @@ namespace BelveNex.Communications.Server
         /// </summary>
         public void LogObjectConstructRemoveEvent(ObjectConstruct theConstruct, UserConstruct theUser, String SessionID)
         {
-            LogConstructEvent(theConstruct, "{0} deleted by {1}.", theUser);
+            LogDeleteEvent(theConstruct, theUser, SessionID);
         }
 
         /// <summary>
@@ -399,7 +404,7 @@ namespace BelveNex.Communications.Server
         private static GeneralEventConstruct NewEvent(String EventText, EventStatusType StatusType, EventTypes EventType, String UserID)
         {
             GeneralEventConstruct anEvent = new GeneralEventConstruct();
-            anEvent.ID = "{" + Guid.NewGuid().ToString().ToUpper() + "}";
+            anEvent.ID = InfoManager.NewGUID();
             anEvent.EventDateTime = DateTime.UtcNow;
             anEvent.EventText = EventText.Length > MAX_LOG_ENTRY_SIZE ? EventText.Substring(0, MAX_LOG_ENTRY_SIZE) : EventText;
             anEvent.StatusType = StatusType;

@@ -82,7 +82,7 @@ namespace BelveNex.Constructs.v11
         /// <summary>A new ID (a new GUID in braces).</summary>
         public static string GenerateID()
         {
-            return "{" + Guid.NewGuid().ToString().ToUpper() + "}";
+            return InfoManager.NewGUID();
         }
     }
 
@@ -145,7 +145,7 @@ namespace BelveNex.Constructs.v11
 
         /// <summary>The same value as <see cref="ModifiedOn"/>.</summary>
         [XmlIgnore, IgnoreDataMember]
-        public DateTime LastModifiedOn
+        internal DateTime LastModifiedOn
         {
             get { return ModifiedOn; }
             set { ModifiedOn = value; }

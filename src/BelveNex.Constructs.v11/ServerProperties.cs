@@ -103,10 +103,12 @@ namespace BelveNex.Constructs.v11
         /// <summary>The endpoints the Execution Server is bound at.</summary>
         public List<AutomationServerEndpoint> ExecutionServerDnsNames { get; set; } = new List<AutomationServerEndpoint>();
 
-        /// <summary>The kind of data store (filled in from the Management Server's settings when read).</summary>
+        /// <summary>The kind of data store (filled in from the Management Server's settings when read; not stored with the properties).</summary>
+        [XmlIgnore]
         public DataStoreType DataStore { get; set; }
 
-        /// <summary>The connection string of the data store (filled in from the Management Server's settings when read).</summary>
+        /// <summary>The connection string of the data store (filled in from the Management Server's settings when read; not stored with the properties).</summary>
+        [XmlIgnore]
         public string ConnectionString { get; set; }
 
         #endregion Triggering and Execution Server

@@ -111,6 +111,16 @@ namespace BelveNex.Messages.WCF
     }
 
     /// <summary>
+    /// Reads, adds, changes or deletes system permissions.
+    /// </summary>
+    public class ModifySystemPermissionsRequestMessage : RequestMessageBase
+    {
+        public ActionType Action { get; set; }
+
+        public List<SystemPermissionsConstruct> SystemPermissions { get; set; } = new List<SystemPermissionsConstruct>();
+    }
+
+    /// <summary>
     /// The outcome of a change of system permissions.
     /// </summary>
     public class ModifySystemPermissionsResponseMessage : ResponseMessageBase

@@ -144,6 +144,7 @@ namespace BelveNex.Messages.WCF
     [KnownType(typeof(ExportConstructsResponseMessage))]
     [KnownType(typeof(ModifyCredentialsResponseMessage))]
     [KnownType(typeof(ModifyVaultConnectionsResponseMessage))]
+    [KnownType(typeof(ImportPackagesResponseMessage))]
     public class QueryMessageQueueResponseMessage : ResponseMessageBase
     {
         /// <summary>The ID of the last message returned (the request's when none is).</summary>

@@ -145,16 +145,6 @@ namespace BelveNex.Messages.WCF
     }
 
     /// <summary>
-    /// Reads, adds, changes or deletes system permissions.
-    /// </summary>
-    public class ModifySystemPermissionsRequestMessage : RequestMessageBase
-    {
-        public ActionType Action { get; set; }
-
-        public List<SystemPermissionsConstruct> SystemPermissions { get; set; } = new List<SystemPermissionsConstruct>();
-    }
-
-    /// <summary>
     /// Reads, adds, changes or deletes API permissions.
     /// </summary>
     public class ModifyApiPermissionsRequestMessage : RequestMessageBase

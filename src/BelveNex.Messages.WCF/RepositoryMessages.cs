@@ -190,6 +190,21 @@ namespace BelveNex.Messages.WCF
         public ExecutionServerPropertiesConstruct ExecutionServerProperties { get; set; }
     }
 
+    /// <summary>
+    /// The server properties after the request: those in the data store, the Management Server's settings and the Execution Server's properties.
+    /// </summary>
+    public class ModifyServerPropertiesResponseMessage : ResponseMessageBase
+    {
+        /// <summary>What was asked.</summary>
+        public ActionType Action { get; set; }
+
+        public ServerPropertiesConstruct ServerProperties { get; set; }
+
+        public ManagementServerPropertiesConstruct ManagementServerProperties { get; set; }
+
+        public ExecutionServerPropertiesConstruct ExecutionServerProperties { get; set; }
+    }
+
     #endregion Repository Items
 
     #region Reports

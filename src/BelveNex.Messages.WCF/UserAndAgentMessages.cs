@@ -162,23 +162,4 @@ namespace BelveNex.Messages.WCF
     }
 
     #endregion Names and Infos
-
-    #region Server Properties
-
-    /// <summary>
-    /// The server properties after the request: those in the data store, the Management Server's settings and the Execution Server's properties.
-    /// </summary>
-    public class ModifyServerPropertiesResponseMessage : ResponseMessageBase
-    {
-        /// <summary>What was asked.</summary>
-        public ActionType Action { get; set; }
-
-        public ServerPropertiesConstruct ServerProperties { get; set; }
-
-        public ManagementServerPropertiesConstruct ManagementServerProperties { get; set; }
-
-        public ExecutionServerPropertiesConstruct ExecutionServerProperties { get; set; }
-    }
-
-    #endregion Server Properties
 }

@@ -13,12 +13,12 @@ namespace BelveNex.Utilities.v11
         /// <summary>
         /// the root folder of the workflows
         /// </summary>
-        public const string c_DefaultFolderForWorkflows = "{589D12C2-1282-4466-B7E3-FE547509AF31}";
+        public const string c_DefaultFolderForWorkflows = ItemFactory.WorkflowsRootFolderID;
 
         /// <summary>
         /// the root folder of the triggers
         /// </summary>
-        public const string c_DefaultFolderForTrigger = "{5B00CA35-3EFB-41ea-95C0-D8B50B9BFA9F}";
+        public const string c_DefaultFolderForTrigger = ItemFactory.TriggersRootFolderID;
 
         /// <summary>
         /// the built-in system, shown as the creator of the built-in nodes

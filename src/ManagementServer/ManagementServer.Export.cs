@@ -18,7 +18,7 @@ namespace BelveNex.BPAServer.Management
         /// <summary>
         /// Exports the constructs Request names for the session's user into ReturnResponse, through the export body (v.ch).
         /// When Timeout was set meanwhile (by ExportConstructsRequest, which stopped waiting), the response is queued for the
-        /// session. An export that fails is run once more through Restart when one is given.
+        /// session. An export that throws past ch is run once more through Restart when one is given.
         /// </summary>
         private void RestartableExportConstructsRequest(ExportConstructsRequestMessage Request, BPAManagementServerSession theSession, ref bool Timeout,
             ref ExportConstructsResponseMessage ReturnResponse, Func<Task> Restart = null)
@@ -38,6 +38,9 @@ namespace BelveNex.BPAServer.Management
                     Restart().Wait();
                     return;
                 }
+                aResponse.ResponseResult = false;
+                aResponse.ResponseResultType = ResponseResultTypes.GeneralError;
+                aResponse.ResponseErrorText = ex.Message;
             }
 
             //ch queues the answer itself only when it reaches its end with its copy of the flag set; ExportConstructsRequest

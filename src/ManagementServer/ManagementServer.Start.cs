@@ -73,7 +73,7 @@ namespace BelveNex.BPAServer.Management
             m_WCFServerHost = new BPAManagementServerWCFServerHost(aService, m_ManagementServerProperties);
             m_RESTService = new BPAManagementService_REST(aService, m_ManagementServerProperties, m_WCFServer);
             m_LoggingManager = new LoggingManager(m_DataManager, this);
-            m_CommBridge = new ExecutionServerLink(this);
+            m_CommBridge = new ExecutionServerLink(this, m_ManagementServerProperties);
 
             theCommBridgeInitThread = new CommBridgeInitThread();
             theCommBridgeInitThread.CommBridge = m_CommBridge;

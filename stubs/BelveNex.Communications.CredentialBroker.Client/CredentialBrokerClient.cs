@@ -17,20 +17,19 @@ namespace BelveNex.Communications.CredentialBroker.Client
     public class Configuration
     {
         /// <summary>
-        /// creates the settings for the broker at Host:Port
+        /// creates the settings for the broker at Host:Port (the protocol is the broker's, which this client does not speak)
         /// </summary>
         public Configuration(String Host, Int32 Port, HttpProtocol Protocol)
         {
             this.Host = Host;
             this.Port = Port;
-            this.Protocol = Protocol;
         }
 
+        /// <summary>the broker's host</summary>
         public String Host { get; private set; }
 
+        /// <summary>the broker's port</summary>
         public Int32 Port { get; private set; }
-
-        public HttpProtocol Protocol { get; private set; }
 
         /// <summary>how long the client waits for the broker, in seconds</summary>
         public Int32 Timeout { get; set; }
@@ -59,6 +58,7 @@ namespace BelveNex.Communications.CredentialBroker.Client
         /// <summary>the name of the credential in the broker</summary>
         public String CCName { get; set; }
 
+        /// <summary>the comment on the credential</summary>
         public String Comment { get; set; }
     }
 
@@ -67,6 +67,7 @@ namespace BelveNex.Communications.CredentialBroker.Client
     /// </summary>
     public class KeysData
     {
+        /// <summary>the keys, a vault each</summary>
         public List<KeyInfo> KeyInfos { get; set; } = new List<KeyInfo>();
     }
 
@@ -75,11 +76,13 @@ namespace BelveNex.Communications.CredentialBroker.Client
     /// </summary>
     public class KeysResponse
     {
+        /// <summary>whether the request succeeded</summary>
         public CredentialRequestStatus Result { get; set; }
 
         /// <summary>what went wrong, when Result is not Ok</summary>
         public String Info { get; set; }
 
+        /// <summary>the keys, when Result is Ok</summary>
         public KeysData Data { get; set; }
     }
 
@@ -99,6 +102,7 @@ namespace BelveNex.Communications.CredentialBroker.Client
     {
         private readonly Configuration m_Configuration;
 
+        /// <summary>creates the client of the broker theConfiguration names</summary>
         public CredentialBrokerClient(Configuration theConfiguration)
         {
             m_Configuration = theConfiguration;
@@ -144,6 +148,7 @@ namespace BelveNex.Communications.CredentialBroker.Client
     /// </summary>
     public class CredentialBrokerException : Exception
     {
+        /// <summary>creates the error with its message</summary>
         public CredentialBrokerException(String Message) : base(Message)
         {
         }

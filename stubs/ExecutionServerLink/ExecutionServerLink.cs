@@ -36,11 +36,15 @@ namespace BelveNex.Communications.Server
         #region Initialization
 
         /// <summary>
-        /// creates the (not yet connected) link of the server ServiceImplementor
+        /// creates the (not yet connected) link of the server ServiceImplementor; the in-process Execution Server starts with
+        /// the data store and inter-server port of the server's settings
         /// </summary>
-        public ExecutionServerLink(IServiceImplementor ServiceImplementor)
+        public ExecutionServerLink(IServiceImplementor ServiceImplementor, ManagementServerPropertiesConstruct Settings)
             : base(ServiceImplementor)
         {
+            m_Properties.DataStore = Settings.DataStore;
+            m_Properties.ConnectionString = Settings.ConnectionString;
+            m_Properties.InterServerPort = Settings.InterServerPort;
         }
 
         #endregion Initialization

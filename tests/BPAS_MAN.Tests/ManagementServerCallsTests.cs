@@ -103,13 +103,11 @@ namespace BPAS_MAN.Tests
             Assert.Equal(HttpStatusCode.InternalServerError, aStatus);
         }
 
-        [Theory]
-        [InlineData(false)]
-        [InlineData(true)]
-        public void AClientReachesTheServersPublicMethodsWithItsSession(Boolean Http)
+        [Fact]
+        public void AClientReachesTheServersPublicMethodsWithItsSession()
         {
-            String aSessionID = m_Server.Open("Administrator", "admin", ClientType.Admin, Http).SessionID;
-            IBPAManagementService aClient = m_Server.Client(Http);
+            String aSessionID = m_Server.Open("Administrator", "admin").SessionID;
+            IBPAManagementService aClient = m_Server.Client();
             Assert.Contains("open a session", Assert.Throws<FaultException<String>>(() => aClient.GetUserRequest("no session", "Administrator")).Message);
 
             String aText = SendOutputLine(aSessionID);

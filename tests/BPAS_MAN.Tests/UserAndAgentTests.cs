@@ -4,7 +4,6 @@ using System.Net;
 using System.Reflection;
 using System.Threading;
 
-using MySqlConnector;
 using Xunit;
 
 using BelveNex.BPAServer.DataManager.v11;
@@ -121,23 +120,12 @@ namespace BPAS_MAN.Tests
 
             BPAServerDataManager aData = new BPAServerDataManager();
             aData.LoadDataAdapter(DataStoreType.MySQL, TestDatabase.ConnectionString);
-            Assert.Equal(4, CountRevisions(aWorkflow.ID));
+            Assert.Equal(4, aData.GetConstructSnapshotInfos(aWorkflow.ID, AdministratorID).Count);
             aData.TrimSnapshots();
 
-            Assert.Equal(2, CountRevisions(aWorkflow.ID));
+            Assert.Equal(2, aData.GetConstructSnapshotInfos(aWorkflow.ID, AdministratorID).Count);
             aProperties.VersionTrimValue = 0;
             m_Server.Data.UpdateRecord(aProperties, AdministratorID);
-        }
-
-        private static Int64 CountRevisions(String ConstructID)
-        {
-            using (MySqlConnection aConnection = new MySqlConnection(TestDatabase.ConnectionString))
-            using (MySqlCommand aCommand = new MySqlCommand("SELECT COUNT(*) FROM snapshots WHERE ConstructID = @ID", aConnection))
-            {
-                aConnection.Open();
-                aCommand.Parameters.AddWithValue("@ID", ConstructID);
-                return Convert.ToInt64(aCommand.ExecuteScalar());
-            }
         }
 
         [Fact]

@@ -39,10 +39,11 @@ CREATE TABLE IF NOT EXISTS "snapshots"
     "CreatedBy" VARCHAR(64) NOT NULL DEFAULT '',
     "CreatedOn" DATETIME(3) NOT NULL DEFAULT (UTC_TIMESTAMP(3)),
     "RecycleBin" BOOLEAN NOT NULL DEFAULT FALSE,
-    "Comments" LONGTEXT NOT NULL DEFAULT '',
     "Data" LONGTEXT NOT NULL
 ) DEFAULT CHARSET=utf8mb4;
 CREATE INDEX IF NOT EXISTS "IX_snapshots_Construct" ON "snapshots" ("ConstructID", "CreatedOn");
+-- added after the first version of this script: a database laid by it gets the column here
+ALTER TABLE "snapshots" ADD COLUMN IF NOT EXISTS "Comments" LONGTEXT NOT NULL DEFAULT '';
 
 CREATE TABLE IF NOT EXISTS "executionevents"
 (

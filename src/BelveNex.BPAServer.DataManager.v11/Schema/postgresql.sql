@@ -37,10 +37,11 @@ CREATE TABLE IF NOT EXISTS "snapshots"
     "CreatedBy" VARCHAR(64) NOT NULL DEFAULT '',
     "CreatedOn" TIMESTAMP(3) NOT NULL DEFAULT (now() AT TIME ZONE 'utc'),
     "RecycleBin" BOOLEAN NOT NULL DEFAULT FALSE,
-    "Comments" TEXT NOT NULL DEFAULT '',
     "Data" TEXT NOT NULL
 );
 CREATE INDEX IF NOT EXISTS "IX_snapshots_Construct" ON "snapshots" ("ConstructID", "CreatedOn");
+-- added after the first version of this script: a database laid by it gets the column here
+ALTER TABLE "snapshots" ADD COLUMN IF NOT EXISTS "Comments" TEXT NOT NULL DEFAULT '';
 
 CREATE TABLE IF NOT EXISTS "executionevents"
 (
