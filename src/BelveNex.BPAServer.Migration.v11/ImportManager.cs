@@ -179,7 +179,7 @@ namespace BelveNex.BPAServer.Migration.v11
                 if (aGroup.Enabled && aGroup.UserIDs.Exists(anID => String.Equals(anID, UserID, StringComparison.OrdinalIgnoreCase)))
                     aHolderIDs.Add(aGroup.ID);
             }
-            return DataManager.GetAllCredentialConstructs().OfType<CredentialConstruct>().Where(c => !String.IsNullOrEmpty(c.AllowedUsers) && aHolderIDs.Any(c.AllowedUsers.Contains)).Select(c => c.Name).ToList();
+            return DataManager.GetAllCredentialConstructs().OfType<CredentialConstruct>().Where(c => !String.IsNullOrEmpty(c.AllowedUsers) && aHolderIDs.Any(anID => c.AllowedUsers.IndexOf(anID, StringComparison.OrdinalIgnoreCase) >= 0)).Select(c => c.Name).ToList();
         }
 
         private static IEnumerable<KeyValuePair<AutomationConstruct, string>> Roots(ArrayList theList, string RootFolderID)

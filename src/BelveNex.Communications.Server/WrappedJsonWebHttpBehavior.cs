@@ -37,8 +37,8 @@ namespace BelveNex.Communications.Server
 
         protected override void AddServerErrorHandlers(ServiceEndpoint endpoint, EndpointDispatcher endpointDispatcher)
         {
-            endpointDispatcher.ChannelDispatcher.ErrorHandlers.Add(new TextFaultHandler());
             base.AddServerErrorHandlers(endpoint, endpointDispatcher);
+            endpointDispatcher.ChannelDispatcher.ErrorHandlers.Add(new TextFaultHandler());
         }
 
         private static Boolean IsWrapped(OperationDescription Operation, WebMessageBodyStyle Style)
@@ -98,7 +98,8 @@ namespace BelveNex.Communications.Server
                 {
                     aWriter.WriteStartElement("root");
                     aWriter.WriteAttributeString("type", "object");
-                    new DataContractJsonSerializer(aBody.ReturnValue.Type, aBody.ReturnValue.Name).WriteObject(aWriter, result);
+                    if (aBody.ReturnValue.Type != typeof(void))
+                        new DataContractJsonSerializer(aBody.ReturnValue.Type, aBody.ReturnValue.Name).WriteObject(aWriter, result);
                     for (Int32 i = 0; i < aBody.Parts.Count; i++)
                         new DataContractJsonSerializer(aBody.Parts[i].Type, aBody.Parts[i].Name).WriteObject(aWriter, parameters[i]);
                     aWriter.WriteEndElement();

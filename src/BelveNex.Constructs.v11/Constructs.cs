@@ -176,6 +176,10 @@ namespace BelveNex.Constructs.v11
             LockedBy = theConstruct.LockedBy;
             CompletionState = theConstruct.CompletionState;
             ModifiedOn = theConstruct.ModifiedOn;
+            StartedOn = theConstruct.StartedOn;
+            EndedOn = theConstruct.EndedOn;
+            ResultCode = theConstruct.ResultCode;
+            ResultText = theConstruct.ResultText;
             Notes = theConstruct.Notes;
             Version = theConstruct.Version;
             VersionDate = theConstruct.VersionDate;

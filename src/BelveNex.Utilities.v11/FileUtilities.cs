@@ -30,7 +30,9 @@ namespace BelveNex.Utilities.v11
         public static void WriteAllText(string Filename, string Text, Encoding theEncoding)
         {
             string aFilename = NormalizePath(Filename);
-            Directory.CreateDirectory(Path.GetDirectoryName(aFilename));
+            string aFolder = Path.GetDirectoryName(aFilename);
+            if (!string.IsNullOrEmpty(aFolder))
+                Directory.CreateDirectory(aFolder);
             File.WriteAllText(aFilename, Text, theEncoding);
         }
 

@@ -50,13 +50,16 @@ namespace BPAS_MAN.Tests
             FolderConstruct aLinked = AddFolder("Private");
             UserConstruct aUser = new UserConstruct { ID = Guid.NewGuid().ToString("B"), Name = "bob", ParentID = "{CF0A8EFD-08A7-47b1-9A2A-335B743D284A}", WorkflowFolderID = aLinked.ID };
             m_Data.CreateRecord(aUser);
-            m_Data.CreateRecord(new TriggerConstruct { ID = Guid.NewGuid().ToString("B"), Name = "Nightly", ParentID = WorkflowsFolderID });
+            m_Data.CreateRecord(new TriggerConstruct { ID = Guid.NewGuid().ToString("B"), Name = "Nightly", ParentID = WorkflowsFolderID, ResultCode = 3, ResultText = "Timed out" });
             m_Data.CreateRecord(new ScheduleTriggerConstruct { ID = Guid.NewGuid().ToString("B"), Name = "Weekly", ParentID = WorkflowsFolderID });
 
             List<AutomationObjectInfoConstruct> anInfos = m_Server.GetObjectInfosOfFolderContents(WorkflowsFolderID);
 
             Assert.Equal(new[] { "Nightly", "Private", "Weekly" }, anInfos.Select(i => i.Name).OrderBy(n => n));
             Assert.Equal("Linked to user bob", anInfos.Single(i => i.Name == "Private").MetaData);
+            AutomationObjectInfoConstruct aNightly = anInfos.Single(i => i.Name == "Nightly");
+            Assert.Equal(3, aNightly.ResultCode);
+            Assert.Equal("Timed out", aNightly.ResultText);
         }
     }
 }

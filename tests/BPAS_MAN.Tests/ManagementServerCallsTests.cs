@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.ServiceModel;
+using System.ServiceModel.Web;
 using System.Text.RegularExpressions;
 using System.Threading;
 
@@ -101,6 +102,36 @@ namespace BPAS_MAN.Tests
 
             Assert.Equal("\"License not valid\"", Rest("QueryCalendar", aSession + ",\"BeginPeriod\":\"\\/Date(0)\\/\",\"EndPeriod\":\"\\/Date(86400000)\\/\",\"FolderID\":\"" + WorkflowsFolderID + "\"}", out aStatus));
             Assert.Equal(HttpStatusCode.InternalServerError, aStatus);
+        }
+
+        [ServiceContract]
+        public interface ICounter
+        {
+            [OperationContract, WebInvoke(BodyStyle = WebMessageBodyStyle.Wrapped)]
+            void Count(String Text, out Int32 Length);
+        }
+
+        public class Counter : ICounter
+        {
+            public void Count(String Text, out Int32 Length)
+            {
+                Length = Text.Length;
+            }
+        }
+
+        [Fact]
+        public void AVoidOperationWithAWrappedResponseAnswersItsOutParameters()
+        {
+            String anAddress = String.Format("http://localhost:{0}/Counter", TestDatabase.FreePort());
+            using (ServiceHost aHost = new ServiceHost(typeof(Counter), new Uri(anAddress)))
+            using (WebClient aWeb = new WebClient())
+            {
+                aHost.AddServiceEndpoint(typeof(ICounter), new WebHttpBinding(), String.Empty).Behaviors.Add(new WrappedJsonWebHttpBehavior());
+                aHost.Open();
+                aWeb.Proxy = null;
+                aWeb.Headers[HttpRequestHeader.ContentType] = "application/json";
+                Assert.Equal("{\"Length\":5}", aWeb.UploadString(anAddress + "/Count", "{\"Text\":\"hello\"}"));
+            }
         }
 
         [Fact]

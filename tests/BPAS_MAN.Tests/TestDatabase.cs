@@ -116,7 +116,7 @@ namespace BPAS_MAN.Tests
             throw new MissingMethodException(Target.GetType().Name, Name);
         }
 
-        private static Int32 FreePort()
+        internal static Int32 FreePort()
         {
             TcpListener aListener = new TcpListener(IPAddress.Loopback, 0);
             aListener.Start();
