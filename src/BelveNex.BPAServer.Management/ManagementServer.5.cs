@@ -373,7 +373,10 @@ namespace BelveNex.BPAServer.Management
                                         moreResult = new ObjectSearchResult();
                                         moreResult.ObjectInfo = new AutomationObjectInfoConstruct(process);
                                         moreResults.Add(process.ID, moreResult);
-                                        Response.Results.Add(moreResult);
+                                        lock (Response.Results)
+                                        {
+                                            Response.Results.Add(moreResult);
+                                        }
                                     } 
                                     moreResult = moreResults[process.ID];
                                     SearchResult Result = new SearchResult();
@@ -684,16 +687,17 @@ namespace BelveNex.BPAServer.Management
                             string Query = agentProperty.ParentID;
 
                             var agentOfThisProperty = AgentIDtoAgent[Query];
-                            SearchProperties(app1, agentProperty, ParsedQueries, moreTaskResults, agentOfThisProperty, Response.Results, "AgentProperty:");
+                            var moreResults = agentOfThisProperty.AgentType == AgentType.WorkAgent ? moreTaskResults : moreAgentResults;
+                            SearchProperties(app1, agentProperty, ParsedQueries, moreResults, agentOfThisProperty, Response.Results, "AgentProperty:");
 
                             foreach (ConstantConstruct constant in agentProperty.Constants)
                             {
-                                SearchProperties(cp1, constant, ParsedQueries, moreTaskResults, agentOfThisProperty, Response.Results, "AgentProperty.Constant:");
+                                SearchProperties(cp1, constant, ParsedQueries, moreResults, agentOfThisProperty, Response.Results, "AgentProperty.Constant:");
                             }
 
                             foreach (ConstantConstruct constant in agentProperty.SqlConnectionConstants)
                             {
-                                SearchProperties(cp1, constant, ParsedQueries, moreTaskResults, agentOfThisProperty, Response.Results, "AgentProperty.SqlConnection:");
+                                SearchProperties(cp1, constant, ParsedQueries, moreResults, agentOfThisProperty, Response.Results, "AgentProperty.SqlConnection:");
                             }
                         }
                         s4Iteration3.Stop();

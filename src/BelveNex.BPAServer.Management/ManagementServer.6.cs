@@ -17,7 +17,7 @@ namespace BelveNex.BPAServer.Management
 {
     public partial class ManagementServer : ServerBase, BelveNex.Communications.Server.IBPAManagementServer, BelveNex.Communications.Server.IServiceImplementor, IManagementServer, IImportHelper, IExportHelper
     {
-        private ConstructCollection GetExecutionEventsFromDatabase(string WHEREclause)
+        private ConstructCollection GetExecutionEventsFromDatabase(string WHEREclause, params object[] Values)
         {
             ConstructCollection anInfoCollection = new ConstructCollection();
 
@@ -75,6 +75,13 @@ namespace BelveNex.BPAServer.Management
                 try
                 {
                     aCommand.CommandText = aQueryBuilder.ToString();
+                    for (int index = 0; index < Values.Length; index++)
+                    {
+                        DbParameter aParameter = aCommand.CreateParameter();
+                        aParameter.ParameterName = "p" + index;
+                        aParameter.Value = Values[index];
+                        aCommand.Parameters.Add(aParameter);
+                    }
                     reader = aCommand.ExecuteReader();
                 }
                 catch (Exception ex) { throw ex; }
@@ -119,6 +126,8 @@ namespace BelveNex.BPAServer.Management
             catch (Exception ex) { throw ex; }
             finally
             {
+                if (reader != null) { reader.Dispose(); }
+                aCommand.Dispose();
                 if (aConnection != null) { if (aConnection.State == ConnectionState.Open) { aConnection.Close(); } }
             }
 
@@ -553,17 +562,20 @@ namespace BelveNex.BPAServer.Management
                 //get information from the Database
                 var InstanceIDToExecutionEventCollection = new Dictionary<string, List<ExecutionEventConstruct>>();
 
+                //the range dates go as parameters p0 and p1 (marked with a colon for Oracle)
+                string aMarker = m_ManagementServerProperties.DataStore == DataStoreType.OracleORM ? ":" : "@";
                 StringBuilder aQueryBuilder = new StringBuilder();
-                aQueryBuilder.AppendLine("WHERE InstanceID in ");
+                aQueryBuilder.AppendLine("WHERE \"InstanceID\" in ");
                 aQueryBuilder.AppendLine("( ");
-                aQueryBuilder.AppendLine("\tSELECT InstanceID ");
-                aQueryBuilder.AppendLine("\tFROM executionevents ");
-                aQueryBuilder.AppendFormat("\tWHERE StartDateTime >= '{0}' ", RangeStart);
-                aQueryBuilder.AppendFormat("\tAND StartDateTime <= '{0}' ", RangeEnd);
-                aQueryBuilder.AppendLine("\tGROUP BY InstanceID ");
+                aQueryBuilder.AppendLine("\tSELECT \"InstanceID\" ");
+                aQueryBuilder.AppendLine("\tFROM \"executionevents\" ");
+                aQueryBuilder.AppendFormat("\tWHERE \"StartDateTime\" >= {0}p0 ", aMarker);
+                aQueryBuilder.AppendFormat("\tAND \"StartDateTime\" <= {0}p1 ", aMarker);
+                aQueryBuilder.AppendLine("\tGROUP BY \"InstanceID\" ");
                 aQueryBuilder.AppendLine(") ");
 
-                ConstructCollection ExecutionEvents = GetExecutionEventsFromDatabase(aQueryBuilder.ToString());
+                ConstructCollection ExecutionEvents = GetExecutionEventsFromDatabase(aQueryBuilder.ToString(),
+                    DateTime.SpecifyKind(RangeStart, DateTimeKind.Unspecified), DateTime.SpecifyKind(RangeEnd, DateTimeKind.Unspecified));
 
                 for (int index = 0; index < ExecutionEvents.Count; index++)
                 {

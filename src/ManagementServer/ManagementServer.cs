@@ -94,6 +94,7 @@ namespace BelveNex.BPAServer.Management
         private String m_AddAgentGroupLock;
         private String m_AddAgentLock;
         private String m_RestoreRecycleBinLock;
+        private readonly Object m_CalendarUpdatingLock = new Object();
 
         #endregion Object Locks
 

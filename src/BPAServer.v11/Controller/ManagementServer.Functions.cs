@@ -43,16 +43,21 @@ namespace BelveNex.BPAServer.Management
                     QueryScheduleForecastResponseMessage TaskResponse = new QueryScheduleForecastResponseMessage();
                     SetDefaultResponseMessage(Request, TaskResponse);
 
-                    if (m_CalendarUpdating)
+                    lock (m_CalendarUpdatingLock)
                     {
-                        TaskResponse.ResponseErrorText = "There is already a calendar refresh in progress.";
-                        TaskResponse.ResponseResult = false;
-                        TaskResponse.ResponseResultType = ResponseResultTypes.GeneralFailure;
+                        if (m_CalendarUpdating)
+                        {
+                            TaskResponse.ResponseErrorText = "There is already a calendar refresh in progress.";
+                            TaskResponse.ResponseResult = false;
+                            TaskResponse.ResponseResultType = ResponseResultTypes.GeneralFailure;
 
-                        return TaskResponse;
+                            return TaskResponse;
+                        }
+
+                        m_CalendarUpdating = true;
                     }
-
-                    m_CalendarUpdating = true;
+                    StockRuntimeLibrary stockRuntimeLibrary = null;
+                    ScheduleInstanceChain scheduleInstanceChain = null;
                     try
                     {
                         if (!IsValidLicense())
@@ -153,11 +158,10 @@ namespace BelveNex.BPAServer.Management
                             }
                         }
 
-                        StockRuntimeLibrary stockRuntimeLibrary = new StockRuntimeLibrary();
+                        stockRuntimeLibrary = new StockRuntimeLibrary();
                         stockRuntimeLibrary.Initialize();
 
                         stockRuntimeLibrary.SetActiveTriggerLicenseIds("0B1406BC-1418-4BC6-B14F-A47972D0EB5F");
-                        ScheduleInstanceChain scheduleInstanceChain = null;
                         scheduleInstanceChain = (ScheduleInstanceChain)stockRuntimeLibrary.InstantiateChain("AMSCHEDULETRIGGER");
                         scheduleInstanceChain.Initialize();
 
@@ -205,12 +209,20 @@ namespace BelveNex.BPAServer.Management
                                 }
                             }
                         }
-                        stockRuntimeLibrary.Dispose();
-                        scheduleInstanceChain.Dispose();
                     }
                     catch (Exception ex)
                     {
                         ExceptionManager.HandleServerException(m_EventLogSourceName, ex);
+                        TaskResponse.ResponseResult = false;
+                        TaskResponse.ResponseResultType = ResponseResultTypes.UnhandledException;
+                        TaskResponse.ResponseErrorText = ex.Message;
+                    }
+                    finally
+                    {
+                        if (stockRuntimeLibrary != null)
+                            stockRuntimeLibrary.Dispose();
+                        if (scheduleInstanceChain != null)
+                            scheduleInstanceChain.Dispose();
                     }
 
                     m_CalendarUpdating = false;

@@ -42,6 +42,12 @@ namespace BelveNex.BPAServer.Management {
             }
             String UserId = Request.UserID;
             UserConstruct TheUser = (UserConstruct) m_DataManager.GetRecord(UserId, ConstructType.User);
+            if(!String.Equals(UserId, theSession.User.ID, StringComparison.OrdinalIgnoreCase) && !ValidateOperation(TheUser, theSession.User.ID, ItemPermissionType.View)) {
+               Response.ResponseErrorText = Resources.YouDoNotHaveTheRightsToCompleteThisAction;
+               Response.ResponseResultType = ResponseResultTypes.NoRightsToComplete;
+               Response.ResponseResult = false;
+               return Response;
+            }
             Dictionary<string, FolderConstruct> FolderDictionary = new Dictionary<string, FolderConstruct>();
             ConstructCollection Folders = m_DataManager.GetAllConstructs(ConstructType.Folder);
             if (Folders != null) {

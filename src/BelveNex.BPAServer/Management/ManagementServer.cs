@@ -193,6 +193,8 @@ namespace BelveNex.BPAServer.Management
         {
             List<CalendarEventConstruct> retVal = new List<CalendarEventConstruct>();
             StringBuilder DescriptionStringBuilder = new StringBuilder();
+            StockRuntimeLibrary theFactory = null;
+            ScheduleInstanceChain currchain = null;
             try
             {
                 //get managementserver license
@@ -314,10 +316,9 @@ namespace BelveNex.BPAServer.Management
                 }
 
                 //use stockruntimelibrary to calculate dates
-                StockRuntimeLibrary theFactory = new StockRuntimeLibrary();
+                theFactory = new StockRuntimeLibrary();
                 theFactory.Initialize();
                 theFactory.SetActiveTriggerLicenseIds("0B1406BC-1418-4BC6-B14F-A47972D0EB5F");
-                ScheduleInstanceChain currchain = null;
                 currchain = (ScheduleInstanceChain)theFactory.InstantiateChain("AMSCHEDULETRIGGER");
                 currchain.Initialize();
                 DateTime CalendarGenTimeout = DateTime.UtcNow.AddSeconds(50);
@@ -375,9 +376,6 @@ namespace BelveNex.BPAServer.Management
 
                 }
 
-                theFactory.Dispose();
-                currchain.Dispose();
-
                 FolderTask.Wait();
                 //now take the retVal and update the paths!  woo hoo!
 
@@ -409,12 +407,19 @@ namespace BelveNex.BPAServer.Management
                 ExceptionManager.HandleServerException(m_EventLogSourceName, theException);
                 throw theException;
             }
+            finally
+            {
+                if (theFactory != null)
+                    theFactory.Dispose();
+                if (currchain != null)
+                    currchain.Dispose();
+            }
             return retVal;
         }
 
         private string FormatDateTimeString(DateTime theDateTime)
         {
-            return theDateTime.ToString("yyyy-MM-dd H:mm:ss");
+            return theDateTime.ToString("yyyy-MM-dd H:mm:ss", CultureInfo.InvariantCulture);
         }
 
         private static string EscapeSqlLiteral(string value)
@@ -457,6 +462,8 @@ namespace BelveNex.BPAServer.Management
 
         public List<InstanceConstruct> GetInstances(List<string> TransactionIDs)
         {
+            if (TransactionIDs.Count == 0)
+                return new List<InstanceConstruct>();
             StringBuilder WhereClause = new StringBuilder();
             WhereClause.AppendLine("WHERE \"TransactionID\" in ");
             WhereClause.AppendLine("( ");

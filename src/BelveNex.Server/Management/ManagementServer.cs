@@ -156,6 +156,9 @@ namespace BelveNex.BPAServer.Management
             catch (Exception ex)
             {
                 ExceptionManager.HandleServerException(m_EventLogSourceName, ex);
+                Response.ResponseResult = false;
+                Response.ResponseResultType = ResponseResultTypes.UnhandledException;
+                Response.ResponseErrorText = ex.Message;
             }
 
             return Response;
@@ -201,7 +204,7 @@ namespace BelveNex.BPAServer.Management
 
                     // FOLDERS IN WORKFLOW PATH
                     List<AutomationObjectInfoConstruct> theFoldersInWorkflowPath = new List<AutomationObjectInfoConstruct>();
-                    if (theFoldersCollection != null && theFoldersCollection.Count > 0)
+                    if (theFoldersCollection != null)
                     {
                         AutomationConstruct theNextConstruct = theWorkflow;
                         while (theNextConstruct != null && !string.IsNullOrEmpty(theNextConstruct.ParentID))
@@ -260,6 +263,9 @@ namespace BelveNex.BPAServer.Management
             catch (Exception ex)
             {
                 ExceptionManager.HandleServerException(m_EventLogSourceName, ex);
+                Response.ResponseResult = false;
+                Response.ResponseResultType = ResponseResultTypes.UnhandledException;
+                Response.ResponseErrorText = ex.Message;
             }
 
             return Response;
@@ -407,6 +413,9 @@ namespace BelveNex.BPAServer.Management
             catch (Exception ex)
             {
                 ExceptionManager.HandleServerException(m_EventLogSourceName, ex);
+                Response.ResponseResult = false;
+                Response.ResponseResultType = ResponseResultTypes.UnhandledException;
+                Response.ResponseErrorText = ex.Message;
             }
 
             return Response;

@@ -206,7 +206,13 @@ namespace BelveNex.BPAServer.Management
 
                 theResponse.AgentGroupInfos = colAgentGroupInfos;
             }
-            catch (Exception ex) { ExceptionManager.HandleServerException(m_EventLogSourceName, ex); }
+            catch (Exception ex)
+            {
+                ExceptionManager.HandleServerException(m_EventLogSourceName, ex);
+                theResponse.ResponseResult = false;
+                theResponse.ResponseResultType = ResponseResultTypes.UnhandledException;
+                theResponse.ResponseErrorText = ex.Message;
+            }
 
             return theResponse;
         }
@@ -332,7 +338,13 @@ namespace BelveNex.BPAServer.Management
                 theResponse.TriggerInfos = colTriggerInfos;
 
             }
-            catch (Exception ex) { ExceptionManager.HandleServerException(m_EventLogSourceName, ex); }
+            catch (Exception ex)
+            {
+                ExceptionManager.HandleServerException(m_EventLogSourceName, ex);
+                theResponse.ResponseResult = false;
+                theResponse.ResponseResultType = ResponseResultTypes.UnhandledException;
+                theResponse.ResponseErrorText = ex.Message;
+            }
 
             return theResponse;
         }
