@@ -163,6 +163,7 @@ namespace BelveNex.BPAServer.Management
                             for (int q=1;q<splits.Length;q++)
                             {
                                 string nextFolderName = splits[q].ToLower();
+                                currentParent = string.Empty;
                                 
                                 ConstructCollection fo = m_DataManager.GetConstructInfosByParentID(ConstructType.Folder, ParentToSearch);
                                 for(int qq=0;qq< fo.Count;qq++)
@@ -171,6 +172,7 @@ namespace BelveNex.BPAServer.Management
                                     if (te.Name.ToLower() == nextFolderName) currentParent = te.ID;
                                 }
                                 ParentToSearch = currentParent;
+                                if (string.IsNullOrEmpty(currentParent)) break;
                             }
                             AutomationConstruct final = null;
                             ConstructCollection fins = m_DataManager.GetConstructsByParentID(theType, ParentToSearch);
@@ -266,7 +268,7 @@ namespace BelveNex.BPAServer.Management
                     }
 
 
-                    if(agentIDs.Count>0)
+                    if(agentIDs!=null && agentIDs.Count>0)
                     {
 
                         AgentConstruct agentInfo = (AgentConstruct)m_DataManager.GetRecord(agentIDs[0], ConstructType.Agent);
@@ -362,7 +364,7 @@ namespace BelveNex.BPAServer.Management
                     }
 
 
-                    if(agentGroupIDs.Count>0)
+                    if(agentGroupIDs!=null && agentGroupIDs.Count>0)
                     {
 
                         AgentGroupConstruct agentGroupInfo =(AgentGroupConstruct)m_DataManager.GetRecord(agentGroupIDs[0], ConstructType.AgentGroup);
@@ -429,8 +431,11 @@ namespace BelveNex.BPAServer.Management
 
                             newInstance = m_CommBridge.StartWorkflowFromGUIRequested(wfc, breakpoints, startupInputParameters, theSession.SessionID, false, requestID, sessionUser, avariables);
                         }
-                        catch (Exception)
+                        catch (Exception ex)
                         {
+                            ReturnResponse.ResponseResult = false;
+                            ReturnResponse.ResponseResultType = ResponseResultTypes.Failed;
+                            ReturnResponse.ResponseErrorText = ex.Message;
                             continue;
                         }
  
@@ -445,7 +450,9 @@ namespace BelveNex.BPAServer.Management
             {
 
                 ExceptionManager.HandleServerException(m_EventLogSourceName, ex);
-
+                ReturnResponse.ResponseResult = false;
+                ReturnResponse.ResponseResultType = ResponseResultTypes.UnhandledException;
+                ReturnResponse.ResponseErrorText = ex.Message;
             }
            
                

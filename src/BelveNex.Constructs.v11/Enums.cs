@@ -274,7 +274,7 @@ namespace BelveNex.Constructs.v11
         ToggleStaging = Staging,
         /// <summary>May start a workflow at an item other than its first.</summary>
         StartAtItem = 18,
-        /// <summary>May stop running instances of the item.</summary>
+        /// <summary>May stop, pause and resume running instances of the item.</summary>
         Stop = 19
     }
 

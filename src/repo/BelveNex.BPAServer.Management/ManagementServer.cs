@@ -37,15 +37,50 @@ namespace BelveNex.BPAServer.Management
                 string WFItemInstanceID = string.Empty;
                 if (Request.WorkflowItemInstanceIDs.Count > 0)
                     WFItemInstanceID = Request.WorkflowItemInstanceIDs[0];
+
+                //Get the logged in user
+                UserConstruct LoggedInUser = (UserConstruct)m_DataManager.GetRecord(theSession.User.ID, ConstructType.User);
+                if (LoggedInUser == null)
+                {
+                    ResponseMessage.ResponseErrorText = Properties.Resources.YourUserAccountIsNoLongerRegisteredInTheSystem;
+                    ResponseMessage.ResponseResult = false;
+                    ResponseMessage.ResponseResultType = ResponseResultTypes.GeneralError;
+                    return ResponseMessage;
+                }
+
+                //Then we need to make sure the user has enough rights on the running item
+                AutomationConstruct SelectedItem = null;
+                List<RunningWorkflowItemInstanceInfo> RunningItems = new List<RunningWorkflowItemInstanceInfo>(m_CommBridge.RunningTaskInstancesRequested());
+                RunningItems.AddRange(m_CommBridge.RunningProcessInstancesRequested());
+                foreach (RunningWorkflowItemInstanceInfo RunningItem in RunningItems)
+                {
+                    if (RunningItem.WorkflowItemInstanceID == WFItemInstanceID)
+                        SelectedItem = m_DataManager.GetRecord(RunningItem.ConstructID, RunningItem.ConstructType);
+                }
+                if (!ValidateOperation(SelectedItem, LoggedInUser.ID, ItemPermissionType.Stop))
+                {
+                    ResponseMessage.ResponseErrorText = Properties.Resources.YouDoNotHaveTheRightsToCompleteThisAction;
+                    ResponseMessage.ResponseResultType = ResponseResultTypes.UserDoesNotHaveRights;
+                    ResponseMessage.ResponseResult = false;
+                    return ResponseMessage;
+                }
                 try
                 {
                     m_CommBridge.ResumeWorkflowItemInstanceRequested(WFInstanceID, WFItemInstanceID);
                 }
-                catch (System.Exception CommBridgeException) { }
+                catch (System.Exception CommBridgeException)
+                {
+                    ResponseMessage.ResponseResult = false;
+                    ResponseMessage.ResponseResultType = ResponseResultTypes.Failed;
+                    ResponseMessage.ResponseErrorText = CommBridgeException.Message;
+                }
             }
             catch (Exception Ex)
             {
                 ExceptionManager.HandleServerException(m_EventLogSourceName, Ex);
+                ResponseMessage.ResponseResult = false;
+                ResponseMessage.ResponseResultType = ResponseResultTypes.UnhandledException;
+                ResponseMessage.ResponseErrorText = Ex.Message;
             }
 
             return ResponseMessage;
@@ -74,7 +109,12 @@ namespace BelveNex.BPAServer.Management
                 {
                     m_CommBridge.StepWorkflowItemRequested(WFInstanceID, WFItemInstanceID);
                 }
-                catch (System.Exception CommBridgeException) { }
+                catch (System.Exception CommBridgeException)
+                {
+                    ResponseMessage.ResponseResult = false;
+                    ResponseMessage.ResponseResultType = ResponseResultTypes.Failed;
+                    ResponseMessage.ResponseErrorText = CommBridgeException.Message;
+                }
             }
             catch (Exception Ex)
             {
@@ -111,7 +151,12 @@ namespace BelveNex.BPAServer.Management
                         m_CommBridge.AddWorkflowBreakpointRequested(Request.WorkflowInstanceID, Request.WorkflowItemID, Request.BreakpointType);
                     }
                 }
-                catch (System.Exception CommBridgeException) { }
+                catch (System.Exception CommBridgeException)
+                {
+                    ResponseMessage.ResponseResult = false;
+                    ResponseMessage.ResponseResultType = ResponseResultTypes.Failed;
+                    ResponseMessage.ResponseErrorText = CommBridgeException.Message;
+                }
             }
             catch (Exception Ex)
             {
@@ -148,7 +193,12 @@ namespace BelveNex.BPAServer.Management
                         m_CommBridge.RemoveWorkflowBreakpointRequested(Request.WorkflowInstanceID, Request.WorkflowItemID);
                     }
                 }
-                catch (System.Exception CommBridgeException) { }
+                catch (System.Exception CommBridgeException)
+                {
+                    ResponseMessage.ResponseResult = false;
+                    ResponseMessage.ResponseResultType = ResponseResultTypes.Failed;
+                    ResponseMessage.ResponseErrorText = CommBridgeException.Message;
+                }
             }
             catch (Exception Ex)
             {
@@ -200,7 +250,12 @@ namespace BelveNex.BPAServer.Management
                 {
                     m_CommBridge.ResumeFailedWorkflowRequested(Request.WorkflowID);
                 }
-                catch { }
+                catch (Exception CommBridgeException)
+                {
+                    ResponseMessage.ResponseResult = false;
+                    ResponseMessage.ResponseResultType = ResponseResultTypes.Failed;
+                    ResponseMessage.ResponseErrorText = CommBridgeException.Message;
+                }
             }
             catch(Exception Ex)
             {

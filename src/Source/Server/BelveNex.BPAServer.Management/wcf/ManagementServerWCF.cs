@@ -142,6 +142,7 @@ namespace BelveNex.BPAServer.Management
                         for (int i = 1; i < pathParts.Length; i++)
                         {
                             string folderName = pathParts[i].ToLower();
+                            folderID = string.Empty;
                             ConstructCollection childFolders = m_DataManager.GetConstructInfosByParentID(ConstructType.Folder, parentID);
                             for (int j = 0; j < childFolders.Count; j++)
                             {
@@ -150,6 +151,8 @@ namespace BelveNex.BPAServer.Management
                                     folderID = folderInfo.ID;
                             }
                             parentID = folderID;
+                            if (string.IsNullOrEmpty(folderID))
+                                break;
                         }
 
                         WorkFlowConstruct foundWorkflow = null;
@@ -192,7 +195,7 @@ namespace BelveNex.BPAServer.Management
                 {
                     WorkFlowConstruct workflowToRun = requested;
                     WorkFlowConstruct stored = (WorkFlowConstruct)m_DataManager.GetRecord(requested.ID, ConstructType.Workflow);
-                    if (stored.LastModifiedOn > workflowToRun.LastModifiedOn && workflowToRun.LastModifiedOn != DateTime.MinValue)
+                    if (stored != null && stored.LastModifiedOn > workflowToRun.LastModifiedOn && workflowToRun.LastModifiedOn != DateTime.MinValue)
                     {
                         workflowToRun = stored;
                     }
@@ -204,7 +207,12 @@ namespace BelveNex.BPAServer.Management
                         startedIDs = m_CommBridge.StartWorkflowFromGUIRequested(workflowToRun, Request.Breakpoints, Request.StartingItemIDs,
                             theSession.SessionID, Request.ResumeFromFailure, instanceGuid, user, Request.Variables);
                     }
-                    catch { }
+                    catch (Exception ex)
+                    {
+                        reply.ResponseResult = false;
+                        reply.ResponseResultType = ResponseResultTypes.Failed;
+                        reply.ResponseErrorText = ex.Message;
+                    }
                     instanceIDs.AddRange(startedIDs);
                 }
                 reply.InstanceIDs = instanceIDs;
@@ -212,6 +220,9 @@ namespace BelveNex.BPAServer.Management
             catch (Exception ex)
             {
                 ExceptionManager.HandleServerException(m_EventLogSourceName, ex);
+                reply.ResponseResult = false;
+                reply.ResponseResultType = ResponseResultTypes.UnhandledException;
+                reply.ResponseErrorText = ex.Message;
             }
 
             return reply;
@@ -276,12 +287,20 @@ namespace BelveNex.BPAServer.Management
                     {
                         m_CommBridge.StopWorkflowInstanceRequested(instanceID);
                     }
-                    catch { }
+                    catch (Exception ex)
+                    {
+                        reply.ResponseResult = false;
+                        reply.ResponseResultType = ResponseResultTypes.Failed;
+                        reply.ResponseErrorText = ex.Message;
+                    }
                 }
             }
             catch (Exception ex)
             {
                 ExceptionManager.HandleServerException(m_EventLogSourceName, ex);
+                reply.ResponseResult = false;
+                reply.ResponseResultType = ResponseResultTypes.UnhandledException;
+                reply.ResponseErrorText = ex.Message;
             }
 
             return reply;
@@ -301,9 +320,35 @@ namespace BelveNex.BPAServer.Management
                     reply.ResponseResultType = ResponseResultTypes.LicenseViolation;
                     return reply;
                 }
+
+                UserConstruct user = (UserConstruct)m_DataManager.GetRecord(theSession.User.ID, ConstructType.User);
+                if (user == null)
+                {
+                    reply.ResponseErrorText = BelveNex.BPAServer.Management.Properties.Resources.YourUserAccountIsNoLongerRegisteredInTheSystem;
+                    reply.ResponseResult = false;
+                    reply.ResponseResultType = ResponseResultTypes.InsufficientRights;
+                    return reply;
+                }
+
+                foreach (RunningWorkflowItemInstanceInfo info in m_CommBridge.RunningWorkflowInstancesRequested())
+                {
+                    if (info.ConstructType == ConstructType.Workflow && !ValidateOperation(m_DataManager.GetRecord(info.ConstructID, info.ConstructType), user.ID, ItemPermissionType.Stop))
+                    {
+                        reply.ResponseErrorText = "You do not have the rights to stop this workflow";
+                        reply.ResponseResultType = ResponseResultTypes.InsufficientRights;
+                        reply.ResponseResult = false;
+                        return reply;
+                    }
+                }
                 m_CommBridge.StopAllWorkflowInstancesRequested();
             }
-            catch { }
+            catch (Exception ex)
+            {
+                ExceptionManager.HandleServerException(m_EventLogSourceName, ex);
+                reply.ResponseResult = false;
+                reply.ResponseResultType = ResponseResultTypes.UnhandledException;
+                reply.ResponseErrorText = ex.Message;
+            }
 
             return reply;
         }
@@ -390,6 +435,9 @@ namespace BelveNex.BPAServer.Management
             catch (Exception ex)
             {
                 ExceptionManager.HandleServerException(m_EventLogSourceName, ex);
+                reply.ResponseResult = false;
+                reply.ResponseResultType = ResponseResultTypes.UnhandledException;
+                reply.ResponseErrorText = ex.Message;
             }
 
             return reply;
@@ -410,16 +458,46 @@ namespace BelveNex.BPAServer.Management
                     return reply;
                 }
 
+                UserConstruct user = (UserConstruct)m_DataManager.GetRecord(theSession.User.ID, ConstructType.User);
+                if (user == null)
+                {
+                    reply.ResponseErrorText = BelveNex.BPAServer.Management.Properties.Resources.YourUserAccountIsNoLongerRegisteredInTheSystem;
+                    reply.ResponseResult = false;
+                    reply.ResponseResultType = ResponseResultTypes.InsufficientRights;
+                    return reply;
+                }
+
                 string instanceID = Request.InstanceID;
+                AutomationConstruct construct = null;
+                foreach (RunningWorkflowItemInstanceInfo info in m_CommBridge.RunningWorkflowInstancesRequested())
+                {
+                    if (info.ConstructType == ConstructType.Workflow && info.WorkflowInstanceID == instanceID)
+                        construct = m_DataManager.GetRecord(info.ConstructID, info.ConstructType);
+                }
+                if (!ValidateOperation(construct, user.ID, ItemPermissionType.Stop))
+                {
+                    reply.ResponseErrorText = BelveNex.BPAServer.Management.Properties.Resources.YouDoNotHaveTheRightsToCompleteThisAction;
+                    reply.ResponseResultType = ResponseResultTypes.InsufficientRights;
+                    reply.ResponseResult = false;
+                    return reply;
+                }
                 try
                 {
                     m_CommBridge.PauseWorkflowInstanceRequested(instanceID);
                 }
-                catch { }
+                catch (Exception ex)
+                {
+                    reply.ResponseResult = false;
+                    reply.ResponseResultType = ResponseResultTypes.Failed;
+                    reply.ResponseErrorText = ex.Message;
+                }
             }
             catch (Exception ex)
             {
                 ExceptionManager.HandleServerException(m_EventLogSourceName, ex);
+                reply.ResponseResult = false;
+                reply.ResponseResultType = ResponseResultTypes.UnhandledException;
+                reply.ResponseErrorText = ex.Message;
             }
 
             return reply;
@@ -440,6 +518,15 @@ namespace BelveNex.BPAServer.Management
                     return reply;
                 }
 
+                UserConstruct user = (UserConstruct)m_DataManager.GetRecord(theSession.User.ID, ConstructType.User);
+                if (user == null)
+                {
+                    reply.ResponseErrorText = BelveNex.BPAServer.Management.Properties.Resources.YourUserAccountIsNoLongerRegisteredInTheSystem;
+                    reply.ResponseResult = false;
+                    reply.ResponseResultType = ResponseResultTypes.InsufficientRights;
+                    return reply;
+                }
+
                 string workflowInstanceID = string.Empty;
                 if (Request.WorkflowInstanceIDs.Count > 0)
                     workflowInstanceID = Request.WorkflowInstanceIDs[0];
@@ -447,11 +534,32 @@ namespace BelveNex.BPAServer.Management
                 if (Request.WorkflowItemInstanceIDs.Count > 0)
                     itemInstanceID = Request.WorkflowItemInstanceIDs[0];
 
+                AutomationConstruct construct = null;
+                List<RunningWorkflowItemInstanceInfo> runningItems = new List<RunningWorkflowItemInstanceInfo>(m_CommBridge.RunningTaskInstancesRequested());
+                runningItems.AddRange(m_CommBridge.RunningProcessInstancesRequested());
+                foreach (RunningWorkflowItemInstanceInfo info in runningItems)
+                {
+                    if (info.WorkflowItemInstanceID == itemInstanceID)
+                        construct = m_DataManager.GetRecord(info.ConstructID, info.ConstructType);
+                }
+                if (!ValidateOperation(construct, user.ID, ItemPermissionType.Stop))
+                {
+                    reply.ResponseErrorText = BelveNex.BPAServer.Management.Properties.Resources.YouDoNotHaveTheRightsToCompleteThisAction;
+                    reply.ResponseResultType = ResponseResultTypes.InsufficientRights;
+                    reply.ResponseResult = false;
+                    return reply;
+                }
+
                 try
                 {
                     m_CommBridge.PauseWorkflowItemInstanceRequested(workflowInstanceID, itemInstanceID);
                 }
-                catch { }
+                catch (Exception ex)
+                {
+                    reply.ResponseResult = false;
+                    reply.ResponseResultType = ResponseResultTypes.Failed;
+                    reply.ResponseErrorText = ex.Message;
+                }
             }
             catch (Exception ex)
             {
@@ -478,16 +586,46 @@ namespace BelveNex.BPAServer.Management
                     return reply;
                 }
 
+                UserConstruct user = (UserConstruct)m_DataManager.GetRecord(theSession.User.ID, ConstructType.User);
+                if (user == null)
+                {
+                    reply.ResponseErrorText = BelveNex.BPAServer.Management.Properties.Resources.YourUserAccountIsNoLongerRegisteredInTheSystem;
+                    reply.ResponseResult = false;
+                    reply.ResponseResultType = ResponseResultTypes.InsufficientRights;
+                    return reply;
+                }
+
                 string instanceID = Request.InstanceID;
+                AutomationConstruct construct = null;
+                foreach (RunningWorkflowItemInstanceInfo info in m_CommBridge.RunningWorkflowInstancesRequested())
+                {
+                    if (info.ConstructType == ConstructType.Workflow && info.WorkflowInstanceID == instanceID)
+                        construct = m_DataManager.GetRecord(info.ConstructID, info.ConstructType);
+                }
+                if (!ValidateOperation(construct, user.ID, ItemPermissionType.Stop))
+                {
+                    reply.ResponseErrorText = BelveNex.BPAServer.Management.Properties.Resources.YouDoNotHaveTheRightsToResumeThisWorkflow;
+                    reply.ResponseResultType = ResponseResultTypes.InsufficientRights;
+                    reply.ResponseResult = false;
+                    return reply;
+                }
                 try
                 {
                     m_CommBridge.ResumeWorkflowInstanceRequested(instanceID);
                 }
-                catch { }
+                catch (Exception ex)
+                {
+                    reply.ResponseResult = false;
+                    reply.ResponseResultType = ResponseResultTypes.Failed;
+                    reply.ResponseErrorText = ex.Message;
+                }
             }
             catch (Exception ex)
             {
                 ExceptionManager.HandleServerException(m_EventLogSourceName, ex);
+                reply.ResponseResult = false;
+                reply.ResponseResultType = ResponseResultTypes.UnhandledException;
+                reply.ResponseErrorText = ex.Message;
             }
 
             return reply;
