@@ -74,6 +74,13 @@ namespace BelveNex.BPAServer.Management
                 {
                     SetSnapshotNotFoundResponse(ResponseMessage);
                 }
+                else if (!ValidateOperation(m_DataManager.GetRecord(ResponseMessage.Snapshot.ConstructID) ?? GetConstructFromSnapshot(ResponseMessage.Snapshot, GetPackageFromSnapshot(ResponseMessage.Snapshot)), theUser.ID, ItemPermissionType.View))
+                {
+                    ResponseMessage.Snapshot = null;
+                    ResponseMessage.ResponseErrorText = Properties.Resources.YouDoNotHaveTheRightsToCompleteThisAction;
+                    ResponseMessage.ResponseResultType = ResponseResultTypes.TheUserDoesntHaveSufficientAccessLevel;
+                    ResponseMessage.ResponseResult = false;
+                }
             }
             catch (Exception ex)
             {
@@ -190,9 +197,17 @@ namespace BelveNex.BPAServer.Management
 
                 }
 
+                Boolean bRecycleBin = info.RecycleBin;
                 foreach (String snapshotID in Request.SnapshotIDs)
                 {
                     info = m_DataManager.GetSnapshotInfo(snapshotID);
+
+                    //only the snapshots of the construct checked above, of the kind checked
+                    if (info == null || info.ConstructID != ac.ID || info.RecycleBin != bRecycleBin)
+                    {
+                        SetSnapshotNotFoundResponse(ResponseMessage);
+                        continue;
+                    }
 
                     try
                     {

@@ -60,6 +60,17 @@ namespace BelveNex.BPAServer.Management
 
 						break;
 					case ActionType.Delete:
+						//the stored record decides whose properties are deleted; the rights are those of an update of them
+						Properties = m_DataManager.GetObjectConstruct(Properties.ID, ConstructType.WorkflowProperties) as WorkflowPropertiesConstruct;
+						if (Properties == null)
+							break;
+						if (Properties.ParentID == "{F910794D-0969-409d-9096-BB9A5BF3D5FE}" ? !ValidateSystemOperation(loggedOnUser.ID, SystemPermissionType.ReadWrite) : !ValidateOperation(m_DataManager.GetRecord(Properties.ParentID, ConstructType.Workflow), loggedOnUser.ID, ItemPermissionType.Edit))
+						{
+							response.ResponseErrorText = BelveNex.BPAServer.Management.Properties.Resources.YouDoNotHaveTheRightsToModifyTheseProperties;
+							response.ResponseResultType = ResponseResultTypes.InsufficientPrivilege;
+							response.ResponseResult = false;
+							return response;
+						}
 						m_DataManager.DeleteRecord(Properties.ID, Properties.Type, theSession.User.ID, true);
 						break;
 					case ActionType.Create:
@@ -240,6 +251,15 @@ namespace BelveNex.BPAServer.Management
 
 						Properties.ErrorNotificationPropertiesInheritancePath = string.Empty;
 						Properties.DefaultAgentPropertiesInheritancePath = string.Empty;
+						//the record written must be these properties' own, not a record of another owner
+						ObjectConstruct storedProperties = m_DataManager.GetObjectConstruct(Properties.ID, ConstructType.Undefined);
+						if (storedProperties != null && (!(storedProperties is WorkflowPropertiesConstruct) || storedProperties.ParentID != Properties.ParentID))
+						{
+							response.ResponseErrorText = BelveNex.BPAServer.Management.Properties.Resources.YouDoNotHaveTheRightsToModifyTheseProperties;
+							response.ResponseResultType = ResponseResultTypes.InsufficientPrivilege;
+							response.ResponseResult = false;
+							return response;
+						}
 						m_DataManager.ManualUpdateRecord(Properties, theSession.User.ID);
 
 						if (Task != null)
@@ -385,6 +405,17 @@ namespace BelveNex.BPAServer.Management
 						response.TaskProperties = GetCompositeTaskProperties(Request.TaskID, Request.AgentID, Request.WorkflowID, Request.ServerID, Properties);
 						break;
 					case ActionType.Delete:
+						//the stored record decides whose properties are deleted; the rights are those of an update of them
+						Properties = m_DataManager.GetObjectConstruct(Properties.ID, ConstructType.TaskProperties) as TaskPropertiesConstruct;
+						if (Properties == null)
+							break;
+						if (Properties.ParentID == "{F910794D-0969-409d-9096-BB9A5BF3D5FE}" ? !ValidateSystemOperation(loggedOnUser.ID, SystemPermissionType.ReadWrite) : !ValidateOperation(m_DataManager.GetRecord(Properties.ParentID), loggedOnUser.ID, ItemPermissionType.Edit))
+						{
+							response.ResponseErrorText = BelveNex.BPAServer.Management.Properties.Resources.YouDoNotHaveTheRightsToModifyTheseProperties;
+							response.ResponseResultType = ResponseResultTypes.InsufficientPrivilege;
+							response.ResponseResult = false;
+							return response;
+						}
 						m_DataManager.DeleteRecord(Properties.ID, Properties.Type, theSession.User.ID, true);
 						break;
 					case ActionType.Create:
@@ -492,6 +523,15 @@ namespace BelveNex.BPAServer.Management
 						Properties.LogonPropertiesInheritancePath = string.Empty;
 						Properties.PriorityPropertiesInheritancePath = string.Empty;
 						Properties.ErrorNotificationPropertiesInheritancePath = string.Empty;
+						//the record written must be these properties' own, not a record of another owner
+						ObjectConstruct storedProperties = m_DataManager.GetObjectConstruct(Properties.ID, ConstructType.Undefined);
+						if (storedProperties != null && (!(storedProperties is TaskPropertiesConstruct) || storedProperties.ParentID != Properties.ParentID))
+						{
+							response.ResponseErrorText = BelveNex.BPAServer.Management.Properties.Resources.YouDoNotHaveTheRightsToModifyTheseProperties;
+							response.ResponseResultType = ResponseResultTypes.InsufficientPrivilege;
+							response.ResponseResult = false;
+							return response;
+						}
 						m_DataManager.ManualUpdateRecord(Properties, theSession.User.ID);
 						if (Task != null)
 						{

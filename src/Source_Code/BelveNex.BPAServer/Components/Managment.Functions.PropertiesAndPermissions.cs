@@ -59,6 +59,18 @@ namespace BelveNex.BPAServer.Management
 
                     case ActionType.Delete:
 
+                        //the stored construct decides whose properties are deleted; the rights are those of an edit of them
+                        theAgentPropertiesConstruct = m_DataManager.GetObjectConstruct(theAgentPropertiesConstruct.ID, ConstructType.AgentProperties) as AgentPropertiesConstruct;
+                        if (theAgentPropertiesConstruct == null)
+                            break;
+                        if (theAgentPropertiesConstruct.ParentID == "{F910794D-0969-409d-9096-BB9A5BF3D5FE}" ? !ValidateSystemOperation(theUser.ID, SystemPermissionType.Modify) : !ValidateOperation(m_DataManager.GetRecord(theAgentPropertiesConstruct.ParentID), theUser.ID, ItemPermissionType.WriteSettings))
+                        {
+                            theResponseMessage.ResponseErrorText = Properties.Resources.YouDoNotHaveTheRightsToModifyTheseProperties;
+                            theResponseMessage.ResponseResultType = ResponseResultTypes.UserDoesNotHaveRightsForOperation;
+                            theResponseMessage.ResponseResult = false;
+                            return theResponseMessage;
+                        }
+
                         //delete the existing construct
                         m_DataManager.DeleteRecord(theAgentPropertiesConstruct.ID, theAgentPropertiesConstruct.Type, theSession.User.ID, true);
 
@@ -166,6 +178,15 @@ namespace BelveNex.BPAServer.Management
                         theAgentPropertiesConstruct.SystemPropertiesInheritancePath = string.Empty;
                         theAgentPropertiesConstruct.SMTPPropertiesInheritancePath = string.Empty;
                         theAgentPropertiesConstruct.ProxyPropertiesInheritancePath = string.Empty;
+                        //the construct written must be these properties' own, not one of another owner
+                        ObjectConstruct storedProperties = m_DataManager.GetObjectConstruct(theAgentPropertiesConstruct.ID, ConstructType.Undefined);
+                        if (storedProperties != null && (!(storedProperties is AgentPropertiesConstruct) || storedProperties.ParentID != theAgentPropertiesConstruct.ParentID))
+                        {
+                            theResponseMessage.ResponseErrorText = Properties.Resources.YouDoNotHaveTheRightsToModifyTheseProperties;
+                            theResponseMessage.ResponseResultType = ResponseResultTypes.UserDoesNotHaveRightsForOperation;
+                            theResponseMessage.ResponseResult = false;
+                            return theResponseMessage;
+                        }
                         //update
                         m_DataManager.ManualUpdateRecord(theAgentPropertiesConstruct, theUser.ID);
 
@@ -258,6 +279,34 @@ namespace BelveNex.BPAServer.Management
 
                     case ActionType.Delete:
 
+                        //the stored construct decides whose properties are deleted; the rights are those of an edit of them
+                        theWorkflowItemPropertiesConstruct = m_DataManager.GetObjectConstruct(theWorkflowItemPropertiesConstruct.ID, ConstructType.WorkflowItemProperties) as WorkflowItemPropertiesConstruct;
+                        if (theWorkflowItemPropertiesConstruct == null)
+                            break;
+                        if (theWorkflowItemPropertiesConstruct.ParentID == "{F910794D-0969-409d-9096-BB9A5BF3D5FE}")
+                        {
+                            if (!ValidateSystemOperation(theUser.ID, SystemPermissionType.Modify))
+                            {
+                                theResponseMessage.ResponseErrorText = Properties.Resources.YouDoNotHaveTheRightsToModifyTheseProperties;
+                                theResponseMessage.ResponseResultType = ResponseResultTypes.UserDoesNotHaveRightsForOperation;
+                                theResponseMessage.ResponseResult = false;
+                                return theResponseMessage;
+                            }
+                        }
+                        else
+                        {
+                            //an item of a workflow is checked on the workflow that holds it
+                            theParentConstruct = m_DataManager.GetRecord(theWorkflowItemPropertiesConstruct.ParentID) ?? m_DataManager.GetRecord(Request.WorkflowID, ConstructType.Workflow);
+                            if (!ValidateOperation(theParentConstruct, theUser.ID, ItemPermissionType.WriteSettings)
+                                || (theParentConstruct.ID != theWorkflowItemPropertiesConstruct.ParentID && !((WorkFlowConstruct)theParentConstruct).Items.Exists(anItem => anItem.ID == theWorkflowItemPropertiesConstruct.ParentID)))
+                            {
+                                theResponseMessage.ResponseErrorText = Properties.Resources.YouDoNotHaveTheRightsToModifyTheseProperties;
+                                theResponseMessage.ResponseResultType = ResponseResultTypes.UserDoesNotHaveRightsForOperation;
+                                theResponseMessage.ResponseResult = false;
+                                return theResponseMessage;
+                            }
+                        }
+
                         //delete the existing construct
                         m_DataManager.DeleteRecord(theWorkflowItemPropertiesConstruct.ID, theWorkflowItemPropertiesConstruct.Type, theSession.User.ID, true);
                         break;
@@ -267,6 +316,19 @@ namespace BelveNex.BPAServer.Management
                         if (theWorkflowItemPropertiesConstruct.ParentID == "{F910794D-0969-409d-9096-BB9A5BF3D5FE}")
                         {
                             if (!ValidateSystemOperation(theUser.ID, SystemPermissionType.Modify))
+                            {
+                                theResponseMessage.ResponseErrorText = Properties.Resources.YouDoNotHaveTheRightsToModifyTheseProperties;
+                                theResponseMessage.ResponseResultType = ResponseResultTypes.UserDoesNotHaveRightsForOperation;
+                                theResponseMessage.ResponseResult = false;
+                                return theResponseMessage;
+                            }
+                        }
+                        else
+                        {
+                            //an item of a workflow is checked on the workflow that holds it
+                            theParentConstruct = m_DataManager.GetRecord(theWorkflowItemPropertiesConstruct.ParentID) ?? m_DataManager.GetRecord(Request.WorkflowID, ConstructType.Workflow);
+                            if (!ValidateOperation(theParentConstruct, theUser.ID, ItemPermissionType.WriteSettings)
+                                || (theParentConstruct.ID != theWorkflowItemPropertiesConstruct.ParentID && !((WorkFlowConstruct)theParentConstruct).Items.Exists(anItem => anItem.ID == theWorkflowItemPropertiesConstruct.ParentID)))
                             {
                                 theResponseMessage.ResponseErrorText = Properties.Resources.YouDoNotHaveTheRightsToModifyTheseProperties;
                                 theResponseMessage.ResponseResultType = ResponseResultTypes.UserDoesNotHaveRightsForOperation;
@@ -311,11 +373,33 @@ namespace BelveNex.BPAServer.Management
                                 return theResponseMessage;
                             }
                         }
+                        else
+                        {
+                            //an item of a workflow is checked on the workflow that holds it
+                            theParentConstruct = m_DataManager.GetRecord(theWorkflowItemPropertiesConstruct.ParentID) ?? m_DataManager.GetRecord(Request.WorkflowID, ConstructType.Workflow);
+                            if (!ValidateOperation(theParentConstruct, theUser.ID, ItemPermissionType.WriteSettings)
+                                || (theParentConstruct.ID != theWorkflowItemPropertiesConstruct.ParentID && !((WorkFlowConstruct)theParentConstruct).Items.Exists(anItem => anItem.ID == theWorkflowItemPropertiesConstruct.ParentID)))
+                            {
+                                theResponseMessage.ResponseErrorText = Properties.Resources.YouDoNotHaveTheRightsToModifyTheseProperties;
+                                theResponseMessage.ResponseResultType = ResponseResultTypes.UserDoesNotHaveRightsForOperation;
+                                theResponseMessage.ResponseResult = false;
+                                return theResponseMessage;
+                            }
+                        }
 
 
                         theWorkflowItemPropertiesConstruct.ErrorCausesPropertiesInheritancePath = string.Empty;
                         theWorkflowItemPropertiesConstruct.OnErrorPropertiesInheritancePath = string.Empty;
                         theWorkflowItemPropertiesConstruct.DistributionPropertiesInheritancePath = string.Empty;
+                        //the construct written must be these properties' own, not one of another owner
+                        ObjectConstruct storedProperties = m_DataManager.GetObjectConstruct(theWorkflowItemPropertiesConstruct.ID, ConstructType.Undefined);
+                        if (storedProperties != null && (!(storedProperties is WorkflowItemPropertiesConstruct) || storedProperties.ParentID != theWorkflowItemPropertiesConstruct.ParentID))
+                        {
+                            theResponseMessage.ResponseErrorText = Properties.Resources.YouDoNotHaveTheRightsToModifyTheseProperties;
+                            theResponseMessage.ResponseResultType = ResponseResultTypes.UserDoesNotHaveRightsForOperation;
+                            theResponseMessage.ResponseResult = false;
+                            return theResponseMessage;
+                        }
                         //update
                         m_DataManager.ManualUpdateRecord(theWorkflowItemPropertiesConstruct, theUser.ID);
 
@@ -490,7 +574,8 @@ namespace BelveNex.BPAServer.Management
 
                         //delete the permissions
                         foreach (ItemPermissionsConstruct itemPermission in Request.ItemPermissions)
-                            m_DataManager.DeleteRecord(itemPermission.ID, itemPermission.Type, theSession.User.ID, true);
+                            if (m_DataManager.GetAllItemPermissionsForItem(itemPermission.ConstructID).Exists(aStored => aStored.ID == itemPermission.ID))
+                                m_DataManager.DeleteRecord(itemPermission.ID, itemPermission.Type, theSession.User.ID, true);
 
                         //log the events for all of the constructs
                         foreach (AutomationConstruct theConstruct in dctDeleteConstructs.Values)
@@ -547,7 +632,8 @@ namespace BelveNex.BPAServer.Management
 
                         //update the permissions
                         foreach (ItemPermissionsConstruct itemPermission in Request.ItemPermissions)
-                            m_DataManager.UpdateRecord(itemPermission, theUser.ID);
+                            if (m_DataManager.GetObjectConstruct(itemPermission.ID, ConstructType.Undefined) == null || m_DataManager.GetAllItemPermissionsForItem(itemPermission.ConstructID).Exists(aStored => aStored.ID == itemPermission.ID))
+                                m_DataManager.UpdateRecord(itemPermission, theUser.ID);
 
                         //log the events for all of the constructs
                         foreach (AutomationConstruct theConstruct in dctEditConstructs.Values)

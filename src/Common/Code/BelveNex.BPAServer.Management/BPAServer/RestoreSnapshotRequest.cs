@@ -76,7 +76,7 @@ namespace BelveNex.BPAServer.Management
                 {
                     Version = m_DataManager.GetRecord( Request.ConstructID );
 
-                    if( Version == null )
+                    if( Version == null || Version.ID != SnapshotInfo.ConstructID )
                     {
                         SetSnapshotNotFoundResponse( ResponseMessage );
                         return ResponseMessage;
@@ -301,15 +301,18 @@ namespace BelveNex.BPAServer.Management
                     }
                 }
 
-                if (SnapshotInfo.RecycleBin == true)
+                //without conflicts the first import is the result
+                if( importPackagesReqponseMessageSecondary == null ) importPackagesReqponseMessageSecondary = importPackagesReqponseMessage;
+
+                if (SnapshotInfo.RecycleBin == true && importPackagesReqponseMessageSecondary.ResponseResult && m_DataManager.GetRecord(Request.ConstructID) != null)
                 {
-                    //Delete the SnapshotInfo record from the data management
+                    //Delete the SnapshotInfo record from the data management once the construct is restored
                     m_DataManager.DeleteRecord(SnapshotInfo.ID, BelveNex.Constructs.v11.ConstructType.Revision, User.ID, false);
                 }
 
                 if ( SnapshotInfo.RecycleBin == true )
                 {
-                    if ( importPackagesReqponseMessage.ImportConflicts[0].ResolutionType == BelveNex.Constructs.v11.ConflictResolutionType.RenameImport )
+                    if ( importPackagesReqponseMessage.ImportConflicts == null || importPackagesReqponseMessage.ImportConflicts.Count == 0 || importPackagesReqponseMessage.ImportConflicts[0].ResolutionType == BelveNex.Constructs.v11.ConflictResolutionType.RenameImport )
                         m_LoggingManager.LogRestoreRevisionFromRecycleBinEvent( SnapshotInfo, Version, User, theSession.SessionID );
                     else if ( importPackagesReqponseMessage.ImportConflicts[0].ResolutionType == BelveNex.Constructs.v11.ConflictResolutionType.CancelImportRestoreRevisionFromRecycleBin )
                     {

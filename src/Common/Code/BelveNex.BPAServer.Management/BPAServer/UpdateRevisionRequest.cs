@@ -31,7 +31,10 @@ namespace BelveNex.BPAServer.Management
                 //get the construct for validation
                 BelveNex.Constructs.v11.AutomationConstruct Version = m_DataManager.GetRecord( Request.ConstructID );
 
-                if ( Version == null )
+                //the snapshot must be one of that construct
+                BelveNex.Constructs.v11.SnapshotInfoConstruct RequestedSnapshot = m_DataManager.GetSnapshotInfo( Request.SnapshotID );
+
+                if ( Version == null || RequestedSnapshot == null || RequestedSnapshot.ConstructID != Version.ID )
                 {
                     SetSnapshotNotFoundResponse( ResponseMessage );
                     return ResponseMessage;
@@ -75,6 +78,9 @@ namespace BelveNex.BPAServer.Management
             catch ( Exception e )
             {
                 BelveNex.Utilities.v11.ExceptionManager.HandleServerException( m_EventLogSourceName, e );
+                ResponseMessage.ResponseResult = false;
+                ResponseMessage.ResponseResultType = BelveNex.Messages.WCF.ResponseResultTypes.UnhandledException;
+                ResponseMessage.ResponseErrorText = e.Message;
             }
 
             return ResponseMessage;
