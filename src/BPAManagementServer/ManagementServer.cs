@@ -119,7 +119,7 @@ namespace BelveNex.BPAServer.Management
                             {
                                 var parentFolderId = Users.Single(x => x.ID == entry.Key).ParentID;
                                 var childFolders = m_DataManager.GetConstructsByParentID(ConstructType.Folder, parentFolderId);
-                                NewFolderName = FindLocallyUniqueName(parentFolderId, NewFolderName, ConstructType.Folder);
+                                NewFolderName = FindLocallyUniqueName(parentFolderId, Request.NewName, ConstructType.Folder);
 
                                 var msg = new RenameConstructRequestMessage()
                                 {
@@ -157,13 +157,18 @@ namespace BelveNex.BPAServer.Management
                         {
                             AgentMessage = m_CommBridge.RenameAgentRequested((AgentConstruct)Construct, User.ID, theSession.SessionID);
                         }
-                        catch (Exception) { }
+                        catch (Exception e)
+                        {
+                            Response.ResponseResult = false;
+                            Response.ResponseResultType = ResponseResultTypes.Failed;
+                            Response.ResponseErrorText = e.Message;
+                        }
 
                         if (AgentMessage != null)
                         {
                             Response.ResponseErrorText = AgentMessage.ResponseErrorText;
                             Response.ResponseResult = AgentMessage.ResponseResult;
-                            Response.ResponseResultType = ResponseResultTypes.Failed;
+                            Response.ResponseResultType = AgentMessage.ResponseResultType;
                         }
 
                         Response.ConstructInfo = new AutomationObjectInfoConstruct(Construct);
@@ -227,6 +232,9 @@ namespace BelveNex.BPAServer.Management
             catch (Exception e)
             {
                 ExceptionManager.HandleServerException(m_EventLogSourceName, e);
+                Response.ResponseResult = false;
+                Response.ResponseResultType = ResponseResultTypes.UnhandledException;
+                Response.ResponseErrorText = e.Message;
             }
 
             return Response;

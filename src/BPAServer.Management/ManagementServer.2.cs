@@ -332,7 +332,7 @@ namespace BelveNex.BPAServer.Management
                 {
                   string parentID = constructs.Single(x => x.ID == entry.Key).ParentID;
                   Constructs.v11.ConstructCollection folders = m_DataManager.GetConstructsByParentID(Constructs.v11.ConstructType.Folder, parentID);
-                  uniqueName = FindLocallyUniqueName(parentID, uniqueName, Constructs.v11.ConstructType.Folder);
+                  uniqueName = FindLocallyUniqueName(parentID, GloballyUniqueName, Constructs.v11.ConstructType.Folder);
 
                   RenameConstructRequestMessage renameRequest = new RenameConstructRequestMessage
                   {
@@ -351,6 +351,9 @@ namespace BelveNex.BPAServer.Management
       catch (Exception ex)
       {
         ExceptionManager.HandleServerException(m_EventLogSourceName, ex);
+        Response.ResponseResult = false;
+        Response.ResponseResultType = ResponseResultTypes.UnhandledException;
+        Response.ResponseErrorText = ex.Message;
       }
       return Response;
     }

@@ -276,8 +276,11 @@ namespace BelveNex.BPAServer.Management
             catch (Exception e)
             {
                 ExceptionManager.HandleServerException(m_EventLogSourceName, e);
+                Response.ResponseResult = false;
+                Response.ResponseResultType = ResponseResultTypes.UnhandledException;
+                Response.ResponseErrorText = e.Message;
             }
-            if (Timeout)
+            if (Timeout && theSession != null)
                 SendMessageToSpecificClientRequested(Response, theSession.SessionID);
 
             return Response;
@@ -307,7 +310,7 @@ namespace BelveNex.BPAServer.Management
 
                 UpdateRecord(Request.ServerProperties, sessionUserID);
 
-                m_LoggingManager.LogEditEvent(Request.ServerProperties, new UserConstruct(), Request.SessionID);
+                m_LoggingManager.LogEditEvent(Request.ServerProperties, theSession.User, Request.SessionID);
 
                 Task.Factory.StartNew(() =>
                 {

@@ -232,6 +232,9 @@ namespace BelveNex.BPAServer.Management
                 catch (Exception ex)
                 {
                     ExceptionManager.HandleServerException(m_EventLogSourceName, ex);
+                    Response.ResponseResult = false;
+                    Response.ResponseResultType = ResponseResultTypes.UnhandledException;
+                    Response.ResponseErrorText = ex.Message;
                 }
 
 
@@ -246,11 +249,13 @@ namespace BelveNex.BPAServer.Management
             }
             else
             {
-                Response.ResponseResultType = ResponseResultTypes.Timeout;
+                ModifyCredentialsResponseMessage TimeoutResponse = new ModifyCredentialsResponseMessage();
+                SetDefaultResponseMessage(Request, TimeoutResponse);
+                TimeoutResponse.ResponseResultType = ResponseResultTypes.Timeout;
 
                 Timeout = true;
 
-                return Response;
+                return TimeoutResponse;
             }
         }
 
@@ -398,6 +403,9 @@ namespace BelveNex.BPAServer.Management
                 catch (Exception ex)
                 {
                     ExceptionManager.HandleServerException(m_EventLogSourceName, ex);
+                    Response.ResponseResult = false;
+                    Response.ResponseResultType = ResponseResultTypes.UnhandledException;
+                    Response.ResponseErrorText = ex.Message;
                 }
                 if (Timeout) SendMessageToSpecificClientRequested(Response, theSession.SessionID);
 
@@ -408,9 +416,13 @@ namespace BelveNex.BPAServer.Management
 
             if (!TestTask.IsCompleted)
             {
-                Response.ResponseResultType = ResponseResultTypes.Timeout;
+                ModifyVaultConnectionsResponseMessage TimeoutResponse = new ModifyVaultConnectionsResponseMessage();
+                SetDefaultResponseMessage(Request, TimeoutResponse);
+                TimeoutResponse.ResponseResultType = ResponseResultTypes.Timeout;
 
                 Timeout = true;
+
+                return TimeoutResponse;
             }
 
             return Response;

@@ -65,6 +65,7 @@ namespace BelveNex.BPAServer.Management
                             ServerPropertiesConstruct serverProperties = m_DataManager.GetServerProperties("{F910794D-0969-409d-9096-BB9A5BF3D5FE}");
                             agent.Name = name;
                             agent.CreatedBy = user.ID;
+                            agent.CompletionState = serverProperties.DefaultStaging;
                             try
                             {
                                 m_DataManager.CreateRecord(agent);
@@ -171,6 +172,9 @@ namespace BelveNex.BPAServer.Management
             catch (Exception ex)
             {
                 ExceptionManager.HandleServerException(m_EventLogSourceName, ex);
+                rts.ResponseResult = false;
+                rts.ResponseResultType = ResponseResultTypes.UnhandledException;
+                rts.ResponseErrorText = ex.Message;
             }
             return rts;
         }
@@ -348,6 +352,9 @@ namespace BelveNex.BPAServer.Management
             catch (Exception ex)
             {
                 ExceptionManager.HandleServerException(m_EventLogSourceName, ex);
+                rts.ResponseResult = false;
+                rts.ResponseResultType = ResponseResultTypes.UnhandledException;
+                rts.ResponseErrorText = ex.Message;
             }
             return rts;
         }

@@ -208,6 +208,9 @@ namespace BelveNex.BPAServer.Management
 			catch ( Exception eError )
 			{
 				ExceptionManager.HandleServerException(m_EventLogSourceName, eError);
+				theResponse.ResponseResult = false;
+				theResponse.ResponseResultType = ResponseResultTypes.UnhandledException;
+				theResponse.ResponseErrorText = eError.Message;
 			}
 
 			return theResponse;
@@ -285,15 +288,13 @@ namespace BelveNex.BPAServer.Management
 								return theResponse;
 							}
 						}
-						else
+
+						if ( !ValidateSystemOperation(theUser.ID, SystemPermissionType.Modify) )
 						{
-							if ( !ValidateSystemOperation(theUser.ID, SystemPermissionType.Modify) )
-							{
-								theResponse.ResponseErrorText = Properties.Resources.YouDoNotHaveTheRightsToModifyTheseProperties;
-								theResponse.ResponseResultType = ResponseResultTypes.UserDoesNotHaveRightToModifyConstruct;
-								theResponse.ResponseResult = false;
-								return theResponse;
-							}
+							theResponse.ResponseErrorText = Properties.Resources.YouDoNotHaveTheRightsToModifyTheseProperties;
+							theResponse.ResponseResultType = ResponseResultTypes.UserDoesNotHaveRightToModifyConstruct;
+							theResponse.ResponseResult = false;
+							return theResponse;
 						}
 
 						//AM-2584 Copy certain settings onto the server properties objects that will be saved since they cannot be saved via this dialog.
@@ -439,6 +440,9 @@ namespace BelveNex.BPAServer.Management
 			catch ( Exception eError )
 			{
 				ExceptionManager.HandleServerException(m_EventLogSourceName, eError);
+				theResponse.ResponseResult = false;
+				theResponse.ResponseResultType = ResponseResultTypes.UnhandledException;
+				theResponse.ResponseErrorText = eError.Message;
 			}
 
 			return theResponse;

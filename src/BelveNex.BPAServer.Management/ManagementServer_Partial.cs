@@ -139,8 +139,11 @@ namespace BelveNex.BPAServer.Management
                 {
                     m_CommBridge.UpgradeAgentRequested(Request.AgentID, theUser);
                 }
-                catch (Exception)
+                catch (Exception anException)
                 {
+                    theResponse.ResponseResult = false;
+                    theResponse.ResponseResultType = ResponseResultTypes.Failed;
+                    theResponse.ResponseErrorText = anException.Message;
                 }
             }
             catch (Exception anException)

@@ -136,22 +136,25 @@ namespace BelveNex.BPAServer.Management
             LastIndexReturned = 0;
             List<OutputLineItem> OutputLines = new List<OutputLineItem>();
 
-            foreach (KeyValuePair <uint, MessageBase> TheMessage in m_OutputWindowMessages)
+            lock (m_OutputWindowMessages)
             {
-                if (TheMessage.Key >= StartIndex)
+                foreach (KeyValuePair <uint, MessageBase> TheMessage in m_OutputWindowMessages)
                 {
-                    if (PageSize == 0 || OutputLines.Count < PageSize)
+                    if (TheMessage.Key >= StartIndex)
                     {
-                        NotifyOfGeneralEventLoggedRequestMessage TheLogMessage = (NotifyOfGeneralEventLoggedRequestMessage) TheMessage.Value;
-                        OutputLineItem Line = new OutputLineItem();
-                        Line.TimeStamp = BelveNex.Utilities.v11.InfoManager.NormalizeDateTimeToUTC(TheLogMessage.Timestamp);
-                        Line.Text = TheLogMessage.GeneralEvent.EventText;
-                        Line.Type = 0;
-                        if (TheLogMessage.GeneralEvent.StatusType == EventStatusType.Error) Line.Type = 1;
-                        if (!ErrorsOnly || TheLogMessage.GeneralEvent.StatusType == EventStatusType.Error)
+                        if (PageSize == 0 || OutputLines.Count < PageSize)
                         {
-                            OutputLines.Add(Line);
-                            LastIndexReturned = TheMessage.Key;
+                            NotifyOfGeneralEventLoggedRequestMessage TheLogMessage = (NotifyOfGeneralEventLoggedRequestMessage) TheMessage.Value;
+                            OutputLineItem Line = new OutputLineItem();
+                            Line.TimeStamp = BelveNex.Utilities.v11.InfoManager.NormalizeDateTimeToUTC(TheLogMessage.Timestamp);
+                            Line.Text = TheLogMessage.GeneralEvent.EventText;
+                            Line.Type = 0;
+                            if (TheLogMessage.GeneralEvent.StatusType == EventStatusType.Error) Line.Type = 1;
+                            if (!ErrorsOnly || TheLogMessage.GeneralEvent.StatusType == EventStatusType.Error)
+                            {
+                                OutputLines.Add(Line);
+                                LastIndexReturned = TheMessage.Key;
+                            }
                         }
                     }
                 }
@@ -461,6 +464,7 @@ namespace BelveNex.BPAServer.Management
             }
             catch (Exception ex)
             {
+                throw;
             }
             
             Dictionary<string, AutomationConstruct> FolderDict = null;

@@ -55,7 +55,6 @@ namespace BelveNex.BPAServer.Management
             m_DataManager = new BPAServerDataManager();
             switch (m_ManagementServerProperties.DataStore)
             {
-                case DataStoreType.Access:
                 case DataStoreType.MySQLORM:
                 case DataStoreType.SQLServerORM:
                 case DataStoreType.OracleORM:

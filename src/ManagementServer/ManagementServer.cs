@@ -159,6 +159,7 @@ namespace BelveNex.BPAServer.Management
 
                     switch (aDBType)
                     {
+                        case DataStoreType.Access:
                         case DataStoreType.OleDb:
                             aCommandText = "SELECT SchemaVersion FROM bpasystem";
                             aConnection = new System.Data.OleDb.OleDbConnection(aConnectionString);
@@ -183,11 +184,11 @@ namespace BelveNex.BPAServer.Management
 
                     try
                     {
-                        String aLookupSchemaVersion = LookupSchemaVersion(aConnection, aCommand, aCommandText);
-                        if (!String.IsNullOrEmpty(aLookupSchemaVersion)) { aSchemaVersion = aLookupSchemaVersion; }
+                        aSchemaVersion = LookupSchemaVersion(aConnection, aCommand, aCommandText);
                     }
                     catch
                     {
+                        aSchemaVersion = String.Empty;
                     }
                     finally
                     {
@@ -223,6 +224,7 @@ namespace BelveNex.BPAServer.Management
 
                 switch (aDBType)
                 {
+                    case DataStoreType.Access:
                     case DataStoreType.OleDb:
                         SafelyLoadOleDbDatabaseData(aConnectionString);
                         break;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
+using System.Reflection;
 using System.ServiceModel;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -132,6 +133,19 @@ namespace BPAS_MAN.Tests
             Assert.True(aClient.AuthorizeSystemAction(aSessionID, AdministratorID, SystemPermissionType.ManageLicenseKeys));
 
             Assert.Equal("License not valid", Assert.Throws<FaultException<String>>(() => aClient.QueryCalendar(aSessionID, DateTime.UtcNow, DateTime.UtcNow.AddDays(1), WorkflowsFolderID, null)).Message);
+        }
+
+        [Fact]
+        public void PagingTheOutputWaitsWhileALineIsBeingAdded()
+        {
+            Object aMessages = m_Server.Server.GetType().GetField("m_OutputWindowMessages", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(m_Server.Server);
+            Thread aPaging = new Thread(() => { UInt32 aLastIndex; m_Server.Server.GetOutputMessages(0, 0, false, out aLastIndex); });
+            lock (aMessages)
+            {
+                aPaging.Start();
+                Assert.False(aPaging.Join(500));
+            }
+            Assert.True(aPaging.Join(5000));
         }
     }
 }

@@ -202,6 +202,12 @@ namespace BelveNex.BPAServer.Management {
                Response.ResponseResultType = ResponseResultTypes.InvalidLicense;
                return Response;
             }
+            if(!ValidateSystemOperation(theSession.User.ID, SystemPermissionType.ModifyServerProperties)) {
+               Response.ResponseErrorText = Resources.YouDoNotHaveTheRightsToCompleteThisAction;
+               Response.ResponseResultType = ResponseResultTypes.NoRightsToComplete;
+               Response.ResponseResult = false;
+               return Response;
+            }
             String CurrentConnectionString = Request.CurrentConnectionString;
             DataStoreType CurrentDataStoreType = Request.CurrentDataStoreType;
             String PreviousConnectionString = Request.PreviousConnectionString;
@@ -244,6 +250,12 @@ namespace BelveNex.BPAServer.Management {
                Response.ResponseResultType = ResponseResultTypes.InvalidLicense;
                return Response;
             }
+            if(!ValidateSystemOperation(theSession.User.ID, SystemPermissionType.ModifyServerProperties)) {
+               Response.ResponseErrorText = Resources.YouDoNotHaveTheRightsToCompleteThisAction;
+               Response.ResponseResultType = ResponseResultTypes.NoRightsToComplete;
+               Response.ResponseResult = false;
+               return Response;
+            }
             String CurrentConnectionString = Request.CurrentConnectionString;
             DataStoreType CurrentDataStoreType = Request.CurrentDataStoreType;
             String PreviousConnectionString = Request.PreviousConnectionString;
@@ -251,9 +263,12 @@ namespace BelveNex.BPAServer.Management {
             try {
                m_CommBridge.CreateDatabaseTablesRequested(CurrentDataStoreType, CurrentConnectionString);
             }
-            catch(Exception) {
+            catch(Exception ex) {
                // I do not think we should expect any errors while performing this functionality.
                // I think any errors will be serious network\system errors that cannot be dealt with from the server.
+               Response.ResponseResult = false;
+               Response.ResponseResultType = ResponseResultTypes.Failed;
+               Response.ResponseErrorText = ex.Message;
             }
             Response.CurrentConnectionString = CurrentConnectionString;
             Response.CurrentDataStoreType = CurrentDataStoreType;
@@ -281,6 +296,12 @@ namespace BelveNex.BPAServer.Management {
             if(!IsValidLicense()) {
                return Response;
             }
+            if(!ValidateSystemOperation(theSession.User.ID, SystemPermissionType.ModifyServerProperties)) {
+               Response.ResponseErrorText = Resources.YouDoNotHaveTheRightsToCompleteThisAction;
+               Response.ResponseResultType = ResponseResultTypes.NoRightsToComplete;
+               Response.ResponseResult = false;
+               return Response;
+            }
             String CurrentConnectionString = Request.CurrentConnectionString;
             DataStoreType CurrentDataStoreType = Request.CurrentDataStoreType;
             String PreviousConnectionString = Request.PreviousConnectionString;
@@ -288,9 +309,12 @@ namespace BelveNex.BPAServer.Management {
             try {
                m_CommBridge.MigrateFromPreviousToCurrentDataStoreRequested(CurrentDataStoreType, CurrentConnectionString, PreviousDataStoreType, PreviousConnectionString);
             }
-            catch(Exception) {
+            catch(Exception ex) {
                // I do not think we should expect any errors while performing this functionality.
                // I think any errors will be serious network\system errors that cannot be dealt with from the server.
+               Response.ResponseResult = false;
+               Response.ResponseResultType = ResponseResultTypes.Failed;
+               Response.ResponseErrorText = ex.Message;
             }
             Response.CurrentConnectionString = CurrentConnectionString;
             Response.CurrentDataStoreType = CurrentDataStoreType;
@@ -317,6 +341,12 @@ namespace BelveNex.BPAServer.Management {
          try {
             if(!IsValidLicense()) {
                Response.ResponseResultType = ResponseResultTypes.InvalidLicense;
+               return Response;
+            }
+            if(!ValidateSystemOperation(theSession.User.ID, SystemPermissionType.ModifyServerProperties)) {
+               Response.ResponseErrorText = Resources.YouDoNotHaveTheRightsToCompleteThisAction;
+               Response.ResponseResultType = ResponseResultTypes.NoRightsToComplete;
+               Response.ResponseResult = false;
                return Response;
             }
             String ConnectionString = StringManager.DecryptWithMostAdvanced(Request.ConnectionString);

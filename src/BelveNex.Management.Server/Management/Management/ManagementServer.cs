@@ -159,11 +159,18 @@ namespace BelveNex.BPAServer.Management
 
 		private void TurnOffSessionTimeout(BPAManagementServerSession theSession)
 		{
-			if (theSession != null && theSession.TimeoutTimer != null)
+			System.Threading.Timer theTimer = (theSession != null) ? theSession.TimeoutTimer : null;
+			if (theTimer != null)
 			{
-				theSession.TimeoutTimer.Change(Timeout.Infinite, Timeout.Infinite);
-				theSession.TimeoutTimer.Dispose();
-				theSession.TimeoutTimer = null;
+				lock (theTimer)
+				{
+					if (theSession.TimeoutTimer == theTimer)
+					{
+						theTimer.Change(Timeout.Infinite, Timeout.Infinite);
+						theTimer.Dispose();
+						theSession.TimeoutTimer = null;
+					}
+				}
 			}
 		}
 
@@ -175,13 +182,15 @@ namespace BelveNex.BPAServer.Management
 
 		protected void ResetSessionTimeout(BPAManagementServerSession theSession)
 		{
-			if (theSession != null && theSession.TimeoutTimer != null)
+			System.Threading.Timer theTimer = (theSession != null) ? theSession.TimeoutTimer : null;
+			if (theTimer != null)
 			{
 				//Get the TimeoutPeriod and convert it to ms+
 				int theTimeoutPeriod = (m_ServerProperties.TimeoutPeriod * 60 * 1000);
-				lock (theSession.TimeoutTimer)
+				lock (theTimer)
 				{
-					theSession.TimeoutTimer.Change(theTimeoutPeriod, Timeout.Infinite);
+					if (theSession.TimeoutTimer == theTimer)
+						theTimer.Change(theTimeoutPeriod, Timeout.Infinite);
 				}
 			}
 		}
@@ -582,6 +591,7 @@ namespace BelveNex.BPAServer.Management
 			catch (Exception ex)
 			{
 				ExceptionManager.HandleServerException(this.m_EventLogSourceName, ex);
+				return false;
 			}
 
 			//No duplicates found
@@ -605,6 +615,7 @@ namespace BelveNex.BPAServer.Management
 			catch (Exception ex)
 			{
 				ExceptionManager.HandleServerException(this.m_EventLogSourceName, ex);
+				return false;
 			}
 
 			//No duplicates found
