@@ -208,6 +208,12 @@ namespace BelveNex.BPAServer.Management {
                Response.ResponseResultType = ResponseResultTypes.InvalidLicense;
                return Response;
             }
+            if(!ValidateSystemOperation(theSession.User.ID, SystemPermissionType.ModifyServerProperties)) {
+               Response.ResponseErrorText = Resources.YouDoNotHaveTheRightsToCompleteThisAction;
+               Response.ResponseResultType = ResponseResultTypes.NoRightsToComplete;
+               Response.ResponseResult = false;
+               return Response;
+            }
             String CurrentConnectionString = Request.CurrentConnectionString;
             DataStoreType CurrentDataStoreType = Request.CurrentDataStoreType;
             String PreviousConnectionString = Request.PreviousConnectionString;
@@ -250,6 +256,12 @@ namespace BelveNex.BPAServer.Management {
                Response.ResponseResultType = ResponseResultTypes.InvalidLicense;
                return Response;
             }
+            if(!ValidateSystemOperation(theSession.User.ID, SystemPermissionType.ModifyServerProperties)) {
+               Response.ResponseErrorText = Resources.YouDoNotHaveTheRightsToCompleteThisAction;
+               Response.ResponseResultType = ResponseResultTypes.NoRightsToComplete;
+               Response.ResponseResult = false;
+               return Response;
+            }
             String CurrentConnectionString = Request.CurrentConnectionString;
             DataStoreType CurrentDataStoreType = Request.CurrentDataStoreType;
             String PreviousConnectionString = Request.PreviousConnectionString;
@@ -257,9 +269,12 @@ namespace BelveNex.BPAServer.Management {
             try {
                m_CommBridge.CreateDatabaseTablesRequested(CurrentDataStoreType, CurrentConnectionString);
             }
-            catch(Exception) {
+            catch(Exception ex) {
                // I do not think we should expect any errors while performing this functionality.
                // I think any errors will be serious network\system errors that cannot be dealt with from the server.
+               Response.ResponseResult = false;
+               Response.ResponseResultType = ResponseResultTypes.Failed;
+               Response.ResponseErrorText = ex.Message;
             }
             Response.CurrentConnectionString = CurrentConnectionString;
             Response.CurrentDataStoreType = CurrentDataStoreType;
@@ -287,6 +302,12 @@ namespace BelveNex.BPAServer.Management {
             if(!IsValidLicense()) {
                return Response;
             }
+            if(!ValidateSystemOperation(theSession.User.ID, SystemPermissionType.ModifyServerProperties)) {
+               Response.ResponseErrorText = Resources.YouDoNotHaveTheRightsToCompleteThisAction;
+               Response.ResponseResultType = ResponseResultTypes.NoRightsToComplete;
+               Response.ResponseResult = false;
+               return Response;
+            }
             String CurrentConnectionString = Request.CurrentConnectionString;
             DataStoreType CurrentDataStoreType = Request.CurrentDataStoreType;
             String PreviousConnectionString = Request.PreviousConnectionString;
@@ -294,9 +315,12 @@ namespace BelveNex.BPAServer.Management {
             try {
                m_CommBridge.MigrateFromPreviousToCurrentDataStoreRequested(CurrentDataStoreType, CurrentConnectionString, PreviousDataStoreType, PreviousConnectionString);
             }
-            catch(Exception) {
+            catch(Exception ex) {
                // I do not think we should expect any errors while performing this functionality.
                // I think any errors will be serious network\system errors that cannot be dealt with from the server.
+               Response.ResponseResult = false;
+               Response.ResponseResultType = ResponseResultTypes.Failed;
+               Response.ResponseErrorText = ex.Message;
             }
             Response.CurrentConnectionString = CurrentConnectionString;
             Response.CurrentDataStoreType = CurrentDataStoreType;
@@ -323,6 +347,12 @@ namespace BelveNex.BPAServer.Management {
          try {
             if(!IsValidLicense()) {
                Response.ResponseResultType = ResponseResultTypes.InvalidLicense;
+               return Response;
+            }
+            if(!ValidateSystemOperation(theSession.User.ID, SystemPermissionType.ModifyServerProperties)) {
+               Response.ResponseErrorText = Resources.YouDoNotHaveTheRightsToCompleteThisAction;
+               Response.ResponseResultType = ResponseResultTypes.NoRightsToComplete;
+               Response.ResponseResult = false;
                return Response;
             }
             String ConnectionString = StringManager.DecryptWithMostAdvanced(Request.ConnectionString);
