@@ -100,7 +100,7 @@ namespace BelveNex.BPAServer.Management
                             return responseMessage;
                         }
                         string sMessage = string.Empty;
-                        if (!ValidateAutomationConstructForLockedBy(oTask, objLoggedInUser.ID, ref sMessage))
+                        if (!ValidateAutomationConstructForLockedBy(m_DataManager.GetRecord(oTask.ID, ConstructType.Task), objLoggedInUser.ID, ref sMessage))
                         {
                             responseMessage.ResponseResult = false;
                             responseMessage.ResponseResultType = ResponseResultTypes.ObjectAlreadyExists;
@@ -197,6 +197,9 @@ namespace BelveNex.BPAServer.Management
             catch (Exception ex)
             {
                 ExceptionManager.HandleServerException(m_EventLogSourceName, ex);
+                responseMessage.ResponseResult = false;
+                responseMessage.ResponseResultType = ResponseResultTypes.UnhandledException;
+                responseMessage.ResponseErrorText = ex.Message;
             }
 
             return responseMessage;
@@ -218,7 +221,7 @@ namespace BelveNex.BPAServer.Management
                 if (objLoggedInUser == null)
                 {
                     responseMessage.ResponseErrorText = Resources.YourUserAccountIsNoLongerRegisteredInTheSystem;
-                    responseMessage.ResponseResultType = ResponseResultTypes.ObjectAlreadyExists;
+                    responseMessage.ResponseResultType = ResponseResultTypes.UserNoLongerInSystem;
                     responseMessage.ResponseResult = false;
                     return responseMessage;
                 }
@@ -297,7 +300,7 @@ namespace BelveNex.BPAServer.Management
                             return responseMessage;
                         }
                         string sMessage = string.Empty;
-                        if (!ValidateAutomationConstructForLockedBy(oTrigger, objLoggedInUser.ID, ref sMessage))
+                        if (!ValidateAutomationConstructForLockedBy(m_DataManager.GetRecord(oTrigger.ID, ConstructType.Trigger), objLoggedInUser.ID, ref sMessage))
                         {
                             responseMessage.ResponseResult = false;
                             responseMessage.ResponseResultType = ResponseResultTypes.ObjectAlreadyExists;
@@ -400,6 +403,11 @@ namespace BelveNex.BPAServer.Management
             catch (Exception ex)
             {
                 ExceptionManager.HandleServerException(m_EventLogSourceName, ex);
+                responseMessage.ResponseResult = false;
+                responseMessage.ResponseResultType = ResponseResultTypes.UnhandledException;
+                responseMessage.ResponseErrorText = ex.Message;
+                if (!Request.UnsecureCredentials && responseMessage.Trigger != null && responseMessage.Trigger is EmailTriggerConstruct)
+                    TransportHelper.SecureEmailTrigger(responseMessage.Trigger as EmailTriggerConstruct, false);
             }
 
             return responseMessage;

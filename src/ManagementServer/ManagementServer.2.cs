@@ -104,7 +104,7 @@ namespace BelveNex.BPAServer.Management
                         }
                     }
 
-                    if (!ValidateRootFolder(destFolderID, construct.Type) )
+                    if (construct != null && !ValidateRootFolder(destFolderID, construct.Type) )
                     {
                         string error = "This object cannot be placed in this folder";
                         lock (errorMessages)

@@ -368,7 +368,7 @@ namespace BelveNex.BPAServer.Management
             });
             Tasks.Add(getWorkflowsTask);
 
-            Dictionary<string, TriggerConstruct> ListOfTriggers = new Dictionary<string, TriggerConstruct>();
+            Dictionary<string, TriggerConstruct> ListOfTriggers = new Dictionary<string, TriggerConstruct>(StringComparer.OrdinalIgnoreCase);
             var getTriggersTask = System.Threading.Tasks.Task.Factory.StartNew(() =>
             {
                 ConstructCollection ListOfTriggerObjectConstructs = m_DataManager.GetAllConstructs(ConstructType.TriggerConstruct);
@@ -432,9 +432,12 @@ namespace BelveNex.BPAServer.Management
                             }
 
                             // Finally, look up the trigger itself
-                            TriggerConstruct Trigger = ListOfTriggers[WorkItem.ConstructID];
-                            if (!ListOfTriggersThatReferenceGivenObjectID.ContainsKey(Trigger.ID))
-                                ListOfTriggersThatReferenceGivenObjectID.Add(Trigger.ID, Trigger);
+                            if (ListOfTriggers.ContainsKey(WorkItem.ConstructID))
+                            {
+                                TriggerConstruct Trigger = ListOfTriggers[WorkItem.ConstructID];
+                                if (!ListOfTriggersThatReferenceGivenObjectID.ContainsKey(Trigger.ID))
+                                    ListOfTriggersThatReferenceGivenObjectID.Add(Trigger.ID, Trigger);
+                            }
                         }
                     }
                 }

@@ -48,6 +48,7 @@ namespace BPAS_MAN.Tests
 
             Assert.Equal(ResponseResultTypes.InvalidLicense, aClient.CopyConstructs(new CopyConstructsRequestMessage { SessionID = aSessionID, ConstructIDs = { aTask.ID }, DestFolderID = TasksRootID }).ResponseResultType);
             Assert.Equal(ResponseResultTypes.InvalidLicense, aClient.ExportConstructs(new ExportConstructsRequestMessage { SessionID = aSessionID, ConstructIDs = { aTask.ID } }).ResponseResultType);
+            Assert.Equal(ResponseResultTypes.ErrorRepositoryInfo, aClient.ImportPackages(new ImportPackagesRequestMessage { SessionID = aSessionID }).ResponseResultType);
             Assert.Equal(ResponseResultTypes.InvalidLicense, aClient.TrimRevision(new TrimRevisionRequestMessage { SessionID = aSessionID, VersionTrimValue = 1 }).ResponseResultType);
             Assert.Equal(ResponseResultTypes.Maintenance, aClient.GetSnapshotInfos(new GetSnapshotInfosRequestMessage { SessionID = aSessionID, ConstructID = aTask.ID }).ResponseResultType);
             Assert.Null(aClient.GetSnapshot(new GetSnapshotRequestMessage { SessionID = aSessionID, SnapshotID = anEntryID }).Snapshot);

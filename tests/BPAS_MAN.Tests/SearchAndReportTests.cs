@@ -60,7 +60,7 @@ namespace BPAS_MAN.Tests
             Add(aFirst, "Nightly backup");
             WorkFlowConstruct aSecond = new WorkFlowConstruct();
             aSecond.Items.Add(new WorkFlowItemConstruct { ConstructID = aTask.ID.ToLower(), ConstructType = ConstructType.Task, AgentID = aGroup.ID });
-            aSecond.Triggers.Add(new WorkFlowTriggerConstruct { ConstructID = aTrigger.ID, ConstructType = ConstructType.Trigger, TriggerType = TriggerType.FileTrigger, AgentID = aGroup.ID });
+            aSecond.Triggers.Add(new WorkFlowTriggerConstruct { ConstructID = aTrigger.ID.ToUpper(), ConstructType = ConstructType.Trigger, TriggerType = TriggerType.FileTrigger, AgentID = aGroup.ID });
             Add(aSecond, "Backup on drop");
             Add(new WorkFlowConstruct(), "Unrelated");
 

@@ -262,6 +262,12 @@ namespace BelveNex.BPAServer.Management.Properties {
             }
         }
         
+        internal static string ThereWasAProblemDeletingAtLeastOneOfTheseObjects {
+            get {
+                return ResourceManager.GetString("ThereWasAProblemDeletingAtLeastOneOfTheseObjects", resourceCulture);
+            }
+        }
+        
         internal static string ThereWasAProblemDeletingTheVaultConnection {
             get {
                 return ResourceManager.GetString("ThereWasAProblemDeletingTheVaultConnection", resourceCulture);

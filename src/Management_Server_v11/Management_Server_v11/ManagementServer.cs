@@ -110,7 +110,12 @@ namespace BelveNex.BPAServer.Management
                 //delete each construct one at a time
                 foreach (var aCon in theConstructs)
                 {
-                    DeleteConstruct(aCon, theUser, theSession.SessionID);
+                    if (!DeleteConstruct(aCon, theUser, theSession.SessionID))
+                    {
+                        ReturnResponse.ResponseResult = false;
+                        ReturnResponse.ResponseResultType = ResponseResultTypes.Failed;
+                        ReturnResponse.ResponseErrorText = Properties.Resources.ThereWasAProblemDeletingAtLeastOneOfTheseObjects;
+                    }
                 }
 
                 return ReturnResponse;
@@ -118,6 +123,9 @@ namespace BelveNex.BPAServer.Management
             catch (Exception ex)
             {
                 ExceptionManager.HandleServerException(m_EventLogSourceName, ex);
+                ReturnResponse.ResponseResult = false;
+                ReturnResponse.ResponseResultType = ResponseResultTypes.UnhandledException;
+                ReturnResponse.ResponseErrorText = ex.Message;
             }
 
             return ReturnResponse;
@@ -203,6 +211,7 @@ namespace BelveNex.BPAServer.Management
             WCFDebuggingFunnel(theSession);
             ResetSessionTimeout(theSession);
             var Timeout = false;
+            var Answered = false;
             var ReturnResponse = new ImportPackagesResponseMessage();
             SetDefaultResponseMessage(Request, ReturnResponse);
 
@@ -216,6 +225,7 @@ namespace BelveNex.BPAServer.Management
                     if (IsValidLicense() == false)
                     {
                         Return.ResponseResultType = ResponseResultTypes.ErrorRepositoryInfo;
+                        ReturnResponse = Return;
                         return Return;
                     }
 
@@ -228,6 +238,7 @@ namespace BelveNex.BPAServer.Management
                         Return.ResponseErrorText = Properties.Resources.YourUserAccountIsNoLongerRegisteredInTheSystem;
                         Return.ResponseResult = false;
                         Return.ResponseResultType = ResponseResultTypes.ErrorConversionXML;
+                        ReturnResponse = Return;
                         return Return;
                     }
 
@@ -240,30 +251,37 @@ namespace BelveNex.BPAServer.Management
                     Return.ResponseErrorText = Properties.Resources.ThereWasAnErrorDuringTheImport;
                     Return.ResponseResult = false;
                     Return.ResponseResultType = ResponseResultTypes.ErrorReloadUsers;
+                    ReturnResponse = Return;
                     return Return;
                 }
 
-                //if timeout was reached, then send the message already
-                if (Timeout)
+                lock (Request)
                 {
-                    SendMessageToSpecificClientRequested(Return, theSession.SessionID);
-                }
+                    //if timeout was reached, then send the message already
+                    if (Timeout)
+                    {
+                        SendMessageToSpecificClientRequested(Return, theSession.SessionID);
+                    }
 
-                //othereise, make sure that the main thread gets the info.
-                ReturnResponse = Return;
+                    //othereise, make sure that the main thread gets the info.
+                    ReturnResponse = Return;
+                    Answered = true;
+                }
 
                 return Return;
             });
 
             //wait for warnings
             t.Wait(RECEIVE_TIMEOUT);
-            if (!t.IsCompleted)
+            lock (Request)
             {
-                ReturnResponse.ResponseResultType = ResponseResultTypes.Timeout;
-                Timeout = true;
+                if (!t.IsCompleted && !Answered)
+                {
+                    ReturnResponse.ResponseResultType = ResponseResultTypes.Timeout;
+                    Timeout = true;
+                }
+                return ReturnResponse;
             }
-
-            return ReturnResponse;
         }
         #endregion
     }

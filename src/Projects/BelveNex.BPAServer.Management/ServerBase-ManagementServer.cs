@@ -23,6 +23,7 @@ namespace BelveNex.BPAServer.Management
             WCFDebuggingFunnel(theSession);
             ResetSessionTimeout(theSession);
             bool Timeout = false;
+            bool Answered = false;
             GetAllRepositoryContentsResponseMessage ReturnResponse = new GetAllRepositoryContentsResponseMessage();
             SetDefaultResponseMessage(Request, ReturnResponse);
 
@@ -113,21 +114,27 @@ namespace BelveNex.BPAServer.Management
                     ExceptionManager.HandleServerException(m_EventLogSourceName, ex);
                 }
 
-                if (Timeout)
-                    this.SendMessageToSpecificClientRequested(Response, theSession.SessionID);
-                ReturnResponse = Response;
+                lock (Request)
+                {
+                    if (Timeout)
+                        this.SendMessageToSpecificClientRequested(Response, theSession.SessionID);
+                    ReturnResponse = Response;
+                    Answered = true;
+                }
                 return Response;
             });
 
             t.Wait(RECEIVE_TIMEOUT);
 
-            if (!t.IsCompleted)
+            lock (Request)
             {
-                ReturnResponse.ResponseResultType = ResponseResultTypes.TIMEOUT;
-                Timeout = true;
+                if (!t.IsCompleted && !Answered)
+                {
+                    ReturnResponse.ResponseResultType = ResponseResultTypes.TIMEOUT;
+                    Timeout = true;
+                }
+                return ReturnResponse;
             }
-
-            return ReturnResponse;
         }
 
         /// <summary>  Returns the list of agents connected to the BPA Server  </summary>
@@ -146,8 +153,12 @@ namespace BelveNex.BPAServer.Management
             {
                 List = m_CommBridge.GetConnectedAgentInfoListRequested();
             }
-            catch(Exception)
+            catch(Exception ex)
             {
+                ExceptionManager.HandleServerException(m_EventLogSourceName, ex);
+                Response.ResponseResult = false;
+                Response.ResponseResultType = ResponseResultTypes.UnhandledException;
+                Response.ResponseErrorText = ex.Message;
             }
             Response.ConnectionInformationList = List;
             return Response;

@@ -114,7 +114,7 @@ namespace BelveNex.BPAServer.Management
                         }
 
                         var errorMessage = string.Empty;
-                        if (!ValidateAutomationConstructForLockedBy(theWorkflow, theUser.ID, ref errorMessage))
+                        if (!ValidateAutomationConstructForLockedBy(m_DataManager.GetRecord(theWorkflow.ID, ConstructType.Workflow), theUser.ID, ref errorMessage))
                         {
                             Response.ResponseResult = false;
                             Response.ResponseResultType = ResponseResultTypes.FailureDuplicateData;
@@ -236,6 +236,9 @@ namespace BelveNex.BPAServer.Management
             catch (Exception ex)
             {
                 ExceptionManager.HandleServerException(m_EventLogSourceName, ex);
+                Response.ResponseResult = false;
+                Response.ResponseResultType = ResponseResultTypes.UnhandledException;
+                Response.ResponseErrorText = ex.Message;
             }
 
             return Response;
@@ -325,7 +328,7 @@ namespace BelveNex.BPAServer.Management
                         }
 
                         var errorMessage = string.Empty;
-                        if (!ValidateAutomationConstructForLockedBy(theProcess, theUser.ID, ref errorMessage))
+                        if (!ValidateAutomationConstructForLockedBy(m_DataManager.GetRecord(theProcess.ID, ConstructType.Process), theUser.ID, ref errorMessage))
                         {
                             Response.ResponseResult = false;
                             Response.ResponseResultType = ResponseResultTypes.FailureDuplicateData;
@@ -349,6 +352,18 @@ namespace BelveNex.BPAServer.Management
                                 return Response;
                             }
                         }                       
+
+                        // Validate that the statging changed
+                        if (theProcess.CompletionState != databaseProcess.CompletionState)
+                        {
+                            if (!ValidateOperation(theProcess, theUser.ID, ItemPermissionType.Staging))
+                            {
+                                Response.ResponseErrorText = Properties.Resources.YouDoNotHaveTheRightsToModifyThisObjectsStagingSetting;
+                                Response.ResponseResultType = ResponseResultTypes.FailureUserPermission;
+                                Response.ResponseResult = false;
+                                return Response;
+                            }
+                        }
 
                         // Validate that the locked by changed
                         if (theProcess.LockedBy != databaseProcess.LockedBy)
@@ -412,6 +427,9 @@ namespace BelveNex.BPAServer.Management
             catch (Exception ex)
             {
                 ExceptionManager.HandleServerException(m_EventLogSourceName, ex);
+                Response.ResponseResult = false;
+                Response.ResponseResultType = ResponseResultTypes.UnhandledException;
+                Response.ResponseErrorText = ex.Message;
             }
 
             return Response;

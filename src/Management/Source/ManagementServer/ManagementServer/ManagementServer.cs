@@ -121,6 +121,16 @@ namespace BelveNex.BPAServer.Management
                                     }
                                 }
 
+                                // validate no other user holds the lock, before any object is saved
+                                string strLockMessage = string.Empty;
+                                if (this.ValidateAutomationConstructForLockedBy(existingConstruct, theUser.ID, ref strLockMessage) == false)
+                                {
+                                    theResponse.ResponseResult = false;
+                                    theResponse.ResponseErrorText = strLockMessage;
+                                    theResponse.ResponseResultType = ResponseResultTypes.ValidationError;
+                                    return theResponse;
+                                }
+
                                 if (theObjectInfo.Name == existingConstruct.Name &&
                                     theObjectInfo.Notes == existingConstruct.Notes &&
                                     theObjectInfo.ParentID == existingConstruct.ParentID &&
@@ -333,6 +343,9 @@ namespace BelveNex.BPAServer.Management
             catch (Exception Ex)
             {
                 ExceptionManager.HandleServerException(this.m_EventLogSourceName, Ex);
+                theResponse.ResponseResult = false;
+                theResponse.ResponseResultType = ResponseResultTypes.UnhandledException;
+                theResponse.ResponseErrorText = Ex.Message;
             }
             return theResponse;
         }
@@ -408,7 +421,7 @@ namespace BelveNex.BPAServer.Management
                                 }
 
                                 string strMessageDescription = string.Empty;
-                                if (this.ValidateAutomationConstructForLockedBy(theConstruct, theUser.ID, ref strMessageDescription) == false)
+                                if (this.ValidateAutomationConstructForLockedBy(toValidate, theUser.ID, ref strMessageDescription) == false)
                                 {
                                     theResponse.ResponseResult = false;
                                     theResponse.ResponseErrorText = strMessageDescription;
