@@ -33,16 +33,19 @@ namespace BelveNex.BPAServer.Management
 
             switch (DataStore)
             {
+                case DataStoreType.MySQL:
                 case DataStoreType.MySQLORM:
                     aQueryBuilder.AppendLine("SELECT ConstructID, StartDateTime, ResultCode, ResultText, InstanceID, AgentID, TransactionID, WorkflowInstanceID ");
                     aQueryBuilder.AppendLine("FROM executionevents ");
                     aQueryBuilder.AppendLine(WHEREclause);
                     break;
+                case DataStoreType.SQLServer:
                 case DataStoreType.SQLServerORM:
                     aQueryBuilder.AppendLine("SELECT ConstructID, StartDateTime, ResultCode, ResultText, InstanceID, AgentID, TransactionID, WorkflowInstanceID ");
                     aQueryBuilder.AppendLine("FROM executionevents ");
                     aQueryBuilder.AppendLine(WHEREclause);
                     break;
+                case DataStoreType.Oracle:
                 case DataStoreType.OracleORM:
                     //doubles cause issues in oracle dll
                     WHEREclause = WHEREclause.Replace("\"", "");

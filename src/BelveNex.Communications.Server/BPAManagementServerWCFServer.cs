@@ -99,10 +99,14 @@ namespace BelveNex.Communications.Server
                 m_Sessions.Remove(SessionID);
             }
 
-            if (aSession.TimeoutTimer != null)
+            System.Threading.Timer aTimer = aSession.TimeoutTimer;
+            if (aTimer != null)
             {
-                aSession.TimeoutTimer.Dispose();
-                aSession.TimeoutTimer = null;
+                lock (aTimer)
+                {
+                    aTimer.Dispose();
+                    aSession.TimeoutTimer = null;
+                }
             }
         }
 

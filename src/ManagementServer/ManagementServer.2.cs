@@ -263,7 +263,7 @@ namespace BelveNex.BPAServer.Management
                                     foreach (CredentialConstruct item in allCredentialCons)
                                     {
                                         // check a global view into a credential / if the user has any mention in the system
-                                        if (item.AllowedUsers.Contains(systemRootUser) || item.AllowedUsers.Contains(theUser.ID))
+                                        if (item.AllowedUsers.IndexOf(systemRootUser, StringComparison.OrdinalIgnoreCase) >= 0 || item.AllowedUsers.IndexOf(theUser.ID, StringComparison.OrdinalIgnoreCase) >= 0)
                                         {
                                             allCredencialsNames.Add(item.Name);
                                         }
@@ -272,7 +272,7 @@ namespace BelveNex.BPAServer.Management
                                             // else check the user's enabled groups
                                             foreach (string g in userOrGroupsEnabledIDs)
                                             {
-                                                if (item.AllowedUsers.Contains(g))
+                                                if (item.AllowedUsers.IndexOf(g, StringComparison.OrdinalIgnoreCase) >= 0)
                                                 {
                                                     allCredencialsNames.Add(item.Name);
                                                     break;

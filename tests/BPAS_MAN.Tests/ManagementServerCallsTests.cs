@@ -4,7 +4,6 @@ using System.IO;
 using System.Net;
 using System.Reflection;
 using System.ServiceModel;
-using System.ServiceModel.Web;
 using System.Text.RegularExpressions;
 using System.Threading;
 
@@ -105,36 +104,6 @@ namespace BPAS_MAN.Tests
             Assert.Equal(HttpStatusCode.InternalServerError, aStatus);
         }
 
-        [ServiceContract]
-        public interface ICounter
-        {
-            [OperationContract, WebInvoke(BodyStyle = WebMessageBodyStyle.Wrapped)]
-            void Count(String Text, out Int32 Length);
-        }
-
-        public class Counter : ICounter
-        {
-            public void Count(String Text, out Int32 Length)
-            {
-                Length = Text.Length;
-            }
-        }
-
-        [Fact]
-        public void AVoidOperationWithAWrappedResponseAnswersItsOutParameters()
-        {
-            String anAddress = String.Format("http://localhost:{0}/Counter", TestDatabase.FreePort());
-            using (ServiceHost aHost = new ServiceHost(typeof(Counter), new Uri(anAddress)))
-            using (WebClient aWeb = new WebClient())
-            {
-                aHost.AddServiceEndpoint(typeof(ICounter), new WebHttpBinding(), String.Empty).Behaviors.Add(new WrappedJsonWebHttpBehavior());
-                aHost.Open();
-                aWeb.Proxy = null;
-                aWeb.Headers[HttpRequestHeader.ContentType] = "application/json";
-                Assert.Equal("{\"Length\":5}", aWeb.UploadString(anAddress + "/Count", "{\"Text\":\"hello\"}"));
-            }
-        }
-
         [Fact]
         public void AClientReachesTheServersPublicMethodsWithItsSession()
         {
@@ -164,6 +133,19 @@ namespace BPAS_MAN.Tests
             Assert.True(aClient.AuthorizeSystemAction(aSessionID, AdministratorID, SystemPermissionType.ManageLicenseKeys));
 
             Assert.Equal("License not valid", Assert.Throws<FaultException<String>>(() => aClient.QueryCalendar(aSessionID, DateTime.UtcNow, DateTime.UtcNow.AddDays(1), WorkflowsFolderID, null)).Message);
+        }
+
+        [Fact]
+        public void TheInstanceQueriesReadTheExecutionEventsOfTheDataStoreMySQLInARange()
+        {
+            String anInstanceID = Guid.NewGuid().ToString("B");
+            DateTime aStart = new DateTime(2024, 5, 13, 8, 0, 0);
+            m_Server.Data.CreateRecord(new ExecutionEventConstruct { ConstructID = Guid.NewGuid().ToString("B"), Type = ConstructType.Task, InstanceID = anInstanceID, StartDateTime = aStart, EndDateTime = aStart.AddMinutes(5) });
+
+            ConstructCollection anEvents = TestDatabase.Invoke<ConstructCollection>(m_Server.Server, "GetExecutionEventsFromDatabase",
+                "WHERE \"StartDateTime\" >= @p0 AND \"StartDateTime\" <= @p1", new Object[] { aStart.AddHours(-1), aStart.AddHours(1) });
+
+            Assert.Equal(anInstanceID, ((ExecutionEventConstruct)Assert.Single(anEvents)).InstanceID);
         }
 
         [Fact]

@@ -116,7 +116,7 @@ namespace BPAS_MAN.Tests
             throw new MissingMethodException(Target.GetType().Name, Name);
         }
 
-        internal static Int32 FreePort()
+        private static Int32 FreePort()
         {
             TcpListener aListener = new TcpListener(IPAddress.Loopback, 0);
             aListener.Start();

@@ -513,6 +513,9 @@ namespace BelveNex.BPAServer.Management
             catch(Exception Ex)
             {
                 ExceptionManager.HandleServerException(m_EventLogSourceName, Ex);
+                ResponseMessage.ResponseResult = false;
+                ResponseMessage.ResponseResultType = ResponseResultTypes.UnhandledException;
+                ResponseMessage.ResponseErrorText = Ex.Message;
             }
             return ResponseMessage;
         }
