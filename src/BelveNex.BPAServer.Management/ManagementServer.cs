@@ -1,416 +1,647 @@
-using BelveNex.BPAServer.Management.Properties;
-using BelveNex.BPAServer.Migration.v11;
-using BelveNex.Communications.Server;
-using BelveNex.Constructs.v11;
-using BelveNex.Messages.WCF;
-using BelveNex.Utilities.v11;
+#region Using Directives
+
 using System;
+using System.Collections.Generic;
+using System.ServiceModel;
+using System.Xml.Serialization;
+using System.Data;
+using System.Data.Common;
+using System.IO;
+using System.Diagnostics;
+using System.Threading;
+
+using BelveNex.Communications.Server;
+
+using BelveNex.Utilities.v11;
+
+using BelveNex.Constructs.v11;
+
+using BelveNex.Messages.WCF;
+
+using BelveNex.BPAServer.DataManager.v11;
+using BelveNex.BPAServer.Migration.v11;
+
+using BelveNex.Revisions;
+
+using BelveNex.Triggers;
+using BelveNex.Triggers.Stock.Runtime;
+using BelveNex.Triggers.Stock.UI;
+
+using BelveNex.Licensing;
+
+#endregion Using Directives
 
 namespace BelveNex.BPAServer.Management
 {
     public partial class ManagementServer : ServerBase, IBPAManagementServer, IServiceImplementor, IManagementServer, IImportHelper, IExportHelper
     {
-        public ModifyTaskResponseMessage ModifyTaskRequest(ModifyTaskRequestMessage Request, BPAManagementServerSession theSession)
+        #region Constants
+
+        private const Int32 RECEIVE_TIMEOUT = 55 * 1000;
+        private const String WAIT_FOR_DEBUGGER_INPUTFILENAME = "BPASMAN_Debug_WaitForDebugger.xml";
+        private const Int32 WAIT_FOR_DEBUGGER_TIMEPERIOD = 10000; // 10 seconds
+        private const String MESSAGEPROCESSING_PROFILING_INPUTFILENAME = "BPASMAN_Debug_MessageProcessingProfiling.xml";
+        private const String MESSAGEPROCESSING_PROFILING_OUTPUTFILENAME = "[BPASMAN - Message Processing profile].txt";
+
+        #endregion Constants
+
+        #region Variables
+
+        private BPAManagementServerWCFServer m_WCFServer;
+        private BPAManagementServerWCFServerHost m_WCFServerHost;
+        private BPAManagementService_REST m_RESTService;
+        private ExportManager m_ExportManager;
+        public RevisionManager m_RevisionManager;
+
+        private ManagementServerPropertiesConstruct m_ManagementServerProperties;
+
+        private CommBridgeInitThread theCommBridgeInitThread;
+
+        private TrimMessageQueueThread theTrimMessageQueueThread;
+
+        private ManagementServerMetricReportingThread theMetricReportingThread;
+
+        private DatabaseKeepAliveThread theDatabaseKeepAliveThread;
+
+        private TrimSnapshotsThread theTrimSnapshotsThread;
+
+        private List<KeyValuePair<UInt32, MessageBase>> m_OutputWindowMessages;
+        private UInt32 m_OutputWindowMessagesMaxIndex;
+
+        private Dictionary<String, System.Timers.Timer> m_InstanceIDToTimer;
+
+        private Boolean DataConnectionEstablished;
+
+        private Boolean m_Block;
+
+        private String m_ForecastRequestsLog;
+        private Int32 m_ForecastRequestsLogCounter;
+
+        private Boolean m_CalendarUpdating;
+
+        private Boolean USE_ASYNC_COMMBRIDGE = true;
+
+        #region Object Locks
+
+        private String m_AddCredentialLock;
+        private String m_AddVaultConnectionLock;
+        private String m_AddFolderLock;
+        private String m_AddWorkflowLock;
+        private String m_AddTaskLock;
+        private String m_AddTriggerLock;
+        private String m_AddProcessLock;
+        private String m_AddUserGroupLock;
+        private String m_AddAgentGroupLock;
+        private String m_AddAgentLock;
+        private String m_RestoreRecycleBinLock;
+        private readonly Object m_CalendarUpdatingLock = new Object();
+
+        #endregion Object Locks
+
+        #region User Login Checks
+        private Dictionary<String, List<DateTime>> m_UserIDToLoginAttempts;
+        #endregion
+
+        #endregion Variables
+
+        #region Server Base Overridden Routines
+
+        #region Start
+        public override void Start()
         {
-            WCFDebuggingFunnel(theSession);
-            ResetSessionTimeout(theSession);
-            ModifyTaskResponseMessage responseMessage = new ModifyTaskResponseMessage();
-            SetDefaultResponseMessage(Request, responseMessage);
+            Thread.Sleep(2);
 
-            try
+            String aReport = String.Empty;
+
+            aReport = String.Format("{0} (v{1}) starting...", m_EventLogSourceName, "22.1.0.64");
+            StringManager.GuardedWriteToEventLog(m_EventLogSourceName, aReport, EventLogEntryType.Information);
+
+            String aSchemaVersion = "22.1.0.64";
+
+            DataStoreType aDBType = m_ManagementServerProperties.DataStore;
+            CorrectMySqlConnectionString(m_ManagementServerProperties);
+            String aConnectionString = m_ManagementServerProperties.ConnectionString;
+
+            aReport = GenerateDatastoreConnectionReport(aDBType, aConnectionString);
+            StringManager.GuardedWriteToEventLog(m_EventLogSourceName, aReport, EventLogEntryType.Information);
+
+            ServerPropertiesConstruct aServerProperties;
+
+            if (!m_DataManager.Initialized)
             {
-                if (!IsValidLicense())
-                    return responseMessage;
-
-                UserConstruct objLoggedInUser = (UserConstruct)m_DataManager.GetRecord(theSession.User.ID, ConstructType.User);
-                if (objLoggedInUser == null)
+                switch (aDBType)
                 {
-                    responseMessage.ResponseErrorText = Resources.YourUserAccountIsNoLongerRegisteredInTheSystem;
-                    responseMessage.ResponseResultType = ResponseResultTypes.UserNoLongerInSystem;
-                    responseMessage.ResponseResult = false;
-                    return responseMessage;
-                }
-
-                responseMessage.Task = Request.Task;
-                responseMessage.Action = Request.Action;
-                TaskConstruct oTask = Request.Task;
-
-                switch (Request.Action)
-                {
-                    case ActionType.Extended: //"5*:     Extended";
-                        oTask = (TaskConstruct)m_DataManager.GetRecord(oTask.ID, ConstructType.Task);
-                        if (oTask != null)
-                            oTask.Path = m_DataManager.GetPath(oTask);
-                        responseMessage.Task = oTask;
+                    case DataStoreType.Access:
+                    case DataStoreType.OleDb:
+                        WaitForOleDbDatabaseAvailability(aConnectionString, false);
                         break;
-                    case ActionType.Add: //"2: Add";
-                        if (!ValidateOperation(oTask, objLoggedInUser.ID, ItemPermissionType.None))
-                        {
-                            responseMessage.ResponseErrorText = Resources.YouDoNotHaveTheRightsToAddATask;
-                            responseMessage.ResponseResultType = ResponseResultTypes.AccessDenied;
-                            responseMessage.ResponseResult = false;
-                            return responseMessage;
-                        }
-
-                        if (!ValidateRootFolder(oTask.ParentID, ConstructType.Task))
-                        {
-                            responseMessage.ResponseErrorText = "This task cannot be placed in this folder";
-                            responseMessage.ResponseResultType = ResponseResultTypes.ObjectAlreadyExists;
-                            responseMessage.ResponseResult = false;
-                            return responseMessage;
-                        }
-
-                        lock (m_AddTaskLock)
-                        {
-                            //Get our name together
-                            string sLocallyUniqueName = FindLocallyUniqueName(oTask.ParentID, oTask.Name, oTask.Type);
-                            //Get our server properties
-                            ServerPropertiesConstruct objServerProperties = m_DataManager.GetServerProperties("{F910794D-0969-409d-9096-BB9A5BF3D5FE}");
-
-                            //set the name of the construct
-                            oTask.Name = sLocallyUniqueName;
-                            //set the creator of the task
-                            oTask.CreatedBy = objLoggedInUser.ID;
-                            //next set the staging to whatever is in the server properties
-                            oTask.CompletionState = objServerProperties.DefaultStaging;
-                            //create the record in our system
-                            try
-                            {
-                                m_DataManager.CreateRecord(oTask);
-                                oTask = (TaskConstruct)m_DataManager.GetRecord(oTask.ID, ConstructType.Task);
-                                responseMessage.Task = oTask;
-                                m_LoggingManager.LogAddEvent(oTask, objLoggedInUser, theSession.SessionID);
-                            }
-                            catch (Exception)
-                            {
-                                responseMessage.ResponseErrorText = Resources.ThereWasAProblemAddingTheTask;
-                                responseMessage.ResponseResultType = ResponseResultTypes.ObjectAlreadyExists;
-                                responseMessage.ResponseResult = false;
-                                return responseMessage;
-                            }
-                        }
-
+                    case DataStoreType.SQLServer:
+                        WaitForSQLDatabaseAvailability(aConnectionString, false);
                         break;
-                    case ActionType.Delete: //"4: Delete";
-                        if (!ValidateOperation(oTask, objLoggedInUser.ID, ItemPermissionType.Delete))
-                        {
-                            responseMessage.ResponseErrorText = Resources.YouDoNotHaveTheRightsToDeleteATask;
-                            responseMessage.ResponseResultType = ResponseResultTypes.AccessDenied;
-                            responseMessage.ResponseResult = false;
-                            return responseMessage;
-                        }
-                        string sMessage = string.Empty;
-                        if (!ValidateAutomationConstructForLockedBy(m_DataManager.GetRecord(oTask.ID, ConstructType.Task), objLoggedInUser.ID, ref sMessage))
-                        {
-                            responseMessage.ResponseResult = false;
-                            responseMessage.ResponseResultType = ResponseResultTypes.ObjectAlreadyExists;
-                            responseMessage.ResponseErrorText = sMessage;
-                            return responseMessage;
-                        }
-                        DeleteConstruct(oTask, objLoggedInUser, theSession.SessionID);
+                    case DataStoreType.MySQL:
+                        WaitForMySqlDatabaseAvailability(aConnectionString, false);
                         break;
-                    case ActionType.Edit: //"3: Edit"
-                        TaskConstruct objExistingTask = (TaskConstruct)m_DataManager.GetRecord(oTask.ID, ConstructType.Task);
-                        responseMessage.Task = objExistingTask;
-                        if (oTask.Enabled != objExistingTask.Enabled)
-                        {
-                            if (!ValidateOperation(oTask, objLoggedInUser.ID, ItemPermissionType.Disable))
-                            {
-                                responseMessage.ResponseErrorText = Resources.YouDoNotHaveTheRightsToModifyThisObjectsEnabledSetting;
-                                responseMessage.ResponseResultType = ResponseResultTypes.AccessDenied;
-                                responseMessage.ResponseResult = false;
-                                return responseMessage;
-                            }
-                        }
-
-                        if (oTask.CompletionState != objExistingTask.CompletionState)
-                        {
-                            if (!ValidateOperation(oTask, objLoggedInUser.ID, ItemPermissionType.ModifyStaging))
-                            {
-                                responseMessage.ResponseErrorText = Resources.YouDoNotHaveTheRightsToModifyThisObjectsStagingSetting;
-                                responseMessage.ResponseResultType = ResponseResultTypes.AccessDenied;
-                                responseMessage.ResponseResult = false;
-                                return responseMessage;
-                            }
-                        }
-
-                        if (oTask.LockedBy != objExistingTask.LockedBy)
-                        {
-                            if (!ValidateOperation(objExistingTask, objLoggedInUser.ID, ItemPermissionType.Lock))
-                            {
-                                responseMessage.ResponseErrorText = Resources.YouDoNotHaveTheRightsToLockThisObject;
-                                responseMessage.ResponseResultType = ResponseResultTypes.AccessDenied;
-                                responseMessage.ResponseResult = false;
-                                return responseMessage;
-                            }
-                        }
-
-                        if (!ValidateOperation(oTask, objLoggedInUser.ID, ItemPermissionType.Edit))
-                        {
-                            responseMessage.ResponseErrorText = Resources.YouDoNotHaveTheRightsToModifyThisTask;
-                            responseMessage.ResponseResultType = ResponseResultTypes.AccessDenied;
-                            responseMessage.ResponseResult = false;
-                            return responseMessage;
-                        }
-
-                        if (objExistingTask.ParentID != oTask.ParentID)
-                        {
-                            if (!ValidateRootFolder(oTask.ParentID, ConstructType.Task))
-                            {
-                                responseMessage.ResponseErrorText = string.Format(Resources.ThisXXXCannotBePlacedInThisFolder, "task");
-                                responseMessage.ResponseResultType = ResponseResultTypes.ObjectAlreadyExists;
-                                responseMessage.ResponseResult = false;
-                                return responseMessage;
-                            }
-                        }
-                        string message = string.Empty;
-                        if (!ValidateAutomationConstructForLockedBy(objExistingTask, objLoggedInUser.ID, ref message))
-                        {
-                            responseMessage.ResponseResult = false;
-                            responseMessage.ResponseResultType = ResponseResultTypes.ObjectAlreadyExists;
-                            responseMessage.ResponseErrorText = message;
-                            return responseMessage;
-                        }
-
-                        if (oTask.Name != objExistingTask.Name)
-                        {
-                            string sOldName = objExistingTask.Name;
-                            string sLocallyUniqueName = FindLocallyUniqueName(oTask.ParentID, oTask.Name, oTask.Type);
-                            if (oTask.Name != sLocallyUniqueName)
-                            {
-                                responseMessage.ResponseErrorText = Resources.AnItemWithThatNameAlreadyExistsInThisFolder;
-                                responseMessage.ResponseResultType = ResponseResultTypes.ObjectAlreadyExists;
-                                responseMessage.ResponseResult = false;
-                                return responseMessage;
-                            }
-                            m_LoggingManager.LogRenameEvent(oTask, sOldName, objLoggedInUser, theSession.SessionID);
-                        }
-                        //now modify the record
-                        responseMessage.Task = oTask;
-                        m_DataManager.ManualUpdateRecord(oTask, theSession.User.ID);
-                        m_LoggingManager.LogEditEvent(oTask, objLoggedInUser, theSession.SessionID);
-                        break;
-                    default:
-                        break;
-                }
-            }
-            catch (Exception ex)
-            {
-                ExceptionManager.HandleServerException(m_EventLogSourceName, ex);
-                responseMessage.ResponseResult = false;
-                responseMessage.ResponseResultType = ResponseResultTypes.UnhandledException;
-                responseMessage.ResponseErrorText = ex.Message;
-            }
-
-            return responseMessage;
-        }
-
-        public ModifyTriggerResponseMessage ModifyTriggerRequest(ModifyTriggerRequestMessage Request, BPAManagementServerSession theSession)
-        {
-            WCFDebuggingFunnel(theSession);
-            ResetSessionTimeout(theSession);
-            ModifyTriggerResponseMessage responseMessage = new ModifyTriggerResponseMessage();
-            SetDefaultResponseMessage(Request, responseMessage);
-
-            try
-            {
-                if (!IsValidLicense())
-                    return responseMessage;
-
-                UserConstruct objLoggedInUser = (UserConstruct)m_DataManager.GetRecord(theSession.User.ID, ConstructType.User);
-                if (objLoggedInUser == null)
-                {
-                    responseMessage.ResponseErrorText = Resources.YourUserAccountIsNoLongerRegisteredInTheSystem;
-                    responseMessage.ResponseResultType = ResponseResultTypes.UserNoLongerInSystem;
-                    responseMessage.ResponseResult = false;
-                    return responseMessage;
-                }
-
-                responseMessage.Trigger = Request.Trigger;
-                responseMessage.Action = Request.Action;
-                TriggerConstruct oTrigger = Request.Trigger;
-
-                if (!Request.UnsecureCredentials && oTrigger != null && oTrigger is EmailTriggerConstruct)
-                    TransportHelper.SecureEmailTrigger(oTrigger as EmailTriggerConstruct, true);
-
-                switch (Request.Action)
-                {
-                    case ActionType.Extended: //"5*:     Extended";
-                        oTrigger = (TriggerConstruct)m_DataManager.GetRecord(oTrigger.ID, ConstructType.Trigger);
-                        if (oTrigger != null)
-                            oTrigger.Path = m_DataManager.GetPath(oTrigger);
-                        responseMessage.Trigger = oTrigger;
-                        break;
-                    case ActionType.Add: //"2: Add";
-                        if (!ValidateOperation(oTrigger, objLoggedInUser.ID, ItemPermissionType.None))
-                        {
-                            responseMessage.ResponseErrorText = Resources.YouDoNotHaveTheRightsToAddACondition;
-                            responseMessage.ResponseResultType = ResponseResultTypes.AccessDenied;
-                            responseMessage.ResponseResult = false;
-                            return responseMessage;
-                        }
-
-                        if (!ValidateRootFolder(oTrigger.ParentID, ConstructType.Trigger))
-                        {
-                            responseMessage.ResponseErrorText = "This trigger cannot be placed in this folder";
-                            responseMessage.ResponseResultType = ResponseResultTypes.ObjectAlreadyExists;
-                            responseMessage.ResponseResult = false;
-                            return responseMessage;
-                        }
-
-                        lock (m_AddTriggerLock)
-                        {
-
-                            //Get our name together
-                            string sLocallyUniqueName = FindLocallyUniqueName(oTrigger.ParentID, oTrigger.Name, oTrigger.Type);
-                            //Get our server properties
-                            ServerPropertiesConstruct objServerProperties = m_DataManager.GetServerProperties("{F910794D-0969-409d-9096-BB9A5BF3D5FE}");
-
-                            //set the name of the construct
-                            oTrigger.Name = sLocallyUniqueName;
-                            //set the creator of the trigger
-                            oTrigger.CreatedBy = objLoggedInUser.ID;
-                            //next set the staging to whatever is in the server properties
-                            oTrigger.CompletionState = objServerProperties.DefaultStaging;
-                            if (string.IsNullOrWhiteSpace(oTrigger.ID)) { oTrigger.NewID(); } //turns id into a guid so it will uniquely use the right thing on other servers.
-                                                                                              //create the record in our system
-                            try
-                            {
-                                m_DataManager.CreateRecord(oTrigger);
-                                oTrigger = (TriggerConstruct)m_DataManager.GetRecord(oTrigger.ID, ConstructType.Trigger);
-                                responseMessage.Trigger = oTrigger;
-                                m_LoggingManager.LogAddEvent(oTrigger, objLoggedInUser, theSession.SessionID);
-                            }
-                            catch (Exception)
-                            {
-                                responseMessage.ResponseErrorText = Resources.ThereWasAProblemAddingTheCondition;
-                                responseMessage.ResponseResultType = ResponseResultTypes.ObjectAlreadyExists;
-                                responseMessage.ResponseResult = false;
-                                return responseMessage;
-                            }
-                        }
-
-                        break;
-                    case ActionType.Delete: //"4: Delete";
-                        if (!ValidateOperation(oTrigger, objLoggedInUser.ID, ItemPermissionType.Delete))
-                        {
-                            responseMessage.ResponseErrorText = Resources.YouDoNotHaveTheRightsToDeleteACondition;
-                            responseMessage.ResponseResultType = ResponseResultTypes.AccessDenied;
-                            responseMessage.ResponseResult = false;
-                            return responseMessage;
-                        }
-                        string sMessage = string.Empty;
-                        if (!ValidateAutomationConstructForLockedBy(m_DataManager.GetRecord(oTrigger.ID, ConstructType.Trigger), objLoggedInUser.ID, ref sMessage))
-                        {
-                            responseMessage.ResponseResult = false;
-                            responseMessage.ResponseResultType = ResponseResultTypes.ObjectAlreadyExists;
-                            responseMessage.ResponseErrorText = sMessage;
-                            return responseMessage;
-                        }
-
-
-                        DeleteConstruct(oTrigger, objLoggedInUser, theSession.SessionID);
-                        break;
-                    case ActionType.Edit: //"3: Edit"
-                        TriggerConstruct objExistingTrigger = (TriggerConstruct)m_DataManager.GetRecord(oTrigger.ID, ConstructType.Trigger);
-                        responseMessage.Trigger = objExistingTrigger;
-                        if (oTrigger.Enabled != objExistingTrigger.Enabled)
-                        {
-                            if (!ValidateOperation(oTrigger, objLoggedInUser.ID, ItemPermissionType.Disable))
-                            {
-                                responseMessage.ResponseErrorText = Resources.YouDoNotHaveTheRightsToModifyThisObjectsEnabledSetting;
-                                responseMessage.ResponseResultType = ResponseResultTypes.AccessDenied;
-                                responseMessage.ResponseResult = false;
-                                return responseMessage;
-                            }
-                        }
-
-                        if (oTrigger.CompletionState != objExistingTrigger.CompletionState)
-                        {
-                            if (!ValidateOperation(oTrigger, objLoggedInUser.ID, ItemPermissionType.ModifyStaging))
-                            {
-                                responseMessage.ResponseErrorText = Resources.YouDoNotHaveTheRightsToModifyThisObjectsStagingSetting;
-                                responseMessage.ResponseResultType = ResponseResultTypes.AccessDenied;
-                                responseMessage.ResponseResult = false;
-                                return responseMessage;
-                            }
-                        }
-
-                        if (oTrigger.LockedBy != objExistingTrigger.LockedBy)
-                        {
-                            if (!ValidateOperation(objExistingTrigger, objLoggedInUser.ID, ItemPermissionType.Lock))
-                            {
-                                responseMessage.ResponseErrorText = Resources.YouDoNotHaveTheRightsToLockThisObject;
-                                responseMessage.ResponseResultType = ResponseResultTypes.AccessDenied;
-                                responseMessage.ResponseResult = false;
-                                return responseMessage;
-                            }
-                        }
-
-                        if (!ValidateOperation(oTrigger, objLoggedInUser.ID, ItemPermissionType.Edit))
-                        {
-                            responseMessage.ResponseErrorText = Resources.YouDoNotHaveTheRightsToModifyThisCondition;
-                            responseMessage.ResponseResultType = ResponseResultTypes.AccessDenied;
-                            responseMessage.ResponseResult = false;
-                            return responseMessage;
-                        }
-
-                        if (objExistingTrigger.ParentID != oTrigger.ParentID)
-                        {
-                            if (!ValidateRootFolder(oTrigger.ParentID, ConstructType.Trigger))
-                            {
-                                responseMessage.ResponseErrorText = string.Format(Resources.ThisXXXCannotBePlacedInThisFolder, "condition");
-                                responseMessage.ResponseResultType = ResponseResultTypes.ObjectAlreadyExists;
-                                responseMessage.ResponseResult = false;
-                                return responseMessage;
-                            }
-                        }
-                        string message = string.Empty;
-                        if (!ValidateAutomationConstructForLockedBy(objExistingTrigger, objLoggedInUser.ID, ref message))
-                        {
-                            responseMessage.ResponseResult = false;
-                            responseMessage.ResponseResultType = ResponseResultTypes.ObjectAlreadyExists;
-                            responseMessage.ResponseErrorText = message;
-                            return responseMessage;
-                        }
-
-                        if (oTrigger.Name != objExistingTrigger.Name)
-                        {
-                            string sOldName = objExistingTrigger.Name;
-                            string sLocallyUniqueName = FindLocallyUniqueName(oTrigger.ParentID, oTrigger.Name, oTrigger.Type);
-                            if (oTrigger.Name != sLocallyUniqueName)
-                            {
-                                responseMessage.ResponseErrorText = Resources.AnItemWithThatNameAlreadyExistsInThisFolder;
-                                responseMessage.ResponseResultType = ResponseResultTypes.ObjectAlreadyExists;
-                                responseMessage.ResponseResult = false;
-                                return responseMessage;
-                            }
-                            m_LoggingManager.LogRenameEvent(oTrigger, sOldName, objLoggedInUser, theSession.SessionID);
-                        }
-
-                        responseMessage.Trigger = oTrigger;
-                        m_DataManager.ManualUpdateRecord(oTrigger, theSession.User.ID);
-                        m_LoggingManager.LogEditEvent(oTrigger, objLoggedInUser, theSession.SessionID);
-                        NotifyAgentsOfTriggerChanges(oTrigger.ID);
+                    case DataStoreType.Oracle:
+                        WaitForOracleDatabaseAvailability(aConnectionString, false);
                         break;
                     default:
                         break;
                 }
 
-                if (!Request.UnsecureCredentials && responseMessage.Trigger != null && responseMessage.Trigger is EmailTriggerConstruct)
-                    TransportHelper.SecureEmailTrigger(responseMessage.Trigger as EmailTriggerConstruct, false);
+                if (SHUTTING_DOWN) { return; }
+
+                Int32 aSchemaVersionCheckingAttempt = 0;
+
+                while (aSchemaVersionCheckingAttempt < 10)
+                {
+                    DbConnection aConnection = null;
+                    DbCommand aCommand = null;
+                    String aCommandText = String.Empty;
+
+                    switch (aDBType)
+                    {
+                        case DataStoreType.Access:
+                        case DataStoreType.OleDb:
+                            aCommandText = "SELECT SchemaVersion FROM bpasystem";
+                            aConnection = new System.Data.OleDb.OleDbConnection(aConnectionString);
+                            aCommand = new System.Data.OleDb.OleDbCommand();
+                            break;
+                        case DataStoreType.SQLServer:
+                            aCommandText = "SELECT SchemaVersion FROM bpasystem";
+                            aConnection = new System.Data.SqlClient.SqlConnection(aConnectionString);
+                            aCommand = new System.Data.SqlClient.SqlCommand();
+                            break;
+                        case DataStoreType.MySQL:
+                            aCommandText = "SELECT SchemaVersion FROM bpasystem";
+                            aConnection = new Devart.Data.MySql.MySqlConnection(aConnectionString);
+                            aCommand = new Devart.Data.MySql.MySqlCommand();
+                            break;
+                        case DataStoreType.Oracle:
+                            aCommandText = "SELECT \"SchemaVersion\" FROM \"bpasystem\"";
+                            aConnection = new Oracle.ManagedDataAccess.Client.OracleConnection(aConnectionString);
+                            aCommand = new Oracle.ManagedDataAccess.Client.OracleCommand();
+                            break;
+                    }
+
+                    try
+                    {
+                        aSchemaVersion = LookupSchemaVersion(aConnection, aCommand, aCommandText);
+                    }
+                    catch
+                    {
+                        aSchemaVersion = String.Empty;
+                    }
+                    finally
+                    {
+                        if (aConnection != null)
+                        {
+                            if (aConnection.State == ConnectionState.Open) { aConnection.Close(); }
+                            aConnection.Dispose();
+                            aCommand.Dispose();
+                        }
+                    }
+
+                    if (aSchemaVersion != "22.1.0.64")
+                    {
+                        if (aSchemaVersionCheckingAttempt == 0) { ExceptionManager.HandleServerException(m_EventLogSourceName, new Exception("Schema version mismatch")); }
+
+                        for (Int32 i = 0; i < 30; i++)
+                        {
+                            if (SHUTTING_DOWN) { return; }
+                            Thread.Sleep(1000);
+                        }
+                        aSchemaVersionCheckingAttempt++;
+                    }
+                    else { aSchemaVersionCheckingAttempt = 10; }
+                }
+
+                if (aSchemaVersion != "22.1.0.64")
+                {
+                    aReport = String.Format(BelveNex.BPAServer.Management.Properties.Resources.CannotContinueLoadingAtThisTimeSchemaDifference, m_EventLogSourceName, "BelveNex Execution Server");
+                    StringManager.GuardedWriteToEventLog(m_EventLogSourceName, aReport, EventLogEntryType.Error);
+
+                    throw new DataMisalignedException();
+                }
+
+                switch (aDBType)
+                {
+                    case DataStoreType.Access:
+                    case DataStoreType.OleDb:
+                        SafelyLoadOleDbDatabaseData(aConnectionString);
+                        break;
+                    case DataStoreType.SQLServer:
+                        SafelyLoadSQLDatabaseData(aConnectionString);
+                        break;
+                    case DataStoreType.MySQL:
+                        SafelyLoadMySqlDatabaseData(aConnectionString);
+                        break;
+                    case DataStoreType.Oracle:
+                        SafelyLoadOracleDatabaseData(aConnectionString);
+                        break;
+                }
+
+                aReport = BelveNex.BPAServer.Management.Properties.Resources.DataStoreConnected;
+                StringManager.GuardedWriteToEventLog(m_EventLogSourceName, aReport, EventLogEntryType.Information);
+            }
+
+            LoadServerProperties();
+            aServerProperties = m_DataManager.GetServerProperties("{F910794D-0969-409d-9096-BB9A5BF3D5FE}");
+            m_ServerProperties = aServerProperties;
+
+            ImportSamples();
+
+            m_LicenseManager = new LicensingManagerCOMWrapper();
+            m_LoggingManager.LicenseManager = m_LicenseManager;
+
+            m_LoggingManager.Start();
+
+            theCommBridgeInitThread.Start();
+            theTrimMessageQueueThread.Start();
+            theMetricReportingThread.Start();
+            theDatabaseKeepAliveThread.Start();
+            theTrimSnapshotsThread.Start();
+
+
+            m_WCFServerHost.UseSecurity = aServerProperties.UseSSL;
+            m_WCFServerHost.CertStoreLocation = aServerProperties.CertStoreLocation;
+            m_WCFServerHost.CertStoreName = aServerProperties.CertStoreName;
+            m_WCFServerHost.CertSearchType = aServerProperties.CertSearchType;
+            m_WCFServerHost.CertSearchValue = aServerProperties.CertSearchValue;
+            m_WCFServerHost.Init();
+
+            m_WCFServer.TCPServiceHost = m_WCFServerHost.TCPServiceHost;
+            m_WCFServer.HTTPServiceHost = m_WCFServerHost.HTTPServiceHost;
+
+            m_WCFServerHost = null;
+
+            
+
+            m_WCFServer.Open();
+
+            if (InfoManagerConstants.MASTER_SWITCH)
+            {
+                m_RESTService.Init();
+                m_RESTService.Open();
+            }
+
+            aReport = String.Format(BelveNex.BPAServer.Management.Properties.Resources.OnlineAndFullyOperational, m_EventLogSourceName);
+            StringManager.GuardedWriteToEventLog(m_EventLogSourceName, aReport, EventLogEntryType.Information);
+        }
+        #endregion Start
+
+        #region Stop
+        public override void Stop()
+        {
+            try
+            {
+                SHUTTING_DOWN = true;
+            
+                SaveServerProperties();
+                m_DataManager.Flush();
+                m_DataManager.UnloadDataAdapter();
+                m_WCFServer.Close();
+
+                m_LoggingManager.Stop();
+                theCommBridgeInitThread.Stop();
+                theTrimMessageQueueThread.Stop();
+                theMetricReportingThread.Stop();
+                theDatabaseKeepAliveThread.Stop();
+                theTrimSnapshotsThread.Stop();
             }
             catch (Exception ex)
             {
                 ExceptionManager.HandleServerException(m_EventLogSourceName, ex);
-                responseMessage.ResponseResult = false;
-                responseMessage.ResponseResultType = ResponseResultTypes.UnhandledException;
-                responseMessage.ResponseErrorText = ex.Message;
-                if (!Request.UnsecureCredentials && responseMessage.Trigger != null && responseMessage.Trigger is EmailTriggerConstruct)
-                    TransportHelper.SecureEmailTrigger(responseMessage.Trigger as EmailTriggerConstruct, false);
+            }
+        }
+        #endregion Stop
+        #endregion Service Base Overridden Routines
+
+        private void ImportSamples()
+        {
+            String aFilename = Path.Combine(InfoManager.GetExePath(), "WorkflowSamples.ampkg");
+            if (File.Exists(aFilename))
+            {
+                String aSamples = FileUtilities.ReadAllText(aFilename);
+
+                List<String> anExportPackages = new List<String>();
+                anExportPackages.Add(aSamples);
+
+                ImportManager anImportManager = new ImportManager();
+                anImportManager.DataManager = m_DataManager;
+                anImportManager.ImportHelper = this;
+
+                ImportPackagesRequest anImportRequest = new ImportPackagesRequest();
+                anImportRequest.PackagesXml = anExportPackages;
+                anImportRequest.FolderID = "{589D12C2-1282-4466-B7E3-FE547509AF31}";
+                anImportRequest.FolderContentsType = ConstructType.Template;
+
+                ImportPackagesResponse anImportResponse = null;
+
+                anImportResponse = anImportManager.ImportPackages(anImportRequest, "{F910794D-0969-409d-9096-BB9A5BF3D5FE}", String.Empty, false);
+
+                foreach (ImportConflict anImportConflict in anImportResponse.ImportConflicts)
+                    anImportConflict.ResolutionType = ConflictResolutionType.Override;
+                anImportRequest.ImportConflicts = anImportResponse.ImportConflicts;
+
+                anImportResponse = anImportManager.ImportPackages(anImportRequest, "{F910794D-0969-409d-9096-BB9A5BF3D5FE}", String.Empty, false);
+
+                anImportManager.DataManager = null;
+                anImportManager.ImportHelper = null;
+
+                StringManager.GuardedWriteToEventLog(m_EventLogSourceName, "Samples imported.", EventLogEntryType.Information);
+
+                FileUtilities.Delete(aFilename);
+            }
+        }
+
+        #region Management Server Property Routines
+
+        #region new pattern
+
+
+        protected void LoadManagementServerProperties()
+        {
+            m_ManagementServerProperties.LoadFromXml(InfoManager.ServerDatabaseFolder + "\\ManagementServer.config.xml");
+        }
+
+        protected override void LoadServerProperties()
+        {
+            base.LoadServerProperties();
+        }
+
+        protected override void SaveServerProperties()
+        {
+            m_ManagementServerProperties.SaveToXml(InfoManager.ServerDatabaseFolder + "\\ManagementServer.config.xml");
+        }
+        #endregion
+
+        #endregion Management Server Property Routines
+
+        #region Old Patterns
+
+        public String FindLocallyUniqueName(String FolderID, String ConstructName, ConstructType ConstructType)
+        {
+            List<AutomationObjectInfoConstruct> anAOIs = GetObjectInfosOfFolderContents(FolderID, ConstructType);
+
+            Int32 aCount = 0;
+
+            String aName = ConstructName;
+
+            Boolean aFound;
+            do
+            {
+                aFound = false;
+                foreach (AutomationObjectInfoConstruct anAOI in anAOIs)
+                {
+                    if (anAOI.AutomationObjectType == ConstructType)
+                    {
+                        if (anAOI.Name == aName)
+                        {
+                            aCount++;
+                            aName = String.Format("{0} ({1})", ConstructName, aCount.ToString());
+                            aFound = true;
+
+                        }
+                    }
+                }
+            }
+            while (aFound);
+
+            return aName;
+        }
+
+        public List<AutomationObjectInfoConstruct> GetObjectInfosOfFolderContents(String FolderID)
+        {
+            return GetObjectInfosOfFolderContents(FolderID, ConstructType.Undefined);
+        }
+        private List<AutomationObjectInfoConstruct> GetObjectInfosOfFolderContents(String FolderID, ConstructType theType)
+        {
+            List<AutomationObjectInfoConstruct> anInfos = new List<AutomationObjectInfoConstruct>();
+            Dictionary<String, UserConstruct> aUserStore = null;
+
+            ConstructCollection aContructCollection = m_DataManager.GetConstructInfosByParentID(ConstructType.Folder, FolderID);
+
+            for (Int32 i = 0; i < aContructCollection.Count; i++)
+            {
+                AutomationObjectInfoConstruct anAutomationObjectInfo = (AutomationObjectInfoConstruct)aContructCollection[i];
+                if (aUserStore == null) { aUserStore = GetFolderIDToUser(); }
+                if (aUserStore.ContainsKey(anAutomationObjectInfo.ID))
+                {
+                    UserConstruct aUserConstruct = aUserStore[anAutomationObjectInfo.ID];
+                    anAutomationObjectInfo.MetaData = String.Format(BelveNex.BPAServer.Management.Properties.Resources.LinkedToUser, aUserConstruct.Name);
+                }
+                anInfos.Add(anAutomationObjectInfo);
+            }
+            if ((theType == ConstructType.Template) || (theType == ConstructType.Undefined))
+            {
+                ConstructCollection aContructCollection2 = m_DataManager.GetConstructInfosByParentID(ConstructType.Template, FolderID);
+                for (Int32 j = 0; j < aContructCollection2.Count; j++)
+                {
+                    AutomationObjectInfoConstruct aTemplateInfo = (AutomationObjectInfoConstruct)aContructCollection2[j];
+                    anInfos.Add(aTemplateInfo);
+                }
+            }
+            if ((theType == ConstructType.ValueList) || (theType == ConstructType.Undefined))
+            {
+
+                ConstructCollection aContructCollection4 = m_DataManager.GetConstructInfosByParentID(ConstructType.ValueList, FolderID);
+                for (Int32 l = 0; l < aContructCollection4.Count; l++)
+                {
+                    AutomationObjectInfoConstruct aValueListInfo = (AutomationObjectInfoConstruct)aContructCollection4[l];
+                    anInfos.Add(aValueListInfo);
+                }
             }
 
-            return responseMessage;
+            if ((theType == ConstructType.ExecutionEnvironment) || (theType == ConstructType.Undefined))
+            {
+
+                ConstructCollection aContructCollectionExecEnv = m_DataManager.GetConstructInfosByParentID(ConstructType.ExecutionEnvironment, FolderID);
+                for (Int32 l = 0; l < aContructCollectionExecEnv.Count; l++)
+                {
+                    AutomationObjectInfoConstruct anExecEnvInfos = (AutomationObjectInfoConstruct)aContructCollectionExecEnv[l];
+                    anInfos.Add(anExecEnvInfos);
+                }
+            }
+
+            if ((theType == ConstructType.Trigger) || (theType == ConstructType.Undefined))
+            {
+
+                ConstructCollection aContructCollection10 = m_DataManager.GetConstructInfosByParentID(ConstructType.Trigger, FolderID);
+                for (Int32 m = 0; m < aContructCollection10.Count; m++)
+                {
+                    AutomationObjectInfoConstruct aTriggerInfo = (AutomationObjectInfoConstruct)aContructCollection10[m];
+                    anInfos.Add(aTriggerInfo);
+                }
+            }
+
+            foreach (ConstructType aKind in new ConstructType[] { ConstructType.Workflow, ConstructType.Task, ConstructType.Process })
+            {
+                if ((theType == aKind) || (theType == ConstructType.Undefined))
+                {
+                    foreach (AutomationObjectInfoConstruct anInfo in m_DataManager.GetConstructInfosByParentID(aKind, FolderID))
+                        anInfos.Add(anInfo);
+                }
+            }
+
+            if ((theType == ConstructType.User) || (theType == ConstructType.Undefined))
+            {
+
+                ConstructCollection aContructCollection12 = m_DataManager.GetConstructInfosByParentID(ConstructType.User, FolderID);
+                for (Int32 n = 0; n < aContructCollection12.Count; n++)
+                {
+                    AutomationObjectInfoConstruct aUserInfo = (AutomationObjectInfoConstruct)aContructCollection12[n];
+                    anInfos.Add(aUserInfo);
+                }
+            }
+
+            if ((theType == ConstructType.UserGroup) || (theType == ConstructType.Undefined))
+            {
+
+                ConstructCollection aContructCollection8 = m_DataManager.GetConstructInfosByParentID(ConstructType.UserGroup, FolderID);
+                for (Int32 o = 0; o < aContructCollection8.Count; o++)
+                {
+                    AutomationObjectInfoConstruct aUserGroupInfo = (AutomationObjectInfoConstruct)aContructCollection8[o];
+                    anInfos.Add(aUserGroupInfo);
+                }
+            }
+
+            if ((theType == ConstructType.AgentGroup) || (theType == ConstructType.Undefined))
+            {
+
+                ConstructCollection aContructCollection11 = m_DataManager.GetConstructInfosByParentID(ConstructType.AgentGroup, FolderID);
+                for (Int32 p = 0; p < aContructCollection11.Count; p++)
+                {
+                    AutomationObjectInfoConstruct anAgentGroupInfo = (AutomationObjectInfoConstruct)aContructCollection11[p];
+                    anInfos.Add(anAgentGroupInfo);
+                }
+            }
+
+            if ((theType == ConstructType.Credential) || (theType == ConstructType.Undefined))
+            {
+                ConstructCollection aContructCollection11 = m_DataManager.GetConstructInfosByParentID(ConstructType.Credential, FolderID);
+                for (Int32 p = 0; p < aContructCollection11.Count; p++)
+                {
+                    AutomationObjectInfoConstruct anCredentialInofo = (AutomationObjectInfoConstruct)aContructCollection11[p];
+                    anInfos.Add(anCredentialInofo);
+                }
+            }
+
+            return anInfos;
         }
+
+        private List<AutomationConstruct> GetFolderContents(String FolderID, ConstructType theType)
+        {
+            List<AutomationConstruct> anAutomationConstructs = new List<AutomationConstruct>();
+            Dictionary<String, UserConstruct> aUserStore = null;
+
+            ConstructCollection aContructCollection = m_DataManager.GetConstructsByParentID(ConstructType.Folder, FolderID);
+
+            for (Int32 i = 0; i < aContructCollection.Count; i++)
+            {
+                AutomationConstruct anAutomationObject = (AutomationConstruct)aContructCollection[i];
+                if (aUserStore == null) { aUserStore = GetFolderIDToUser(); }
+                if (aUserStore.ContainsKey(anAutomationObject.ID))
+                {
+                    UserConstruct aUserConstruct = aUserStore[anAutomationObject.ID];
+                }
+                anAutomationConstructs.Add(anAutomationObject);
+            }
+            if ((theType == ConstructType.Template) || (theType == ConstructType.Undefined))
+            {
+
+                ConstructCollection aContructCollection2 = m_DataManager.GetConstructsByParentID(ConstructType.Template, FolderID);
+                for (Int32 j = 0; j < aContructCollection2.Count; j++)
+                {
+                    AutomationConstruct aTemplate = (AutomationConstruct)aContructCollection2[j];
+                    anAutomationConstructs.Add(aTemplate);
+                }
+            }
+            if ((theType == ConstructType.ValueList) || (theType == ConstructType.Undefined))
+            {
+                ConstructCollection aContructCollection4 = m_DataManager.GetConstructsByParentID(ConstructType.ValueList, FolderID);
+                for (Int32 l = 0; l < aContructCollection4.Count; l++)
+                {
+                    AutomationConstruct aList = (AutomationConstruct)aContructCollection4[l];
+                    anAutomationConstructs.Add(aList);
+                }
+            }
+
+            if ((theType == ConstructType.Credential) || (theType == ConstructType.Undefined))
+            {
+                ConstructCollection aContructCollectionCredentials = m_DataManager.GetConstructsByParentID(ConstructType.Credential, FolderID);
+                for (Int32 l = 0; l < aContructCollectionCredentials.Count; l++)
+                {
+                    AutomationConstruct aCredential = (AutomationConstruct)aContructCollectionCredentials[l];
+                    anAutomationConstructs.Add(aCredential);
+                }
+            }
+
+            if ((theType == ConstructType.ExecutionEnvironment) || (theType == ConstructType.Undefined))
+            {
+                ConstructCollection aContructCollectionExecEnv = m_DataManager.GetConstructsByParentID(ConstructType.ExecutionEnvironment, FolderID);
+                for (Int32 l = 0; l < aContructCollectionExecEnv.Count; l++)
+                {
+                    AutomationConstruct anExecEnv = (AutomationConstruct)aContructCollectionExecEnv[l];
+                    anAutomationConstructs.Add(anExecEnv);
+                }
+            }
+
+            if ((theType == ConstructType.Trigger) || (theType == ConstructType.Undefined))
+            {
+                ConstructCollection aContructCollection10 = m_DataManager.GetConstructsByParentID(ConstructType.Trigger, FolderID);
+                for (Int32 m = 0; m < aContructCollection10.Count; m++)
+                {
+                    AutomationConstruct aTrigger = (AutomationConstruct)aContructCollection10[m];
+                    anAutomationConstructs.Add(aTrigger);
+                }
+            }
+
+            if ((theType == ConstructType.User) || (theType == ConstructType.Undefined))
+            {
+
+                ConstructCollection aContructCollection12 = m_DataManager.GetConstructsByParentID(ConstructType.User, FolderID);
+                for (Int32 n = 0; n < aContructCollection12.Count; n++)
+                {
+                    AutomationConstruct aUser = (AutomationConstruct)aContructCollection12[n];
+                    anAutomationConstructs.Add(aUser);
+                }
+            }
+
+            if ((theType == ConstructType.UserGroup) || (theType == ConstructType.Undefined))
+            {
+
+                ConstructCollection aContructCollection8 = m_DataManager.GetConstructsByParentID(ConstructType.UserGroup, FolderID);
+                for (Int32 o = 0; o < aContructCollection8.Count; o++)
+                {
+                    AutomationConstruct aUserGroup = (AutomationConstruct)aContructCollection8[o];
+                    anAutomationConstructs.Add(aUserGroup);
+                }
+            }
+
+            if ((theType == ConstructType.AgentGroup) || (theType == ConstructType.Undefined))
+            {
+
+                ConstructCollection aContructCollection11 = m_DataManager.GetConstructsByParentID(ConstructType.AgentGroup, FolderID);
+                for (Int32 p = 0; p < aContructCollection11.Count; p++)
+                {
+                    AutomationConstruct anAgentGroup = (AutomationConstruct)aContructCollection11[p];
+                    anAutomationConstructs.Add(anAgentGroup);
+                }
+            }
+
+
+
+
+            return anAutomationConstructs;
+        }
+
+        private void NotifyAgentsOfTriggerChanges(string TriggerID)
+        {
+            // Go grab the collection of workflows
+            ConstructCollection aWorkflows = m_DataManager.GetAllWorkflows(false);
+            NotifyAgentsOfTriggerChanges(TriggerID, aWorkflows);
+        }
+
+        #endregion
     }
 }
