@@ -21,7 +21,7 @@ namespace BelveNex.BPAServer.Management
             List<string> PathsToRun = null;
             List<string> agentIDs = null;
             List<string> agentGroupIDs = null;
-            Dictionary<string, string> avariables = null;
+            Dictionary<string, string> variables = null;
 
             if (theType == ConstructType.Task)
             {
@@ -31,7 +31,7 @@ namespace BelveNex.BPAServer.Management
                 PathsToRun = theRequest.TaskPaths;
                 agentIDs = theRequest.AgentIDs;
                 agentGroupIDs = theRequest.AgentGroupIDs;
-                avariables = theRequest.Variables;
+                variables = theRequest.Variables;
 
                 ReturnResponse = new RunTasksResponseMessage();
             }
@@ -72,27 +72,27 @@ namespace BelveNex.BPAServer.Management
                     ReturnResponse.ResponseResultType = ResponseResultTypes.NotAuthenticatedUser;
                     return ReturnResponse;
                 }
-                ConstructCollection ConstructsToDisplay = null;
+                ConstructCollection AllConstructs = null;
                 Dictionary<string, FolderConstruct> folders = null;
 
-                List<AutomationConstruct> temp = new List<AutomationConstruct>();
+                List<AutomationConstruct> constructsToRun = new List<AutomationConstruct>();
 
                 for (int i = 0; i < NamesToRun.Count; i++)
                 {
                     try
                     {
-                        string NameToDelete = NamesToRun[i];
+                        string NameToRun = NamesToRun[i];
 
                         if (PathsToRun == null || PathsToRun.Count==0)
                         {
-                            if (ConstructsToDisplay == null) ConstructsToDisplay = m_DataManager.GetAllConstructs(theType);
+                            if (AllConstructs == null) AllConstructs = m_DataManager.GetAllConstructs(theType);
                             List<AutomationConstruct> matchingConstructs = new List<AutomationConstruct>();
 
-                            for (int j = 0; j < ConstructsToDisplay.Count; j++)
+                            for (int j = 0; j < AllConstructs.Count; j++)
                             {
-                                AutomationConstruct theConstruct = (AutomationConstruct)ConstructsToDisplay[j];
+                                AutomationConstruct theConstruct = (AutomationConstruct)AllConstructs[j];
 
-                                if (theConstruct.Name.ToLower() == NameToDelete.ToLower()) matchingConstructs.Add(theConstruct);
+                                if (theConstruct.Name.ToLower() == NameToRun.ToLower()) matchingConstructs.Add(theConstruct);
                             }
 
                             switch (matchingConstructs.Count)
@@ -103,7 +103,7 @@ namespace BelveNex.BPAServer.Management
                                     break;
                                 case 1:
                                     AutomationConstruct gotConstruct = matchingConstructs[0];
-                                    temp.Add(gotConstruct);
+                                    constructsToRun.Add(gotConstruct);
 
 
                                     break;
@@ -113,9 +113,9 @@ namespace BelveNex.BPAServer.Management
                                     {
                                         folders = new Dictionary<string, FolderConstruct>();
                                         ConstructCollection allFolders = m_DataManager.GetAllConstructs(ConstructType.Folder);
-                                        for (int gg= 0; gg < allFolders.Count; gg++)
+                                        for (int folderIndex= 0; folderIndex < allFolders.Count; folderIndex++)
                                         {
-                                            FolderConstruct fo = (FolderConstruct)allFolders[gg];
+                                            FolderConstruct fo = (FolderConstruct)allFolders[folderIndex];
                                             folders.Add(fo.ID, fo);
                                         }
                                     }
@@ -137,12 +137,12 @@ namespace BelveNex.BPAServer.Management
                                     }
                                     if (theType == ConstructType.Task)
                                     {
-                                        ReturnResponse.ResponseErrorText = string.Format(Properties.Resources.MultipleTasksWithTheNameXFound, NameToDelete);
+                                        ReturnResponse.ResponseErrorText = string.Format(Properties.Resources.MultipleTasksWithTheNameXFound, NameToRun);
                                         (ReturnResponse as RunTasksResponseMessage).PathsOfNonuniqueTasks = matchingPaths;
                                     }
                                     else if (theType == ConstructType.BelvenexProcess)
                                     {
-                                        ReturnResponse.ResponseErrorText = string.Format("Multiple processes with the name '{0}' found", NameToDelete);
+                                        ReturnResponse.ResponseErrorText = string.Format("Multiple processes with the name '{0}' found", NameToRun);
                                         (ReturnResponse as RunProcessesResponseMessage).PathsOfNonuniqueProcesses = matchingPaths;
                                     }
                                     ReturnResponse.ResponseResult = false;
@@ -160,32 +160,32 @@ namespace BelveNex.BPAServer.Management
                             if (theType==ConstructType.BelvenexProcess)
                                 ParentToSearch = "{8E19BEB0-9625-4810-AF6E-5EAD7069E83C}";
 
-                            for (int q=1;q<splits.Length;q++)
+                            for (int level=1;level<splits.Length;level++)
                             {
-                                string nextFolderName = splits[q].ToLower();
+                                string nextFolderName = splits[level].ToLower();
                                 currentParent = string.Empty;
                                 
-                                ConstructCollection fo = m_DataManager.GetConstructInfosByParentID(ConstructType.Folder, ParentToSearch);
-                                for(int qq=0;qq< fo.Count;qq++)
+                                ConstructCollection childFolders = m_DataManager.GetConstructInfosByParentID(ConstructType.Folder, ParentToSearch);
+                                for(int childIndex=0;childIndex< childFolders.Count;childIndex++)
                                 {
-                                    AutomationObjectInfoConstruct te = (AutomationObjectInfoConstruct)fo[qq];
-                                    if (te.Name.ToLower() == nextFolderName) currentParent = te.ID;
+                                    AutomationObjectInfoConstruct folderInfo = (AutomationObjectInfoConstruct)childFolders[childIndex];
+                                    if (folderInfo.Name.ToLower() == nextFolderName) currentParent = folderInfo.ID;
                                 }
                                 ParentToSearch = currentParent;
                                 if (string.IsNullOrEmpty(currentParent)) break;
                             }
                             AutomationConstruct final = null;
-                            ConstructCollection fins = m_DataManager.GetConstructsByParentID(theType, ParentToSearch);
-                            for(int qqq=0;qqq<fins.Count;qqq++)
+                            ConstructCollection constructsInFolder = m_DataManager.GetConstructsByParentID(theType, ParentToSearch);
+                            for(int constructIndex=0;constructIndex<constructsInFolder.Count;constructIndex++)
                             {
-                                AutomationConstruct fi = (AutomationConstruct)fins[qqq];
-                                if (fi.Name.ToLower()==NameToDelete.ToLower())
+                                AutomationConstruct candidate = (AutomationConstruct)constructsInFolder[constructIndex];
+                                if (candidate.Name.ToLower()==NameToRun.ToLower())
                                 {
-                                    final = fi;
+                                    final = candidate;
                                     break;
                                 }
                             }
-                            if (final != null) temp.Add(final);
+                            if (final != null) constructsToRun.Add(final);
                         }
                         
                     }
@@ -209,11 +209,10 @@ namespace BelveNex.BPAServer.Management
                 {
                     try
                     {
-                        string IDToDelete = IDsToRun[i];
-                        string guid = Guid.NewGuid().ToString();
+                        string IDToRun = IDsToRun[i];
 
-                        AutomationConstruct GotConstruct = m_DataManager.GetRecord(IDToDelete, theType);
-                        if (GotConstruct != null) temp.Add(GotConstruct);
+                        AutomationConstruct GotConstruct = m_DataManager.GetRecord(IDToRun, theType);
+                        if (GotConstruct != null) constructsToRun.Add(GotConstruct);
 
 
                     }
@@ -227,7 +226,7 @@ namespace BelveNex.BPAServer.Management
                     }
                 }
 
-                if (temp.Count == 0)
+                if (constructsToRun.Count == 0)
                 {
                     if (theType == ConstructType.Task) ReturnResponse.ResponseErrorText = "No tasks found"; else if (theType == ConstructType.BelvenexProcess) ReturnResponse.ResponseErrorText = "No processes found";
                     ReturnResponse.ResponseResultType = ResponseResultTypes.ObjectNameInvalid;
@@ -237,7 +236,7 @@ namespace BelveNex.BPAServer.Management
                 List<string> instanceIDs = new List<string>();
 
 
-                foreach (AutomationConstruct tsk in temp)
+                foreach (AutomationConstruct tsk in constructsToRun)
                 {
                     if (!ValidateOperation(tsk, sessionUser.ID, ItemPermissionType.Execute))
                     {
@@ -429,7 +428,7 @@ namespace BelveNex.BPAServer.Management
                         try
                         {
 
-                            newInstance = m_CommBridge.StartWorkflowFromGUIRequested(wfc, breakpoints, startupInputParameters, theSession.SessionID, false, requestID, sessionUser, avariables);
+                            newInstance = m_CommBridge.StartWorkflowFromGUIRequested(wfc, breakpoints, startupInputParameters, theSession.SessionID, false, requestID, sessionUser, variables);
                         }
                         catch (Exception ex)
                         {
