@@ -156,9 +156,9 @@ namespace BelveNex.BPAServer.Management
                             string thePath = PathsToRun[i];
                             string[] splits = thePath.Split(new string[] { @"\" }, StringSplitOptions.RemoveEmptyEntries);
                             string currentParent = string.Empty;
-                            string ParentToSearch = "{E893A7FD-2758-4315-9181-93F8728332E5}";
+                            string ParentToSearch = ItemFactory.TasksRootFolderID;
                             if (theType==ConstructType.BelvenexProcess)
-                                ParentToSearch = "{8E19BEB0-9625-4810-AF6E-5EAD7069E83C}";
+                                ParentToSearch = ItemFactory.ProcessesRootFolderID;
 
                             for (int level=1;level<splits.Length;level++)
                             {
@@ -407,7 +407,7 @@ namespace BelveNex.BPAServer.Management
                         WorkFlowConstruct wfc = new WorkFlowConstruct();
                         wfc.ParentID = "{7A6D4D66-90FF-404D-807B-97C403F6198A}";
                         wfc.Name = "This is a meta workflow";
-                        wfc.CreatedBy = "{F910794D-0969-409d-9096-BB9A5BF3D5FE}";
+                        wfc.CreatedBy = ServerConstants.c_BuiltInHLUser;
 
 
                         WorkFlowItemConstruct wfic = new WorkFlowItemConstruct();

@@ -427,26 +427,26 @@ namespace BelveNex.BPAServer.Management
                         FolderContainingThisTask.Add(new AutomationObjectInfoConstruct(CurrentParentFolder));
                         CurrentAutomation = CurrentParentFolder;
                     }
-                    else if(CurrentAutomation.ParentID.ToLower() == "{E893A7FD-2758-4315-9181-93F8728332E5}".ToLower())
+                    else if(CurrentAutomation.ParentID.ToLower() == ItemFactory.TasksRootFolderID.ToLower())
                     { //This is the task root node GUID - this is hackish getting this directly, but this is consistent with GetFolders
-                        AutomationObjectInfoConstruct TaskRootNode = null;
-                        TaskRootNode = new AutomationObjectInfoConstruct();
-                        TaskRootNode.ID = "{B1114A8C-6429-49ca-85AA-B09711BBCAB6}";
-                        TaskRootNode.ParentID = string.Empty;
-                        TaskRootNode.Name = StringManager.REPOSITORY_ROOTNODE_CAPTION;
-                        TaskRootNode.AutomationObjectType = ConstructType.Folder;
-                        TaskRootNode.CreatedBy = "{F910794D-0969-409d-9096-BB9A5BF3D5FE}";
+                        AutomationObjectInfoConstruct RepositoryRootNode = null;
+                        RepositoryRootNode = new AutomationObjectInfoConstruct();
+                        RepositoryRootNode.ID = ServerConstants.c_DefaultFolderForPlan;
+                        RepositoryRootNode.ParentID = string.Empty;
+                        RepositoryRootNode.Name = StringManager.REPOSITORY_ROOTNODE_CAPTION;
+                        RepositoryRootNode.AutomationObjectType = ConstructType.Folder;
+                        RepositoryRootNode.CreatedBy = ServerConstants.c_BuiltInHLUser;
 
                         AutomationObjectInfoConstruct TasksFolder = null;
                         TasksFolder = new AutomationObjectInfoConstruct();
-                        TasksFolder.ID = "{E893A7FD-2758-4315-9181-93F8728332E5}";
-                        TasksFolder.ParentID = "{B1114A8C-6429-49ca-85AA-B09711BBCAB6}"; //Hardcoded parent ID of task root node...
+                        TasksFolder.ID = ItemFactory.TasksRootFolderID;
+                        TasksFolder.ParentID = ServerConstants.c_DefaultFolderForPlan;
                         TasksFolder.Name = StringManager.TASK_ROOTNODE_CAPTION;
                         TasksFolder.AutomationObjectType = ConstructType.Folder;
                         TasksFolder.CreatedBy = "{6AD627E8-373B-4104-81B7-9670A9D2F430}";
 
                         FolderContainingThisTask.Add(TasksFolder);
-                        FolderContainingThisTask.Add(TaskRootNode);
+                        FolderContainingThisTask.Add(RepositoryRootNode);
 
                         CurrentAutomation = null; //Stop the search
                     }

@@ -138,7 +138,7 @@ namespace BelveNex.BPAServer.Management
                     {
                         string[] pathParts = Request.WorkFlowPath.Split(new string[] { "\\" }, StringSplitOptions.RemoveEmptyEntries);
                         string folderID = string.Empty;
-                        string parentID = "{589D12C2-1282-4466-B7E3-FE547509AF31}";
+                        string parentID = ItemFactory.WorkflowsRootFolderID;
                         for (int i = 1; i < pathParts.Length; i++)
                         {
                             string folderName = pathParts[i].ToLower();
