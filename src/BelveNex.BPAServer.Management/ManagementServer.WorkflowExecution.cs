@@ -201,11 +201,11 @@ namespace BelveNex.BPAServer.Management
                     }
 
                     List<string> startedIDs = new List<string>();
-                    string instanceGuid = InfoManager.NewGUID();
+                    string requestID = InfoManager.NewGUID();
                     try
                     {
                         startedIDs = m_CommBridge.StartWorkflowFromGUIRequested(workflowToRun, Request.Breakpoints, Request.StartingItemIDs,
-                            theSession.SessionID, Request.ResumeFromFailure, instanceGuid, user, Request.Variables);
+                            theSession.SessionID, Request.ResumeFromFailure, requestID, user, Request.Variables);
                     }
                     catch (Exception ex)
                     {
