@@ -155,10 +155,10 @@ namespace BelveNex.BPAServer.Management
                 {
                     if (dFolderDictionary.ContainsKey(theConstruct.ParentID))
                     { FolderConstruct theFolder = dFolderDictionary[theConstruct.ParentID]; colFoldersInAgentPath.Add(new AutomationObjectInfoConstruct(theFolder)); theConstruct = theFolder; }
-                    else if (theConstruct.ParentID.ToLower() == "{A5B6AF52-5DAC-45a0-8B26-602E3E3BBC59}".ToLower())
+                    else if (theConstruct.ParentID.ToLower() == ItemFactory.AgentsRootFolderID.ToLower())
                     {
                         AutomationObjectInfoConstruct theFolder = null;
-                        theFolder = new AutomationObjectInfoConstruct(); theFolder.ID = "{A5B6AF52-5DAC-45a0-8B26-602E3E3BBC59}"; theFolder.ParentID = String.Empty; theFolder.Name = StringManager.AGENTS_ROOTNODE_CAPTION; theFolder.AutomationObjectType = ConstructType.Folder; theFolder.CreatedBy = "{F910794D-0969-409d-9096-BB9A5BF3D5FE}";
+                        theFolder = new AutomationObjectInfoConstruct(); theFolder.ID = ItemFactory.AgentsRootFolderID; theFolder.ParentID = String.Empty; theFolder.Name = StringManager.AGENTS_ROOTNODE_CAPTION; theFolder.AutomationObjectType = ConstructType.Folder; theFolder.CreatedBy = ServerConstants.c_BuiltInHLUser;
                         colFoldersInAgentPath.Add(theFolder);
                         theConstruct = null;
                     }
@@ -310,10 +310,10 @@ namespace BelveNex.BPAServer.Management
                 {
                     if (dFolderDictionary.ContainsKey(theConstruct.ParentID))
                     { FolderConstruct theFolder = dFolderDictionary[theConstruct.ParentID]; colFoldersInAgentPath.Add(new AutomationObjectInfoConstruct(theFolder)); theConstruct = theFolder; }
-                    else if (theConstruct.ParentID.ToLower() == "{65B26C46-C286-45d8-88AE-2E16774F0DAB}".ToLower())
+                    else if (theConstruct.ParentID.ToLower() == ItemFactory.AgentGroupRootFolderID.ToLower())
                     {
                         AutomationObjectInfoConstruct theFolder = null;
-                        theFolder = new AutomationObjectInfoConstruct(); theFolder.ID = "{65B26C46-C286-45d8-88AE-2E16774F0DAB}"; theFolder.ParentID = String.Empty; theFolder.Name = StringManager.AGENTGROUPS_ROOTNODE_CAPTION; theFolder.AutomationObjectType = ConstructType.Folder; theFolder.CreatedBy = "{F910794D-0969-409d-9096-BB9A5BF3D5FE}";
+                        theFolder = new AutomationObjectInfoConstruct(); theFolder.ID = ItemFactory.AgentGroupRootFolderID; theFolder.ParentID = String.Empty; theFolder.Name = StringManager.AGENTGROUPS_ROOTNODE_CAPTION; theFolder.AutomationObjectType = ConstructType.Folder; theFolder.CreatedBy = ServerConstants.c_BuiltInHLUser;
                         colFoldersInAgentPath.Add(theFolder);
                         theConstruct = null;
                     }

@@ -6,6 +6,7 @@ using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Threading.Tasks;
+using BelveNex.BPAServer.DataManager.v11;
 using BelveNex.BPAServer.Migration.v11;
 using BelveNex.Communications.Server;
 using BelveNex.Constructs.v11;
@@ -150,7 +151,7 @@ namespace BelveNex.BPAServer.Management
         private List<AutomationConstruct> GetAllConstructsBelowGivenFolder2(string FolderID, ConstructType theType)
         {
             List<AutomationConstruct> FoundInstances = new List<AutomationConstruct>();
-            if (theType == ConstructType.Workflow && FolderID == "{589D12C2-1282-4466-B7E3-FE547509AF31}")
+            if (theType == ConstructType.Workflow && FolderID == ItemFactory.WorkflowsRootFolderID)
             {
                 //get all workflows
                 ConstructCollection Workflows = m_DataManager.GetAllWorkflows(false);
@@ -325,7 +326,7 @@ namespace BelveNex.BPAServer.Management
                 foreach (ScheduleTriggerConstruct currItem in ScheduleIDToScheduleTriggerConstruct.Values)
                 {
                     //get exclusions for the schedule
-                    var Exclusions = GetCompositeExclusions(currItem.ID, null, "{F910794D-0969-409d-9096-BB9A5BF3D5FE}", true, ConstructType.Schedule);
+                    var Exclusions = GetCompositeExclusions(currItem.ID, null, BPAServerDataManager.BPASERVERPROPERTIESGUID, true, ConstructType.Schedule);
                     //apply exclusions to the construct
                     foreach (var excl in Exclusions)
                         currItem.ExclusionSchedules.Add(excl);

@@ -84,7 +84,7 @@ namespace BelveNex.BPAServer.Management
                             theFoldersInTaskPath.Add(new AutomationObjectInfoConstruct(ParentFolder));
                             theNextConstruct = ParentFolder;
                         }
-                        else if (theNextConstruct.ParentID.ToLower() == "{8E19BEB0-9625-4810-AF6E-5EAD7069E83C}".ToLower())
+                        else if (theNextConstruct.ParentID.ToLower() == ItemFactory.ProcessesRootFolderID.ToLower())
                         {
                             AutomationObjectInfoConstruct theFolder = null;
 
@@ -97,7 +97,7 @@ namespace BelveNex.BPAServer.Management
 
                             AutomationObjectInfoConstruct theRootFolder = null;
                             theRootFolder = new AutomationObjectInfoConstruct();
-                            theRootFolder.ID = "{8E19BEB0-9625-4810-AF6E-5EAD7069E83C}";
+                            theRootFolder.ID = ItemFactory.ProcessesRootFolderID;
                             theRootFolder.ParentID = ServerConstants.c_DefaultFolderForPlan;
                             theRootFolder.Name = StringManager.PROCESS_ROOTNODE_CAPTION;
                             theRootFolder.AutomationObjectType = ConstructType.Folder;

@@ -7,6 +7,7 @@ using System.IO.Compression;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
+using BelveNex.BPAServer.DataManager.v11;
 using BelveNex.BPAServer.Migration.v11;
 using BelveNex.Constructs.v11;
 using BelveNex.Communications.CredentialBroker.Client;
@@ -169,7 +170,7 @@ namespace BelveNex.BPAServer.Management
                         {
                             //get all of the effective exclusion schedules
                             List<ExclusionPeriod> CompositeExclusionSchedules = GetCompositeExclusions(ScheduleTrigger.ID, null,
-                                "{F910794D-0969-409d-9096-BB9A5BF3D5FE}", true, ConstructType.ScheduleTrigger);
+                                BPAServerDataManager.BPASERVERPROPERTIESGUID, true, ConstructType.ScheduleTrigger);
 
                             foreach (ExclusionPeriod exclusionPeriod in CompositeExclusionSchedules)
                             {

@@ -5,6 +5,7 @@ using System.Xml.Xsl;
 using System.Diagnostics;
 using System.Reflection;
 using BelveNex.BPAServer;
+using BelveNex.BPAServer.DataManager.v11;
 using BelveNex.Communications.Server;
 using BelveNex.Constructs.v11;
 using BelveNex.Messages.WCF;
@@ -159,7 +160,7 @@ namespace BelveNex.BPAServer.Management
                         for (int i = 0; i < CollectionOfWorkflowProperties.Count; i++)
                         {
                             WorkflowPropertiesConstruct workflowProperty = (WorkflowPropertiesConstruct)CollectionOfWorkflowProperties[i];
-                            if(workflowProperty.ParentID == "{F910794D-0969-409d-9096-BB9A5BF3D5FE}")
+                            if(workflowProperty.ParentID == BPAServerDataManager.BPASERVERPROPERTIESGUID)
                             {
                                 continue;
                             }
@@ -287,7 +288,7 @@ namespace BelveNex.BPAServer.Management
                         for (int i = 0; i < CollectionOfTaskProperties.Count; i++)
                         {
                             TaskPropertiesConstruct taskProperty = (TaskPropertiesConstruct)CollectionOfTaskProperties[i];
-                            if (taskProperty.ParentID == "{F910794D-0969-409d-9096-BB9A5BF3D5FE}")
+                            if (taskProperty.ParentID == BPAServerDataManager.BPASERVERPROPERTIESGUID)
                             {
                                 continue;
                             }
@@ -675,7 +676,7 @@ namespace BelveNex.BPAServer.Management
                         for (int i = 0; i < CollectionOfAgentProperties.Count; i++)
                         {
                             AgentPropertiesConstruct agentProperty = (AgentPropertiesConstruct)CollectionOfAgentProperties[i];
-                            if (agentProperty.ParentID == "{F910794D-0969-409d-9096-BB9A5BF3D5FE}")
+                            if (agentProperty.ParentID == BPAServerDataManager.BPASERVERPROPERTIESGUID)
                             {
                                 continue;
                             }
