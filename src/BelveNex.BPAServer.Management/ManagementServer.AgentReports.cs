@@ -265,7 +265,7 @@ namespace BelveNex.BPAServer.Management
                 Dictionary<String, AutomationObjectInfoConstruct> dTriggerInfoDictionary = new Dictionary<string, AutomationObjectInfoConstruct>();
                 Dictionary<String, AutomationObjectInfoConstruct> dWorkflowInfoDictionary = new Dictionary<string, AutomationObjectInfoConstruct>();
 
-                List<AutomationObjectInfoConstruct> colFoldersInAgentPath = new List<AutomationObjectInfoConstruct>();
+                List<AutomationObjectInfoConstruct> colFoldersInAgentGroupPath = new List<AutomationObjectInfoConstruct>();
 
 
 
@@ -309,12 +309,12 @@ namespace BelveNex.BPAServer.Management
                 while (theConstruct != null && String.IsNullOrEmpty(theConstruct.ParentID) == false)
                 {
                     if (dFolderDictionary.ContainsKey(theConstruct.ParentID))
-                    { FolderConstruct theFolder = dFolderDictionary[theConstruct.ParentID]; colFoldersInAgentPath.Add(new AutomationObjectInfoConstruct(theFolder)); theConstruct = theFolder; }
+                    { FolderConstruct theFolder = dFolderDictionary[theConstruct.ParentID]; colFoldersInAgentGroupPath.Add(new AutomationObjectInfoConstruct(theFolder)); theConstruct = theFolder; }
                     else if (theConstruct.ParentID.ToLower() == ItemFactory.AgentGroupRootFolderID.ToLower())
                     {
                         AutomationObjectInfoConstruct theFolder = null;
                         theFolder = new AutomationObjectInfoConstruct(); theFolder.ID = ItemFactory.AgentGroupRootFolderID; theFolder.ParentID = String.Empty; theFolder.Name = StringManager.AGENTGROUPS_ROOTNODE_CAPTION; theFolder.AutomationObjectType = ConstructType.Folder; theFolder.CreatedBy = ServerConstants.c_BuiltInHLUser;
-                        colFoldersInAgentPath.Add(theFolder);
+                        colFoldersInAgentGroupPath.Add(theFolder);
                         theConstruct = null;
                     }
                     else { theConstruct = null; }
@@ -322,7 +322,7 @@ namespace BelveNex.BPAServer.Management
 
 
                 theResponse.AgentGroup = theAgentGroup;
-                theResponse.FoldersInAgentGroupPath = colFoldersInAgentPath;
+                theResponse.FoldersInAgentGroupPath = colFoldersInAgentGroupPath;
 
 
                 List<AutomationObjectInfoConstruct> colWorkflowInfos = new List<AutomationObjectInfoConstruct>();

@@ -222,10 +222,10 @@ namespace BelveNex.BPAServer.Management
                     WorkflowIDToWorkflow.Add(currWorkFlow.ID, currWorkFlow);
                 }
 
-                //use TassScheduleIDToListOfWorkflows to find all unique active/non-expired schedule triggers
-                //once unique schedule triggers are found, figure out all active/non-expired workflows associated with the trigger using TassScheduleIDToListOfWorkflows
+                //use ScheduleIDToListOfWorkflows to find all unique active/non-expired schedule triggers
+                //once unique schedule triggers are found, figure out all active/non-expired workflows associated with the trigger using ScheduleIDToListOfWorkflows
                 Dictionary<string, ScheduleTriggerConstruct> ScheduleIDToScheduleTriggerConstruct = new Dictionary<string, ScheduleTriggerConstruct>();
-                Dictionary<string, List<WorkFlowConstruct>> TassScheduleIDToListOfWorkflows = new Dictionary<string, List<WorkFlowConstruct>>();
+                Dictionary<string, List<WorkFlowConstruct>> ScheduleIDToListOfWorkflows = new Dictionary<string, List<WorkFlowConstruct>>();
                 Dictionary<string, ScheduleTriggerConstruct> ScheduleIdToTrigger = new Dictionary<string, ScheduleTriggerConstruct>();
                 foreach (WorkFlowConstruct currWorkFlow in WorkflowIDToWorkflow.Values)
                 {
@@ -298,14 +298,14 @@ namespace BelveNex.BPAServer.Management
                                         }
 
                                         List<WorkFlowConstruct> theWorkFlowList = null;
-                                        if (!TassScheduleIDToListOfWorkflows.ContainsKey(aSchedule.ID))
+                                        if (!ScheduleIDToListOfWorkflows.ContainsKey(aSchedule.ID))
                                         {
                                             theWorkFlowList = new List<WorkFlowConstruct>();
-                                            TassScheduleIDToListOfWorkflows.Add(aSchedule.ID, theWorkFlowList);
+                                            ScheduleIDToListOfWorkflows.Add(aSchedule.ID, theWorkFlowList);
                                             ScheduleIDToScheduleTriggerConstruct.Add(aSchedule.ID, aSchedule);
                                         }
 
-                                        theWorkFlowList = TassScheduleIDToListOfWorkflows[aSchedule.ID];
+                                        theWorkFlowList = ScheduleIDToListOfWorkflows[aSchedule.ID];
                                         theWorkFlowList.Add(currWorkFlow);
                                     }
 
@@ -358,7 +358,7 @@ namespace BelveNex.BPAServer.Management
                         //we can create a calendar event by combining schedule construct with workflow construct
                         //however construct will be returned with more than need be...
                         //im going to make a calendarevent construct which has everything i need
-                        var listOfWorkflows = TassScheduleIDToListOfWorkflows[currItem.ID];
+                        var listOfWorkflows = ScheduleIDToListOfWorkflows[currItem.ID];
                         foreach (var currWorkflow in listOfWorkflows)
                         {
                             //create calendar object

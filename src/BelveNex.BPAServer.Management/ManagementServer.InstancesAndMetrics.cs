@@ -618,8 +618,8 @@ namespace BelveNex.BPAServer.Management
                 {
                     InstanceConstruct aInstanceInfo = null;
 
-                    DateTime e1StartDateTime = Utilities.v11.InfoManager.GetMinDateTime();
-                    DateTime e2StartDateTime = DateTime.MaxValue;
+                    DateTime queuedDateTime = Utilities.v11.InfoManager.GetMinDateTime();
+                    DateTime queueEndDateTime = DateTime.MaxValue;
                     ExecutionEventConstruct firstExecutionEvent = executionEvents[0];
                     AutomationConstruct construct = null;
 
@@ -645,25 +645,25 @@ namespace BelveNex.BPAServer.Management
                     {
                         if (execEvent.ResultCode == 11)
                         {
-                            e1StartDateTime = execEvent.StartDateTime;
+                            queuedDateTime = execEvent.StartDateTime;
                             break;
                         }
                     }
 
-                    if (e1StartDateTime == Utilities.v11.InfoManager.GetMinDateTime()) continue;
+                    if (queuedDateTime == Utilities.v11.InfoManager.GetMinDateTime()) continue;
 
                     foreach (var execEvent in executionEvents)
                     {
-                        if (execEvent.StartDateTime > e1StartDateTime && execEvent.StartDateTime < e2StartDateTime)
+                        if (execEvent.StartDateTime > queuedDateTime && execEvent.StartDateTime < queueEndDateTime)
                         {
-                            e2StartDateTime = execEvent.StartDateTime;
+                            queueEndDateTime = execEvent.StartDateTime;
                         }
                         if (execEvent.ResultText.Contains("fired, and started workflow")) aInstanceInfo.Triggered = true;
                     }
-                    if (e2StartDateTime == DateTime.MaxValue) e2StartDateTime = now;
-                    aInstanceInfo.StartDateTime = e1StartDateTime;
-                    aInstanceInfo.EndDateTime = e2StartDateTime;
-                    aInstanceInfo.DurationInSeconds = (long)Math.Ceiling((e2StartDateTime - e1StartDateTime).TotalSeconds);
+                    if (queueEndDateTime == DateTime.MaxValue) queueEndDateTime = now;
+                    aInstanceInfo.StartDateTime = queuedDateTime;
+                    aInstanceInfo.EndDateTime = queueEndDateTime;
+                    aInstanceInfo.DurationInSeconds = (long)Math.Ceiling((queueEndDateTime - queuedDateTime).TotalSeconds);
 
 
                     lock (instancesDictionary)

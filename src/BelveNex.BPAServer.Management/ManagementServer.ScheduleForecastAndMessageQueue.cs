@@ -81,7 +81,7 @@ namespace BelveNex.BPAServer.Management
                         List<String> WorkflowIDs = Request.ConstructIDs;
 
                         List<ScheduleTriggerConstruct> ScheduleTriggers = new List<ScheduleTriggerConstruct>();
-                        Dictionary<String, List<AutomationObjectInfoConstruct>> ScheduleIDToListOfAutomationObjectsIDs = new Dictionary<string, List<AutomationObjectInfoConstruct>>();
+                        Dictionary<String, List<AutomationObjectInfoConstruct>> ScheduleIDToListOfAutomationObjectInfos = new Dictionary<string, List<AutomationObjectInfoConstruct>>();
                         Dictionary<String, ScheduleTriggerConstruct> ScheduleIDToScheduleTrigger = new Dictionary<string, ScheduleTriggerConstruct>();
 
                         Stopwatch stopwatch = new Stopwatch();
@@ -135,18 +135,18 @@ namespace BelveNex.BPAServer.Management
 
 
                                             AutomationObjectInfoConstruct automationObjectInfo = new AutomationObjectInfoConstruct(Workflow);
-                                            if (ScheduleIDToListOfAutomationObjectsIDs.ContainsKey(ScheduleTrigger.ID))
+                                            if (ScheduleIDToListOfAutomationObjectInfos.ContainsKey(ScheduleTrigger.ID))
                                             {
-                                                List<AutomationObjectInfoConstruct> workflowsIDs = ScheduleIDToListOfAutomationObjectsIDs[ScheduleTrigger.ID];
+                                                List<AutomationObjectInfoConstruct> workflowInfos = ScheduleIDToListOfAutomationObjectInfos[ScheduleTrigger.ID];
 
-                                                workflowsIDs.Add(automationObjectInfo);
+                                                workflowInfos.Add(automationObjectInfo);
                                             }
                                             else
                                             {
-                                                List<AutomationObjectInfoConstruct> workflowsIDs = new List<AutomationObjectInfoConstruct>();
-                                                workflowsIDs.Add(automationObjectInfo);
+                                                List<AutomationObjectInfoConstruct> workflowInfos = new List<AutomationObjectInfoConstruct>();
+                                                workflowInfos.Add(automationObjectInfo);
 
-                                                ScheduleIDToListOfAutomationObjectsIDs.Add(ScheduleTrigger.ID, workflowsIDs);
+                                                ScheduleIDToListOfAutomationObjectInfos.Add(ScheduleTrigger.ID, workflowInfos);
                                             }
 
                                             if (ScheduleTriggers.FirstOrDefault(c => c.ID.Equals(ScheduleTrigger.ID)) == null)
@@ -190,9 +190,9 @@ namespace BelveNex.BPAServer.Management
                             foreach (DateTime LaunchDate in FutureLaunchDates)
                             {
                                 DateTime UTCLaunchDate = LaunchDate.ToUniversalTime();
-                                if (ScheduleIDToListOfAutomationObjectsIDs.ContainsKey(ScheduleTrigger.ID))
+                                if (ScheduleIDToListOfAutomationObjectInfos.ContainsKey(ScheduleTrigger.ID))
                                 {
-                                    List<AutomationObjectInfoConstruct> automationObjectInfos = ScheduleIDToListOfAutomationObjectsIDs[ScheduleTrigger.ID];
+                                    List<AutomationObjectInfoConstruct> automationObjectInfos = ScheduleIDToListOfAutomationObjectInfos[ScheduleTrigger.ID];
 
                                     foreach (AutomationObjectInfoConstruct automationObjectInfo in automationObjectInfos)
                                     {

@@ -685,9 +685,9 @@ namespace BelveNex.BPAServer.Management
                                 // Not desired, or a transient agent wihtout a parent
                                 continue;
                             }
-                            string Query = agentProperty.ParentID;
+                            string parentId = agentProperty.ParentID;
 
-                            var agentOfThisProperty = AgentIDtoAgent[Query];
+                            var agentOfThisProperty = AgentIDtoAgent[parentId];
                             var moreResults = agentOfThisProperty.AgentType == AgentType.WorkAgent ? moreTaskResults : moreAgentResults;
                             SearchProperties(app1, agentProperty, ParsedQueries, moreResults, agentOfThisProperty, Response.Results, "AgentProperty:");
 
