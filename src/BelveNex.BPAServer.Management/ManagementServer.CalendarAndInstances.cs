@@ -6,6 +6,7 @@ using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Threading.Tasks;
+using BelveNex.BPAServer.DataManager.v11;
 using BelveNex.BPAServer.Migration.v11;
 using BelveNex.Communications.Server;
 using BelveNex.Constructs.v11;
@@ -150,7 +151,7 @@ namespace BelveNex.BPAServer.Management
         private List<AutomationConstruct> GetAllConstructsBelowGivenFolder2(string FolderID, ConstructType theType)
         {
             List<AutomationConstruct> FoundInstances = new List<AutomationConstruct>();
-            if (theType == ConstructType.Workflow && FolderID == "{589D12C2-1282-4466-B7E3-FE547509AF31}")
+            if (theType == ConstructType.Workflow && FolderID == ItemFactory.WorkflowsRootFolderID)
             {
                 //get all workflows
                 ConstructCollection Workflows = m_DataManager.GetAllWorkflows(false);
@@ -221,10 +222,10 @@ namespace BelveNex.BPAServer.Management
                     WorkflowIDToWorkflow.Add(currWorkFlow.ID, currWorkFlow);
                 }
 
-                //use TassScheduleIDToListOfWorkflows to find all unique active/non-expired schedule triggers
-                //once unique schedule triggers are found, figure out all active/non-expired workflows associated with the trigger using TassScheduleIDToListOfWorkflows
+                //use ScheduleIDToListOfWorkflows to find all unique active/non-expired schedule triggers
+                //once unique schedule triggers are found, figure out all active/non-expired workflows associated with the trigger using ScheduleIDToListOfWorkflows
                 Dictionary<string, ScheduleTriggerConstruct> ScheduleIDToScheduleTriggerConstruct = new Dictionary<string, ScheduleTriggerConstruct>();
-                Dictionary<string, List<WorkFlowConstruct>> TassScheduleIDToListOfWorkflows = new Dictionary<string, List<WorkFlowConstruct>>();
+                Dictionary<string, List<WorkFlowConstruct>> ScheduleIDToListOfWorkflows = new Dictionary<string, List<WorkFlowConstruct>>();
                 Dictionary<string, ScheduleTriggerConstruct> ScheduleIdToTrigger = new Dictionary<string, ScheduleTriggerConstruct>();
                 foreach (WorkFlowConstruct currWorkFlow in WorkflowIDToWorkflow.Values)
                 {
@@ -297,14 +298,14 @@ namespace BelveNex.BPAServer.Management
                                         }
 
                                         List<WorkFlowConstruct> theWorkFlowList = null;
-                                        if (!TassScheduleIDToListOfWorkflows.ContainsKey(aSchedule.ID))
+                                        if (!ScheduleIDToListOfWorkflows.ContainsKey(aSchedule.ID))
                                         {
                                             theWorkFlowList = new List<WorkFlowConstruct>();
-                                            TassScheduleIDToListOfWorkflows.Add(aSchedule.ID, theWorkFlowList);
+                                            ScheduleIDToListOfWorkflows.Add(aSchedule.ID, theWorkFlowList);
                                             ScheduleIDToScheduleTriggerConstruct.Add(aSchedule.ID, aSchedule);
                                         }
 
-                                        theWorkFlowList = TassScheduleIDToListOfWorkflows[aSchedule.ID];
+                                        theWorkFlowList = ScheduleIDToListOfWorkflows[aSchedule.ID];
                                         theWorkFlowList.Add(currWorkFlow);
                                     }
 
@@ -325,7 +326,7 @@ namespace BelveNex.BPAServer.Management
                 foreach (ScheduleTriggerConstruct currItem in ScheduleIDToScheduleTriggerConstruct.Values)
                 {
                     //get exclusions for the schedule
-                    var Exclusions = GetCompositeExclusions(currItem.ID, null, "{F910794D-0969-409d-9096-BB9A5BF3D5FE}", true, ConstructType.Schedule);
+                    var Exclusions = GetCompositeExclusions(currItem.ID, null, BPAServerDataManager.BPASERVERPROPERTIESGUID, true, ConstructType.Schedule);
                     //apply exclusions to the construct
                     foreach (var excl in Exclusions)
                         currItem.ExclusionSchedules.Add(excl);
@@ -357,7 +358,7 @@ namespace BelveNex.BPAServer.Management
                         //we can create a calendar event by combining schedule construct with workflow construct
                         //however construct will be returned with more than need be...
                         //im going to make a calendarevent construct which has everything i need
-                        var listOfWorkflows = TassScheduleIDToListOfWorkflows[currItem.ID];
+                        var listOfWorkflows = ScheduleIDToListOfWorkflows[currItem.ID];
                         foreach (var currWorkflow in listOfWorkflows)
                         {
                             //create calendar object
