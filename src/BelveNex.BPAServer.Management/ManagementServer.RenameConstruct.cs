@@ -106,18 +106,18 @@ namespace BelveNex.BPAServer.Management
                         m_DataManager.ManualUpdateRecord(Construct, theSession.User.ID);
                         m_LoggingManager.LogRenameEvent(Construct, OldName, User, theSession.SessionID);
                         Response.ConstructInfo = new AutomationObjectInfoConstruct(Construct);
-                        Dictionary<string, UserConstruct> FolderIDToUsern = GetFolderIDToUser();
-                        ConstructCollection Users = m_DataManager.GetAllConstructInfos(ConstructType.Folder);
+                        Dictionary<string, UserConstruct> FolderIDToUser = GetFolderIDToUser();
+                        ConstructCollection Folders = m_DataManager.GetAllConstructInfos(ConstructType.Folder);
 
                         string NewFolderName = Request.NewName;
-                        foreach (var entry in FolderIDToUsern)
+                        foreach (var entry in FolderIDToUser)
                         {
                             if (entry.Value.ID != Construct.ID)
                                 continue;
-                            var userFolderInfo = Users.SingleOrDefault(x => x.ID == entry.Key);
+                            var userFolderInfo = Folders.SingleOrDefault(x => x.ID == entry.Key);
                             if (userFolderInfo.Name.ToLower() == OldName.ToLower())       
                             {
-                                var parentFolderId = Users.Single(x => x.ID == entry.Key).ParentID;
+                                var parentFolderId = Folders.Single(x => x.ID == entry.Key).ParentID;
                                 var childFolders = m_DataManager.GetConstructsByParentID(ConstructType.Folder, parentFolderId);
                                 NewFolderName = FindLocallyUniqueName(parentFolderId, Request.NewName, ConstructType.Folder);
 
@@ -133,15 +133,15 @@ namespace BelveNex.BPAServer.Management
 
                         break;
                     case ConstructType.Agent:
-                        string GloabllyUniqueName = String.Empty;
+                        string GloballyUniqueName = String.Empty;
 
-                        string OldGloabllyUniqueName = Construct.Name;
-                        if (OldGloabllyUniqueName.ToLower() == Request.NewName.ToLower())
-                            GloabllyUniqueName = Request.NewName;
+                        string OldAgentName = Construct.Name;
+                        if (OldAgentName.ToLower() == Request.NewName.ToLower())
+                            GloballyUniqueName = Request.NewName;
                         else
-                            GloabllyUniqueName = base.FindGloballyUniqueName(Request.NewName, Construct.Type);
+                            GloballyUniqueName = base.FindGloballyUniqueName(Request.NewName, Construct.Type);
 
-                        if (Request.NewName.ToLower() != GloabllyUniqueName.ToLower())
+                        if (Request.NewName.ToLower() != GloballyUniqueName.ToLower())
                         {
                             Response.ConstructInfo = new AutomationObjectInfoConstruct(Construct);
                             Response.ResponseErrorText = Resources.AnAgentWithThatNameAlreadyExists;
@@ -190,8 +190,8 @@ namespace BelveNex.BPAServer.Management
                             }
                         }
 
-                        string RequestedName = Construct.Name;
-                        if (RequestedName.ToLower() == Request.NewName.ToLower())
+                        string OriginalName = Construct.Name;
+                        if (OriginalName.ToLower() == Request.NewName.ToLower())
                             Name = Request.NewName;
                         else
                             Name = base.FindGloballyUniqueName(Request.NewName, Construct.Type);
@@ -207,7 +207,7 @@ namespace BelveNex.BPAServer.Management
 
                         Construct.Name = Request.NewName;
                         m_DataManager.ManualUpdateRecord(Construct, theSession.User.ID);
-                        m_LoggingManager.LogRenameEvent(Construct, RequestedName, User, theSession.SessionID);
+                        m_LoggingManager.LogRenameEvent(Construct, OriginalName, User, theSession.SessionID);
                         Response.ConstructInfo = new AutomationObjectInfoConstruct(Construct);
                         break;
                     default:
