@@ -146,7 +146,7 @@ namespace BelveNex.BPAServer.Management
                         lock (m_AddFolderLock)
                         {
                             string newName = FindLocallyUniqueName(TheFolder.ParentID, TheFolder.Name, TheFolder.Type);
-                            ServerPropertiesConstruct serverProperties = m_DataManager.GetServerProperties("{F910794D-0969-409d-9096-BB9A5BF3D5FE}");
+                            ServerPropertiesConstruct serverProperties = m_DataManager.GetServerProperties(BPAServerDataManager.BPASERVERPROPERTIESGUID);
                             TheFolder.Name = newName;
                             TheFolder.CreatedBy = CurrentUser.ID;
                             TheFolder.CompletionState = serverProperties.DefaultStaging;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using BelveNex.BPAServer.DataManager.v11;
 using BelveNex.BPAServer.Migration.v11;
 using BelveNex.Communications.Server;
 using BelveNex.Constructs.v11;
@@ -62,7 +63,7 @@ namespace BelveNex.BPAServer.Management
                         lock (m_AddAgentLock)
                         {
                             string name = FindLocallyUniqueName(agent.ParentID, agent.Name, agent.Type);
-                            ServerPropertiesConstruct serverProperties = m_DataManager.GetServerProperties("{F910794D-0969-409d-9096-BB9A5BF3D5FE}");
+                            ServerPropertiesConstruct serverProperties = m_DataManager.GetServerProperties(BPAServerDataManager.BPASERVERPROPERTIESGUID);
                             agent.Name = name;
                             agent.CreatedBy = user.ID;
                             agent.CompletionState = serverProperties.DefaultStaging;
@@ -230,7 +231,7 @@ namespace BelveNex.BPAServer.Management
                         lock (m_AddAgentGroupLock)
                         {
                             string name = FindGloballyUniqueName(agentGroup.Name,agentGroup.Type);
-                            ServerPropertiesConstruct serverProperties = m_DataManager.GetServerProperties("{F910794D-0969-409d-9096-BB9A5BF3D5FE}");
+                            ServerPropertiesConstruct serverProperties = m_DataManager.GetServerProperties(BPAServerDataManager.BPASERVERPROPERTIESGUID);
                             agentGroup.Name = name;
                             agentGroup.CreatedBy = user.ID;
                             agentGroup.CompletionState = serverProperties.DefaultStaging;

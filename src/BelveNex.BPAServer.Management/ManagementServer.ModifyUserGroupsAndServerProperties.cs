@@ -88,7 +88,7 @@ namespace BelveNex.BPAServer.Management
 						{
 							string sName = FindGloballyUniqueName(theUserGroup.Name, theUserGroup.Type);
 
-							ServerPropertiesConstruct theServerProperties = m_DataManager.GetServerProperties("{F910794D-0969-409d-9096-BB9A5BF3D5FE}");
+							ServerPropertiesConstruct theServerProperties = m_DataManager.GetServerProperties(BPAServerDataManager.BPASERVERPROPERTIESGUID);
 
 							theUserGroup.Name = sName;
 							theUserGroup.CreatedBy = theUser.ID;
@@ -250,7 +250,7 @@ namespace BelveNex.BPAServer.Management
 				switch ( Request.Action )
 				{
 					case ActionType.AddRecord:
-						ServerPropertiesConstruct theManagementServerProperties = m_DataManager.GetServerProperties("{F910794D-0969-409d-9096-BB9A5BF3D5FE}");
+						ServerPropertiesConstruct theManagementServerProperties = m_DataManager.GetServerProperties(BPAServerDataManager.BPASERVERPROPERTIESGUID);
 
 						theManagementServerProperties.DataStore = m_ManagementServerProperties.DataStore;
 						theManagementServerProperties.ConnectionString = m_ManagementServerProperties.ConnectionString;
@@ -265,7 +265,7 @@ namespace BelveNex.BPAServer.Management
 
 						break;
 					case ActionType.Modify:
-						ServerPropertiesConstruct theOldProperties = m_DataManager.GetServerProperties("{F910794D-0969-409d-9096-BB9A5BF3D5FE}");
+						ServerPropertiesConstruct theOldProperties = m_DataManager.GetServerProperties(BPAServerDataManager.BPASERVERPROPERTIESGUID);
 
 						if ( theOldProperties.Enabled != theNewProperties.Enabled )
 						{

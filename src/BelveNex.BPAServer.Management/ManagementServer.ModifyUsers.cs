@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using BelveNex.BPAServer.DataManager.v11;
 using BelveNex.Communications.Server;
 using BelveNex.Messages.WCF;
 using BelveNex.Utilities.v11;
@@ -24,8 +25,8 @@ namespace BelveNex.BPAServer.Management
         new ModifyUserResponseMessage();
 
       SetDefaultResponseMessage(
-        (MessageBase)Request,
-        (ResponseMessageBase)Response);
+        Request,
+        Response);
 
       try
       {
@@ -108,7 +109,7 @@ namespace BelveNex.BPAServer.Management
                 Response.ResponseResult = false;
                 return Response;
               }
-              Constructs.v11.ServerPropertiesConstruct props = m_DataManager.GetServerProperties("{F910794D-0969-409d-9096-BB9A5BF3D5FE}");
+              Constructs.v11.ServerPropertiesConstruct props = m_DataManager.GetServerProperties(BPAServerDataManager.BPASERVERPROPERTIESGUID);
 
               UserToManage.CreatedBy = Requestor.ID;
               UserToManage.CompletionState = props.DefaultStaging;
@@ -116,8 +117,8 @@ namespace BelveNex.BPAServer.Management
               System.Reflection.PropertyInfo[] propertyInfo = type.GetProperties();
 
               BelveNex.Constructs.v11.FolderConstruct workflowFolder = new Constructs.v11.FolderConstruct();
-              workflowFolder.ParentID = "{589D12C2-1282-4466-B7E3-FE547509AF31}";
-              workflowFolder.Name = FindLocallyUniqueName("{589D12C2-1282-4466-B7E3-FE547509AF31}", UserToManage.Name, BelveNex.Constructs.v11.ConstructType.Folder);
+              workflowFolder.ParentID = ItemFactory.WorkflowsRootFolderID;
+              workflowFolder.Name = FindLocallyUniqueName(ItemFactory.WorkflowsRootFolderID, UserToManage.Name, BelveNex.Constructs.v11.ConstructType.Folder);
               workflowFolder.CreatedBy = Requestor.ID;
               m_DataManager.CreateRecord(workflowFolder);
 
@@ -134,8 +135,8 @@ namespace BelveNex.BPAServer.Management
               UserToManage.WorkflowFolderID = workflowFolder.ID;
 
               Constructs.v11.FolderConstruct taskFolder = new Constructs.v11.FolderConstruct();
-              taskFolder.ParentID = "{E893A7FD-2758-4315-9181-93F8728332E5}";
-              taskFolder.Name = FindLocallyUniqueName("{E893A7FD-2758-4315-9181-93F8728332E5}", UserToManage.Name, BelveNex.Constructs.v11.ConstructType.Folder);
+              taskFolder.ParentID = ItemFactory.TasksRootFolderID;
+              taskFolder.Name = FindLocallyUniqueName(ItemFactory.TasksRootFolderID, UserToManage.Name, BelveNex.Constructs.v11.ConstructType.Folder);
               taskFolder.CreatedBy = Requestor.ID;
               m_DataManager.CreateRecord(taskFolder);
 
@@ -152,8 +153,8 @@ namespace BelveNex.BPAServer.Management
               UserToManage.TaskFolderID = taskFolder.ID;
 
               BelveNex.Constructs.v11.FolderConstruct condFolder = new Constructs.v11.FolderConstruct();
-              condFolder.ParentID = "{5B00CA35-3EFB-41ea-95C0-D8B50B9BFA9F}";
-              condFolder.Name = FindLocallyUniqueName("{5B00CA35-3EFB-41ea-95C0-D8B50B9BFA9F}", UserToManage.Name, BelveNex.Constructs.v11.ConstructType.Folder);
+              condFolder.ParentID = ItemFactory.TriggersRootFolderID;
+              condFolder.Name = FindLocallyUniqueName(ItemFactory.TriggersRootFolderID, UserToManage.Name, BelveNex.Constructs.v11.ConstructType.Folder);
               condFolder.CreatedBy = Requestor.ID;
               m_DataManager.CreateRecord(condFolder);
 
@@ -169,8 +170,8 @@ namespace BelveNex.BPAServer.Management
 
               UserToManage.ConditionFolderID = condFolder.ID;
               Constructs.v11.FolderConstruct processFolder = new Constructs.v11.FolderConstruct();
-              processFolder.ParentID = "{8E19BEB0-9625-4810-AF6E-5EAD7069E83C}";
-              processFolder.Name = FindLocallyUniqueName("{8E19BEB0-9625-4810-AF6E-5EAD7069E83C}", UserToManage.Name, BelveNex.Constructs.v11.ConstructType.Folder);
+              processFolder.ParentID = ItemFactory.ProcessesRootFolderID;
+              processFolder.Name = FindLocallyUniqueName(ItemFactory.ProcessesRootFolderID, UserToManage.Name, BelveNex.Constructs.v11.ConstructType.Folder);
               processFolder.CreatedBy = Requestor.ID;
               m_DataManager.CreateRecord(processFolder);
 
