@@ -59,7 +59,7 @@ namespace BelveNex.BPAServer.Management
 
 				switch ( Request.Action )
 				{
-					case ActionType.AddRecord :
+					case ActionType.Read :
 						theUserGroup = (UserGroupConstruct)m_DataManager.GetRecord(theUserGroup.ID, ConstructType.UserGroup);
 						if ( theUserGroup != null )
 							theUserGroup.Path = m_DataManager.GetPath(theUserGroup);
@@ -249,7 +249,7 @@ namespace BelveNex.BPAServer.Management
 
 				switch ( Request.Action )
 				{
-					case ActionType.AddRecord:
+					case ActionType.Read:
 						ServerPropertiesConstruct theManagementServerProperties = m_DataManager.GetServerProperties(BPAServerDataManager.BPASERVERPROPERTIESGUID);
 
 						theManagementServerProperties.DataStore = m_ManagementServerProperties.DataStore;
