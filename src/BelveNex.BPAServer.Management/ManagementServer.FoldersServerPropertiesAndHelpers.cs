@@ -346,33 +346,33 @@ namespace BelveNex.BPAServer.Management
 
                     List<string> NamesOfUpdatedConstants = new List<string>();
                     // Deleted, Modified
-                    foreach (ConstantConstruct new_constant in old_constant_dictionary.Values)
+                    foreach (ConstantConstruct old_constant in old_constant_dictionary.Values)
                     {
-                        if (!new_constant_dictionary.ContainsKey(new_constant.ID))
+                        if (!new_constant_dictionary.ContainsKey(old_constant.ID))
                         {
-                            NamesOfUpdatedConstants.Add(new_constant.Name);
+                            NamesOfUpdatedConstants.Add(old_constant.Name);
                         }
                         else
                         {
-                            ConstantConstruct old_constant = new_constant_dictionary[new_constant.ID];
-                            if (new_constant.Enabled != old_constant.Enabled ||
-                                new_constant.Value != old_constant.Value)
+                            ConstantConstruct new_constant = new_constant_dictionary[old_constant.ID];
+                            if (old_constant.Enabled != new_constant.Enabled ||
+                                old_constant.Value != new_constant.Value)
                             {
-                                NamesOfUpdatedConstants.Add(new_constant.Name);
-                            }
-                            if (new_constant.Name != old_constant.Name)
-                            {
-                                NamesOfUpdatedConstants.Add(new_constant.Name);
                                 NamesOfUpdatedConstants.Add(old_constant.Name);
+                            }
+                            if (old_constant.Name != new_constant.Name)
+                            {
+                                NamesOfUpdatedConstants.Add(old_constant.Name);
+                                NamesOfUpdatedConstants.Add(new_constant.Name);
                             }
                         }
                     }
                     // Added
-                    foreach (ConstantConstruct old_constant in new_constant_dictionary.Values)
+                    foreach (ConstantConstruct new_constant in new_constant_dictionary.Values)
                     {
-                        if (!old_constant_dictionary.ContainsKey(old_constant.ID))
+                        if (!old_constant_dictionary.ContainsKey(new_constant.ID))
                         {
-                            NamesOfUpdatedConstants.Add(old_constant.Name);
+                            NamesOfUpdatedConstants.Add(new_constant.Name);
                         }
                     }
 
@@ -418,13 +418,13 @@ namespace BelveNex.BPAServer.Management
                                     {
                                         if (prop.CanRead && prop.CanWrite)
                                         {
-                                            string test = (string)prop.GetValue(theTrigger, null);
-                                            if (!String.IsNullOrWhiteSpace(test))
+                                            string PropertyValue = (string)prop.GetValue(theTrigger, null);
+                                            if (!String.IsNullOrWhiteSpace(PropertyValue))
                                             {
                                                 for (int i = 0; i < NamesOfUpdatedConstants.Count; i++)
                                                 {
                                                     string ConstantName = "%" + NamesOfUpdatedConstants[i] + "%";
-                                                    if (test.Contains(ConstantName))
+                                                    if (PropertyValue.Contains(ConstantName))
                                                     {
                                                         lock (EffectedTriggers)
                                                         {
