@@ -28,7 +28,7 @@ namespace BelveNex.BPAServer.Management
             ModifyCredentialsResponseMessage Response = new ModifyCredentialsResponseMessage();
             SetDefaultResponseMessage(Request, Response);
 
-            var TestTask = Task.Run(async () =>
+            var RequestTask = Task.Run(async () =>
             {
                 try
                 {
@@ -243,9 +243,9 @@ namespace BelveNex.BPAServer.Management
                 return Response;
             });
 
-            if (Task.WhenAny(TestTask, Task.Delay(RECEIVE_TIMEOUT)).GetAwaiter().GetResult() == TestTask)
+            if (Task.WhenAny(RequestTask, Task.Delay(RECEIVE_TIMEOUT)).GetAwaiter().GetResult() == RequestTask)
             {
-                return TestTask.GetAwaiter().GetResult();
+                return RequestTask.GetAwaiter().GetResult();
             }
             else
             {
@@ -275,7 +275,7 @@ namespace BelveNex.BPAServer.Management
             ModifyVaultConnectionsResponseMessage Response = new ModifyVaultConnectionsResponseMessage();
             SetDefaultResponseMessage(Request, Response);
 
-            var TestTask = Task.Factory.StartNew<ModifyVaultConnectionsResponseMessage>(() =>
+            var RequestTask = Task.Factory.StartNew<ModifyVaultConnectionsResponseMessage>(() =>
             {
                 try
                 {
@@ -412,9 +412,9 @@ namespace BelveNex.BPAServer.Management
                 return Response;
             });
 
-            TestTask.Wait(RECEIVE_TIMEOUT);
+            RequestTask.Wait(RECEIVE_TIMEOUT);
 
-            if (!TestTask.IsCompleted)
+            if (!RequestTask.IsCompleted)
             {
                 ModifyVaultConnectionsResponseMessage TimeoutResponse = new ModifyVaultConnectionsResponseMessage();
                 SetDefaultResponseMessage(Request, TimeoutResponse);
@@ -439,16 +439,16 @@ namespace BelveNex.BPAServer.Management
             ModifyFolderResponseMessage Response = new ModifyFolderResponseMessage();
             SetDefaultResponseMessage(Request, Response);
 
-            var TestTask = Task.Factory.StartNew<ModifyFolderResponseMessage>(() =>
+            var RequestTask = Task.Factory.StartNew<ModifyFolderResponseMessage>(() =>
             {
                 if (Timeout) SendMessageToSpecificClientRequested(Response, theSession.SessionID);
 
                 return Response;
             });
 
-            TestTask.Wait(RECEIVE_TIMEOUT);
+            RequestTask.Wait(RECEIVE_TIMEOUT);
 
-            if (!TestTask.IsCompleted)
+            if (!RequestTask.IsCompleted)
             {
                 Response.ResponseResultType = ResponseResultTypes.Timeout;
 
