@@ -163,10 +163,10 @@ namespace BelveNex.BPAServer.Management
         private bool isValidSystemPermissionUserID(SystemPermissionsConstruct aPermission)
         {
             var trimedGroupID = aPermission.GroupID.Trim();
-            UserConstruct aUsers = (UserConstruct)m_DataManager.GetRecord(trimedGroupID, ConstructType.User);
+            UserConstruct aUser = (UserConstruct)m_DataManager.GetRecord(trimedGroupID, ConstructType.User);
             UserGroupConstruct aUserGroup = (UserGroupConstruct)m_DataManager.GetRecord(trimedGroupID, ConstructType.UserGroup);
 
-            return aUsers != null || aUserGroup != null;
+            return aUser != null || aUserGroup != null;
         }
 
         private bool isValidSystemPermission(SystemPermissionsConstruct aPermission, List<SystemPermissionsConstruct> allPermissions)
