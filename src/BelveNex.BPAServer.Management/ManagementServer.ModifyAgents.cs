@@ -15,24 +15,24 @@ namespace BelveNex.BPAServer.Management
         {
             WCFDebuggingFunnel(theSession);
             ResetSessionTimeout(theSession);
-            ModifyAgentResponseMessage rts = new ModifyAgentResponseMessage();
-            SetDefaultResponseMessage(Request, rts);
+            ModifyAgentResponseMessage Response = new ModifyAgentResponseMessage();
+            SetDefaultResponseMessage(Request, Response);
 
             try
             {
-                if (!IsValidLicense()) { return rts; }
+                if (!IsValidLicense()) { return Response; }
 
                 UserConstruct user = (UserConstruct)m_DataManager.GetRecord(theSession.User.ID, ConstructType.User);
                 if (user == null)
                 {
-                    rts.ResponseErrorText = Properties.Resources.YourUserAccountIsNoLongerRegisteredInTheSystem;
-                    rts.ResponseResultType = ResponseResultTypes.FatalError;
-                    rts.ResponseResult = false;
-                    return rts;
+                    Response.ResponseErrorText = Properties.Resources.YourUserAccountIsNoLongerRegisteredInTheSystem;
+                    Response.ResponseResultType = ResponseResultTypes.FatalError;
+                    Response.ResponseResult = false;
+                    return Response;
                 }
 
-                rts.Agent = Request.Agent;
-                rts.Action = Request.Action;
+                Response.Agent = Request.Agent;
+                Response.Action = Request.Action;
 
                 AgentConstruct agent = Request.Agent;
                 switch(Request.Action)
@@ -40,24 +40,24 @@ namespace BelveNex.BPAServer.Management
                     case ActionType.Retrieve:
                         agent = (AgentConstruct)m_DataManager.GetRecord(agent.ID, ConstructType.Agent);
                         if (agent != null) agent.Path = m_DataManager.GetPath(agent);
-                        rts.Agent = agent;
+                        Response.Agent = agent;
                         break;
 
                     case ActionType.Create:
                         if (!ValidateOperation(agent, user.ID, ItemPermissionType.Add))
                         {
-                            rts.ResponseErrorText = "You do not have the rights to add an agent";
-                            rts.ResponseResultType = ResponseResultTypes.PermissionsError;
-                            rts.ResponseResult = false;
-                            return rts;
+                            Response.ResponseErrorText = "You do not have the rights to add an agent";
+                            Response.ResponseResultType = ResponseResultTypes.PermissionsError;
+                            Response.ResponseResult = false;
+                            return Response;
                         }
 
                         if (!ValidateRootFolder(agent.ParentID, ConstructType.Agent))
                         {
-                            rts.ResponseErrorText = "This agent cannot be placed in this folder";
-                            rts.ResponseResultType = ResponseResultTypes.Error;
-                            rts.ResponseResult = false;
-                            return rts;
+                            Response.ResponseErrorText = "This agent cannot be placed in this folder";
+                            Response.ResponseResultType = ResponseResultTypes.Error;
+                            Response.ResponseResult = false;
+                            return Response;
                         }
 
                         lock (m_AddAgentLock)
@@ -71,15 +71,15 @@ namespace BelveNex.BPAServer.Management
                             {
                                 m_DataManager.CreateRecord(agent);
                                 agent = (AgentConstruct)m_DataManager.GetRecord(agent.ID,ConstructType.Agent);
-                                rts.Agent = agent;
+                                Response.Agent = agent;
                                 m_LoggingManager.LogAddEvent(agent, user, theSession.SessionID);
                             }
                             catch (Exception)
                             {
-                                rts.ResponseErrorText = "There was a problem adding the agent";
-                                rts.ResponseResultType = ResponseResultTypes.Error;
-                                rts.ResponseResult = false;
-                                return rts;
+                                Response.ResponseErrorText = "There was a problem adding the agent";
+                                Response.ResponseResultType = ResponseResultTypes.Error;
+                                Response.ResponseResult = false;
+                                return Response;
                             }
                         }
                         break;
@@ -87,10 +87,10 @@ namespace BelveNex.BPAServer.Management
 
                         if (!ValidateOperation(agent, user.ID, ItemPermissionType.Delete))
                         {
-                            rts.ResponseErrorText = Properties.Resources.YouDoNotHaveTheRightsToDeleteAnAgent;
-                            rts.ResponseResultType = ResponseResultTypes.PermissionsError;
-                            rts.ResponseResult = false;
-                            return rts;
+                            Response.ResponseErrorText = Properties.Resources.YouDoNotHaveTheRightsToDeleteAnAgent;
+                            Response.ResponseResultType = ResponseResultTypes.PermissionsError;
+                            Response.ResponseResult = false;
+                            return Response;
                         }
 
                         DeleteConstruct(agent, user, theSession.SessionID);
@@ -102,10 +102,10 @@ namespace BelveNex.BPAServer.Management
                         {
                             if (!ValidateOperation(agent, user.ID, ItemPermissionType.Enable))
                             {
-                                rts.ResponseErrorText = Properties.Resources.YouDoNotHaveTheRightsToModifyThisObjectsEnabledSetting;
-                                rts.ResponseResultType = ResponseResultTypes.PermissionsError;
-                                rts.ResponseResult = false;
-                                return rts;
+                                Response.ResponseErrorText = Properties.Resources.YouDoNotHaveTheRightsToModifyThisObjectsEnabledSetting;
+                                Response.ResponseResultType = ResponseResultTypes.PermissionsError;
+                                Response.ResponseResult = false;
+                                return Response;
                             }
                         }
 
@@ -113,10 +113,10 @@ namespace BelveNex.BPAServer.Management
                         {
                             if (!ValidateOperation(agent, user.ID, ItemPermissionType.ToggleStaging))
                             {
-                                rts.ResponseErrorText = Properties.Resources.YouDoNotHaveTheRightsToModifyThisObjectsStagingSetting;
-                                rts.ResponseResultType = ResponseResultTypes.PermissionsError;
-                                rts.ResponseResult = false;
-                                return rts;
+                                Response.ResponseErrorText = Properties.Resources.YouDoNotHaveTheRightsToModifyThisObjectsStagingSetting;
+                                Response.ResponseResultType = ResponseResultTypes.PermissionsError;
+                                Response.ResponseResult = false;
+                                return Response;
                             }
                         }
 
@@ -124,29 +124,29 @@ namespace BelveNex.BPAServer.Management
                         {
                             if (!ValidateOperation(agent, user.ID, ItemPermissionType.Lock))
                             {
-                                rts.ResponseErrorText = Properties.Resources.YouDoNotHaveTheRightsToLockThisObject;
-                                rts.ResponseResultType = ResponseResultTypes.PermissionsError;
-                                rts.ResponseResult = false;
-                                return rts;
+                                Response.ResponseErrorText = Properties.Resources.YouDoNotHaveTheRightsToLockThisObject;
+                                Response.ResponseResultType = ResponseResultTypes.PermissionsError;
+                                Response.ResponseResult = false;
+                                return Response;
                             }
                         }
                         
                         if (!ValidateOperation(agent, user.ID, ItemPermissionType.Modify))
                         {
-                            rts.ResponseErrorText = Properties.Resources.YouDoNotHaveTheRightsToModifyThisAgent;
-                            rts.ResponseResultType = ResponseResultTypes.PermissionsError;
-                            rts.ResponseResult = false;
-                            return rts;
+                            Response.ResponseErrorText = Properties.Resources.YouDoNotHaveTheRightsToModifyThisAgent;
+                            Response.ResponseResultType = ResponseResultTypes.PermissionsError;
+                            Response.ResponseResult = false;
+                            return Response;
                         }
 
                         if (existingRecord.ParentID != agent.ParentID)
                         {
                             if (!ValidateRootFolder(agent.ParentID, ConstructType.Agent))
                             {
-                                rts.ResponseErrorText = string.Format(Properties.Resources.ThisXXXCannotBePlacedInThisFolder,"agent");
-                                rts.ResponseResultType = ResponseResultTypes.Error;
-                                rts.ResponseResult = false;
-                                return rts;
+                                Response.ResponseErrorText = string.Format(Properties.Resources.ThisXXXCannotBePlacedInThisFolder,"agent");
+                                Response.ResponseResultType = ResponseResultTypes.Error;
+                                Response.ResponseResult = false;
+                                return Response;
                             }
                         }
 
@@ -156,14 +156,14 @@ namespace BelveNex.BPAServer.Management
                             string name = FindGloballyUniqueName(agent.Name, agent.Type);
                             if (agent.Name != name)
                             {
-                                rts.ResponseErrorText = Properties.Resources.AnItemWithThatNameAlreadyExistsInThisFolder;
-                                rts.ResponseResultType = ResponseResultTypes.Error;
-                                rts.ResponseResult = false;
-                                return rts;
+                                Response.ResponseErrorText = Properties.Resources.AnItemWithThatNameAlreadyExistsInThisFolder;
+                                Response.ResponseResultType = ResponseResultTypes.Error;
+                                Response.ResponseResult = false;
+                                return Response;
                             }
                             m_LoggingManager.LogRenameEvent(agent, originalName, user, theSession.SessionID);
                         }
-                        rts.Agent = agent;
+                        Response.Agent = agent;
 
                         m_DataManager.ManualUpdateRecord(agent, theSession.User.ID);
                         m_LoggingManager.LogEditEvent(agent, user, theSession.SessionID);
@@ -173,35 +173,35 @@ namespace BelveNex.BPAServer.Management
             catch (Exception ex)
             {
                 ExceptionManager.HandleServerException(m_EventLogSourceName, ex);
-                rts.ResponseResult = false;
-                rts.ResponseResultType = ResponseResultTypes.UnhandledException;
-                rts.ResponseErrorText = ex.Message;
+                Response.ResponseResult = false;
+                Response.ResponseResultType = ResponseResultTypes.UnhandledException;
+                Response.ResponseErrorText = ex.Message;
             }
-            return rts;
+            return Response;
         }
 
         public ModifyAgentGroupResponseMessage ModifyAgentGroupRequest(ModifyAgentGroupRequestMessage Request, BPAManagementServerSession theSession)
         {
             WCFDebuggingFunnel(theSession);
             ResetSessionTimeout(theSession);
-            ModifyAgentGroupResponseMessage rts = new ModifyAgentGroupResponseMessage();
-            SetDefaultResponseMessage(Request, rts);
+            ModifyAgentGroupResponseMessage Response = new ModifyAgentGroupResponseMessage();
+            SetDefaultResponseMessage(Request, Response);
 
             try
             {
-                if (!IsValidLicense()) { return rts; }
+                if (!IsValidLicense()) { return Response; }
 
                 UserConstruct user = (UserConstruct)m_DataManager.GetRecord(theSession.User.ID,ConstructType.User);
                 if (user == null)
                 {
-                    rts.ResponseErrorText = Properties.Resources.YourUserAccountIsNoLongerRegisteredInTheSystem;
-                    rts.ResponseResultType = ResponseResultTypes.FatalError;
-                    rts.ResponseResult = false;
-                    return rts;
+                    Response.ResponseErrorText = Properties.Resources.YourUserAccountIsNoLongerRegisteredInTheSystem;
+                    Response.ResponseResultType = ResponseResultTypes.FatalError;
+                    Response.ResponseResult = false;
+                    return Response;
                 }
 
-                rts.AgentGroup = Request.AgentGroup;
-                rts.Action = Request.Action;
+                Response.AgentGroup = Request.AgentGroup;
+                Response.Action = Request.Action;
 
                 AgentGroupConstruct agentGroup = Request.AgentGroup;
                 switch (Request.Action)
@@ -209,23 +209,23 @@ namespace BelveNex.BPAServer.Management
                     case ActionType.Retrieve:
                         agentGroup = (AgentGroupConstruct)m_DataManager.GetRecord(agentGroup.ID,ConstructType.AgentGroup);
                         if (agentGroup != null) agentGroup.Path = m_DataManager.GetPath(agentGroup);
-                        rts.AgentGroup = agentGroup;
+                        Response.AgentGroup = agentGroup;
                         break;
 
                     case ActionType.Create:
                         if (!ValidateOperation(agentGroup, user.ID, ItemPermissionType.Add))
                         {
-                            rts.ResponseErrorText = Properties.Resources.YouDoNotHaveTheRightsToAddAnAgentGroup;
-                            rts.ResponseResultType = ResponseResultTypes.PermissionsError;
-                            rts.ResponseResult = false;
-                            return rts;
+                            Response.ResponseErrorText = Properties.Resources.YouDoNotHaveTheRightsToAddAnAgentGroup;
+                            Response.ResponseResultType = ResponseResultTypes.PermissionsError;
+                            Response.ResponseResult = false;
+                            return Response;
                         }
                         if (!ValidateRootFolder(agentGroup.ParentID,ConstructType.AgentGroup))
                         {
-                            rts.ResponseErrorText = "This agent group cannot be placed in this folder";
-                            rts.ResponseResultType = ResponseResultTypes.Error;
-                            rts.ResponseResult = false;
-                            return rts;
+                            Response.ResponseErrorText = "This agent group cannot be placed in this folder";
+                            Response.ResponseResultType = ResponseResultTypes.Error;
+                            Response.ResponseResult = false;
+                            return Response;
                         }
 
                         lock (m_AddAgentGroupLock)
@@ -239,15 +239,15 @@ namespace BelveNex.BPAServer.Management
                             {
                                 m_DataManager.CreateRecord(agentGroup);
                                 agentGroup = (AgentGroupConstruct)m_DataManager.GetRecord(agentGroup.ID, ConstructType.AgentGroup);
-                                rts.AgentGroup = agentGroup;
+                                Response.AgentGroup = agentGroup;
                                 m_LoggingManager.LogAddEvent(agentGroup, user, theSession.SessionID);
                             }
                             catch (Exception)
                             {
-                                rts.ResponseErrorText = Properties.Resources.ThereWasAProblemAddingTheAgentGroup;
-                                rts.ResponseResultType = ResponseResultTypes.Error;
-                                rts.ResponseResult = false;
-                                return rts;
+                                Response.ResponseErrorText = Properties.Resources.ThereWasAProblemAddingTheAgentGroup;
+                                Response.ResponseResultType = ResponseResultTypes.Error;
+                                Response.ResponseResult = false;
+                                return Response;
                             }
                         }
                         break;
@@ -255,10 +255,10 @@ namespace BelveNex.BPAServer.Management
 
                         if (!ValidateOperation(agentGroup, user.ID, ItemPermissionType.Delete))
                         {
-                            rts.ResponseErrorText = Properties.Resources.YouDoNotHaveTheRightsToDeleteAnAgentGroup;
-                            rts.ResponseResultType = ResponseResultTypes.PermissionsError;
-                            rts.ResponseResult = false;
-                            return rts;
+                            Response.ResponseErrorText = Properties.Resources.YouDoNotHaveTheRightsToDeleteAnAgentGroup;
+                            Response.ResponseResultType = ResponseResultTypes.PermissionsError;
+                            Response.ResponseResult = false;
+                            return Response;
                         }
 
                         DeleteConstruct(agentGroup, user, theSession.SessionID);
@@ -271,29 +271,29 @@ namespace BelveNex.BPAServer.Management
                         {
                             if (!ValidateOperation(agentGroup, user.ID, ItemPermissionType.Enable))
                             {
-                                rts.ResponseErrorText = Properties.Resources.YouDoNotHaveTheRightsToModifyThisObjectsEnabledSetting;
-                                rts.ResponseResultType = ResponseResultTypes.PermissionsError;
-                                rts.ResponseResult = false;
-                                return rts;
+                                Response.ResponseErrorText = Properties.Resources.YouDoNotHaveTheRightsToModifyThisObjectsEnabledSetting;
+                                Response.ResponseResultType = ResponseResultTypes.PermissionsError;
+                                Response.ResponseResult = false;
+                                return Response;
                             }
                         }
                         
                         if (!ValidateOperation(agentGroup, user.ID, ItemPermissionType.Modify))
                         {
-                            rts.ResponseErrorText = Properties.Resources.YouDoNotHaveTheRightsToModifyThisAgentGroup;
-                            rts.ResponseResultType = ResponseResultTypes.PermissionsError;
-                            rts.ResponseResult = false;
-                            return rts;
+                            Response.ResponseErrorText = Properties.Resources.YouDoNotHaveTheRightsToModifyThisAgentGroup;
+                            Response.ResponseResultType = ResponseResultTypes.PermissionsError;
+                            Response.ResponseResult = false;
+                            return Response;
                         }
 
                         if (existingRecord.ParentID != agentGroup.ParentID)
                         {
                             if (!ValidateRootFolder(agentGroup.ParentID,ConstructType.AgentGroup))
                             {
-                                rts.ResponseErrorText = string.Format(Properties.Resources.ThisXXXCannotBePlacedInThisFolder,"agent group"); 
-                                rts.ResponseResultType = ResponseResultTypes.Error;
-                                rts.ResponseResult = false;
-                                return rts;
+                                Response.ResponseErrorText = string.Format(Properties.Resources.ThisXXXCannotBePlacedInThisFolder,"agent group"); 
+                                Response.ResponseResultType = ResponseResultTypes.Error;
+                                Response.ResponseResult = false;
+                                return Response;
                             }
                         }
 
@@ -303,14 +303,14 @@ namespace BelveNex.BPAServer.Management
                             string name = FindGloballyUniqueName(agentGroup.Name, agentGroup.Type);
                             if (agentGroup.Name != name)
                             {
-                                rts.ResponseErrorText = Properties.Resources.AnItemWithThatNameAlreadyExistsInThisFolder;
-                                rts.ResponseResultType = ResponseResultTypes.Error;
-                                rts.ResponseResult = false;
-                                return rts;
+                                Response.ResponseErrorText = Properties.Resources.AnItemWithThatNameAlreadyExistsInThisFolder;
+                                Response.ResponseResultType = ResponseResultTypes.Error;
+                                Response.ResponseResult = false;
+                                return Response;
                             }
                             m_LoggingManager.LogRenameEvent(agentGroup, originalName, user, theSession.SessionID);
                         }
-                        rts.AgentGroup = agentGroup;
+                        Response.AgentGroup = agentGroup;
 
                         m_DataManager.ManualUpdateRecord(agentGroup, theSession.User.ID);
                         m_LoggingManager.LogEditEvent(agentGroup, user, theSession.SessionID);
@@ -353,11 +353,11 @@ namespace BelveNex.BPAServer.Management
             catch (Exception ex)
             {
                 ExceptionManager.HandleServerException(m_EventLogSourceName, ex);
-                rts.ResponseResult = false;
-                rts.ResponseResultType = ResponseResultTypes.UnhandledException;
-                rts.ResponseErrorText = ex.Message;
+                Response.ResponseResult = false;
+                Response.ResponseResultType = ResponseResultTypes.UnhandledException;
+                Response.ResponseErrorText = ex.Message;
             }
-            return rts;
+            return Response;
         }
     }
 }
