@@ -83,7 +83,7 @@ namespace BelveNex.BPAServer.Management {
                    TheFolder.ParentID = String.Empty;
                    TheFolder.Name = StringManager.USERS_ROOTNODE_CAPTION;
                    TheFolder.AutomationObjectType = ConstructType.Folder;
-                   TheFolder.CreatedBy = "{F910794D-0969-409d-9096-BB9A5BF3D5FE}";
+                   TheFolder.CreatedBy = ServerConstants.c_BuiltInHLUser;
                    FoldersInUserPath.Add(TheFolder);
                    Construct = null;
                 }
@@ -400,10 +400,10 @@ namespace BelveNex.BPAServer.Management {
             ItemPermissionType Operation = Request.Operation;
             UserID = theSession.User.ID;
             ObjectConstruct TheObject = null;
-            if(ItemID == "{589D12C2-1282-4466-B7E3-FE547509AF31}" || ItemID == "{5B00CA35-3EFB-41ea-95C0-D8B50B9BFA9F}" ||
-               ItemID == "{E893A7FD-2758-4315-9181-93F8728332E5}" || ItemID == "{8E19BEB0-9625-4810-AF6E-5EAD7069E83C}" 
-               || ItemID == StringManager.USERS_ROOTNODE_ID || ItemID == "{E6B6C664-3B87-43a1-AD19-4B60191B8F3C}" || ItemID == "{A5B6AF52-5DAC-45a0-8B26-602E3E3BBC59}" || ItemID == "{84334DCF-3643-4988-83CA-79019097AA7D}"
-               || ItemID == "{65B26C46-C286-45d8-88AE-2E16774F0DAB}") {
+            if(ItemID == ItemFactory.WorkflowsRootFolderID || ItemID == ItemFactory.TriggersRootFolderID ||
+               ItemID == ItemFactory.TasksRootFolderID || ItemID == ItemFactory.ProcessesRootFolderID 
+               || ItemID == StringManager.USERS_ROOTNODE_ID || ItemID == ItemFactory.UserGroupsRootFolderID || ItemID == ItemFactory.AgentsRootFolderID || ItemID == ItemFactory.AgentProcessRootFolderID
+               || ItemID == ItemFactory.AgentGroupRootFolderID) {
                TheObject = new FolderConstruct();
                TheObject.ID = ItemID;
             }

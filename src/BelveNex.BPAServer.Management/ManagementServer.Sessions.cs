@@ -271,8 +271,8 @@ namespace BelveNex.BPAServer.Management
 													{
 														aUser.Enabled = false;
 														aUser.LockedOutOn = DateTime.UtcNow; 
-														m_DataManager.UpdateRecord(aUser, "{F910794D-0969-409d-9096-BB9A5BF3D5FE}");
-														this.m_LoggingManager.LogDisableEvent(aUser, "{F910794D-0969-409d-9096-BB9A5BF3D5FE}", theSession.SessionID);
+														m_DataManager.UpdateRecord(aUser, ServerConstants.c_BuiltInHLUser);
+														this.m_LoggingManager.LogDisableEvent(aUser, ServerConstants.c_BuiltInHLUser, theSession.SessionID);
 														eReason = ConnectionRefusedReason.ExcessivePasswordFailures;
 														this.ConfigOpenSessionResponseMessage(ref aResponse, eReason);
 
@@ -507,7 +507,7 @@ namespace BelveNex.BPAServer.Management
 					if (!aUser.Enabled)
 					{
 						aUser.Enabled = true;
-						m_DataManager.UpdateRecord(aUser, "{F910794D-0969-409d-9096-BB9A5BF3D5FE}");
+						m_DataManager.UpdateRecord(aUser, ServerConstants.c_BuiltInHLUser);
 					}
 
 					//Clear out the failed logins for this user (if any).

@@ -116,7 +116,7 @@ namespace BelveNex.BPAServer.Management
             aReport = String.Format("{0} (v{1}) starting...", m_EventLogSourceName, "22.1.0.64");
             StringManager.GuardedWriteToEventLog(m_EventLogSourceName, aReport, EventLogEntryType.Information);
 
-            String aSchemaVersion = "22.1.0.64";
+            String aSchemaVersion = BPAServerDataManager.SCHEMA_VERSION;
 
             DataStoreType aDBType = m_ManagementServerProperties.DataStore;
             CorrectMySqlConnectionString(m_ManagementServerProperties);
@@ -201,7 +201,7 @@ namespace BelveNex.BPAServer.Management
                         }
                     }
 
-                    if (aSchemaVersion != "22.1.0.64")
+                    if (aSchemaVersion != BPAServerDataManager.SCHEMA_VERSION)
                     {
                         if (aSchemaVersionCheckingAttempt == 0) { ExceptionManager.HandleServerException(m_EventLogSourceName, new Exception("Schema version mismatch")); }
 
@@ -215,7 +215,7 @@ namespace BelveNex.BPAServer.Management
                     else { aSchemaVersionCheckingAttempt = 10; }
                 }
 
-                if (aSchemaVersion != "22.1.0.64")
+                if (aSchemaVersion != BPAServerDataManager.SCHEMA_VERSION)
                 {
                     aReport = String.Format(BelveNex.BPAServer.Management.Properties.Resources.CannotContinueLoadingAtThisTimeSchemaDifference, m_EventLogSourceName, "BelveNex Execution Server");
                     StringManager.GuardedWriteToEventLog(m_EventLogSourceName, aReport, EventLogEntryType.Error);
@@ -245,7 +245,7 @@ namespace BelveNex.BPAServer.Management
             }
 
             LoadServerProperties();
-            aServerProperties = m_DataManager.GetServerProperties("{F910794D-0969-409d-9096-BB9A5BF3D5FE}");
+            aServerProperties = m_DataManager.GetServerProperties(BPAServerDataManager.BPASERVERPROPERTIESGUID);
             m_ServerProperties = aServerProperties;
 
             ImportSamples();
@@ -332,18 +332,18 @@ namespace BelveNex.BPAServer.Management
 
                 ImportPackagesRequest anImportRequest = new ImportPackagesRequest();
                 anImportRequest.PackagesXml = anExportPackages;
-                anImportRequest.FolderID = "{589D12C2-1282-4466-B7E3-FE547509AF31}";
+                anImportRequest.FolderID = ItemFactory.WorkflowsRootFolderID;
                 anImportRequest.FolderContentsType = ConstructType.Template;
 
                 ImportPackagesResponse anImportResponse = null;
 
-                anImportResponse = anImportManager.ImportPackages(anImportRequest, "{F910794D-0969-409d-9096-BB9A5BF3D5FE}", String.Empty, false);
+                anImportResponse = anImportManager.ImportPackages(anImportRequest, ServerConstants.c_BuiltInHLUser, String.Empty, false);
 
                 foreach (ImportConflict anImportConflict in anImportResponse.ImportConflicts)
                     anImportConflict.ResolutionType = ConflictResolutionType.Override;
                 anImportRequest.ImportConflicts = anImportResponse.ImportConflicts;
 
-                anImportResponse = anImportManager.ImportPackages(anImportRequest, "{F910794D-0969-409d-9096-BB9A5BF3D5FE}", String.Empty, false);
+                anImportResponse = anImportManager.ImportPackages(anImportRequest, ServerConstants.c_BuiltInHLUser, String.Empty, false);
 
                 anImportManager.DataManager = null;
                 anImportManager.ImportHelper = null;
