@@ -434,20 +434,20 @@ namespace BelveNex.BPAServer.Management
             }
             if ((theType == ConstructType.Template) || (theType == ConstructType.Undefined))
             {
-                ConstructCollection aContructCollection2 = m_DataManager.GetConstructInfosByParentID(ConstructType.Template, FolderID);
-                for (Int32 j = 0; j < aContructCollection2.Count; j++)
+                ConstructCollection aContructCollectionTemplates = m_DataManager.GetConstructInfosByParentID(ConstructType.Template, FolderID);
+                for (Int32 j = 0; j < aContructCollectionTemplates.Count; j++)
                 {
-                    AutomationObjectInfoConstruct aTemplateInfo = (AutomationObjectInfoConstruct)aContructCollection2[j];
+                    AutomationObjectInfoConstruct aTemplateInfo = (AutomationObjectInfoConstruct)aContructCollectionTemplates[j];
                     anInfos.Add(aTemplateInfo);
                 }
             }
             if ((theType == ConstructType.ValueList) || (theType == ConstructType.Undefined))
             {
 
-                ConstructCollection aContructCollection4 = m_DataManager.GetConstructInfosByParentID(ConstructType.ValueList, FolderID);
-                for (Int32 l = 0; l < aContructCollection4.Count; l++)
+                ConstructCollection aContructCollectionValueLists = m_DataManager.GetConstructInfosByParentID(ConstructType.ValueList, FolderID);
+                for (Int32 l = 0; l < aContructCollectionValueLists.Count; l++)
                 {
-                    AutomationObjectInfoConstruct aValueListInfo = (AutomationObjectInfoConstruct)aContructCollection4[l];
+                    AutomationObjectInfoConstruct aValueListInfo = (AutomationObjectInfoConstruct)aContructCollectionValueLists[l];
                     anInfos.Add(aValueListInfo);
                 }
             }
@@ -466,10 +466,10 @@ namespace BelveNex.BPAServer.Management
             if ((theType == ConstructType.Trigger) || (theType == ConstructType.Undefined))
             {
 
-                ConstructCollection aContructCollection10 = m_DataManager.GetConstructInfosByParentID(ConstructType.Trigger, FolderID);
-                for (Int32 m = 0; m < aContructCollection10.Count; m++)
+                ConstructCollection aContructCollectionTriggers = m_DataManager.GetConstructInfosByParentID(ConstructType.Trigger, FolderID);
+                for (Int32 m = 0; m < aContructCollectionTriggers.Count; m++)
                 {
-                    AutomationObjectInfoConstruct aTriggerInfo = (AutomationObjectInfoConstruct)aContructCollection10[m];
+                    AutomationObjectInfoConstruct aTriggerInfo = (AutomationObjectInfoConstruct)aContructCollectionTriggers[m];
                     anInfos.Add(aTriggerInfo);
                 }
             }
@@ -486,10 +486,10 @@ namespace BelveNex.BPAServer.Management
             if ((theType == ConstructType.User) || (theType == ConstructType.Undefined))
             {
 
-                ConstructCollection aContructCollection12 = m_DataManager.GetConstructInfosByParentID(ConstructType.User, FolderID);
-                for (Int32 n = 0; n < aContructCollection12.Count; n++)
+                ConstructCollection aContructCollectionUsers = m_DataManager.GetConstructInfosByParentID(ConstructType.User, FolderID);
+                for (Int32 n = 0; n < aContructCollectionUsers.Count; n++)
                 {
-                    AutomationObjectInfoConstruct aUserInfo = (AutomationObjectInfoConstruct)aContructCollection12[n];
+                    AutomationObjectInfoConstruct aUserInfo = (AutomationObjectInfoConstruct)aContructCollectionUsers[n];
                     anInfos.Add(aUserInfo);
                 }
             }
@@ -497,10 +497,10 @@ namespace BelveNex.BPAServer.Management
             if ((theType == ConstructType.UserGroup) || (theType == ConstructType.Undefined))
             {
 
-                ConstructCollection aContructCollection8 = m_DataManager.GetConstructInfosByParentID(ConstructType.UserGroup, FolderID);
-                for (Int32 o = 0; o < aContructCollection8.Count; o++)
+                ConstructCollection aContructCollectionUserGroups = m_DataManager.GetConstructInfosByParentID(ConstructType.UserGroup, FolderID);
+                for (Int32 o = 0; o < aContructCollectionUserGroups.Count; o++)
                 {
-                    AutomationObjectInfoConstruct aUserGroupInfo = (AutomationObjectInfoConstruct)aContructCollection8[o];
+                    AutomationObjectInfoConstruct aUserGroupInfo = (AutomationObjectInfoConstruct)aContructCollectionUserGroups[o];
                     anInfos.Add(aUserGroupInfo);
                 }
             }
@@ -508,21 +508,21 @@ namespace BelveNex.BPAServer.Management
             if ((theType == ConstructType.AgentGroup) || (theType == ConstructType.Undefined))
             {
 
-                ConstructCollection aContructCollection11 = m_DataManager.GetConstructInfosByParentID(ConstructType.AgentGroup, FolderID);
-                for (Int32 p = 0; p < aContructCollection11.Count; p++)
+                ConstructCollection aContructCollectionAgentGroups = m_DataManager.GetConstructInfosByParentID(ConstructType.AgentGroup, FolderID);
+                for (Int32 p = 0; p < aContructCollectionAgentGroups.Count; p++)
                 {
-                    AutomationObjectInfoConstruct anAgentGroupInfo = (AutomationObjectInfoConstruct)aContructCollection11[p];
+                    AutomationObjectInfoConstruct anAgentGroupInfo = (AutomationObjectInfoConstruct)aContructCollectionAgentGroups[p];
                     anInfos.Add(anAgentGroupInfo);
                 }
             }
 
             if ((theType == ConstructType.Credential) || (theType == ConstructType.Undefined))
             {
-                ConstructCollection aContructCollection11 = m_DataManager.GetConstructInfosByParentID(ConstructType.Credential, FolderID);
-                for (Int32 p = 0; p < aContructCollection11.Count; p++)
+                ConstructCollection aContructCollectionCredentials = m_DataManager.GetConstructInfosByParentID(ConstructType.Credential, FolderID);
+                for (Int32 p = 0; p < aContructCollectionCredentials.Count; p++)
                 {
-                    AutomationObjectInfoConstruct anCredentialInofo = (AutomationObjectInfoConstruct)aContructCollection11[p];
-                    anInfos.Add(anCredentialInofo);
+                    AutomationObjectInfoConstruct aCredentialInfo = (AutomationObjectInfoConstruct)aContructCollectionCredentials[p];
+                    anInfos.Add(aCredentialInfo);
                 }
             }
 
@@ -549,19 +549,19 @@ namespace BelveNex.BPAServer.Management
             if ((theType == ConstructType.Template) || (theType == ConstructType.Undefined))
             {
 
-                ConstructCollection aContructCollection2 = m_DataManager.GetConstructsByParentID(ConstructType.Template, FolderID);
-                for (Int32 j = 0; j < aContructCollection2.Count; j++)
+                ConstructCollection aContructCollectionTemplates = m_DataManager.GetConstructsByParentID(ConstructType.Template, FolderID);
+                for (Int32 j = 0; j < aContructCollectionTemplates.Count; j++)
                 {
-                    AutomationConstruct aTemplate = (AutomationConstruct)aContructCollection2[j];
+                    AutomationConstruct aTemplate = (AutomationConstruct)aContructCollectionTemplates[j];
                     anAutomationConstructs.Add(aTemplate);
                 }
             }
             if ((theType == ConstructType.ValueList) || (theType == ConstructType.Undefined))
             {
-                ConstructCollection aContructCollection4 = m_DataManager.GetConstructsByParentID(ConstructType.ValueList, FolderID);
-                for (Int32 l = 0; l < aContructCollection4.Count; l++)
+                ConstructCollection aContructCollectionValueLists = m_DataManager.GetConstructsByParentID(ConstructType.ValueList, FolderID);
+                for (Int32 l = 0; l < aContructCollectionValueLists.Count; l++)
                 {
-                    AutomationConstruct aList = (AutomationConstruct)aContructCollection4[l];
+                    AutomationConstruct aList = (AutomationConstruct)aContructCollectionValueLists[l];
                     anAutomationConstructs.Add(aList);
                 }
             }
@@ -588,10 +588,10 @@ namespace BelveNex.BPAServer.Management
 
             if ((theType == ConstructType.Trigger) || (theType == ConstructType.Undefined))
             {
-                ConstructCollection aContructCollection10 = m_DataManager.GetConstructsByParentID(ConstructType.Trigger, FolderID);
-                for (Int32 m = 0; m < aContructCollection10.Count; m++)
+                ConstructCollection aContructCollectionTriggers = m_DataManager.GetConstructsByParentID(ConstructType.Trigger, FolderID);
+                for (Int32 m = 0; m < aContructCollectionTriggers.Count; m++)
                 {
-                    AutomationConstruct aTrigger = (AutomationConstruct)aContructCollection10[m];
+                    AutomationConstruct aTrigger = (AutomationConstruct)aContructCollectionTriggers[m];
                     anAutomationConstructs.Add(aTrigger);
                 }
             }
@@ -599,10 +599,10 @@ namespace BelveNex.BPAServer.Management
             if ((theType == ConstructType.User) || (theType == ConstructType.Undefined))
             {
 
-                ConstructCollection aContructCollection12 = m_DataManager.GetConstructsByParentID(ConstructType.User, FolderID);
-                for (Int32 n = 0; n < aContructCollection12.Count; n++)
+                ConstructCollection aContructCollectionUsers = m_DataManager.GetConstructsByParentID(ConstructType.User, FolderID);
+                for (Int32 n = 0; n < aContructCollectionUsers.Count; n++)
                 {
-                    AutomationConstruct aUser = (AutomationConstruct)aContructCollection12[n];
+                    AutomationConstruct aUser = (AutomationConstruct)aContructCollectionUsers[n];
                     anAutomationConstructs.Add(aUser);
                 }
             }
@@ -610,10 +610,10 @@ namespace BelveNex.BPAServer.Management
             if ((theType == ConstructType.UserGroup) || (theType == ConstructType.Undefined))
             {
 
-                ConstructCollection aContructCollection8 = m_DataManager.GetConstructsByParentID(ConstructType.UserGroup, FolderID);
-                for (Int32 o = 0; o < aContructCollection8.Count; o++)
+                ConstructCollection aContructCollectionUserGroups = m_DataManager.GetConstructsByParentID(ConstructType.UserGroup, FolderID);
+                for (Int32 o = 0; o < aContructCollectionUserGroups.Count; o++)
                 {
-                    AutomationConstruct aUserGroup = (AutomationConstruct)aContructCollection8[o];
+                    AutomationConstruct aUserGroup = (AutomationConstruct)aContructCollectionUserGroups[o];
                     anAutomationConstructs.Add(aUserGroup);
                 }
             }
@@ -621,10 +621,10 @@ namespace BelveNex.BPAServer.Management
             if ((theType == ConstructType.AgentGroup) || (theType == ConstructType.Undefined))
             {
 
-                ConstructCollection aContructCollection11 = m_DataManager.GetConstructsByParentID(ConstructType.AgentGroup, FolderID);
-                for (Int32 p = 0; p < aContructCollection11.Count; p++)
+                ConstructCollection aContructCollectionAgentGroups = m_DataManager.GetConstructsByParentID(ConstructType.AgentGroup, FolderID);
+                for (Int32 p = 0; p < aContructCollectionAgentGroups.Count; p++)
                 {
-                    AutomationConstruct anAgentGroup = (AutomationConstruct)aContructCollection11[p];
+                    AutomationConstruct anAgentGroup = (AutomationConstruct)aContructCollectionAgentGroups[p];
                     anAutomationConstructs.Add(anAgentGroup);
                 }
             }
