@@ -129,8 +129,8 @@ namespace BelveNex.BPAServer.Management {
                Response.Result = false;
                ConstructCollection Objects = m_DataManager.GetAllConstructInfos(Request.Type);
                for(int objIdx = 0; objIdx < Objects.Count; objIdx++) {
-                  AutomationObjectInfoConstruct foArg = (AutomationObjectInfoConstruct)Objects[objIdx];
-                  if(foArg.Name == Request.Name) {
+                  AutomationObjectInfoConstruct ObjectInfo = (AutomationObjectInfoConstruct)Objects[objIdx];
+                  if(ObjectInfo.Name == Request.Name) {
                      Response.Result = true;
                      break;
                   }
@@ -411,20 +411,20 @@ namespace BelveNex.BPAServer.Management {
                TheObject = m_DataManager.GetRecord(ItemID);
             }
              
-            bool FolderOrSubFolderIsBelvenexd = false; 
+            bool OperationPermitted = false; 
             if(TheObject == null) {
                // This object does not exist in the system, this can only work on new folders.
                TheObject = new FolderConstruct();
                TheObject.ID = Request.ItemID;
                TheObject.ParentID = Request.ParentID;
-               FolderOrSubFolderIsBelvenexd = ValidateOperation(TheObject, UserID, Operation);
+               OperationPermitted = ValidateOperation(TheObject, UserID, Operation);
             }
             else {
-               FolderOrSubFolderIsBelvenexd = ValidateOperation(TheObject, UserID, Operation);
+               OperationPermitted = ValidateOperation(TheObject, UserID, Operation);
             }
-            if(!FolderOrSubFolderIsBelvenexd)
+            if(!OperationPermitted)
                Response.ResponseResultType = ResponseResultTypes.NoRightsToComplete;
-            Response.Result = FolderOrSubFolderIsBelvenexd;
+            Response.Result = OperationPermitted;
          }
          catch(Exception ex) {
             ExceptionManager.HandleServerException(m_EventLogSourceName, ex);

@@ -18,27 +18,27 @@ namespace BelveNex.BPAServer.Management
 	{
 		private void NotifyAgentsOfTriggerChanges(string TriggerID, ConstructCollection WorkFlows)
 		{
-			string TriggerIDToUpper = TriggerID.ToLower();
+			string TriggerIDToLower = TriggerID.ToLower();
 			Dictionary<string, WorkFlowConstruct> WorkFlowsToSend = new Dictionary<string, WorkFlowConstruct>();
 			for (int Idx = 0; Idx < WorkFlows.Count; Idx++)
 			{
 				WorkFlowConstruct aWorkFlow = (WorkFlowConstruct)WorkFlows[Idx];
 				foreach (WorkFlowTriggerConstruct aTrigger in aWorkFlow.Triggers)
 				{
-					string ConstructIDToUpper = aTrigger.ConstructID.ToLower();
-					if (ConstructIDToUpper == TriggerIDToUpper)
+					string ConstructIDToLower = aTrigger.ConstructID.ToLower();
+					if (ConstructIDToLower == TriggerIDToLower)
 					{
 						if (!WorkFlowsToSend.ContainsKey(aWorkFlow.ID)) WorkFlowsToSend.Add(aWorkFlow.ID, aWorkFlow);
 						break;
 					}
 				}
 			}
-			List<WorkFlowConstruct> UdpatedWorkFlows = new List<WorkFlowConstruct>();
+			List<WorkFlowConstruct> UpdatedWorkFlows = new List<WorkFlowConstruct>();
 			foreach (WorkFlowConstruct aWorkFlow in WorkFlowsToSend.Values)
 			{
 				// Get the WorkFlow from the data manager so that it has all of it's children objects.
 				WorkFlowConstruct theWorkFlow = (WorkFlowConstruct) m_DataManager.GetRecord(aWorkFlow.ID, ConstructType.WorkFlow);
-				UdpatedWorkFlows.Add(theWorkFlow);
+				UpdatedWorkFlows.Add(theWorkFlow);
 			}
 
 			//Notify the agents
@@ -46,11 +46,11 @@ namespace BelveNex.BPAServer.Management
 			{
 				if(USE_ASYNC_COMMBRIDGE)
 				{
-					m_CommBridge.WorkflowsModifiedAsync(UdpatedWorkFlows);
+					m_CommBridge.WorkflowsModifiedAsync(UpdatedWorkFlows);
 				}
 				else
 				{ 
-					m_CommBridge.WorkflowsModified(UdpatedWorkFlows);
+					m_CommBridge.WorkflowsModified(UpdatedWorkFlows);
 				}
 			}
 			catch (Exception)
