@@ -15,7 +15,7 @@ namespace BelveNex.BPAServer.Management
         
         List<MessageBase> m_Messages = null;
         List<KeyValuePair<uint, MessageBase>> m_OutputWindowMessages = null;
-        const int RETRY_PERIOD = 60 * 1;
+        const int INTERVAL_IN_SECONDS = 60 * 1;
         #endregion
 
         #region Accessors
@@ -107,7 +107,7 @@ namespace BelveNex.BPAServer.Management
 
                 #endregion
 
-                for (int i = 0; i < RETRY_PERIOD; i++)
+                for (int i = 0; i < INTERVAL_IN_SECONDS; i++)
                 {
                     if (m_Terminated)
                     {
