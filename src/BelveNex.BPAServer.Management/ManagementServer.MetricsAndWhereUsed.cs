@@ -490,7 +490,7 @@ namespace BelveNex.BPAServer.Management
             UserConstruct TheUser = null;
             try
             {
-                TheUser = (UserConstruct) m_DataManager.GetUserByUsername(Username);
+                TheUser = m_DataManager.GetUserByUsername(Username);
             }
             catch (Exception ex)
             {

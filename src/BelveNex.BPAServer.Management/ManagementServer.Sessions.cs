@@ -357,7 +357,7 @@ namespace BelveNex.BPAServer.Management
 								this.m_LoggingManager.LogClientConnectAttempt(Request.ClientType, null, theSession.SessionID, theSession.ClientIP, aUser, Request.ClientName, Request.OSUser);
 
 								return aResponse;
-						}    //switch(this.m_nClientType)
+						}    //switch(nClientType)
 
 						//Get the information from the core License Manager.
 						LicenseKeyInfo info = null;

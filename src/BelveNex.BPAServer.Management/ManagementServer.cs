@@ -314,7 +314,7 @@ namespace BelveNex.BPAServer.Management
             }
         }
         #endregion Stop
-        #endregion Service Base Overridden Routines
+        #endregion Server Base Overridden Routines
 
         private void ImportSamples()
         {
