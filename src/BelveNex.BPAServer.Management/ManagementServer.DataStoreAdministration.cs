@@ -83,7 +83,7 @@ namespace BelveNex.BPAServer.Management {
                    TheFolder.ParentID = String.Empty;
                    TheFolder.Name = StringManager.USERS_ROOTNODE_CAPTION;
                    TheFolder.AutomationObjectType = ConstructType.Folder;
-                   TheFolder.CreatedBy = "{F910794D-0969-409d-9096-BB9A5BF3D5FE}";
+                   TheFolder.CreatedBy = ServerConstants.c_BuiltInHLUser;
                    FoldersInUserPath.Add(TheFolder);
                    Construct = null;
                 }
@@ -129,8 +129,8 @@ namespace BelveNex.BPAServer.Management {
                Response.Result = false;
                ConstructCollection Objects = m_DataManager.GetAllConstructInfos(Request.Type);
                for(int objIdx = 0; objIdx < Objects.Count; objIdx++) {
-                  AutomationObjectInfoConstruct foArg = (AutomationObjectInfoConstruct)Objects[objIdx];
-                  if(foArg.Name == Request.Name) {
+                  AutomationObjectInfoConstruct ObjectInfo = (AutomationObjectInfoConstruct)Objects[objIdx];
+                  if(ObjectInfo.Name == Request.Name) {
                      Response.Result = true;
                      break;
                   }
@@ -400,10 +400,10 @@ namespace BelveNex.BPAServer.Management {
             ItemPermissionType Operation = Request.Operation;
             UserID = theSession.User.ID;
             ObjectConstruct TheObject = null;
-            if(ItemID == "{589D12C2-1282-4466-B7E3-FE547509AF31}" || ItemID == "{5B00CA35-3EFB-41ea-95C0-D8B50B9BFA9F}" ||
-               ItemID == "{E893A7FD-2758-4315-9181-93F8728332E5}" || ItemID == "{8E19BEB0-9625-4810-AF6E-5EAD7069E83C}" 
-               || ItemID == StringManager.USERS_ROOTNODE_ID || ItemID == "{E6B6C664-3B87-43a1-AD19-4B60191B8F3C}" || ItemID == "{A5B6AF52-5DAC-45a0-8B26-602E3E3BBC59}" || ItemID == "{84334DCF-3643-4988-83CA-79019097AA7D}"
-               || ItemID == "{65B26C46-C286-45d8-88AE-2E16774F0DAB}") {
+            if(ItemID == ItemFactory.WorkflowsRootFolderID || ItemID == ItemFactory.TriggersRootFolderID ||
+               ItemID == ItemFactory.TasksRootFolderID || ItemID == ItemFactory.ProcessesRootFolderID 
+               || ItemID == StringManager.USERS_ROOTNODE_ID || ItemID == ItemFactory.UserGroupsRootFolderID || ItemID == ItemFactory.AgentsRootFolderID || ItemID == ItemFactory.AgentProcessRootFolderID
+               || ItemID == ItemFactory.AgentGroupRootFolderID) {
                TheObject = new FolderConstruct();
                TheObject.ID = ItemID;
             }
@@ -411,20 +411,20 @@ namespace BelveNex.BPAServer.Management {
                TheObject = m_DataManager.GetRecord(ItemID);
             }
              
-            bool FolderOrSubFolderIsBelvenexd = false; 
+            bool OperationPermitted = false; 
             if(TheObject == null) {
                // This object does not exist in the system, this can only work on new folders.
                TheObject = new FolderConstruct();
                TheObject.ID = Request.ItemID;
                TheObject.ParentID = Request.ParentID;
-               FolderOrSubFolderIsBelvenexd = ValidateOperation(TheObject, UserID, Operation);
+               OperationPermitted = ValidateOperation(TheObject, UserID, Operation);
             }
             else {
-               FolderOrSubFolderIsBelvenexd = ValidateOperation(TheObject, UserID, Operation);
+               OperationPermitted = ValidateOperation(TheObject, UserID, Operation);
             }
-            if(!FolderOrSubFolderIsBelvenexd)
+            if(!OperationPermitted)
                Response.ResponseResultType = ResponseResultTypes.NoRightsToComplete;
-            Response.Result = FolderOrSubFolderIsBelvenexd;
+            Response.Result = OperationPermitted;
          }
          catch(Exception ex) {
             ExceptionManager.HandleServerException(m_EventLogSourceName, ex);

@@ -18,27 +18,27 @@ namespace BelveNex.BPAServer.Management
 	{
 		private void NotifyAgentsOfTriggerChanges(string TriggerID, ConstructCollection WorkFlows)
 		{
-			string TriggerIDToUpper = TriggerID.ToLower();
+			string TriggerIDToLower = TriggerID.ToLower();
 			Dictionary<string, WorkFlowConstruct> WorkFlowsToSend = new Dictionary<string, WorkFlowConstruct>();
 			for (int Idx = 0; Idx < WorkFlows.Count; Idx++)
 			{
 				WorkFlowConstruct aWorkFlow = (WorkFlowConstruct)WorkFlows[Idx];
 				foreach (WorkFlowTriggerConstruct aTrigger in aWorkFlow.Triggers)
 				{
-					string ConstructIDToUpper = aTrigger.ConstructID.ToLower();
-					if (ConstructIDToUpper == TriggerIDToUpper)
+					string ConstructIDToLower = aTrigger.ConstructID.ToLower();
+					if (ConstructIDToLower == TriggerIDToLower)
 					{
 						if (!WorkFlowsToSend.ContainsKey(aWorkFlow.ID)) WorkFlowsToSend.Add(aWorkFlow.ID, aWorkFlow);
 						break;
 					}
 				}
 			}
-			List<WorkFlowConstruct> UdpatedWorkFlows = new List<WorkFlowConstruct>();
+			List<WorkFlowConstruct> UpdatedWorkFlows = new List<WorkFlowConstruct>();
 			foreach (WorkFlowConstruct aWorkFlow in WorkFlowsToSend.Values)
 			{
 				// Get the WorkFlow from the data manager so that it has all of it's children objects.
 				WorkFlowConstruct theWorkFlow = (WorkFlowConstruct) m_DataManager.GetRecord(aWorkFlow.ID, ConstructType.WorkFlow);
-				UdpatedWorkFlows.Add(theWorkFlow);
+				UpdatedWorkFlows.Add(theWorkFlow);
 			}
 
 			//Notify the agents
@@ -46,11 +46,11 @@ namespace BelveNex.BPAServer.Management
 			{
 				if(USE_ASYNC_COMMBRIDGE)
 				{
-					m_CommBridge.WorkflowsModifiedAsync(UdpatedWorkFlows);
+					m_CommBridge.WorkflowsModifiedAsync(UpdatedWorkFlows);
 				}
 				else
 				{ 
-					m_CommBridge.WorkflowsModified(UdpatedWorkFlows);
+					m_CommBridge.WorkflowsModified(UpdatedWorkFlows);
 				}
 			}
 			catch (Exception)
@@ -271,8 +271,8 @@ namespace BelveNex.BPAServer.Management
 													{
 														aUser.Enabled = false;
 														aUser.LockedOutOn = DateTime.UtcNow; 
-														m_DataManager.UpdateRecord(aUser, "{F910794D-0969-409d-9096-BB9A5BF3D5FE}");
-														this.m_LoggingManager.LogDisableEvent(aUser, "{F910794D-0969-409d-9096-BB9A5BF3D5FE}", theSession.SessionID);
+														m_DataManager.UpdateRecord(aUser, ServerConstants.c_BuiltInHLUser);
+														this.m_LoggingManager.LogDisableEvent(aUser, ServerConstants.c_BuiltInHLUser, theSession.SessionID);
 														eReason = ConnectionRefusedReason.ExcessivePasswordFailures;
 														this.ConfigOpenSessionResponseMessage(ref aResponse, eReason);
 
@@ -357,7 +357,7 @@ namespace BelveNex.BPAServer.Management
 								this.m_LoggingManager.LogClientConnectAttempt(Request.ClientType, null, theSession.SessionID, theSession.ClientIP, aUser, Request.ClientName, Request.OSUser);
 
 								return aResponse;
-						}    //switch(this.m_nClientType)
+						}    //switch(nClientType)
 
 						//Get the information from the core License Manager.
 						LicenseKeyInfo info = null;
@@ -507,7 +507,7 @@ namespace BelveNex.BPAServer.Management
 					if (!aUser.Enabled)
 					{
 						aUser.Enabled = true;
-						m_DataManager.UpdateRecord(aUser, "{F910794D-0969-409d-9096-BB9A5BF3D5FE}");
+						m_DataManager.UpdateRecord(aUser, ServerConstants.c_BuiltInHLUser);
 					}
 
 					//Clear out the failed logins for this user (if any).
