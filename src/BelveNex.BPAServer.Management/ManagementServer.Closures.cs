@@ -23,65 +23,65 @@ namespace BelveNex.BPAServer.Management
     /// </summary>
     public partial class ManagementServer : ServerBase, IBPAManagementServer, IServiceImplementor, IManagementServer, IImportHelper, IExportHelper
     {
-        #region REST Messages
+        #region Closures of the Move, the User Folder Rename and the Export
 
-        private sealed partial class t
+        private sealed partial class MoveLogging
         {
-            public void cd()
+            public void LogMove()
             {
                 FolderConstruct folder = new FolderConstruct { ID = SourceFolderID };
-                if (SourceFolderID == "{589D12C2-1282-4466-B7E3-FE547509AF31}")
+                if (SourceFolderID == ItemFactory.WorkflowsRootFolderID)
                     folder.Name = StringManager.WORKFLOW_ROOTNODE_CAPTION;
-                else if (SourceFolderID == "{E893A7FD-2758-4315-9181-93F8728332E5}")
+                else if (SourceFolderID == ItemFactory.TasksRootFolderID)
                     folder.Name = StringManager.TASK_ROOTNODE_CAPTION;
-                else if (SourceFolderID == "{5B00CA35-3EFB-41ea-95C0-D8B50B9BFA9F}")
+                else if (SourceFolderID == ItemFactory.TriggersRootFolderID)
                     folder.Name = StringManager.TRIGGER_ROOTNODE_CAPTION;
-                else if (SourceFolderID == "{8E19BEB0-9625-4810-AF6E-5EAD7069E83C}")
+                else if (SourceFolderID == ItemFactory.ProcessesRootFolderID)
                     folder.Name = StringManager.PROCESS_ROOTNODE_CAPTION;
-                else if (SourceFolderID == "{CF0A8EFD-08A7-47b1-9A2A-335B743D284A}")
+                else if (SourceFolderID == ItemFactory.UsersRootFolderID)
                     folder.Name = StringManager.USERS_ROOTNODE_CAPTION;
-                else if (SourceFolderID == "{E6B6C664-3B87-43a1-AD19-4B60191B8F3C}")
+                else if (SourceFolderID == ItemFactory.UserGroupsRootFolderID)
                     folder.Name = StringManager.USERSGROUPS_ROOTNODE_CAPTION;
-                else if (SourceFolderID == "{A5B6AF52-5DAC-45a0-8B26-602E3E3BBC59}")
+                else if (SourceFolderID == ItemFactory.AgentsRootFolderID)
                     folder.Name = StringManager.AGENTS_ROOTNODE_CAPTION;
-                else if (SourceFolderID == "{84334DCF-3643-4988-83CA-79019097AA7D}")
+                else if (SourceFolderID == ItemFactory.AgentProcessRootFolderID)
                     folder.Name = StringManager.PROCESSAGENT_ROOTNODE_CAPTION;
-                else if (SourceFolderID == "{65B26C46-C286-45d8-88AE-2E16774F0DAB}")
+                else if (SourceFolderID == ItemFactory.AgentGroupRootFolderID)
                     folder.Name = StringManager.AGENTGROUPS_ROOTNODE_CAPTION;
                 else
                     folder = (FolderConstruct)ServerBase.m_DataManager.GetRecord(SourceFolderID, ConstructType.Folder);
 
-                cc.cb.ca.bz.m_LoggingManager.LogMoveEvent(cc.Construct, folder, cc.cb.theDestFolder, cc.cb.CurrentUser, ((BelveNex.Communications.Server.Session)cc.cb.ca.theSession).SessionID);
+                theMovedConstruct.theMove.theRequest.theServer.m_LoggingManager.LogMoveEvent(theMovedConstruct.Construct, folder, theMovedConstruct.theMove.theDestFolder, theMovedConstruct.theMove.CurrentUser, theMovedConstruct.theMove.theRequest.theSession.SessionID);
             }
         }
-        private class u
+        private class UserFolderEntry
         {
             public KeyValuePair<string, UserConstruct> entry;
-            public bool ce(ObjectConstruct x)
+            public bool IsUsersFolder(ObjectConstruct x)
             {
                 return x.ID == entry.Key;
             }
 
-            public bool cf(ObjectConstruct x)
+            public bool IsUsersFolderForParent(ObjectConstruct x)
             {
                 return x.ID == entry.Key;
             }
         }
-        private class v
+        private class ConstructsExport
         {
-            public ManagementServer cg;
+            public ManagementServer theServer;
             public ExportConstructsRequestMessage Request;
             public BPAManagementServerSession theSession;
             public bool Timeout;
             public ExportConstructsResponseMessage ReturnResponse;
-            public ExportConstructsResponseMessage ch()
+            public ExportConstructsResponseMessage Export()
             {
                 ExportConstructsResponseMessage TimeOutMessage = new ExportConstructsResponseMessage();
-                cg.SetDefaultResponseMessage(Request, TimeOutMessage);
+                theServer.SetDefaultResponseMessage(Request, TimeOutMessage);
 
                 try
                 {
-                    if (!cg.IsValidLicense())
+                    if (!theServer.IsValidLicense())
                     {
                         TimeOutMessage.ResponseResultType = ResponseResultTypes.License;
                         return TimeOutMessage;
@@ -102,7 +102,7 @@ namespace BelveNex.BPAServer.Management
                     List<string> NamesOfConstructsNotExported = new List<string>();
                     ExportManager m = new ExportManager();
                     m.DataManager = ServerBase.m_DataManager;
-                    m.ExportHelper = cg;
+                    m.ExportHelper = theServer;
                     bool theSuccess = m.ExportConstructs(Request.ConstructIDs, thePackage, CurrentUser, 0,
                         ref theFilenameSuggestion, ref theExportType, ref NamesOfConstructsNotExported);
                     if (Request.ConstructIDs.Count > 1)
@@ -113,10 +113,10 @@ namespace BelveNex.BPAServer.Management
                 }
                 catch (Exception ex)
                 {
-                    ExceptionManager.HandleServerException(cg.m_EventLogSourceName, ex);
+                    ExceptionManager.HandleServerException(theServer.m_EventLogSourceName, ex);
                 }
                 if (Timeout)
-                    cg.SendMessageToSpecificClientRequested(TimeOutMessage, theSession.SessionID);
+                    theServer.SendMessageToSpecificClientRequested(TimeOutMessage, theSession.SessionID);
                 ReturnResponse = TimeOutMessage;
                 return TimeOutMessage;
             }
@@ -126,36 +126,36 @@ namespace BelveNex.BPAServer.Management
         #region Move Logging
 
         /// <summary>
-        /// logs the move of a construct out of its source folder (cd) into the destination folder of the move its chain holds
+        /// logs the move of a construct out of its source folder (LogMove) into the destination folder of the move its chain holds
         /// </summary>
-        private sealed partial class t
+        private sealed partial class MoveLogging
         {
             /// <summary>the folder the construct was moved out of</summary>
             public String SourceFolderID;
 
             /// <summary>the construct moved, and the rest of the move</summary>
-            public s cc;
+            public MovedConstruct theMovedConstruct;
         }
 
         /// <summary>a construct of a move</summary>
-        private sealed class s
+        private sealed class MovedConstruct
         {
             public AutomationConstruct Construct;
-            public r cb;
+            public MoveDestination theMove;
         }
 
         /// <summary>where a move goes, and for whom</summary>
-        private sealed class r
+        private sealed class MoveDestination
         {
             public FolderConstruct theDestFolder;
             public UserConstruct CurrentUser;
-            public q ca;
+            public MoveRequestContext theRequest;
         }
 
         /// <summary>the server and the session a move is asked in</summary>
-        private sealed class q
+        private sealed class MoveRequestContext
         {
-            public ManagementServer bz;
+            public ManagementServer theServer;
             public BPAManagementServerSession theSession;
         }
 

@@ -16,19 +16,19 @@ namespace BelveNex.BPAServer.Management
         #region Export
 
         /// <summary>
-        /// Exports the constructs Request names for the session's user into ReturnResponse, through the export body (v.ch).
+        /// Exports the constructs Request names for the session's user into ReturnResponse, through the export body (ConstructsExport.Export).
         /// When Timeout was set meanwhile (by ExportConstructsRequest, which stopped waiting), the response is queued for the
-        /// session. An export that throws past ch is run once more through Restart when one is given.
+        /// session. An export that throws past Export is run once more through Restart when one is given.
         /// </summary>
         private void RestartableExportConstructsRequest(ExportConstructsRequestMessage Request, BPAManagementServerSession theSession, ref bool Timeout,
             ref ExportConstructsResponseMessage ReturnResponse, Func<Task> Restart = null)
         {
-            v anExport = new v { cg = this, Request = Request, theSession = theSession, Timeout = Timeout, ReturnResponse = ReturnResponse };
+            ConstructsExport anExport = new ConstructsExport { theServer = this, Request = Request, theSession = theSession, Timeout = Timeout, ReturnResponse = ReturnResponse };
             ExportConstructsResponseMessage aResponse = ReturnResponse;
             try
             {
-                //ch answers on every path (its early answers it keeps out of anExport.ReturnResponse)
-                aResponse = anExport.ch();
+                //Export answers on every path (its early answers it keeps out of anExport.ReturnResponse)
+                aResponse = anExport.Export();
             }
             catch (Exception ex)
             {
@@ -43,7 +43,7 @@ namespace BelveNex.BPAServer.Management
                 aResponse.ResponseErrorText = ex.Message;
             }
 
-            //ch queues the answer itself only when it reaches its end with its copy of the flag set; ExportConstructsRequest
+            //Export queues the answer itself only when it reaches its end with its copy of the flag set; ExportConstructsRequest
             //sets the flag later, so the late answer is queued here
             Boolean aQueued = anExport.Timeout && anExport.ReturnResponse == aResponse;
             if (Timeout && !aQueued)
