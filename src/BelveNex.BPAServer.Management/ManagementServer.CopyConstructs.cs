@@ -48,23 +48,23 @@ namespace BelveNex.BPAServer.Management
                 // If the destination folder happens to be one of the root folders, based on ID, set the name
                 FolderConstruct destFolderTest = new FolderConstruct() { ID = destFolderID };
 
-                if (destFolderID == "{589D12C2-1282-4466-B7E3-FE547509AF31}")
+                if (destFolderID == ItemFactory.WorkflowsRootFolderID)
                     destFolderTest.Name = StringManager.WORKFLOW_ROOTNODE_CAPTION;
-                else if (destFolderID == "{E893A7FD-2758-4315-9181-93F8728332E5}")
+                else if (destFolderID == ItemFactory.TasksRootFolderID)
                     destFolderTest.Name = StringManager.TASK_ROOTNODE_CAPTION;
-                else if (destFolderID == "{5B00CA35-3EFB-41ea-95C0-D8B50B9BFA9F}")
+                else if (destFolderID == ItemFactory.TriggersRootFolderID)
                     destFolderTest.Name = StringManager.TRIGGER_ROOTNODE_CAPTION;
-                else if (destFolderID == "{8E19BEB0-9625-4810-AF6E-5EAD7069E83C}")
+                else if (destFolderID == ItemFactory.ProcessesRootFolderID)
                     destFolderTest.Name = StringManager.PROCESS_ROOTNODE_CAPTION;
-                else if (destFolderID == "{CF0A8EFD-08A7-47b1-9A2A-335B743D284A}")
+                else if (destFolderID == ItemFactory.UsersRootFolderID)
                     destFolderTest.Name = StringManager.USERS_ROOTNODE_CAPTION;
-                else if (destFolderID == "{E6B6C664-3B87-43a1-AD19-4B60191B8F3C}")
+                else if (destFolderID == ItemFactory.UserGroupsRootFolderID)
                     destFolderTest.Name = StringManager.USERSGROUPS_ROOTNODE_CAPTION;
-                else if (destFolderID == "{A5B6AF52-5DAC-45a0-8B26-602E3E3BBC59}")
+                else if (destFolderID == ItemFactory.AgentsRootFolderID)
                     destFolderTest.Name = StringManager.AGENTS_ROOTNODE_CAPTION;
-                else if (destFolderID == "{84334DCF-3643-4988-83CA-79019097AA7D}")
+                else if (destFolderID == ItemFactory.AgentProcessRootFolderID)
                     destFolderTest.Name = StringManager.PROCESSAGENT_ROOTNODE_CAPTION;
-                else if (destFolderID == "{65B26C46-C286-45d8-88AE-2E16774F0DAB}")
+                else if (destFolderID == ItemFactory.AgentGroupRootFolderID)
                     destFolderTest.Name = StringManager.AGENTGROUPS_ROOTNODE_CAPTION;
                 else 
                     destFolderTest = (FolderConstruct)m_DataManager.GetRecord(destFolderID, ConstructType.Folder);
@@ -236,7 +236,6 @@ namespace BelveNex.BPAServer.Management
                         case ConstructType.Task:
                             if (theUser.ID != "{6AD627E8-373B-4104-81B7-9670A9D2F430}") // Not the system user
                             {
-                                string systemRootUser = "{CF0A8EFD-08A7-47b1-9A2A-335B743D284A}";
                                 // If copying another user's construct, all %credential:xxx% instances need to be removed
                                 string amlAutomation = ((TaskConstruct)construct).AML;
 
@@ -263,7 +262,7 @@ namespace BelveNex.BPAServer.Management
                                     foreach (CredentialConstruct item in allCredentialCons)
                                     {
                                         // check a global view into a credential / if the user has any mention in the system
-                                        if (item.AllowedUsers.IndexOf(systemRootUser, StringComparison.OrdinalIgnoreCase) >= 0 || item.AllowedUsers.IndexOf(theUser.ID, StringComparison.OrdinalIgnoreCase) >= 0)
+                                        if (item.AllowedUsers.IndexOf(ItemFactory.UsersRootFolderID, StringComparison.OrdinalIgnoreCase) >= 0 || item.AllowedUsers.IndexOf(theUser.ID, StringComparison.OrdinalIgnoreCase) >= 0)
                                         {
                                             allCredencialsNames.Add(item.Name);
                                         }

@@ -1,5 +1,6 @@
 using BelveNex.BPAServer.Management.Properties;
 using BelveNex.BPAServer.Migration.v11;
+using BelveNex.BPAServer.DataManager.v11;
 using BelveNex.Communications.Server;
 using BelveNex.Constructs.v11;
 using BelveNex.Messages.WCF;
@@ -65,7 +66,7 @@ namespace BelveNex.BPAServer.Management
                             //Get our name together
                             string sLocallyUniqueName = FindLocallyUniqueName(oTask.ParentID, oTask.Name, oTask.Type);
                             //Get our server properties
-                            ServerPropertiesConstruct objServerProperties = m_DataManager.GetServerProperties("{F910794D-0969-409d-9096-BB9A5BF3D5FE}");
+                            ServerPropertiesConstruct objServerProperties = m_DataManager.GetServerProperties(BPAServerDataManager.BPASERVERPROPERTIESGUID);
 
                             //set the name of the construct
                             oTask.Name = sLocallyUniqueName;
@@ -264,7 +265,7 @@ namespace BelveNex.BPAServer.Management
                             //Get our name together
                             string sLocallyUniqueName = FindLocallyUniqueName(oTrigger.ParentID, oTrigger.Name, oTrigger.Type);
                             //Get our server properties
-                            ServerPropertiesConstruct objServerProperties = m_DataManager.GetServerProperties("{F910794D-0969-409d-9096-BB9A5BF3D5FE}");
+                            ServerPropertiesConstruct objServerProperties = m_DataManager.GetServerProperties(BPAServerDataManager.BPASERVERPROPERTIESGUID);
 
                             //set the name of the construct
                             oTrigger.Name = sLocallyUniqueName;
