@@ -1,4 +1,5 @@
 using BelveNex.BPAServer.Migration.v11;
+using BelveNex.BPAServer.DataManager.v11;
 using BelveNex.Communications.Server;
 using BelveNex.Constructs.v11;
 using BelveNex.Messages.WCF;
@@ -61,12 +62,12 @@ namespace BelveNex.BPAServer.Management
 
                         lock (m_AddWorkflowLock)
                         {
-                            var datePrefixName = FindLocallyUniqueName(theWorkflow.ParentID, theWorkflow.Name, theWorkflow.Type);
-                            var dateProviders = m_DataManager.GetServerProperties("{F910794D-0969-409d-9096-BB9A5BF3D5FE}");
-                            theWorkflow.Name = datePrefixName;
+                            var uniqueName = FindLocallyUniqueName(theWorkflow.ParentID, theWorkflow.Name, theWorkflow.Type);
+                            var serverProperties = m_DataManager.GetServerProperties(BPAServerDataManager.BPASERVERPROPERTIESGUID);
+                            theWorkflow.Name = uniqueName;
                             theWorkflow.CreatedBy = theUser.ID;
-                            theWorkflow.CompletionState = dateProviders.DefaultStaging;
-                            if (string.IsNullOrWhiteSpace(theWorkflow.ID) != false)
+                            theWorkflow.CompletionState = serverProperties.DefaultStaging;
+                            if (string.IsNullOrWhiteSpace(theWorkflow.ID))
                                 theWorkflow.NewID();
 
                             try
@@ -295,11 +296,11 @@ namespace BelveNex.BPAServer.Management
 
                         lock (m_AddProcessLock)
                         {
-                            var datePrefixName = FindLocallyUniqueName(theProcess.ParentID, theProcess.Name, theProcess.Type);
-                            var dateProviders = m_DataManager.GetServerProperties("{F910794D-0969-409d-9096-BB9A5BF3D5FE}");
-                            theProcess.Name = datePrefixName;
+                            var uniqueName = FindLocallyUniqueName(theProcess.ParentID, theProcess.Name, theProcess.Type);
+                            var serverProperties = m_DataManager.GetServerProperties(BPAServerDataManager.BPASERVERPROPERTIESGUID);
+                            theProcess.Name = uniqueName;
                             theProcess.CreatedBy = theUser.ID;
-                            theProcess.CompletionState = dateProviders.DefaultStaging;
+                            theProcess.CompletionState = serverProperties.DefaultStaging;
 
                             try
                             {
