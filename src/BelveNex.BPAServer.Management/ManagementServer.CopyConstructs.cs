@@ -152,7 +152,7 @@ namespace BelveNex.BPAServer.Management
                 {
                     string originalID = construct.ID;
 
-                    TaskConstruct construct1 = new TaskConstruct();
+                    TaskConstruct blankTask = new TaskConstruct();
                     string uniqueName = FindLocallyUniqueName(destFolderID, construct.Name, construct.Type);
 
                     construct.Name = uniqueName;
@@ -161,13 +161,13 @@ namespace BelveNex.BPAServer.Management
                     construct.ParentID = destFolderID;
                     construct.CreatedBy = theUser.ID;
 
-                    construct.StartedOn = construct1.StartedOn;
-                    construct.EndedOn = construct1.EndedOn;
-                    construct.ResultCode = construct1.ResultCode;
-                    construct.ResultText = construct1.ResultText;
-                    construct.Version = construct1.Version;
-                    construct.VersionDate = construct1.VersionDate;
-                    construct.LockedBy = construct1.LockedBy;
+                    construct.StartedOn = blankTask.StartedOn;
+                    construct.EndedOn = blankTask.EndedOn;
+                    construct.ResultCode = blankTask.ResultCode;
+                    construct.ResultText = blankTask.ResultText;
+                    construct.Version = blankTask.Version;
+                    construct.VersionDate = blankTask.VersionDate;
+                    construct.LockedBy = blankTask.LockedBy;
 
                     switch (construct.Type)
                     {
