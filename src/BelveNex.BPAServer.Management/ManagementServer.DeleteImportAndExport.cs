@@ -19,7 +19,7 @@ namespace BelveNex.BPAServer.Management
     /// </summary>
     public partial class ManagementServer : ServerBase, IBPAManagementServer, IServiceImplementor, IManagementServer, IImportHelper, IExportHelper
     {
-        #region Import/Export, Restore Requests And Responses
+        #region Delete, Import and Export Requests And Responses
 
         /// <summary>
         /// Deletes constructs
@@ -49,10 +49,10 @@ namespace BelveNex.BPAServer.Management
                 }
 
                 var theConstructs = new List<AutomationConstruct>();
-                foreach (var thisConstruct in Request.ConstructIDs)
+                foreach (var thisConstructID in Request.ConstructIDs)
                 {
                     //this gets the lastest record and returns the result
-                    var thisACon = m_DataManager.GetRecord(thisConstruct);
+                    var thisACon = m_DataManager.GetRecord(thisConstructID);
 
                     theConstructs.Add(thisACon);
                 }
@@ -159,11 +159,11 @@ namespace BelveNex.BPAServer.Management
         /// </summary>
         ImportPackagesResponseMessage ImportPackageHelper(ImportPackagesRequestMessage Request, string UserID, string SessionID, bool Log, bool RestoreCall = false)
         {
-            var ipr = new ImportPackagesRequest();
-            ipr.PackagesXml = Request.PackagesXml;
-            ipr.FolderID = Request.FolderID;
-            ipr.FolderContentsType = Request.FolderContentsType;
-            ipr.ImportConflicts = Request.ImportConflicts;
+            var anImportRequest = new ImportPackagesRequest();
+            anImportRequest.PackagesXml = Request.PackagesXml;
+            anImportRequest.FolderID = Request.FolderID;
+            anImportRequest.FolderContentsType = Request.FolderContentsType;
+            anImportRequest.ImportConflicts = Request.ImportConflicts;
 
             ImportManager MyImportManager = new ImportManager();
             MyImportManager.DataManager = m_DataManager;
@@ -171,15 +171,15 @@ namespace BelveNex.BPAServer.Management
             MyImportManager.OnWorkflowModified += new ImportManager.OnWorkflowModifiedEvent(ImportManager_OnWorkflowModified);
             if (Log) MyImportManager.OnConstructImported += new ImportManager.OnConstructImportedEvent(ImportManager_OnConstructImported);
 
-            var upr = MyImportManager.ImportPackages(ipr, UserID, SessionID, RestoreCall);
+            var anImportResponse = MyImportManager.ImportPackages(anImportRequest, UserID, SessionID, RestoreCall);
 
-            foreach (var ic in upr.ImportConflicts)
+            foreach (var ic in anImportResponse.ImportConflicts)
             {
                 if (ic.ConflictType == ImportConflictType.ConflictOverwrite ||
                     ic.ConflictType == ImportConflictType.LaterCreatedVersion)
                 {
-                    var opMode = ValidateOperation(ic.ExistingObjectInfo, UserID, ItemPermissionType.ManageParents);
-                    if (!opMode)
+                    var mayManageParents = ValidateOperation(ic.ExistingObjectInfo, UserID, ItemPermissionType.ManageParents);
+                    if (!mayManageParents)
                     {
                         if (ic.ConflictType == ImportConflictType.ConflictOverwrite) ic.ConflictType = ImportConflictType.ConflictCancel;
                         if (ic.ConflictType == ImportConflictType.LaterCreatedVersion) ic.ConflictType = ImportConflictType.LaterCreatedVersionNoAccess;
@@ -193,14 +193,14 @@ namespace BelveNex.BPAServer.Management
             MyImportManager.OnWorkflowModified -= new ImportManager.OnWorkflowModifiedEvent(ImportManager_OnWorkflowModified);
             if (Log) MyImportManager.OnConstructImported -= new ImportManager.OnConstructImportedEvent(ImportManager_OnConstructImported);
 
-            var upRet = new ImportPackagesResponseMessage();
-            SetDefaultResponseMessage(Request, upRet);
-            upRet.SanitizedTasks = upr.SanitizedTasks;
-            upRet.Packages = upr.Packages;
-            upRet.ImportConflicts = upr.ImportConflicts;
-            upRet.ResponseErrorText = upr.ResponseErrorText;
-            upRet.ResponseResult = upr.ResponseResult;
-            return upRet;
+            var aResponse = new ImportPackagesResponseMessage();
+            SetDefaultResponseMessage(Request, aResponse);
+            aResponse.SanitizedTasks = anImportResponse.SanitizedTasks;
+            aResponse.Packages = anImportResponse.Packages;
+            aResponse.ImportConflicts = anImportResponse.ImportConflicts;
+            aResponse.ResponseErrorText = anImportResponse.ResponseErrorText;
+            aResponse.ResponseResult = anImportResponse.ResponseResult;
+            return aResponse;
         }
 
         /// <summary>
