@@ -163,24 +163,24 @@ namespace BelveNex.BPAServer.Management
    
                                 if (theObjectInfo.Name != existingConstruct.Name)
                                 {
-                                    string strUniqueName1 = existingConstruct.Name;
-                                    string strUniqueName2 = string.Empty;
+                                    string strOldName = existingConstruct.Name;
+                                    string strUniqueName = string.Empty;
              
                                     switch (existingConstruct.Type)
                                     {
                                         case ConstructType.BOT:
                                         case ConstructType.AgentGroup:
                                         case ConstructType.UserGroup:
-                                            strUniqueName2 = FindGloballyUniqueName(theObjectInfo.Name, theObjectInfo.Type);
+                                            strUniqueName = FindGloballyUniqueName(theObjectInfo.Name, theObjectInfo.Type);
                                             break;
                                         default:
-                                            strUniqueName2 =
+                                            strUniqueName =
                                                 this.FindLocallyUniqueName(theObjectInfo.ParentID, theObjectInfo.Name,
                                                                            theObjectInfo.Type);
                                             break;
                                     }
 
-                                    if (theObjectInfo.Name != strUniqueName2)
+                                    if (theObjectInfo.Name != strUniqueName)
                                     {
                                         theExistingInfo = new AutomationObjectInfoConstruct(existingConstruct);
 
@@ -445,7 +445,7 @@ namespace BelveNex.BPAServer.Management
                             }
                         }
                         #endregion
-                        #region etc
+                        #region Validate no folder linked to a user is deleted
                         Dictionary<string, UserConstruct> ownerIDToOwnerUser = null;
                         foreach (AutomationConstruct ac in Request.Constructs)
                         {
