@@ -177,12 +177,12 @@ namespace BelveNex.BPAServer.Management
             SetDefaultResponseMessage(Request, Response);
             try
             {
-                ConstructCollection categories = null;
-                categories = m_DataManager.GetAllConstructs(ConstructType.Agent);
+                ConstructCollection agents = null;
+                agents = m_DataManager.GetAllConstructs(ConstructType.Agent);
 
-                for (int i = 0; i < categories.Count; i++)
+                for (int i = 0; i < agents.Count; i++)
                 {
-                    AgentConstruct construct = (AgentConstruct)categories[i];
+                    AgentConstruct construct = (AgentConstruct)agents[i];
                     Response.Agents.Add(construct);
                 }
             }
@@ -211,12 +211,12 @@ namespace BelveNex.BPAServer.Management
                     Response.ResponseResultType = ResponseResultTypes.InvalidLicense;
                     return Response;
                 }
-                ConstructCollection categories = null;
-                categories = m_DataManager.GetAllConstructs(ConstructType.AgentGroup);
+                ConstructCollection agentGroups = null;
+                agentGroups = m_DataManager.GetAllConstructs(ConstructType.AgentGroup);
 
-                for (int i = 0; i < categories.Count; i++)
+                for (int i = 0; i < agentGroups.Count; i++)
                 {
-                    AgentGroupConstruct construct = (AgentGroupConstruct)categories[i];
+                    AgentGroupConstruct construct = (AgentGroupConstruct)agentGroups[i];
                     Response.AgentGroups.Add(construct);
                 }
             }
@@ -245,11 +245,11 @@ namespace BelveNex.BPAServer.Management
                     Response.ResponseResultType = ResponseResultTypes.InvalidLicense;
                     return Response;
                 }
-                ConstructCollection categories = null;
-                categories = m_DataManager.GetAllConstructs(ConstructType.User);
+                ConstructCollection users = null;
+                users = m_DataManager.GetAllConstructs(ConstructType.User);
 
-                for (int i = 0; i < categories.Count; i++)
-                    Response.Users.Add((UserConstruct)categories[i]);
+                for (int i = 0; i < users.Count; i++)
+                    Response.Users.Add((UserConstruct)users[i]);
             }
             catch (Exception ex)
             {
@@ -276,11 +276,11 @@ namespace BelveNex.BPAServer.Management
                     Response.ResponseResultType = ResponseResultTypes.InvalidLicense;
                     return Response;
                 }
-                ConstructCollection categories = null;
-                categories = m_DataManager.GetAllConstructs(ConstructType.UserGroup);
+                ConstructCollection userGroups = null;
+                userGroups = m_DataManager.GetAllConstructs(ConstructType.UserGroup);
 
-                for (int i = 0; i < categories.Count; i++)
-                    Response.UserGroups.Add((UserGroupConstruct)categories[i]);
+                for (int i = 0; i < userGroups.Count; i++)
+                    Response.UserGroups.Add((UserGroupConstruct)userGroups[i]);
             }
             catch (Exception ex)
             {
