@@ -76,49 +76,49 @@ namespace BelveNex.BPAServer.Management
             public ExportConstructsResponseMessage ReturnResponse;
             public ExportConstructsResponseMessage Export()
             {
-                ExportConstructsResponseMessage TimeOutMessage = new ExportConstructsResponseMessage();
-                theServer.SetDefaultResponseMessage(Request, TimeOutMessage);
+                ExportConstructsResponseMessage theResponse = new ExportConstructsResponseMessage();
+                theServer.SetDefaultResponseMessage(Request, theResponse);
 
                 try
                 {
                     if (!theServer.IsValidLicense())
                     {
-                        TimeOutMessage.ResponseResultType = ResponseResultTypes.License;
-                        return TimeOutMessage;
+                        theResponse.ResponseResultType = ResponseResultTypes.License;
+                        return theResponse;
                     }
 
                     UserConstruct CurrentUser = (UserConstruct)ServerBase.m_DataManager.GetRecord(theSession.User.ID, ConstructType.User);
                     if (CurrentUser == null)
                     {
-                        TimeOutMessage.ResponseErrorText = Properties.Resources.YourUserAccountIsNoLongerRegisteredInTheSystem;
-                        TimeOutMessage.ResponseResultType = ResponseResultTypes.BPAServerObjectNotExist;
-                        TimeOutMessage.ResponseResult = false;
-                        return TimeOutMessage;
+                        theResponse.ResponseErrorText = Properties.Resources.YourUserAccountIsNoLongerRegisteredInTheSystem;
+                        theResponse.ResponseResultType = ResponseResultTypes.BPAServerObjectNotExist;
+                        theResponse.ResponseResult = false;
+                        return theResponse;
                     }
 
-                    BelveNex.Constructs.v11.PackageConstruct1100 thePackage = new BelveNex.Constructs.v11.PackageConstruct1100();
+                    PackageConstruct1100 thePackage = new PackageConstruct1100();
                     string theFilenameSuggestion = string.Empty;
                     string theExportType = string.Empty;
                     List<string> NamesOfConstructsNotExported = new List<string>();
-                    ExportManager m = new ExportManager();
-                    m.DataManager = ServerBase.m_DataManager;
-                    m.ExportHelper = theServer;
-                    bool theSuccess = m.ExportConstructs(Request.ConstructIDs, thePackage, CurrentUser, 0,
+                    ExportManager anExportManager = new ExportManager();
+                    anExportManager.DataManager = ServerBase.m_DataManager;
+                    anExportManager.ExportHelper = theServer;
+                    bool theSuccess = anExportManager.ExportConstructs(Request.ConstructIDs, thePackage, CurrentUser, 0,
                         ref theFilenameSuggestion, ref theExportType, ref NamesOfConstructsNotExported);
                     if (Request.ConstructIDs.Count > 1)
                         theFilenameSuggestion = string.Format("Exported Belvenex Enterprise {0} [{1} items]", theExportType, Request.ConstructIDs.Count);
-                    TimeOutMessage.PackageXml = thePackage.SerializeToXml();
-                    TimeOutMessage.Filename = theFilenameSuggestion;
-                    TimeOutMessage.NamesOfConstructsNotExported = NamesOfConstructsNotExported;
+                    theResponse.PackageXml = thePackage.SerializeToXml();
+                    theResponse.Filename = theFilenameSuggestion;
+                    theResponse.NamesOfConstructsNotExported = NamesOfConstructsNotExported;
                 }
                 catch (Exception ex)
                 {
                     ExceptionManager.HandleServerException(theServer.m_EventLogSourceName, ex);
                 }
                 if (Timeout)
-                    theServer.SendMessageToSpecificClientRequested(TimeOutMessage, theSession.SessionID);
-                ReturnResponse = TimeOutMessage;
-                return TimeOutMessage;
+                    theServer.SendMessageToSpecificClientRequested(theResponse, theSession.SessionID);
+                ReturnResponse = theResponse;
+                return theResponse;
             }
         }
         #endregion
