@@ -90,7 +90,7 @@ namespace BelveNex.BPAServer.Management
                                 {
                                     if (!this.ValidateOperation(existingConstruct, theUser.ID, ItemPermissionType.Enable))
                                     {
-                                        theResponse.ResponseErrorText = Resources.YouDoNotHaveTheRightsToModifyThisObjectsEnabledSetting; ;
+                                        theResponse.ResponseErrorText = Resources.YouDoNotHaveTheRightsToModifyThisObjectsEnabledSetting;
                                         theResponse.ResponseResultType = ResponseResultTypes.AuthorizationError;
                                         theResponse.ResponseResult = false;
                                         return theResponse;
@@ -102,7 +102,7 @@ namespace BelveNex.BPAServer.Management
                                 {
                                     if (!this.ValidateOperation(existingConstruct, theUser.ID, ItemPermissionType.Stage))
                                     {
-                                        theResponse.ResponseErrorText = Resources.YouDoNotHaveTheRightsToModifyThisObjectsStagingSetting; ;
+                                        theResponse.ResponseErrorText = Resources.YouDoNotHaveTheRightsToModifyThisObjectsStagingSetting;
                                         theResponse.ResponseResultType = ResponseResultTypes.AuthorizationError;
                                         theResponse.ResponseResult = false;
                                         return theResponse;
@@ -114,7 +114,7 @@ namespace BelveNex.BPAServer.Management
                                 {
                                     if (!this.ValidateOperation(existingConstruct, theUser.ID, ItemPermissionType.CheckOut))
                                     {
-                                        theResponse.ResponseErrorText = Resources.YouDoNotHaveTheRightsToLockThisObject; ;
+                                        theResponse.ResponseErrorText = Resources.YouDoNotHaveTheRightsToLockThisObject;
                                         theResponse.ResponseResultType = ResponseResultTypes.AuthorizationError;
                                         theResponse.ResponseResult = false;
                                         return theResponse;
