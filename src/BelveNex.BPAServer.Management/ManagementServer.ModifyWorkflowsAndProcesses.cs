@@ -213,17 +213,17 @@ namespace BelveNex.BPAServer.Management
                         m_DataManager.ManualUpdateRecord(theWorkflow, theSession.User.ID);
                         m_LoggingManager.LogEditEvent(theWorkflow, theUser, theSession.SessionID);
 
-                        var theList2 = new List<WorkFlowConstruct>();
-                        theList2.Add(theWorkflow);
+                        var theModifiedWorkflows = new List<WorkFlowConstruct>();
+                        theModifiedWorkflows.Add(theWorkflow);
                         try
                         {
                             if (this.USE_ASYNC_COMMBRIDGE)
                             {
-                                m_CommBridge.WorkflowsModifiedAsync(theList2);
+                                m_CommBridge.WorkflowsModifiedAsync(theModifiedWorkflows);
                             }
                             else
                             {
-                                m_CommBridge.WorkflowsModified(theList2);
+                                m_CommBridge.WorkflowsModified(theModifiedWorkflows);
                             }
                         }
                         catch (Exception)
