@@ -90,7 +90,7 @@ namespace BelveNex.BPAServer.Management
                                 {
                                     if (!this.ValidateOperation(existingConstruct, theUser.ID, ItemPermissionType.Enable))
                                     {
-                                        theResponse.ResponseErrorText = Resources.YouDoNotHaveTheRightsToModifyThisObjectsEnabledSetting; ;
+                                        theResponse.ResponseErrorText = Resources.YouDoNotHaveTheRightsToModifyThisObjectsEnabledSetting;
                                         theResponse.ResponseResultType = ResponseResultTypes.AuthorizationError;
                                         theResponse.ResponseResult = false;
                                         return theResponse;
@@ -102,7 +102,7 @@ namespace BelveNex.BPAServer.Management
                                 {
                                     if (!this.ValidateOperation(existingConstruct, theUser.ID, ItemPermissionType.Stage))
                                     {
-                                        theResponse.ResponseErrorText = Resources.YouDoNotHaveTheRightsToModifyThisObjectsStagingSetting; ;
+                                        theResponse.ResponseErrorText = Resources.YouDoNotHaveTheRightsToModifyThisObjectsStagingSetting;
                                         theResponse.ResponseResultType = ResponseResultTypes.AuthorizationError;
                                         theResponse.ResponseResult = false;
                                         return theResponse;
@@ -114,7 +114,7 @@ namespace BelveNex.BPAServer.Management
                                 {
                                     if (!this.ValidateOperation(existingConstruct, theUser.ID, ItemPermissionType.CheckOut))
                                     {
-                                        theResponse.ResponseErrorText = Resources.YouDoNotHaveTheRightsToLockThisObject; ;
+                                        theResponse.ResponseErrorText = Resources.YouDoNotHaveTheRightsToLockThisObject;
                                         theResponse.ResponseResultType = ResponseResultTypes.AuthorizationError;
                                         theResponse.ResponseResult = false;
                                         return theResponse;
@@ -163,24 +163,24 @@ namespace BelveNex.BPAServer.Management
    
                                 if (theObjectInfo.Name != existingConstruct.Name)
                                 {
-                                    string strUniqueName1 = existingConstruct.Name;
-                                    string strUniqueName2 = string.Empty;
+                                    string strOldName = existingConstruct.Name;
+                                    string strUniqueName = string.Empty;
              
                                     switch (existingConstruct.Type)
                                     {
                                         case ConstructType.BOT:
                                         case ConstructType.AgentGroup:
                                         case ConstructType.UserGroup:
-                                            strUniqueName2 = FindGloballyUniqueName(theObjectInfo.Name, theObjectInfo.Type);
+                                            strUniqueName = FindGloballyUniqueName(theObjectInfo.Name, theObjectInfo.Type);
                                             break;
                                         default:
-                                            strUniqueName2 =
+                                            strUniqueName =
                                                 this.FindLocallyUniqueName(theObjectInfo.ParentID, theObjectInfo.Name,
                                                                            theObjectInfo.Type);
                                             break;
                                     }
 
-                                    if (theObjectInfo.Name != strUniqueName2)
+                                    if (theObjectInfo.Name != strUniqueName)
                                     {
                                         theExistingInfo = new AutomationObjectInfoConstruct(existingConstruct);
 
@@ -445,7 +445,7 @@ namespace BelveNex.BPAServer.Management
                             }
                         }
                         #endregion
-                        #region etc
+                        #region Validate no folder linked to a user is deleted
                         Dictionary<string, UserConstruct> ownerIDToOwnerUser = null;
                         foreach (AutomationConstruct ac in Request.Constructs)
                         {

@@ -1,4 +1,5 @@
 using BelveNex.BPAServer.Migration.v11;
+using BelveNex.BPAServer.DataManager.v11;
 using BelveNex.Communications.Server;
 using BelveNex.Constructs.v11;
 using BelveNex.Messages.WCF;
@@ -61,12 +62,12 @@ namespace BelveNex.BPAServer.Management
 
                         lock (m_AddWorkflowLock)
                         {
-                            var datePrefixName = FindLocallyUniqueName(theWorkflow.ParentID, theWorkflow.Name, theWorkflow.Type);
-                            var dateProviders = m_DataManager.GetServerProperties("{F910794D-0969-409d-9096-BB9A5BF3D5FE}");
-                            theWorkflow.Name = datePrefixName;
+                            var uniqueName = FindLocallyUniqueName(theWorkflow.ParentID, theWorkflow.Name, theWorkflow.Type);
+                            var serverProperties = m_DataManager.GetServerProperties(BPAServerDataManager.BPASERVERPROPERTIESGUID);
+                            theWorkflow.Name = uniqueName;
                             theWorkflow.CreatedBy = theUser.ID;
-                            theWorkflow.CompletionState = dateProviders.DefaultStaging;
-                            if (string.IsNullOrWhiteSpace(theWorkflow.ID) != false)
+                            theWorkflow.CompletionState = serverProperties.DefaultStaging;
+                            if (string.IsNullOrWhiteSpace(theWorkflow.ID))
                                 theWorkflow.NewID();
 
                             try
@@ -212,17 +213,17 @@ namespace BelveNex.BPAServer.Management
                         m_DataManager.ManualUpdateRecord(theWorkflow, theSession.User.ID);
                         m_LoggingManager.LogEditEvent(theWorkflow, theUser, theSession.SessionID);
 
-                        var theList2 = new List<WorkFlowConstruct>();
-                        theList2.Add(theWorkflow);
+                        var theModifiedWorkflows = new List<WorkFlowConstruct>();
+                        theModifiedWorkflows.Add(theWorkflow);
                         try
                         {
                             if (this.USE_ASYNC_COMMBRIDGE)
                             {
-                                m_CommBridge.WorkflowsModifiedAsync(theList2);
+                                m_CommBridge.WorkflowsModifiedAsync(theModifiedWorkflows);
                             }
                             else
                             {
-                                m_CommBridge.WorkflowsModified(theList2);
+                                m_CommBridge.WorkflowsModified(theModifiedWorkflows);
                             }
                         }
                         catch (Exception)
@@ -295,11 +296,11 @@ namespace BelveNex.BPAServer.Management
 
                         lock (m_AddProcessLock)
                         {
-                            var datePrefixName = FindLocallyUniqueName(theProcess.ParentID, theProcess.Name, theProcess.Type);
-                            var dateProviders = m_DataManager.GetServerProperties("{F910794D-0969-409d-9096-BB9A5BF3D5FE}");
-                            theProcess.Name = datePrefixName;
+                            var uniqueName = FindLocallyUniqueName(theProcess.ParentID, theProcess.Name, theProcess.Type);
+                            var serverProperties = m_DataManager.GetServerProperties(BPAServerDataManager.BPASERVERPROPERTIESGUID);
+                            theProcess.Name = uniqueName;
                             theProcess.CreatedBy = theUser.ID;
-                            theProcess.CompletionState = dateProviders.DefaultStaging;
+                            theProcess.CompletionState = serverProperties.DefaultStaging;
 
                             try
                             {
