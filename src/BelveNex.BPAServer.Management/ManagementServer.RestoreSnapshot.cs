@@ -159,7 +159,7 @@ namespace BelveNex.BPAServer.Management
                     {
                         if (SnapshotInfo.ConstructType == BelveNex.Constructs.v11.ConstructType.WorkFlow)
                         {
-                            importPackagesRequestMessage.FolderID = "{589D12C2-1282-4466-B7E3-FE547509AF31}";
+                            importPackagesRequestMessage.FolderID = BelveNex.Utilities.v11.ItemFactory.WorkflowsRootFolderID;
                         }
                         else if (SnapshotInfo.ConstructType == BelveNex.Constructs.v11.ConstructType.Task)
                         {
@@ -170,13 +170,13 @@ namespace BelveNex.BPAServer.Management
 
                                 if (package.Tasks.Count > 0 && ((BelveNex.Constructs.v11.TaskConstruct)package.Tasks[0]).ID == Request.ConstructID)
                                 {
-                                    ((BelveNex.Constructs.v11.TaskConstruct)package.Tasks[0]).ParentID = "{E893A7FD-2758-4315-9181-93F8728332E5}";
+                                    ((BelveNex.Constructs.v11.TaskConstruct)package.Tasks[0]).ParentID = BelveNex.Utilities.v11.ItemFactory.TasksRootFolderID;
                                     importPackagesRequestMessage.PackagesXml.Clear();
                                     importPackagesRequestMessage.PackagesXml.Add(((BelveNex.Constructs.v11.PackageConstruct1100)package).SerializeToXml());
                                 }
                             }
 
-                            importPackagesRequestMessage.FolderID = "{E893A7FD-2758-4315-9181-93F8728332E5}";
+                            importPackagesRequestMessage.FolderID = BelveNex.Utilities.v11.ItemFactory.TasksRootFolderID;
                         }
                         else if (SnapshotInfo.ConstructType == BelveNex.Constructs.v11.ConstructType.Trigger)
                         {
@@ -187,13 +187,13 @@ namespace BelveNex.BPAServer.Management
 
                                 if (package.Triggers.Count > 0 && ((BelveNex.Constructs.v11.TriggerConstruct)package.Triggers[0]).ID == Request.ConstructID)
                                 {
-                                    ((BelveNex.Constructs.v11.TriggerConstruct)package.Triggers[0]).ParentID = "{5B00CA35-3EFB-41ea-95C0-D8B50B9BFA9F}";
+                                    ((BelveNex.Constructs.v11.TriggerConstruct)package.Triggers[0]).ParentID = BelveNex.Utilities.v11.ItemFactory.TriggersRootFolderID;
                                     importPackagesRequestMessage.PackagesXml.Clear();
                                     importPackagesRequestMessage.PackagesXml.Add(((BelveNex.Constructs.v11.PackageConstruct1100)package).SerializeToXml());
                                 }
                             }
 
-                            importPackagesRequestMessage.FolderID = "{5B00CA35-3EFB-41ea-95C0-D8B50B9BFA9F}";
+                            importPackagesRequestMessage.FolderID = BelveNex.Utilities.v11.ItemFactory.TriggersRootFolderID;
                         }
                         else if (SnapshotInfo.ConstructType == BelveNex.Constructs.v11.ConstructType.Process)
                         {
@@ -204,13 +204,13 @@ namespace BelveNex.BPAServer.Management
 
                                 if (package.Processes.Count > 0 && ((BelveNex.Constructs.v11.ProcessConstruct)package.Processes[0]).ID == Request.ConstructID)
                                 {
-                                    ((BelveNex.Constructs.v11.ProcessConstruct)package.Processes[0]).ParentID = "{8E19BEB0-9625-4810-AF6E-5EAD7069E83C}";
+                                    ((BelveNex.Constructs.v11.ProcessConstruct)package.Processes[0]).ParentID = BelveNex.Utilities.v11.ItemFactory.ProcessesRootFolderID;
                                     importPackagesRequestMessage.PackagesXml.Clear();
                                     importPackagesRequestMessage.PackagesXml.Add(((BelveNex.Constructs.v11.PackageConstruct1100)package).SerializeToXml());
                                 }
                             }
 
-                            importPackagesRequestMessage.FolderID = "{8E19BEB0-9625-4810-AF6E-5EAD7069E83C}";
+                            importPackagesRequestMessage.FolderID = BelveNex.Utilities.v11.ItemFactory.ProcessesRootFolderID;
                         }
                     }
                     else
