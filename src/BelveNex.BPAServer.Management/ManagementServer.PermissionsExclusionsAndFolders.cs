@@ -277,7 +277,7 @@ namespace BelveNex.BPAServer.Management
                                     return response;
                                 }
 
-                                if (constructID == "{F910794D-0969-409d-9096-BB9A5BF3D5FE}")
+                                if (constructID == BPAServerDataManager.BPASERVERPROPERTIESGUID)
                                 {
                                     if (!this.ValidateSystemOperation(user.ID, SystemPermissionType.ModifyServerProperties))
                                     {
@@ -347,7 +347,7 @@ namespace BelveNex.BPAServer.Management
                                     return response;
                                 }
 
-                                if (constructID == "{F910794D-0969-409d-9096-BB9A5BF3D5FE}")
+                                if (constructID == BPAServerDataManager.BPASERVERPROPERTIESGUID)
                                 {
                                     if (!this.ValidateSystemOperation(user.ID, SystemPermissionType.ModifyServerProperties))
                                     {
@@ -418,7 +418,7 @@ namespace BelveNex.BPAServer.Management
                                     return response;
                                 }
 
-                                if (constructID == "{F910794D-0969-409d-9096-BB9A5BF3D5FE}")
+                                if (constructID == BPAServerDataManager.BPASERVERPROPERTIESGUID)
                                 {
                                     if (!this.ValidateSystemOperation(user.ID, SystemPermissionType.ModifyServerProperties))
                                     {

@@ -63,7 +63,7 @@ namespace BelveNex.BPAServer.Management
                         theAgentPropertiesConstruct = m_DataManager.GetObjectConstruct(theAgentPropertiesConstruct.ID, ConstructType.AgentProperties) as AgentPropertiesConstruct;
                         if (theAgentPropertiesConstruct == null)
                             break;
-                        if (theAgentPropertiesConstruct.ParentID == "{F910794D-0969-409d-9096-BB9A5BF3D5FE}" ? !ValidateSystemOperation(theUser.ID, SystemPermissionType.Modify) : !ValidateOperation(m_DataManager.GetRecord(theAgentPropertiesConstruct.ParentID), theUser.ID, ItemPermissionType.WriteSettings))
+                        if (theAgentPropertiesConstruct.ParentID == BPAServerDataManager.BPASERVERPROPERTIESGUID ? !ValidateSystemOperation(theUser.ID, SystemPermissionType.Modify) : !ValidateOperation(m_DataManager.GetRecord(theAgentPropertiesConstruct.ParentID), theUser.ID, ItemPermissionType.WriteSettings))
                         {
                             theResponseMessage.ResponseErrorText = Properties.Resources.YouDoNotHaveTheRightsToModifyTheseProperties;
                             theResponseMessage.ResponseResultType = ResponseResultTypes.UserDoesNotHaveRightsForOperation;
@@ -79,7 +79,7 @@ namespace BelveNex.BPAServer.Management
                     case ActionType.Add:
 
                         //if the parent is the default properties construct then current user must have modify system permission
-                        if (theAgentPropertiesConstruct.ParentID == "{F910794D-0969-409d-9096-BB9A5BF3D5FE}")
+                        if (theAgentPropertiesConstruct.ParentID == BPAServerDataManager.BPASERVERPROPERTIESGUID)
                         {
                             if (!ValidateSystemOperation(theUser.ID, SystemPermissionType.Modify))
                             {
@@ -138,7 +138,7 @@ namespace BelveNex.BPAServer.Management
                         else
                         {
 
-                            if (theAgentPropertiesConstruct.ParentID == "{F910794D-0969-409d-9096-BB9A5BF3D5FE}")
+                            if (theAgentPropertiesConstruct.ParentID == BPAServerDataManager.BPASERVERPROPERTIESGUID)
                                 m_LoggingManager.LogSystemPropertiesEditEvent(theUser, theSession.SessionID);
 
                         }
@@ -148,7 +148,7 @@ namespace BelveNex.BPAServer.Management
                     case ActionType.Edit:
 
                         //if the parent is the default properties construct then current user must have modify system permission
-                        if (theAgentPropertiesConstruct.ParentID == "{F910794D-0969-409d-9096-BB9A5BF3D5FE}")
+                        if (theAgentPropertiesConstruct.ParentID == BPAServerDataManager.BPASERVERPROPERTIESGUID)
                         {
                             if (!ValidateSystemOperation(theUser.ID, SystemPermissionType.Modify))
                             {
@@ -198,7 +198,7 @@ namespace BelveNex.BPAServer.Management
                         else
                         {
 
-                            if (theAgentPropertiesConstruct.ParentID == "{F910794D-0969-409d-9096-BB9A5BF3D5FE}")
+                            if (theAgentPropertiesConstruct.ParentID == BPAServerDataManager.BPASERVERPROPERTIESGUID)
                                 m_LoggingManager.LogSystemPropertiesEditEvent(theUser, theSession.SessionID);
                         }
 
@@ -283,7 +283,7 @@ namespace BelveNex.BPAServer.Management
                         theWorkflowItemPropertiesConstruct = m_DataManager.GetObjectConstruct(theWorkflowItemPropertiesConstruct.ID, ConstructType.WorkflowItemProperties) as WorkflowItemPropertiesConstruct;
                         if (theWorkflowItemPropertiesConstruct == null)
                             break;
-                        if (theWorkflowItemPropertiesConstruct.ParentID == "{F910794D-0969-409d-9096-BB9A5BF3D5FE}")
+                        if (theWorkflowItemPropertiesConstruct.ParentID == BPAServerDataManager.BPASERVERPROPERTIESGUID)
                         {
                             if (!ValidateSystemOperation(theUser.ID, SystemPermissionType.Modify))
                             {
@@ -313,7 +313,7 @@ namespace BelveNex.BPAServer.Management
 
                     case ActionType.Add:
                         //if the parent is the default properties construct then current user must have modify system permission
-                        if (theWorkflowItemPropertiesConstruct.ParentID == "{F910794D-0969-409d-9096-BB9A5BF3D5FE}")
+                        if (theWorkflowItemPropertiesConstruct.ParentID == BPAServerDataManager.BPASERVERPROPERTIESGUID)
                         {
                             if (!ValidateSystemOperation(theUser.ID, SystemPermissionType.Modify))
                             {
@@ -363,7 +363,7 @@ namespace BelveNex.BPAServer.Management
 
 
                         //if the parent is the default properties construct then current user must have modify system permission
-                        if (theWorkflowItemPropertiesConstruct.ParentID == "{F910794D-0969-409d-9096-BB9A5BF3D5FE}")
+                        if (theWorkflowItemPropertiesConstruct.ParentID == BPAServerDataManager.BPASERVERPROPERTIESGUID)
                         {
                             if (!ValidateSystemOperation(theUser.ID, SystemPermissionType.Modify))
                             {

@@ -64,7 +64,7 @@ namespace BelveNex.BPAServer.Management
 						Properties = m_DataManager.GetObjectConstruct(Properties.ID, ConstructType.WorkflowProperties) as WorkflowPropertiesConstruct;
 						if (Properties == null)
 							break;
-						if (Properties.ParentID == "{F910794D-0969-409d-9096-BB9A5BF3D5FE}" ? !ValidateSystemOperation(loggedOnUser.ID, SystemPermissionType.ReadWrite) : !ValidateOperation(m_DataManager.GetRecord(Properties.ParentID, ConstructType.Workflow), loggedOnUser.ID, ItemPermissionType.Edit))
+						if (Properties.ParentID == BPAServerDataManager.BPASERVERPROPERTIESGUID ? !ValidateSystemOperation(loggedOnUser.ID, SystemPermissionType.ReadWrite) : !ValidateOperation(m_DataManager.GetRecord(Properties.ParentID, ConstructType.Workflow), loggedOnUser.ID, ItemPermissionType.Edit))
 						{
 							response.ResponseErrorText = BelveNex.BPAServer.Management.Properties.Resources.YouDoNotHaveTheRightsToModifyTheseProperties;
 							response.ResponseResultType = ResponseResultTypes.InsufficientPrivilege;
@@ -75,7 +75,7 @@ namespace BelveNex.BPAServer.Management
 						break;
 					case ActionType.Create:
 						ConstructCollection workflowPropertiesForParent;
-						if (Properties.ParentID == "{F910794D-0969-409d-9096-BB9A5BF3D5FE}")
+						if (Properties.ParentID == BPAServerDataManager.BPASERVERPROPERTIESGUID)
 						{
 							if (!ValidateSystemOperation(loggedOnUser.ID, SystemPermissionType.ReadWrite))
 							{
@@ -130,11 +130,11 @@ namespace BelveNex.BPAServer.Management
 						}
 						else
 						{
-							if (Properties.ParentID == "{F910794D-0969-409d-9096-BB9A5BF3D5FE}")
+							if (Properties.ParentID == BPAServerDataManager.BPASERVERPROPERTIESGUID)
 								m_LoggingManager.LogSystemPropertiesEditEvent(loggedOnUser, theSession.SessionID);
 						}
 
-						if (Properties.ParentID == "{F910794D-0969-409d-9096-BB9A5BF3D5FE}")
+						if (Properties.ParentID == BPAServerDataManager.BPASERVERPROPERTIESGUID)
 						{
 							Dictionary<string, WorkFlowConstruct> workflowsList = new Dictionary<string, WorkFlowConstruct>();
 							ConstructCollection allWorkflows = m_DataManager.GetAllWorkflows(false);
@@ -214,7 +214,7 @@ namespace BelveNex.BPAServer.Management
 
 						break;
 					case ActionType.Update:
-						if (Properties.ParentID == "{F910794D-0969-409d-9096-BB9A5BF3D5FE}")
+						if (Properties.ParentID == BPAServerDataManager.BPASERVERPROPERTIESGUID)
 						{
 							if (!ValidateSystemOperation(loggedOnUser.ID, SystemPermissionType.ReadWrite))
 							{
@@ -268,11 +268,11 @@ namespace BelveNex.BPAServer.Management
 						}
 						else
 						{
-							if (Properties.ParentID == "{F910794D-0969-409d-9096-BB9A5BF3D5FE}")
+							if (Properties.ParentID == BPAServerDataManager.BPASERVERPROPERTIESGUID)
 								m_LoggingManager.LogSystemPropertiesEditEvent(loggedOnUser, theSession.SessionID);
 						}
 
-						if (Properties.ParentID == "{F910794D-0969-409d-9096-BB9A5BF3D5FE}")
+						if (Properties.ParentID == BPAServerDataManager.BPASERVERPROPERTIESGUID)
 						{
 							Dictionary<string, WorkFlowConstruct> workflowsList = new Dictionary<string, WorkFlowConstruct>();
 							ConstructCollection allWorkflows = m_DataManager.GetAllWorkflows(false);
@@ -409,7 +409,7 @@ namespace BelveNex.BPAServer.Management
 						Properties = m_DataManager.GetObjectConstruct(Properties.ID, ConstructType.TaskProperties) as TaskPropertiesConstruct;
 						if (Properties == null)
 							break;
-						if (Properties.ParentID == "{F910794D-0969-409d-9096-BB9A5BF3D5FE}" ? !ValidateSystemOperation(loggedOnUser.ID, SystemPermissionType.ReadWrite) : !ValidateOperation(m_DataManager.GetRecord(Properties.ParentID), loggedOnUser.ID, ItemPermissionType.Edit))
+						if (Properties.ParentID == BPAServerDataManager.BPASERVERPROPERTIESGUID ? !ValidateSystemOperation(loggedOnUser.ID, SystemPermissionType.ReadWrite) : !ValidateOperation(m_DataManager.GetRecord(Properties.ParentID), loggedOnUser.ID, ItemPermissionType.Edit))
 						{
 							response.ResponseErrorText = BelveNex.BPAServer.Management.Properties.Resources.YouDoNotHaveTheRightsToModifyTheseProperties;
 							response.ResponseResultType = ResponseResultTypes.InsufficientPrivilege;
@@ -420,7 +420,7 @@ namespace BelveNex.BPAServer.Management
 						break;
 					case ActionType.Create:
 						ConstructCollection taskPropertiesForParent;
-						if (Properties.ParentID == "{F910794D-0969-409d-9096-BB9A5BF3D5FE}")
+						if (Properties.ParentID == BPAServerDataManager.BPASERVERPROPERTIESGUID)
 						{
 							if (!ValidateSystemOperation(loggedOnUser.ID, SystemPermissionType.ReadWrite))
 							{
@@ -478,14 +478,14 @@ namespace BelveNex.BPAServer.Management
 						}
 						else
 						{
-							if (Properties.ParentID == "{F910794D-0969-409d-9096-BB9A5BF3D5FE}")
+							if (Properties.ParentID == BPAServerDataManager.BPASERVERPROPERTIESGUID)
 							{
 								m_LoggingManager.LogSystemPropertiesEditEvent(loggedOnUser, theSession.SessionID);
 							}
 						}
 						break;
 					case ActionType.Update:
-						if (Properties.ParentID == "{F910794D-0969-409d-9096-BB9A5BF3D5FE}")
+						if (Properties.ParentID == BPAServerDataManager.BPASERVERPROPERTIESGUID)
 						{
 							if (!ValidateSystemOperation(loggedOnUser.ID, SystemPermissionType.ReadWrite))
 							{
@@ -539,7 +539,7 @@ namespace BelveNex.BPAServer.Management
 						}
 						else
 						{
-							if (Properties.ParentID == "{F910794D-0969-409d-9096-BB9A5BF3D5FE}")
+							if (Properties.ParentID == BPAServerDataManager.BPASERVERPROPERTIESGUID)
 								m_LoggingManager.LogSystemPropertiesEditEvent(loggedOnUser, theSession.SessionID);
 						}
 						break;
