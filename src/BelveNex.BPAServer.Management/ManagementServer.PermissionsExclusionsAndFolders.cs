@@ -252,7 +252,7 @@ namespace BelveNex.BPAServer.Management
                                 AutomationConstruct item = null;
                                 if (!allConstructs.ContainsKey(constructID))
                                 {
-                                    item = (AutomationConstruct)m_DataManager.GetRecord(constructID);
+                                    item = m_DataManager.GetRecord(constructID);
                                     if (item == null)
                                     {
                                         item = new AutomationObjectInfoConstruct();
@@ -322,7 +322,7 @@ namespace BelveNex.BPAServer.Management
                                 AutomationConstruct item = null;
                                 if (!allConstructs.ContainsKey(constructID))
                                 {
-                                    item = (AutomationConstruct)m_DataManager.GetRecord(constructID);
+                                    item = m_DataManager.GetRecord(constructID);
                                     if (item == null)
                                     {
                                         item = new AutomationObjectInfoConstruct();
@@ -393,7 +393,7 @@ namespace BelveNex.BPAServer.Management
                                 AutomationConstruct item = null;
                                 if (!allConstructs.ContainsKey(constructID))
                                 {
-                                    item = (AutomationConstruct)m_DataManager.GetRecord(constructID);
+                                    item = m_DataManager.GetRecord(constructID);
                                     if (item == null)
                                     {
                                         item = new AutomationObjectInfoConstruct();

@@ -93,7 +93,7 @@ namespace BelveNex.BPAServer.Management
                         {
                             theParentConstruct = m_DataManager.GetRecord(theAgentPropertiesConstruct.ParentID, ConstructType.Folder);
 
-                            if (!ValidateOperation((AutomationConstruct)theParentConstruct, theUser.ID, ItemPermissionType.WriteSettings))
+                            if (!ValidateOperation(theParentConstruct, theUser.ID, ItemPermissionType.WriteSettings))
                             {
                                 theResponseMessage.ResponseErrorText = Properties.Resources.YouDoNotHaveTheRightsToModifyTheseProperties;
                                 theResponseMessage.ResponseResultType = ResponseResultTypes.UserDoesNotHaveRightsForOperation;
@@ -163,7 +163,7 @@ namespace BelveNex.BPAServer.Management
                         {
                             theParentConstruct = m_DataManager.GetRecord(theAgentPropertiesConstruct.ParentID, ConstructType.Folder);
 
-                            if (!ValidateOperation((AutomationConstruct)theParentConstruct, theUser.ID, ItemPermissionType.WriteSettings))
+                            if (!ValidateOperation(theParentConstruct, theUser.ID, ItemPermissionType.WriteSettings))
                             {
                                 theResponseMessage.ResponseErrorText = Properties.Resources.YouDoNotHaveTheRightsToModifyTheseProperties;
                                 theResponseMessage.ResponseResultType = ResponseResultTypes.UserDoesNotHaveRightsForOperation;

@@ -172,7 +172,7 @@ namespace BelveNex.BPAServer.Management
                                 {
                                     ((BelveNex.Constructs.v11.TaskConstruct)package.Tasks[0]).ParentID = BelveNex.Utilities.v11.ItemFactory.TasksRootFolderID;
                                     importPackagesRequestMessage.PackagesXml.Clear();
-                                    importPackagesRequestMessage.PackagesXml.Add(((BelveNex.Constructs.v11.PackageConstruct1100)package).SerializeToXml());
+                                    importPackagesRequestMessage.PackagesXml.Add(package.SerializeToXml());
                                 }
                             }
 
@@ -189,7 +189,7 @@ namespace BelveNex.BPAServer.Management
                                 {
                                     ((BelveNex.Constructs.v11.TriggerConstruct)package.Triggers[0]).ParentID = BelveNex.Utilities.v11.ItemFactory.TriggersRootFolderID;
                                     importPackagesRequestMessage.PackagesXml.Clear();
-                                    importPackagesRequestMessage.PackagesXml.Add(((BelveNex.Constructs.v11.PackageConstruct1100)package).SerializeToXml());
+                                    importPackagesRequestMessage.PackagesXml.Add(package.SerializeToXml());
                                 }
                             }
 
@@ -206,7 +206,7 @@ namespace BelveNex.BPAServer.Management
                                 {
                                     ((BelveNex.Constructs.v11.ProcessConstruct)package.Processes[0]).ParentID = BelveNex.Utilities.v11.ItemFactory.ProcessesRootFolderID;
                                     importPackagesRequestMessage.PackagesXml.Clear();
-                                    importPackagesRequestMessage.PackagesXml.Add(((BelveNex.Constructs.v11.PackageConstruct1100)package).SerializeToXml());
+                                    importPackagesRequestMessage.PackagesXml.Add(package.SerializeToXml());
                                 }
                             }
 
@@ -357,9 +357,7 @@ namespace BelveNex.BPAServer.Management
         /// <returns>Returns a snapshotconstruct object for further information in the object, including the object xml package</returns>
         private BelveNex.Constructs.v11.SnapshotConstruct GetSnapshotFromSnapshotID( string SnapshotID )
         {
-            BelveNex.Constructs.v11.SnapshotConstruct SnapshotConstruct = null;
-            SnapshotConstruct = m_DataManager.GetSnapshot( SnapshotID );
-            return SnapshotConstruct;
+            return m_DataManager.GetSnapshot( SnapshotID );
         }
         /// <summary>
         /// This method gets the PackagesConstruct object of the package which holds the construct we will use to restore the snapshot
@@ -369,7 +367,7 @@ namespace BelveNex.BPAServer.Management
         private BelveNex.Constructs.v11.PackageConstruct1100 GetPackageFromSnapshot( BelveNex.Constructs.v11.SnapshotConstruct Snapshot )
         {
             BelveNex.Constructs.v11.PackageConstruct1100 package = new BelveNex.Constructs.v11.PackageConstruct1100();
-            package = (BelveNex.Constructs.v11.PackageConstruct1100)package.DeserializeFromXml( Snapshot.Snapshot );
+            package = package.DeserializeFromXml( Snapshot.Snapshot );
             return package;
         }
         /// <summary>
