@@ -52,7 +52,7 @@ namespace BelveNex.BPAServer.Management
 				response.Action = Request.Action;
 				response.WorkflowProperties = Request.WorkflowProperties;
 				WorkflowPropertiesConstruct Properties = Request.WorkflowProperties;
-				AutomationConstruct Task = null;
+				AutomationConstruct Workflow = null;
 				switch (Request.Action)
 				{
 					case ActionType.Get:
@@ -87,8 +87,8 @@ namespace BelveNex.BPAServer.Management
 						}
 						else
 						{
-							Task = m_DataManager.GetRecord(Properties.ParentID, ConstructType.Workflow);
-							if (!ValidateOperation(Task, loggedOnUser.ID, ItemPermissionType.Edit))
+							Workflow = m_DataManager.GetRecord(Properties.ParentID, ConstructType.Workflow);
+							if (!ValidateOperation(Workflow, loggedOnUser.ID, ItemPermissionType.Edit))
 							{
 								response.ResponseErrorText = BelveNex.BPAServer.Management.Properties.Resources.YouDoNotHaveTheRightsToModifyTheseProperties;
 								response.ResponseResultType = ResponseResultTypes.InsufficientPrivilege;
@@ -99,7 +99,7 @@ namespace BelveNex.BPAServer.Management
 							{
 								string result = string.Empty;
 
-								if (!ValidateAutomationConstructForLockedBy(Task, loggedOnUser.ID, ref result))
+								if (!ValidateAutomationConstructForLockedBy(Workflow, loggedOnUser.ID, ref result))
 								{
 									response.ResponseResult = false;
 									//this error type is what the 4.x UI checks for
@@ -124,9 +124,9 @@ namespace BelveNex.BPAServer.Management
 							Properties.CreatedBy = loggedOnUser.ID;
 							m_DataManager.CreateRecord(Properties);
 						}
-						if (Task != null)
+						if (Workflow != null)
 						{
-							m_LoggingManager.LogPropertiesEditEvent(Task, loggedOnUser, theSession.SessionID);
+							m_LoggingManager.LogPropertiesEditEvent(Workflow, loggedOnUser, theSession.SessionID);
 						}
 						else
 						{
@@ -226,8 +226,8 @@ namespace BelveNex.BPAServer.Management
 						}
 						else
 						{
-							Task = m_DataManager.GetRecord(Properties.ParentID, ConstructType.Workflow);
-							if (!ValidateOperation(Task, loggedOnUser.ID, ItemPermissionType.Edit))
+							Workflow = m_DataManager.GetRecord(Properties.ParentID, ConstructType.Workflow);
+							if (!ValidateOperation(Workflow, loggedOnUser.ID, ItemPermissionType.Edit))
 							{
 								response.ResponseErrorText = BelveNex.BPAServer.Management.Properties.Resources.YouDoNotHaveTheRightsToModifyTheseProperties;
 								response.ResponseResultType = ResponseResultTypes.InsufficientPrivilege;
@@ -238,7 +238,7 @@ namespace BelveNex.BPAServer.Management
 							{
 								string result = string.Empty;
 
-								if (!ValidateAutomationConstructForLockedBy(Task, loggedOnUser.ID, ref result))
+								if (!ValidateAutomationConstructForLockedBy(Workflow, loggedOnUser.ID, ref result))
 								{
 									response.ResponseResult = false;
 									//this error type is what the 4.x UI checks for
@@ -262,9 +262,9 @@ namespace BelveNex.BPAServer.Management
 						}
 						m_DataManager.ManualUpdateRecord(Properties, theSession.User.ID);
 
-						if (Task != null)
+						if (Workflow != null)
 						{
-							m_LoggingManager.LogPropertiesEditEvent(Task, loggedOnUser, theSession.SessionID);
+							m_LoggingManager.LogPropertiesEditEvent(Workflow, loggedOnUser, theSession.SessionID);
 						}
 						else
 						{
@@ -318,8 +318,8 @@ namespace BelveNex.BPAServer.Management
 						{
 							//let the comm bridge know to reload this workflow
 							WorkFlowConstruct flow = null;
-							if (Task != null)
-								flow = (WorkFlowConstruct)Task;
+							if (Workflow != null)
+								flow = (WorkFlowConstruct)Workflow;
 							else
 								flow = (WorkFlowConstruct)m_DataManager.GetRecord(Properties.ParentID, ConstructType.Workflow);
 							if (flow != null)
@@ -328,17 +328,17 @@ namespace BelveNex.BPAServer.Management
 								{
 									if (trigger.AgentID.ToLower() == "{CC3AD52F-C1DC-4d24-B6BE-32467159C86C}".ToLower())
 									{
-										List<WorkFlowConstruct> list1 = new List<WorkFlowConstruct>();
-										list1.Add(flow);
+										List<WorkFlowConstruct> list = new List<WorkFlowConstruct>();
+										list.Add(flow);
 										try
 										{
 											if (USE_ASYNC_COMMBRIDGE)
 											{
-												this.m_CommBridge.WorkflowsModifiedAsync(list1);
+												this.m_CommBridge.WorkflowsModifiedAsync(list);
 											}
 											else
 											{
-												this.m_CommBridge.WorkflowsModified(list1);
+												this.m_CommBridge.WorkflowsModified(list);
 											}
 										}
 										catch (Exception)
