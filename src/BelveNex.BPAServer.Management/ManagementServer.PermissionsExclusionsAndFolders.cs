@@ -245,9 +245,9 @@ namespace BelveNex.BPAServer.Management
                         {
                             Dictionary<string, AutomationConstruct> allConstructs = new Dictionary<string, AutomationConstruct>();
 
-                            foreach (ExclusionPeriod ite in Request.ItemExclusions)
+                            foreach (ExclusionPeriod exclusion in Request.ItemExclusions)
                             {
-                                string constructID = ite.ConstructID;
+                                string constructID = exclusion.ConstructID;
 
                                 AutomationConstruct item = null;
                                 if (!allConstructs.ContainsKey(constructID))
@@ -299,9 +299,9 @@ namespace BelveNex.BPAServer.Management
                                 }
                             }
 
-                            foreach (ExclusionPeriod ite in Request.ItemExclusions)
+                            foreach (ExclusionPeriod exclusion in Request.ItemExclusions)
                             {
-                                m_DataManager.CreateRecord(ite);
+                                m_DataManager.CreateRecord(exclusion);
                             }
 
                             foreach (AutomationConstruct item in allConstructs.Values)
@@ -315,9 +315,9 @@ namespace BelveNex.BPAServer.Management
                         {
                             Dictionary<string, AutomationConstruct> allConstructs = new Dictionary<string, AutomationConstruct>();
 
-                            foreach (ExclusionPeriod ite in Request.ItemExclusions)
+                            foreach (ExclusionPeriod exclusion in Request.ItemExclusions)
                             {
-                                string constructID = ite.ConstructID;
+                                string constructID = exclusion.ConstructID;
 
                                 AutomationConstruct item = null;
                                 if (!allConstructs.ContainsKey(constructID))
@@ -370,9 +370,9 @@ namespace BelveNex.BPAServer.Management
                             }
 
 
-                            foreach (ExclusionPeriod ite in Request.ItemExclusions)
+                            foreach (ExclusionPeriod exclusion in Request.ItemExclusions)
                             {
-                                m_DataManager.DeleteRecord(ite.ID, ite.Type, theSession.User.ID, true);
+                                m_DataManager.DeleteRecord(exclusion.ID, exclusion.Type, theSession.User.ID, true);
                             }
 
                             foreach (AutomationConstruct item in allConstructs.Values)
@@ -386,9 +386,9 @@ namespace BelveNex.BPAServer.Management
                         {
                             Dictionary<string, AutomationConstruct> allConstructs = new Dictionary<string, AutomationConstruct>();
 
-                            foreach (ExclusionPeriod ite in Request.ItemExclusions)
+                            foreach (ExclusionPeriod exclusion in Request.ItemExclusions)
                             {
-                                string constructID = ite.ConstructID;
+                                string constructID = exclusion.ConstructID;
 
                                 AutomationConstruct item = null;
                                 if (!allConstructs.ContainsKey(constructID))
@@ -441,9 +441,9 @@ namespace BelveNex.BPAServer.Management
                             }
 
 
-                            foreach (ExclusionPeriod ite in Request.ItemExclusions)
+                            foreach (ExclusionPeriod exclusion in Request.ItemExclusions)
                             {
-                                m_DataManager.UpdateRecord(ite, theSession.User.ID);
+                                m_DataManager.UpdateRecord(exclusion, theSession.User.ID);
                             }
 
                             foreach (AutomationConstruct item in allConstructs.Values)
@@ -480,23 +480,23 @@ namespace BelveNex.BPAServer.Management
 
                 response.Folders = new List<AutomationObjectInfoConstruct>();
 
-                Dictionary<string, UserConstruct> dict = null;
+                Dictionary<string, UserConstruct> folderIDToUser = null;
 
-                ConstructCollection gfcs = m_DataManager.GetAllConstructInfos(ConstructType.Folder);
-                for (int index = 0; index < gfcs.Count; index++)
+                ConstructCollection folderInfos = m_DataManager.GetAllConstructInfos(ConstructType.Folder);
+                for (int index = 0; index < folderInfos.Count; index++)
                 {
-                    AutomationObjectInfoConstruct gfc = (AutomationObjectInfoConstruct)gfcs[index];
+                    AutomationObjectInfoConstruct folderInfo = (AutomationObjectInfoConstruct)folderInfos[index];
 
-                    if (dict == null)
-                        dict = this.GetFolderIDToUser();
+                    if (folderIDToUser == null)
+                        folderIDToUser = this.GetFolderIDToUser();
 
-                    if (dict.ContainsKey(gfc.ID))
+                    if (folderIDToUser.ContainsKey(folderInfo.ID))
                     {
-                        UserConstruct u = dict[gfc.ID];
-                        gfc.MetaData = String.Format(Properties.Resources.LinkedToUser, u.Name);
+                        UserConstruct linkedUser = folderIDToUser[folderInfo.ID];
+                        folderInfo.MetaData = String.Format(Properties.Resources.LinkedToUser, linkedUser.Name);
                     }
 
-                    response.Folders.Add(gfc);
+                    response.Folders.Add(folderInfo);
                 }
             }
             catch (Exception ex)
