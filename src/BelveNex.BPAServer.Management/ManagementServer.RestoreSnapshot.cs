@@ -267,44 +267,44 @@ namespace BelveNex.BPAServer.Management
                     }
                 }
 
-                BelveNex.Messages.WCF.ImportPackagesResponseMessage importPackagesReqponseMessage = null;
-                BelveNex.Messages.WCF.ImportPackagesResponseMessage importPackagesReqponseMessageSecondary = null;
+                BelveNex.Messages.WCF.ImportPackagesResponseMessage importPackagesResponseMessage = null;
+                BelveNex.Messages.WCF.ImportPackagesResponseMessage importPackagesResponseMessageSecondary = null;
 
                 lock( m_RestoreRecycleBinLock )
                 {
-                    importPackagesReqponseMessage = ImportPackageHelper( importPackagesRequestMessage, User.ID, theSession.SessionID, false, true );
-                    if( importPackagesReqponseMessage.ImportConflicts != null && importPackagesReqponseMessage.ImportConflicts.Count > 0 )
+                    importPackagesResponseMessage = ImportPackageHelper( importPackagesRequestMessage, User.ID, theSession.SessionID, false, true );
+                    if( importPackagesResponseMessage.ImportConflicts != null && importPackagesResponseMessage.ImportConflicts.Count > 0 )
                     {
                         if( SnapshotInfo.RecycleBin == false )
                         {
-                            importPackagesReqponseMessage.ImportConflicts[0].ResolutionType = BelveNex.Constructs.v11.ConflictResolutionType.RenameImport;
+                            importPackagesResponseMessage.ImportConflicts[0].ResolutionType = BelveNex.Constructs.v11.ConflictResolutionType.RenameImport;
                         }
                         else
                         {
                             bool Exists = false;
 
-                            foreach( BelveNex.Constructs.v11.ImportConflict conflict in importPackagesReqponseMessage.ImportConflicts )
+                            foreach( BelveNex.Constructs.v11.ImportConflict conflict in importPackagesResponseMessage.ImportConflicts )
                                 if( conflict.ConflictType == BelveNex.Constructs.v11.ImportConflictType.Dependent ) Exists = true;
 
                             if( Exists )
                             {
-                                importPackagesReqponseMessage.ImportConflicts[0].ResolutionType = BelveNex.Constructs.v11.ConflictResolutionType.CancelImportRestoreRevisionFromRecycleBin;
+                                importPackagesResponseMessage.ImportConflicts[0].ResolutionType = BelveNex.Constructs.v11.ConflictResolutionType.CancelImportRestoreRevisionFromRecycleBin;
                             }
                             else
                             {
-                                importPackagesReqponseMessage.ImportConflicts[0].ResolutionType = BelveNex.Constructs.v11.ConflictResolutionType.RenameImport;
+                                importPackagesResponseMessage.ImportConflicts[0].ResolutionType = BelveNex.Constructs.v11.ConflictResolutionType.RenameImport;
                             }
                         }
 
-                        importPackagesRequestMessage.ImportConflicts = importPackagesReqponseMessage.ImportConflicts;
-                        importPackagesReqponseMessageSecondary = ImportPackageHelper( importPackagesRequestMessage, User.ID, theSession.SessionID, false, true );
+                        importPackagesRequestMessage.ImportConflicts = importPackagesResponseMessage.ImportConflicts;
+                        importPackagesResponseMessageSecondary = ImportPackageHelper( importPackagesRequestMessage, User.ID, theSession.SessionID, false, true );
                     }
                 }
 
                 //without conflicts the first import is the result
-                if( importPackagesReqponseMessageSecondary == null ) importPackagesReqponseMessageSecondary = importPackagesReqponseMessage;
+                if( importPackagesResponseMessageSecondary == null ) importPackagesResponseMessageSecondary = importPackagesResponseMessage;
 
-                if (SnapshotInfo.RecycleBin == true && importPackagesReqponseMessageSecondary.ResponseResult && m_DataManager.GetRecord(Request.ConstructID) != null)
+                if (SnapshotInfo.RecycleBin == true && importPackagesResponseMessageSecondary.ResponseResult && m_DataManager.GetRecord(Request.ConstructID) != null)
                 {
                     //Delete the SnapshotInfo record from the data management once the construct is restored
                     m_DataManager.DeleteRecord(SnapshotInfo.ID, BelveNex.Constructs.v11.ConstructType.Revision, User.ID, false);
@@ -312,9 +312,9 @@ namespace BelveNex.BPAServer.Management
 
                 if ( SnapshotInfo.RecycleBin == true )
                 {
-                    if ( importPackagesReqponseMessage.ImportConflicts == null || importPackagesReqponseMessage.ImportConflicts.Count == 0 || importPackagesReqponseMessage.ImportConflicts[0].ResolutionType == BelveNex.Constructs.v11.ConflictResolutionType.RenameImport )
+                    if ( importPackagesResponseMessage.ImportConflicts == null || importPackagesResponseMessage.ImportConflicts.Count == 0 || importPackagesResponseMessage.ImportConflicts[0].ResolutionType == BelveNex.Constructs.v11.ConflictResolutionType.RenameImport )
                         m_LoggingManager.LogRestoreRevisionFromRecycleBinEvent( SnapshotInfo, Version, User, theSession.SessionID );
-                    else if ( importPackagesReqponseMessage.ImportConflicts[0].ResolutionType == BelveNex.Constructs.v11.ConflictResolutionType.CancelImportRestoreRevisionFromRecycleBin )
+                    else if ( importPackagesResponseMessage.ImportConflicts[0].ResolutionType == BelveNex.Constructs.v11.ConflictResolutionType.CancelImportRestoreRevisionFromRecycleBin )
                     {
                         //Get the original name
                         string name = Version.Name;
@@ -322,7 +322,7 @@ namespace BelveNex.BPAServer.Management
                         Version = m_DataManager.GetRecord( Request.ConstructID );
 
                         string construct = m_LoggingManager.LogRestoreRevisionFromRecycleBinWithRenameEvent( SnapshotInfo, Version, name, User, theSession.SessionID );
-                        importPackagesReqponseMessageSecondary.ResponseErrorText = "!@#$%^" + construct;
+                        importPackagesResponseMessageSecondary.ResponseErrorText = "!@#$%^" + construct;
                     }
                 }
                 else
@@ -331,16 +331,16 @@ namespace BelveNex.BPAServer.Management
                 }
 
                 //return the result of the restoreSnapshot
-                ResponseMessage.AuthenticationResult = importPackagesReqponseMessageSecondary.AuthenticationResult;
-                ResponseMessage.ConnectionID = importPackagesReqponseMessageSecondary.ConnectionID;
-                ResponseMessage.ImportConflicts = importPackagesReqponseMessageSecondary.ImportConflicts;
-                ResponseMessage.MessageID = importPackagesReqponseMessageSecondary.MessageID;
-                ResponseMessage.Packages = importPackagesReqponseMessageSecondary.Packages;
-                ResponseMessage.ResponseErrorText = importPackagesReqponseMessageSecondary.ResponseErrorText;
-                ResponseMessage.ResponseResult = importPackagesReqponseMessageSecondary.ResponseResult;
-                ResponseMessage.ResponseResultType = importPackagesReqponseMessageSecondary.ResponseResultType;
-                ResponseMessage.ResponseToMessageID = importPackagesReqponseMessageSecondary.ResponseToMessageID;
-                ResponseMessage.Timestamp = importPackagesReqponseMessageSecondary.Timestamp;
+                ResponseMessage.AuthenticationResult = importPackagesResponseMessageSecondary.AuthenticationResult;
+                ResponseMessage.ConnectionID = importPackagesResponseMessageSecondary.ConnectionID;
+                ResponseMessage.ImportConflicts = importPackagesResponseMessageSecondary.ImportConflicts;
+                ResponseMessage.MessageID = importPackagesResponseMessageSecondary.MessageID;
+                ResponseMessage.Packages = importPackagesResponseMessageSecondary.Packages;
+                ResponseMessage.ResponseErrorText = importPackagesResponseMessageSecondary.ResponseErrorText;
+                ResponseMessage.ResponseResult = importPackagesResponseMessageSecondary.ResponseResult;
+                ResponseMessage.ResponseResultType = importPackagesResponseMessageSecondary.ResponseResultType;
+                ResponseMessage.ResponseToMessageID = importPackagesResponseMessageSecondary.ResponseToMessageID;
+                ResponseMessage.Timestamp = importPackagesResponseMessageSecondary.Timestamp;
             }
             catch( Exception e )
             {
@@ -428,7 +428,7 @@ namespace BelveNex.BPAServer.Management
         /// <param name="ConstructID">Used to determine the construct we wish to restore</param>
         /// <param name="Exclusions">A list of exclusions from the package</param>
         /// <returns>Returns a list of exlusion periods that apply to the object we are restoring</returns>
-        private List<BelveNex.Constructs.v11.ExclusionPeriod> GetExclusionsConstructID( String ConstructID, ArrayList Exclusions )
+        private List<BelveNex.Constructs.v11.ExclusionPeriod> GetExclusionsByConstructID( String ConstructID, ArrayList Exclusions )
         {
             List<BelveNex.Constructs.v11.ExclusionPeriod> exclusions = new List<BelveNex.Constructs.v11.ExclusionPeriod>();
 
