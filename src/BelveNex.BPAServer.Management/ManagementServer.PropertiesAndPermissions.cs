@@ -250,7 +250,7 @@ namespace BelveNex.BPAServer.Management
 
                 if (theUser == null)
                 {
-                    theResponseMessage.ResponseErrorText = Properties.Resources.YourUserAccountIsNoLongerRegisteredInTheSystem; ;
+                    theResponseMessage.ResponseErrorText = Properties.Resources.YourUserAccountIsNoLongerRegisteredInTheSystem;
                     theResponseMessage.ResponseResultType = ResponseResultTypes.ObjectNoLongerExist;
                     theResponseMessage.ResponseResult = false;
                     return theResponseMessage;
@@ -437,7 +437,7 @@ namespace BelveNex.BPAServer.Management
 
                 if (theUser == null)
                 {
-                    theResponseMessage.ResponseErrorText = Properties.Resources.YourUserAccountIsNoLongerRegisteredInTheSystem; ;
+                    theResponseMessage.ResponseErrorText = Properties.Resources.YourUserAccountIsNoLongerRegisteredInTheSystem;
                     theResponseMessage.ResponseResultType = ResponseResultTypes.ObjectNoLongerExist;
                     theResponseMessage.ResponseResult = false;
                     return theResponseMessage;
