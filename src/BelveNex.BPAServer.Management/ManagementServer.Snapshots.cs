@@ -139,8 +139,8 @@ namespace BelveNex.BPAServer.Management
                         return ResponseMessage;
                     }
 
-                    ImportManager import = new ImportManager();
-                    PackageConstruct1100 package = import.ConvertXmlToPackage(snap.Snapshot);
+                    ImportManager manager = new ImportManager();
+                    PackageConstruct1100 package = manager.ConvertXmlToPackage(snap.Snapshot);
                     ArrayList theList = null;
 
                     if (info.ConstructType == ConstructType.Workflow)
@@ -152,11 +152,11 @@ namespace BelveNex.BPAServer.Management
                     else if (info.ConstructType == ConstructType.Process)
                         theList = package.Processes;
 
-                    foreach (AutomationConstruct obj in theList)
+                    foreach (AutomationConstruct construct in theList)
                     {
-                        if (obj.ID == Request.ConstructID)
+                        if (construct.ID == Request.ConstructID)
                         {
-                            ac = obj;
+                            ac = construct;
                             break;
                         }
                     }
@@ -259,8 +259,8 @@ namespace BelveNex.BPAServer.Management
                         SnapshotConstruct snap = m_DataManager.GetSnapshot(snapshotID);
                         if (snap != null)
                         {
-                            ImportManager import = new ImportManager();
-                            PackageConstruct1100 package = import.ConvertXmlToPackage(snap.Snapshot);
+                            ImportManager manager = new ImportManager();
+                            PackageConstruct1100 package = manager.ConvertXmlToPackage(snap.Snapshot);
                             ArrayList theList = null;
 
                             if (info.ConstructType == ConstructType.Workflow)
@@ -272,11 +272,11 @@ namespace BelveNex.BPAServer.Management
                             else if (info.ConstructType == ConstructType.Process)
                                 theList = package.Processes;
 
-                            foreach (AutomationConstruct obj in theList)
+                            foreach (AutomationConstruct construct in theList)
                             {
-                                if (obj.ID == info.ConstructID)
+                                if (construct.ID == info.ConstructID)
                                 {
-                                    ac = obj;
+                                    ac = construct;
                                     break;
                                 }
                             }
