@@ -321,8 +321,8 @@ namespace BelveNex.BPAServer.Management
 
                         Version = m_DataManager.GetRecord( Request.ConstructID );
 
-                        string construct = m_LoggingManager.LogRestoreRevisionFromRecycleBinWithRenameEvent( SnapshotInfo, Version, name, User, theSession.SessionID );
-                        importPackagesResponseMessageSecondary.ResponseErrorText = "!@#$%^" + construct;
+                        string newName = m_LoggingManager.LogRestoreRevisionFromRecycleBinWithRenameEvent( SnapshotInfo, Version, name, User, theSession.SessionID );
+                        importPackagesResponseMessageSecondary.ResponseErrorText = "!@#$%^" + newName;
                     }
                 }
                 else
