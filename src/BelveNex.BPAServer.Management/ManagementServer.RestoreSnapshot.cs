@@ -159,7 +159,7 @@ namespace BelveNex.BPAServer.Management
                     {
                         if (SnapshotInfo.ConstructType == BelveNex.Constructs.v11.ConstructType.WorkFlow)
                         {
-                            importPackagesRequestMessage.FolderID = "{589D12C2-1282-4466-B7E3-FE547509AF31}";
+                            importPackagesRequestMessage.FolderID = BelveNex.Utilities.v11.ItemFactory.WorkflowsRootFolderID;
                         }
                         else if (SnapshotInfo.ConstructType == BelveNex.Constructs.v11.ConstructType.Task)
                         {
@@ -170,13 +170,13 @@ namespace BelveNex.BPAServer.Management
 
                                 if (package.Tasks.Count > 0 && ((BelveNex.Constructs.v11.TaskConstruct)package.Tasks[0]).ID == Request.ConstructID)
                                 {
-                                    ((BelveNex.Constructs.v11.TaskConstruct)package.Tasks[0]).ParentID = "{E893A7FD-2758-4315-9181-93F8728332E5}";
+                                    ((BelveNex.Constructs.v11.TaskConstruct)package.Tasks[0]).ParentID = BelveNex.Utilities.v11.ItemFactory.TasksRootFolderID;
                                     importPackagesRequestMessage.PackagesXml.Clear();
-                                    importPackagesRequestMessage.PackagesXml.Add(((BelveNex.Constructs.v11.PackageConstruct1100)package).SerializeToXml());
+                                    importPackagesRequestMessage.PackagesXml.Add(package.SerializeToXml());
                                 }
                             }
 
-                            importPackagesRequestMessage.FolderID = "{E893A7FD-2758-4315-9181-93F8728332E5}";
+                            importPackagesRequestMessage.FolderID = BelveNex.Utilities.v11.ItemFactory.TasksRootFolderID;
                         }
                         else if (SnapshotInfo.ConstructType == BelveNex.Constructs.v11.ConstructType.Trigger)
                         {
@@ -187,13 +187,13 @@ namespace BelveNex.BPAServer.Management
 
                                 if (package.Triggers.Count > 0 && ((BelveNex.Constructs.v11.TriggerConstruct)package.Triggers[0]).ID == Request.ConstructID)
                                 {
-                                    ((BelveNex.Constructs.v11.TriggerConstruct)package.Triggers[0]).ParentID = "{5B00CA35-3EFB-41ea-95C0-D8B50B9BFA9F}";
+                                    ((BelveNex.Constructs.v11.TriggerConstruct)package.Triggers[0]).ParentID = BelveNex.Utilities.v11.ItemFactory.TriggersRootFolderID;
                                     importPackagesRequestMessage.PackagesXml.Clear();
-                                    importPackagesRequestMessage.PackagesXml.Add(((BelveNex.Constructs.v11.PackageConstruct1100)package).SerializeToXml());
+                                    importPackagesRequestMessage.PackagesXml.Add(package.SerializeToXml());
                                 }
                             }
 
-                            importPackagesRequestMessage.FolderID = "{5B00CA35-3EFB-41ea-95C0-D8B50B9BFA9F}";
+                            importPackagesRequestMessage.FolderID = BelveNex.Utilities.v11.ItemFactory.TriggersRootFolderID;
                         }
                         else if (SnapshotInfo.ConstructType == BelveNex.Constructs.v11.ConstructType.Process)
                         {
@@ -204,13 +204,13 @@ namespace BelveNex.BPAServer.Management
 
                                 if (package.Processes.Count > 0 && ((BelveNex.Constructs.v11.ProcessConstruct)package.Processes[0]).ID == Request.ConstructID)
                                 {
-                                    ((BelveNex.Constructs.v11.ProcessConstruct)package.Processes[0]).ParentID = "{8E19BEB0-9625-4810-AF6E-5EAD7069E83C}";
+                                    ((BelveNex.Constructs.v11.ProcessConstruct)package.Processes[0]).ParentID = BelveNex.Utilities.v11.ItemFactory.ProcessesRootFolderID;
                                     importPackagesRequestMessage.PackagesXml.Clear();
-                                    importPackagesRequestMessage.PackagesXml.Add(((BelveNex.Constructs.v11.PackageConstruct1100)package).SerializeToXml());
+                                    importPackagesRequestMessage.PackagesXml.Add(package.SerializeToXml());
                                 }
                             }
 
-                            importPackagesRequestMessage.FolderID = "{8E19BEB0-9625-4810-AF6E-5EAD7069E83C}";
+                            importPackagesRequestMessage.FolderID = BelveNex.Utilities.v11.ItemFactory.ProcessesRootFolderID;
                         }
                     }
                     else
@@ -267,44 +267,44 @@ namespace BelveNex.BPAServer.Management
                     }
                 }
 
-                BelveNex.Messages.WCF.ImportPackagesResponseMessage importPackagesReqponseMessage = null;
-                BelveNex.Messages.WCF.ImportPackagesResponseMessage importPackagesReqponseMessageSecondary = null;
+                BelveNex.Messages.WCF.ImportPackagesResponseMessage importPackagesResponseMessage = null;
+                BelveNex.Messages.WCF.ImportPackagesResponseMessage importPackagesResponseMessageSecondary = null;
 
                 lock( m_RestoreRecycleBinLock )
                 {
-                    importPackagesReqponseMessage = ImportPackageHelper( importPackagesRequestMessage, User.ID, theSession.SessionID, false, true );
-                    if( importPackagesReqponseMessage.ImportConflicts != null && importPackagesReqponseMessage.ImportConflicts.Count > 0 )
+                    importPackagesResponseMessage = ImportPackageHelper( importPackagesRequestMessage, User.ID, theSession.SessionID, false, true );
+                    if( importPackagesResponseMessage.ImportConflicts != null && importPackagesResponseMessage.ImportConflicts.Count > 0 )
                     {
                         if( SnapshotInfo.RecycleBin == false )
                         {
-                            importPackagesReqponseMessage.ImportConflicts[0].ResolutionType = BelveNex.Constructs.v11.ConflictResolutionType.RenameImport;
+                            importPackagesResponseMessage.ImportConflicts[0].ResolutionType = BelveNex.Constructs.v11.ConflictResolutionType.RenameImport;
                         }
                         else
                         {
                             bool Exists = false;
 
-                            foreach( BelveNex.Constructs.v11.ImportConflict conflict in importPackagesReqponseMessage.ImportConflicts )
+                            foreach( BelveNex.Constructs.v11.ImportConflict conflict in importPackagesResponseMessage.ImportConflicts )
                                 if( conflict.ConflictType == BelveNex.Constructs.v11.ImportConflictType.Dependent ) Exists = true;
 
                             if( Exists )
                             {
-                                importPackagesReqponseMessage.ImportConflicts[0].ResolutionType = BelveNex.Constructs.v11.ConflictResolutionType.CancelImportRestoreRevisionFromRecycleBin;
+                                importPackagesResponseMessage.ImportConflicts[0].ResolutionType = BelveNex.Constructs.v11.ConflictResolutionType.CancelImportRestoreRevisionFromRecycleBin;
                             }
                             else
                             {
-                                importPackagesReqponseMessage.ImportConflicts[0].ResolutionType = BelveNex.Constructs.v11.ConflictResolutionType.RenameImport;
+                                importPackagesResponseMessage.ImportConflicts[0].ResolutionType = BelveNex.Constructs.v11.ConflictResolutionType.RenameImport;
                             }
                         }
 
-                        importPackagesRequestMessage.ImportConflicts = importPackagesReqponseMessage.ImportConflicts;
-                        importPackagesReqponseMessageSecondary = ImportPackageHelper( importPackagesRequestMessage, User.ID, theSession.SessionID, false, true );
+                        importPackagesRequestMessage.ImportConflicts = importPackagesResponseMessage.ImportConflicts;
+                        importPackagesResponseMessageSecondary = ImportPackageHelper( importPackagesRequestMessage, User.ID, theSession.SessionID, false, true );
                     }
                 }
 
                 //without conflicts the first import is the result
-                if( importPackagesReqponseMessageSecondary == null ) importPackagesReqponseMessageSecondary = importPackagesReqponseMessage;
+                if( importPackagesResponseMessageSecondary == null ) importPackagesResponseMessageSecondary = importPackagesResponseMessage;
 
-                if (SnapshotInfo.RecycleBin == true && importPackagesReqponseMessageSecondary.ResponseResult && m_DataManager.GetRecord(Request.ConstructID) != null)
+                if (SnapshotInfo.RecycleBin == true && importPackagesResponseMessageSecondary.ResponseResult && m_DataManager.GetRecord(Request.ConstructID) != null)
                 {
                     //Delete the SnapshotInfo record from the data management once the construct is restored
                     m_DataManager.DeleteRecord(SnapshotInfo.ID, BelveNex.Constructs.v11.ConstructType.Revision, User.ID, false);
@@ -312,17 +312,17 @@ namespace BelveNex.BPAServer.Management
 
                 if ( SnapshotInfo.RecycleBin == true )
                 {
-                    if ( importPackagesReqponseMessage.ImportConflicts == null || importPackagesReqponseMessage.ImportConflicts.Count == 0 || importPackagesReqponseMessage.ImportConflicts[0].ResolutionType == BelveNex.Constructs.v11.ConflictResolutionType.RenameImport )
+                    if ( importPackagesResponseMessage.ImportConflicts == null || importPackagesResponseMessage.ImportConflicts.Count == 0 || importPackagesResponseMessage.ImportConflicts[0].ResolutionType == BelveNex.Constructs.v11.ConflictResolutionType.RenameImport )
                         m_LoggingManager.LogRestoreRevisionFromRecycleBinEvent( SnapshotInfo, Version, User, theSession.SessionID );
-                    else if ( importPackagesReqponseMessage.ImportConflicts[0].ResolutionType == BelveNex.Constructs.v11.ConflictResolutionType.CancelImportRestoreRevisionFromRecycleBin )
+                    else if ( importPackagesResponseMessage.ImportConflicts[0].ResolutionType == BelveNex.Constructs.v11.ConflictResolutionType.CancelImportRestoreRevisionFromRecycleBin )
                     {
                         //Get the original name
                         string name = Version.Name;
 
                         Version = m_DataManager.GetRecord( Request.ConstructID );
 
-                        string construct = m_LoggingManager.LogRestoreRevisionFromRecycleBinWithRenameEvent( SnapshotInfo, Version, name, User, theSession.SessionID );
-                        importPackagesReqponseMessageSecondary.ResponseErrorText = "!@#$%^" + construct;
+                        string newName = m_LoggingManager.LogRestoreRevisionFromRecycleBinWithRenameEvent( SnapshotInfo, Version, name, User, theSession.SessionID );
+                        importPackagesResponseMessageSecondary.ResponseErrorText = "!@#$%^" + newName;
                     }
                 }
                 else
@@ -331,16 +331,16 @@ namespace BelveNex.BPAServer.Management
                 }
 
                 //return the result of the restoreSnapshot
-                ResponseMessage.AuthenticationResult = importPackagesReqponseMessageSecondary.AuthenticationResult;
-                ResponseMessage.ConnectionID = importPackagesReqponseMessageSecondary.ConnectionID;
-                ResponseMessage.ImportConflicts = importPackagesReqponseMessageSecondary.ImportConflicts;
-                ResponseMessage.MessageID = importPackagesReqponseMessageSecondary.MessageID;
-                ResponseMessage.Packages = importPackagesReqponseMessageSecondary.Packages;
-                ResponseMessage.ResponseErrorText = importPackagesReqponseMessageSecondary.ResponseErrorText;
-                ResponseMessage.ResponseResult = importPackagesReqponseMessageSecondary.ResponseResult;
-                ResponseMessage.ResponseResultType = importPackagesReqponseMessageSecondary.ResponseResultType;
-                ResponseMessage.ResponseToMessageID = importPackagesReqponseMessageSecondary.ResponseToMessageID;
-                ResponseMessage.Timestamp = importPackagesReqponseMessageSecondary.Timestamp;
+                ResponseMessage.AuthenticationResult = importPackagesResponseMessageSecondary.AuthenticationResult;
+                ResponseMessage.ConnectionID = importPackagesResponseMessageSecondary.ConnectionID;
+                ResponseMessage.ImportConflicts = importPackagesResponseMessageSecondary.ImportConflicts;
+                ResponseMessage.MessageID = importPackagesResponseMessageSecondary.MessageID;
+                ResponseMessage.Packages = importPackagesResponseMessageSecondary.Packages;
+                ResponseMessage.ResponseErrorText = importPackagesResponseMessageSecondary.ResponseErrorText;
+                ResponseMessage.ResponseResult = importPackagesResponseMessageSecondary.ResponseResult;
+                ResponseMessage.ResponseResultType = importPackagesResponseMessageSecondary.ResponseResultType;
+                ResponseMessage.ResponseToMessageID = importPackagesResponseMessageSecondary.ResponseToMessageID;
+                ResponseMessage.Timestamp = importPackagesResponseMessageSecondary.Timestamp;
             }
             catch( Exception e )
             {
@@ -357,9 +357,7 @@ namespace BelveNex.BPAServer.Management
         /// <returns>Returns a snapshotconstruct object for further information in the object, including the object xml package</returns>
         private BelveNex.Constructs.v11.SnapshotConstruct GetSnapshotFromSnapshotID( string SnapshotID )
         {
-            BelveNex.Constructs.v11.SnapshotConstruct SnapshotConstruct = null;
-            SnapshotConstruct = m_DataManager.GetSnapshot( SnapshotID );
-            return SnapshotConstruct;
+            return m_DataManager.GetSnapshot( SnapshotID );
         }
         /// <summary>
         /// This method gets the PackagesConstruct object of the package which holds the construct we will use to restore the snapshot
@@ -369,7 +367,7 @@ namespace BelveNex.BPAServer.Management
         private BelveNex.Constructs.v11.PackageConstruct1100 GetPackageFromSnapshot( BelveNex.Constructs.v11.SnapshotConstruct Snapshot )
         {
             BelveNex.Constructs.v11.PackageConstruct1100 package = new BelveNex.Constructs.v11.PackageConstruct1100();
-            package = (BelveNex.Constructs.v11.PackageConstruct1100)package.DeserializeFromXml( Snapshot.Snapshot );
+            package = package.DeserializeFromXml( Snapshot.Snapshot );
             return package;
         }
         /// <summary>
@@ -430,7 +428,7 @@ namespace BelveNex.BPAServer.Management
         /// <param name="ConstructID">Used to determine the construct we wish to restore</param>
         /// <param name="Exclusions">A list of exclusions from the package</param>
         /// <returns>Returns a list of exlusion periods that apply to the object we are restoring</returns>
-        private List<BelveNex.Constructs.v11.ExclusionPeriod> GetExclusionsConstructID( String ConstructID, ArrayList Exclusions )
+        private List<BelveNex.Constructs.v11.ExclusionPeriod> GetExclusionsByConstructID( String ConstructID, ArrayList Exclusions )
         {
             List<BelveNex.Constructs.v11.ExclusionPeriod> exclusions = new List<BelveNex.Constructs.v11.ExclusionPeriod>();
 

@@ -52,7 +52,7 @@ namespace BelveNex.BPAServer.Management
 				response.Action = Request.Action;
 				response.WorkflowProperties = Request.WorkflowProperties;
 				WorkflowPropertiesConstruct Properties = Request.WorkflowProperties;
-				AutomationConstruct Task = null;
+				AutomationConstruct Workflow = null;
 				switch (Request.Action)
 				{
 					case ActionType.Get:
@@ -64,7 +64,7 @@ namespace BelveNex.BPAServer.Management
 						Properties = m_DataManager.GetObjectConstruct(Properties.ID, ConstructType.WorkflowProperties) as WorkflowPropertiesConstruct;
 						if (Properties == null)
 							break;
-						if (Properties.ParentID == "{F910794D-0969-409d-9096-BB9A5BF3D5FE}" ? !ValidateSystemOperation(loggedOnUser.ID, SystemPermissionType.ReadWrite) : !ValidateOperation(m_DataManager.GetRecord(Properties.ParentID, ConstructType.Workflow), loggedOnUser.ID, ItemPermissionType.Edit))
+						if (Properties.ParentID == BPAServerDataManager.BPASERVERPROPERTIESGUID ? !ValidateSystemOperation(loggedOnUser.ID, SystemPermissionType.ReadWrite) : !ValidateOperation(m_DataManager.GetRecord(Properties.ParentID, ConstructType.Workflow), loggedOnUser.ID, ItemPermissionType.Edit))
 						{
 							response.ResponseErrorText = BelveNex.BPAServer.Management.Properties.Resources.YouDoNotHaveTheRightsToModifyTheseProperties;
 							response.ResponseResultType = ResponseResultTypes.InsufficientPrivilege;
@@ -75,7 +75,7 @@ namespace BelveNex.BPAServer.Management
 						break;
 					case ActionType.Create:
 						ConstructCollection workflowPropertiesForParent;
-						if (Properties.ParentID == "{F910794D-0969-409d-9096-BB9A5BF3D5FE}")
+						if (Properties.ParentID == BPAServerDataManager.BPASERVERPROPERTIESGUID)
 						{
 							if (!ValidateSystemOperation(loggedOnUser.ID, SystemPermissionType.ReadWrite))
 							{
@@ -87,8 +87,8 @@ namespace BelveNex.BPAServer.Management
 						}
 						else
 						{
-							Task = m_DataManager.GetRecord(Properties.ParentID, ConstructType.Workflow);
-							if (!ValidateOperation(Task, loggedOnUser.ID, ItemPermissionType.Edit))
+							Workflow = m_DataManager.GetRecord(Properties.ParentID, ConstructType.Workflow);
+							if (!ValidateOperation(Workflow, loggedOnUser.ID, ItemPermissionType.Edit))
 							{
 								response.ResponseErrorText = BelveNex.BPAServer.Management.Properties.Resources.YouDoNotHaveTheRightsToModifyTheseProperties;
 								response.ResponseResultType = ResponseResultTypes.InsufficientPrivilege;
@@ -99,7 +99,7 @@ namespace BelveNex.BPAServer.Management
 							{
 								string result = string.Empty;
 
-								if (!ValidateAutomationConstructForLockedBy(Task, loggedOnUser.ID, ref result))
+								if (!ValidateAutomationConstructForLockedBy(Workflow, loggedOnUser.ID, ref result))
 								{
 									response.ResponseResult = false;
 									//this error type is what the 4.x UI checks for
@@ -124,17 +124,17 @@ namespace BelveNex.BPAServer.Management
 							Properties.CreatedBy = loggedOnUser.ID;
 							m_DataManager.CreateRecord(Properties);
 						}
-						if (Task != null)
+						if (Workflow != null)
 						{
-							m_LoggingManager.LogPropertiesEditEvent(Task, loggedOnUser, theSession.SessionID);
+							m_LoggingManager.LogPropertiesEditEvent(Workflow, loggedOnUser, theSession.SessionID);
 						}
 						else
 						{
-							if (Properties.ParentID == "{F910794D-0969-409d-9096-BB9A5BF3D5FE}")
+							if (Properties.ParentID == BPAServerDataManager.BPASERVERPROPERTIESGUID)
 								m_LoggingManager.LogSystemPropertiesEditEvent(loggedOnUser, theSession.SessionID);
 						}
 
-						if (Properties.ParentID == "{F910794D-0969-409d-9096-BB9A5BF3D5FE}")
+						if (Properties.ParentID == BPAServerDataManager.BPASERVERPROPERTIESGUID)
 						{
 							Dictionary<string, WorkFlowConstruct> workflowsList = new Dictionary<string, WorkFlowConstruct>();
 							ConstructCollection allWorkflows = m_DataManager.GetAllWorkflows(false);
@@ -214,7 +214,7 @@ namespace BelveNex.BPAServer.Management
 
 						break;
 					case ActionType.Update:
-						if (Properties.ParentID == "{F910794D-0969-409d-9096-BB9A5BF3D5FE}")
+						if (Properties.ParentID == BPAServerDataManager.BPASERVERPROPERTIESGUID)
 						{
 							if (!ValidateSystemOperation(loggedOnUser.ID, SystemPermissionType.ReadWrite))
 							{
@@ -226,8 +226,8 @@ namespace BelveNex.BPAServer.Management
 						}
 						else
 						{
-							Task = m_DataManager.GetRecord(Properties.ParentID, ConstructType.Workflow);
-							if (!ValidateOperation(Task, loggedOnUser.ID, ItemPermissionType.Edit))
+							Workflow = m_DataManager.GetRecord(Properties.ParentID, ConstructType.Workflow);
+							if (!ValidateOperation(Workflow, loggedOnUser.ID, ItemPermissionType.Edit))
 							{
 								response.ResponseErrorText = BelveNex.BPAServer.Management.Properties.Resources.YouDoNotHaveTheRightsToModifyTheseProperties;
 								response.ResponseResultType = ResponseResultTypes.InsufficientPrivilege;
@@ -238,7 +238,7 @@ namespace BelveNex.BPAServer.Management
 							{
 								string result = string.Empty;
 
-								if (!ValidateAutomationConstructForLockedBy(Task, loggedOnUser.ID, ref result))
+								if (!ValidateAutomationConstructForLockedBy(Workflow, loggedOnUser.ID, ref result))
 								{
 									response.ResponseResult = false;
 									//this error type is what the 4.x UI checks for
@@ -262,17 +262,17 @@ namespace BelveNex.BPAServer.Management
 						}
 						m_DataManager.ManualUpdateRecord(Properties, theSession.User.ID);
 
-						if (Task != null)
+						if (Workflow != null)
 						{
-							m_LoggingManager.LogPropertiesEditEvent(Task, loggedOnUser, theSession.SessionID);
+							m_LoggingManager.LogPropertiesEditEvent(Workflow, loggedOnUser, theSession.SessionID);
 						}
 						else
 						{
-							if (Properties.ParentID == "{F910794D-0969-409d-9096-BB9A5BF3D5FE}")
+							if (Properties.ParentID == BPAServerDataManager.BPASERVERPROPERTIESGUID)
 								m_LoggingManager.LogSystemPropertiesEditEvent(loggedOnUser, theSession.SessionID);
 						}
 
-						if (Properties.ParentID == "{F910794D-0969-409d-9096-BB9A5BF3D5FE}")
+						if (Properties.ParentID == BPAServerDataManager.BPASERVERPROPERTIESGUID)
 						{
 							Dictionary<string, WorkFlowConstruct> workflowsList = new Dictionary<string, WorkFlowConstruct>();
 							ConstructCollection allWorkflows = m_DataManager.GetAllWorkflows(false);
@@ -318,8 +318,8 @@ namespace BelveNex.BPAServer.Management
 						{
 							//let the comm bridge know to reload this workflow
 							WorkFlowConstruct flow = null;
-							if (Task != null)
-								flow = (WorkFlowConstruct)Task;
+							if (Workflow != null)
+								flow = (WorkFlowConstruct)Workflow;
 							else
 								flow = (WorkFlowConstruct)m_DataManager.GetRecord(Properties.ParentID, ConstructType.Workflow);
 							if (flow != null)
@@ -328,17 +328,17 @@ namespace BelveNex.BPAServer.Management
 								{
 									if (trigger.AgentID.ToLower() == "{CC3AD52F-C1DC-4d24-B6BE-32467159C86C}".ToLower())
 									{
-										List<WorkFlowConstruct> list1 = new List<WorkFlowConstruct>();
-										list1.Add(flow);
+										List<WorkFlowConstruct> list = new List<WorkFlowConstruct>();
+										list.Add(flow);
 										try
 										{
 											if (USE_ASYNC_COMMBRIDGE)
 											{
-												this.m_CommBridge.WorkflowsModifiedAsync(list1);
+												this.m_CommBridge.WorkflowsModifiedAsync(list);
 											}
 											else
 											{
-												this.m_CommBridge.WorkflowsModified(list1);
+												this.m_CommBridge.WorkflowsModified(list);
 											}
 										}
 										catch (Exception)
@@ -409,7 +409,7 @@ namespace BelveNex.BPAServer.Management
 						Properties = m_DataManager.GetObjectConstruct(Properties.ID, ConstructType.TaskProperties) as TaskPropertiesConstruct;
 						if (Properties == null)
 							break;
-						if (Properties.ParentID == "{F910794D-0969-409d-9096-BB9A5BF3D5FE}" ? !ValidateSystemOperation(loggedOnUser.ID, SystemPermissionType.ReadWrite) : !ValidateOperation(m_DataManager.GetRecord(Properties.ParentID), loggedOnUser.ID, ItemPermissionType.Edit))
+						if (Properties.ParentID == BPAServerDataManager.BPASERVERPROPERTIESGUID ? !ValidateSystemOperation(loggedOnUser.ID, SystemPermissionType.ReadWrite) : !ValidateOperation(m_DataManager.GetRecord(Properties.ParentID), loggedOnUser.ID, ItemPermissionType.Edit))
 						{
 							response.ResponseErrorText = BelveNex.BPAServer.Management.Properties.Resources.YouDoNotHaveTheRightsToModifyTheseProperties;
 							response.ResponseResultType = ResponseResultTypes.InsufficientPrivilege;
@@ -420,7 +420,7 @@ namespace BelveNex.BPAServer.Management
 						break;
 					case ActionType.Create:
 						ConstructCollection taskPropertiesForParent;
-						if (Properties.ParentID == "{F910794D-0969-409d-9096-BB9A5BF3D5FE}")
+						if (Properties.ParentID == BPAServerDataManager.BPASERVERPROPERTIESGUID)
 						{
 							if (!ValidateSystemOperation(loggedOnUser.ID, SystemPermissionType.ReadWrite))
 							{
@@ -478,14 +478,14 @@ namespace BelveNex.BPAServer.Management
 						}
 						else
 						{
-							if (Properties.ParentID == "{F910794D-0969-409d-9096-BB9A5BF3D5FE}")
+							if (Properties.ParentID == BPAServerDataManager.BPASERVERPROPERTIESGUID)
 							{
 								m_LoggingManager.LogSystemPropertiesEditEvent(loggedOnUser, theSession.SessionID);
 							}
 						}
 						break;
 					case ActionType.Update:
-						if (Properties.ParentID == "{F910794D-0969-409d-9096-BB9A5BF3D5FE}")
+						if (Properties.ParentID == BPAServerDataManager.BPASERVERPROPERTIESGUID)
 						{
 							if (!ValidateSystemOperation(loggedOnUser.ID, SystemPermissionType.ReadWrite))
 							{
@@ -539,7 +539,7 @@ namespace BelveNex.BPAServer.Management
 						}
 						else
 						{
-							if (Properties.ParentID == "{F910794D-0969-409d-9096-BB9A5BF3D5FE}")
+							if (Properties.ParentID == BPAServerDataManager.BPASERVERPROPERTIESGUID)
 								m_LoggingManager.LogSystemPropertiesEditEvent(loggedOnUser, theSession.SessionID);
 						}
 						break;
