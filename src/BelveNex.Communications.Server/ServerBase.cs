@@ -75,7 +75,7 @@ namespace BelveNex.Communications.Server
         /// </summary>
         protected virtual void LoadServerProperties()
         {
-            m_ServerProperties = m_DataManager.GetServerProperties("{F910794D-0969-409d-9096-BB9A5BF3D5FE}");
+            m_ServerProperties = m_DataManager.GetServerProperties(BPAServerDataManager.BPASERVERPROPERTIESGUID);
         }
 
         /// <summary>
