@@ -10,7 +10,7 @@ namespace BelveNex.Communications.Server
     /// <summary>
     /// The REST face of <see cref="IBPAManagementService"/>: the same operations as JSON over WebHttpBinding on its own port
     /// (POST http://host:RESTPort/BPAManagementService/OperationName with the request message as JSON; an operation of several
-    /// parameters takes a JSON object with a member a parameter, see <see cref="WrappedJsonWebHttpBehavior"/>)
+    /// parameters takes a JSON object with a member for each parameter, see <see cref="WrappedJsonWebHttpBehavior"/>)
     /// </summary>
     public class BPAManagementService_REST
     {

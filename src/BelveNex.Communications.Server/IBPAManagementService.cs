@@ -10,7 +10,7 @@ using BelveNex.Utilities.v11;
 namespace BelveNex.Communications.Server
 {
     /// <summary>
-    /// The one WCF service contract of the Management Server: an operation a handler.
+    /// The one WCF service contract of the Management Server: an operation for each handler.
     /// Served over net.tcp, HTTP (SOAP) and REST (JSON, POST to the operation's name).
     /// Every request after OpenSession names its session by the SessionID that OpenSession returned; a request naming no open
     /// session is refused (ResponseResultType Unauthorized; a fault for the operations that answer nothing).

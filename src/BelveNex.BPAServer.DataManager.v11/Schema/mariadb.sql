@@ -42,7 +42,7 @@ CREATE TABLE IF NOT EXISTS "snapshots"
     "Data" LONGTEXT NOT NULL
 ) DEFAULT CHARSET=utf8mb4;
 CREATE INDEX IF NOT EXISTS "IX_snapshots_Construct" ON "snapshots" ("ConstructID", "CreatedOn");
--- added after the first version of this script: a database laid by it gets the column here
+-- the comments column is added on its own, so that a "snapshots" table laid without it gets it too
 ALTER TABLE "snapshots" ADD COLUMN IF NOT EXISTS "Comments" LONGTEXT NOT NULL DEFAULT '';
 
 CREATE TABLE IF NOT EXISTS "executionevents"
