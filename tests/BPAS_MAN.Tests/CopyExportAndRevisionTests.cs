@@ -7,6 +7,7 @@ using BelveNex.BPAServer.Migration.v11;
 using BelveNex.Communications.Server;
 using BelveNex.Constructs.v11;
 using BelveNex.Messages.WCF;
+using BelveNex.Utilities.v11;
 
 namespace BPAS_MAN.Tests
 {
@@ -14,8 +15,6 @@ namespace BPAS_MAN.Tests
     public class CopyExportAndRevisionTests : IClassFixture<SessionServer>
     {
         private const String AdministratorID = "{6AD627E8-373B-4104-81B7-9670A9D2F430}";
-        private const String WorkflowsRootID = "{589D12C2-1282-4466-B7E3-FE547509AF31}";
-        private const String TasksRootID = "{E893A7FD-2758-4315-9181-93F8728332E5}";
         private readonly SessionServer m_Server;
 
         public CopyExportAndRevisionTests(SessionServer Server)
@@ -42,11 +41,11 @@ namespace BPAS_MAN.Tests
         {
             String aSessionID = m_Server.Open("Administrator", "admin").SessionID;
             IBPAManagementService aClient = m_Server.Client();
-            TaskConstruct aTask = Add(new TaskConstruct(), "Refused", TasksRootID);
+            TaskConstruct aTask = Add(new TaskConstruct(), "Refused", ItemFactory.TasksRootFolderID);
             m_Server.Data.DeleteRecord(aTask.ID, ConstructType.Task, AdministratorID, true);
             String anEntryID = m_Server.Data.GetRecycleBinContents(ConstructType.Task).Find(c => c.ConstructID == aTask.ID).ID;
 
-            Assert.Equal(ResponseResultTypes.InvalidLicense, aClient.CopyConstructs(new CopyConstructsRequestMessage { SessionID = aSessionID, ConstructIDs = { aTask.ID }, DestFolderID = TasksRootID }).ResponseResultType);
+            Assert.Equal(ResponseResultTypes.InvalidLicense, aClient.CopyConstructs(new CopyConstructsRequestMessage { SessionID = aSessionID, ConstructIDs = { aTask.ID }, DestFolderID = ItemFactory.TasksRootFolderID }).ResponseResultType);
             Assert.Equal(ResponseResultTypes.InvalidLicense, aClient.ExportConstructs(new ExportConstructsRequestMessage { SessionID = aSessionID, ConstructIDs = { aTask.ID } }).ResponseResultType);
             Assert.Equal(ResponseResultTypes.ErrorRepositoryInfo, aClient.ImportPackages(new ImportPackagesRequestMessage { SessionID = aSessionID }).ResponseResultType);
             Assert.Equal(ResponseResultTypes.InvalidLicense, aClient.TrimRevision(new TrimRevisionRequestMessage { SessionID = aSessionID, VersionTrimValue = 1 }).ResponseResultType);
@@ -63,10 +62,10 @@ namespace BPAS_MAN.Tests
         [Fact]
         public void AnExportedWorkflowWithItsTaskIsImportedIntoAnotherFolderUnderTheImportsNames()
         {
-            FolderConstruct aSource = Add(new FolderConstruct(), "Source", WorkflowsRootID);
-            FolderConstruct aDestination = Add(new FolderConstruct(), "Destination", WorkflowsRootID);
+            FolderConstruct aSource = Add(new FolderConstruct(), "Source", ItemFactory.WorkflowsRootFolderID);
+            FolderConstruct aDestination = Add(new FolderConstruct(), "Destination", ItemFactory.WorkflowsRootFolderID);
             Add(new WorkFlowConstruct(), "Nightly", aDestination.ID);
-            TaskConstruct aTask = Add(new TaskConstruct { AML = "<AML />" }, "Copy files", TasksRootID);
+            TaskConstruct aTask = Add(new TaskConstruct { AML = "<AML />" }, "Copy files", ItemFactory.TasksRootFolderID);
             WorkFlowConstruct aWorkflow = new WorkFlowConstruct();
             aWorkflow.Items.Add(new WorkFlowItemConstruct { ID = Guid.NewGuid().ToString("B"), ConstructID = aTask.ID, ConstructType = ConstructType.Task });
             Add(aWorkflow, "Nightly", aSource.ID);
@@ -94,7 +93,7 @@ namespace BPAS_MAN.Tests
             Assert.Equal(aTask.ID, Assert.Single(anImported.Items).ConstructID);
             AutomationConstruct anImportedTask = m_Server.Data.GetRecord(aTask.ID);
             Assert.Equal("Copy files", anImportedTask.Name);
-            Assert.Equal(TasksRootID, anImportedTask.ParentID);
+            Assert.Equal(ItemFactory.TasksRootFolderID, anImportedTask.ParentID);
         }
 
         [Fact]
@@ -109,7 +108,7 @@ namespace BPAS_MAN.Tests
         [Fact]
         public void RevisionsAreListedCommentedTrimmedAndADeletedConstructIsInTheRecycleBin()
         {
-            TaskConstruct aTask = Add(new TaskConstruct(), "Revised", TasksRootID);
+            TaskConstruct aTask = Add(new TaskConstruct(), "Revised", ItemFactory.TasksRootFolderID);
             for (Int32 i = 1; i <= 3; i++)
             {
                 aTask.AML = "<AML>" + i + "</AML>";
@@ -129,7 +128,7 @@ namespace BPAS_MAN.Tests
             Assert.Contains(m_Server.Data.GetRecycleBinContents(ConstructType.Task), anEntry => anEntry.ConstructID == aTask.ID && anEntry.RecycleBin);
             Assert.DoesNotContain(m_Server.Data.GetRecycleBinContents(ConstructType.Workflow), anEntry => anEntry.ConstructID == aTask.ID);
 
-            TaskConstruct aGone = Add(new TaskConstruct(), "Gone", TasksRootID);
+            TaskConstruct aGone = Add(new TaskConstruct(), "Gone", ItemFactory.TasksRootFolderID);
             Assert.True(TestDatabase.Invoke<Boolean>(m_Server.Server, "DeleteConstruct", aGone, Administrator, String.Empty, true));
             Assert.Null(m_Server.Data.GetRecord(aGone.ID));
             Assert.DoesNotContain(m_Server.Data.GetRecycleBinContents(ConstructType.Undefined), anEntry => anEntry.ConstructID == aGone.ID);

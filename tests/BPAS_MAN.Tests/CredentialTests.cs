@@ -7,6 +7,7 @@ using BelveNex.BPAServer.DataManager.v11;
 using BelveNex.Communications.Server;
 using BelveNex.Constructs.v11;
 using BelveNex.Messages.WCF;
+using BelveNex.Utilities.v11;
 
 namespace BPAS_MAN.Tests
 {
@@ -14,7 +15,6 @@ namespace BPAS_MAN.Tests
     public class CredentialTests : IClassFixture<SessionServer>
     {
         private const String AdministratorID = "{6AD627E8-373B-4104-81B7-9670A9D2F430}";
-        private const String UsersFolderID = "{CF0A8EFD-08A7-47b1-9A2A-335B743D284A}";
         private readonly SessionServer m_Server;
 
         public CredentialTests(SessionServer Server)
@@ -27,7 +27,7 @@ namespace BPAS_MAN.Tests
         {
             String aSessionID = m_Server.Open("Administrator", "admin").SessionID;
             IBPAManagementService aClient = m_Server.Client();
-            CredentialConstruct aCredential = new CredentialConstruct { ID = Guid.NewGuid().ToString("B"), Name = "refused", AllowedUsers = UsersFolderID };
+            CredentialConstruct aCredential = new CredentialConstruct { ID = Guid.NewGuid().ToString("B"), Name = "refused", AllowedUsers = ItemFactory.UsersRootFolderID };
             VaultConnectionConstruct aVaultConnection = new VaultConnectionConstruct { ID = Guid.NewGuid().ToString("B"), Name = "refused" };
 
             ModifyCredentialsResponseMessage aCredentials = aClient.ModifyCredentials(new ModifyCredentialsRequestMessage { SessionID = aSessionID, Action = ActionType.Add, Credential = aCredential });
@@ -51,13 +51,13 @@ namespace BPAS_MAN.Tests
                 aData = new BPAServerDataManager();
                 aData.LoadDataAdapter(DataStore, TestDatabase.PostgreSQLConnectionString);
             }
-            CredentialConstruct aCredential = new CredentialConstruct { ID = Guid.NewGuid().ToString("B"), Name = "database", AllowedUsers = UsersFolderID, Value = "secret", Comment = "the reports database" };
+            CredentialConstruct aCredential = new CredentialConstruct { ID = Guid.NewGuid().ToString("B"), Name = "database", AllowedUsers = ItemFactory.UsersRootFolderID, Value = "secret", Comment = "the reports database" };
             VaultConnectionConstruct aVaultConnection = new VaultConnectionConstruct { ID = Guid.NewGuid().ToString("B"), Name = "vault" };
             aData.CreateRecord(aCredential);
             aData.CreateRecord(aVaultConnection);
 
             CredentialConstruct aRead = Assert.IsType<CredentialConstruct>(aData.GetObjectConstruct(aCredential.ID, ConstructType.Credential));
-            Assert.Equal(new[] { "database", UsersFolderID, "secret", "the reports database" }, new[] { aRead.Name, aRead.AllowedUsers, aRead.Value, aRead.Comment });
+            Assert.Equal(new[] { "database", ItemFactory.UsersRootFolderID, "secret", "the reports database" }, new[] { aRead.Name, aRead.AllowedUsers, aRead.Value, aRead.Comment });
             Assert.Equal("vault", Assert.IsType<VaultConnectionConstruct>(aData.GetObjectConstruct(aVaultConnection.ID, ConstructType.VaultConnection)).Name);
             Assert.Null(aData.GetObjectConstruct(aCredential.ID, ConstructType.VaultConnection));
             Assert.Contains(aCredential.ID, aData.GetAllCredentialConstructs().Select(c => c.ID));

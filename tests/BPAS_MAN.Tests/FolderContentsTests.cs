@@ -7,13 +7,13 @@ using Xunit;
 using BelveNex.BPAServer.DataManager.v11;
 using BelveNex.BPAServer.Management;
 using BelveNex.Constructs.v11;
+using BelveNex.Utilities.v11;
 
 namespace BPAS_MAN.Tests
 {
     [Collection("Database")]
     public class FolderContentsTests
     {
-        private const String WorkflowsFolderID = "{589D12C2-1282-4466-B7E3-FE547509AF31}";
 
         private readonly BPAServerDataManager m_Data = new BPAServerDataManager();
         private readonly ManagementServer m_Server;
@@ -29,7 +29,7 @@ namespace BPAS_MAN.Tests
 
         private FolderConstruct AddFolder(String Name)
         {
-            FolderConstruct aFolder = new FolderConstruct { ID = Guid.NewGuid().ToString("B"), Name = Name, ParentID = WorkflowsFolderID };
+            FolderConstruct aFolder = new FolderConstruct { ID = Guid.NewGuid().ToString("B"), Name = Name, ParentID = ItemFactory.WorkflowsRootFolderID };
             m_Data.CreateRecord(aFolder);
             return aFolder;
         }
@@ -40,20 +40,20 @@ namespace BPAS_MAN.Tests
             AddFolder("Reports");
             AddFolder("Reports (1)");
 
-            Assert.Equal("Reports (2)", m_Server.FindLocallyUniqueName(WorkflowsFolderID, "Reports", ConstructType.Folder));
-            Assert.Equal("Invoices", m_Server.FindLocallyUniqueName(WorkflowsFolderID, "Invoices", ConstructType.Folder));
+            Assert.Equal("Reports (2)", m_Server.FindLocallyUniqueName(ItemFactory.WorkflowsRootFolderID, "Reports", ConstructType.Folder));
+            Assert.Equal("Invoices", m_Server.FindLocallyUniqueName(ItemFactory.WorkflowsRootFolderID, "Invoices", ConstructType.Folder));
         }
 
         [Fact]
         public void FolderContentsListFoldersAndTriggersAndNameTheLinkedUser()
         {
             FolderConstruct aLinked = AddFolder("Private");
-            UserConstruct aUser = new UserConstruct { ID = Guid.NewGuid().ToString("B"), Name = "bob", ParentID = "{CF0A8EFD-08A7-47b1-9A2A-335B743D284A}", WorkflowFolderID = aLinked.ID };
+            UserConstruct aUser = new UserConstruct { ID = Guid.NewGuid().ToString("B"), Name = "bob", ParentID = ItemFactory.UsersRootFolderID, WorkflowFolderID = aLinked.ID };
             m_Data.CreateRecord(aUser);
-            m_Data.CreateRecord(new TriggerConstruct { ID = Guid.NewGuid().ToString("B"), Name = "Nightly", ParentID = WorkflowsFolderID, ResultCode = 3, ResultText = "Timed out" });
-            m_Data.CreateRecord(new ScheduleTriggerConstruct { ID = Guid.NewGuid().ToString("B"), Name = "Weekly", ParentID = WorkflowsFolderID });
+            m_Data.CreateRecord(new TriggerConstruct { ID = Guid.NewGuid().ToString("B"), Name = "Nightly", ParentID = ItemFactory.WorkflowsRootFolderID, ResultCode = 3, ResultText = "Timed out" });
+            m_Data.CreateRecord(new ScheduleTriggerConstruct { ID = Guid.NewGuid().ToString("B"), Name = "Weekly", ParentID = ItemFactory.WorkflowsRootFolderID });
 
-            List<AutomationObjectInfoConstruct> anInfos = m_Server.GetObjectInfosOfFolderContents(WorkflowsFolderID);
+            List<AutomationObjectInfoConstruct> anInfos = m_Server.GetObjectInfosOfFolderContents(ItemFactory.WorkflowsRootFolderID);
 
             Assert.Equal(new[] { "Nightly", "Private", "Weekly" }, anInfos.Select(i => i.Name).OrderBy(n => n));
             Assert.Equal("Linked to user bob", anInfos.Single(i => i.Name == "Private").MetaData);

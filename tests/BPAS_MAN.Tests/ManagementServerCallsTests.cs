@@ -23,7 +23,6 @@ namespace BPAS_MAN.Tests
     public class ManagementServerCallsTests : IClassFixture<SessionServer>
     {
         private const String AdministratorID = "{6AD627E8-373B-4104-81B7-9670A9D2F430}";
-        private const String WorkflowsFolderID = "{589D12C2-1282-4466-B7E3-FE547509AF31}";
         private readonly SessionServer m_Server;
 
         public ManagementServerCallsTests(SessionServer Server)
@@ -34,7 +33,7 @@ namespace BPAS_MAN.Tests
         /// <summary>a folder in the workflows folder holding a folder; gives the IDs of both</summary>
         private String[] AddFolders()
         {
-            FolderConstruct aFolder = new FolderConstruct { ID = Guid.NewGuid().ToString("B"), Name = "Outer " + Guid.NewGuid().ToString("N"), ParentID = WorkflowsFolderID };
+            FolderConstruct aFolder = new FolderConstruct { ID = Guid.NewGuid().ToString("B"), Name = "Outer " + Guid.NewGuid().ToString("N"), ParentID = ItemFactory.WorkflowsRootFolderID };
             FolderConstruct aSubfolder = new FolderConstruct { ID = Guid.NewGuid().ToString("B"), Name = "Inner", ParentID = aFolder.ID };
             m_Server.Data.CreateRecord(aFolder);
             m_Server.Data.CreateRecord(aSubfolder);
@@ -100,7 +99,7 @@ namespace BPAS_MAN.Tests
             Assert.Equal("[\"" + String.Join("\",\"", aFolders) + "\"]", Rest("GetListOfSubfolderIDs", aSession + ",\"FolderID\":\"" + aFolders[0] + "\"}", out aStatus));
             Assert.Equal("true", Rest("AuthorizeSystemAction", aSession + ",\"theUserID\":\"" + AdministratorID + "\",\"theSystemPermissionType\":" + (Int32)SystemPermissionType.ManageLicenseKeys + "}", out aStatus));
 
-            Assert.Equal("\"License not valid\"", Rest("QueryCalendar", aSession + ",\"BeginPeriod\":\"\\/Date(0)\\/\",\"EndPeriod\":\"\\/Date(86400000)\\/\",\"FolderID\":\"" + WorkflowsFolderID + "\"}", out aStatus));
+            Assert.Equal("\"License not valid\"", Rest("QueryCalendar", aSession + ",\"BeginPeriod\":\"\\/Date(0)\\/\",\"EndPeriod\":\"\\/Date(86400000)\\/\",\"FolderID\":\"" + ItemFactory.WorkflowsRootFolderID + "\"}", out aStatus));
             Assert.Equal(HttpStatusCode.InternalServerError, aStatus);
         }
 
@@ -132,7 +131,7 @@ namespace BPAS_MAN.Tests
             Assert.Equal(aFolders, aClient.GetListOfSubfolderIDs(aSessionID, aFolders[0]));
             Assert.True(aClient.AuthorizeSystemAction(aSessionID, AdministratorID, SystemPermissionType.ManageLicenseKeys));
 
-            Assert.Equal("License not valid", Assert.Throws<FaultException<String>>(() => aClient.QueryCalendar(aSessionID, DateTime.UtcNow, DateTime.UtcNow.AddDays(1), WorkflowsFolderID, null)).Message);
+            Assert.Equal("License not valid", Assert.Throws<FaultException<String>>(() => aClient.QueryCalendar(aSessionID, DateTime.UtcNow, DateTime.UtcNow.AddDays(1), ItemFactory.WorkflowsRootFolderID, null)).Message);
         }
 
         [Fact]

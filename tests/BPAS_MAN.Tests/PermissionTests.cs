@@ -6,13 +6,13 @@ using Xunit;
 using BelveNex.BPAServer.DataManager.v11;
 using BelveNex.BPAServer.Management;
 using BelveNex.Constructs.v11;
+using BelveNex.Utilities.v11;
 
 namespace BPAS_MAN.Tests
 {
     [Collection("Database")]
     public class PermissionTests
     {
-        private const String WorkflowsFolderID = "{589D12C2-1282-4466-B7E3-FE547509AF31}";
         private readonly BPAServerDataManager m_Data = new BPAServerDataManager();
         private readonly ManagementServer m_Server;
         private readonly UserConstruct m_User;
@@ -25,7 +25,7 @@ namespace BPAS_MAN.Tests
             m_Server = new ManagementServer();
             m_Data.LoadDataAdapter(DataStoreType.MySQL, TestDatabase.ConnectionString);
             m_User = TestDatabase.AddUser(m_Data, "frank");
-            m_Folder = new FolderConstruct { ID = Guid.NewGuid().ToString("B"), Name = "Shared", ParentID = WorkflowsFolderID };
+            m_Folder = new FolderConstruct { ID = Guid.NewGuid().ToString("B"), Name = "Shared", ParentID = ItemFactory.WorkflowsRootFolderID };
             m_Data.CreateRecord(m_Folder);
         }
 
@@ -41,7 +41,7 @@ namespace BPAS_MAN.Tests
             Assert.True(m_Server.AuthorizeAction(m_User.ID, m_Folder.ID, ConstructType.Folder, ItemPermissionType.View));
             Assert.False(m_Server.AuthorizeAction(m_User.ID, m_Folder.ID, ConstructType.Folder, ItemPermissionType.Execute));
 
-            UserGroupConstruct aGroup = new UserGroupConstruct { ID = Guid.NewGuid().ToString("B"), Name = "Operators", ParentID = "{E6B6C664-3B87-43a1-AD19-4B60191B8F3C}" };
+            UserGroupConstruct aGroup = new UserGroupConstruct { ID = Guid.NewGuid().ToString("B"), Name = "Operators", ParentID = ItemFactory.UserGroupsRootFolderID };
             aGroup.UserIDs.Add(m_User.ID);
             m_Data.CreateRecord(aGroup);
             Grant(aGroup.ID, m_Folder.ID, ItemPermissionType.Execute);

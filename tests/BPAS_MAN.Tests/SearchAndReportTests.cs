@@ -9,13 +9,13 @@ using BelveNex.BPAServer.DataManager.v11;
 using BelveNex.Communications.Server;
 using BelveNex.Constructs.v11;
 using BelveNex.Messages.WCF;
+using BelveNex.Utilities.v11;
 
 namespace BPAS_MAN.Tests
 {
     [Collection("Database")]
     public class SearchAndReportTests : IClassFixture<SessionServer>
     {
-        private const String WorkflowsFolderID = "{589D12C2-1282-4466-B7E3-FE547509AF31}";
         private readonly SessionServer m_Server;
 
         public SearchAndReportTests(SessionServer Server)
@@ -27,7 +27,7 @@ namespace BPAS_MAN.Tests
         {
             Construct.ID = Guid.NewGuid().ToString("B");
             Construct.Name = Name;
-            Construct.ParentID = WorkflowsFolderID;
+            Construct.ParentID = ItemFactory.WorkflowsRootFolderID;
             m_Server.Data.CreateRecord(Construct);
             return Construct;
         }

@@ -10,6 +10,7 @@ using Npgsql;
 using Xunit;
 
 using BelveNex.Constructs.v11;
+using BelveNex.Utilities.v11;
 
 namespace BPAS_MAN.Tests
 {
@@ -82,7 +83,7 @@ namespace BPAS_MAN.Tests
         /// <summary>A user in the Users folder with the password "pw".</summary>
         public static UserConstruct AddUser(BelveNex.BPAServer.DataManager.v11.BPAServerDataManager Data, String Name, Boolean Enabled = true)
         {
-            UserConstruct aUser = new UserConstruct { ID = Guid.NewGuid().ToString("B"), Name = Name, ParentID = "{CF0A8EFD-08A7-47b1-9A2A-335B743D284A}", Enabled = Enabled, Password = UserConstruct.HashPassword("pw") };
+            UserConstruct aUser = new UserConstruct { ID = Guid.NewGuid().ToString("B"), Name = Name, ParentID = ItemFactory.UsersRootFolderID, Enabled = Enabled, Password = UserConstruct.HashPassword("pw") };
             Data.CreateRecord(aUser);
             return aUser;
         }
