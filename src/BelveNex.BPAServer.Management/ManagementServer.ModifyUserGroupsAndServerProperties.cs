@@ -59,7 +59,7 @@ namespace BelveNex.BPAServer.Management
 
 				switch ( Request.Action )
 				{
-					case ActionType.Read :
+					case ActionType.AddRecord :
 						theUserGroup = (UserGroupConstruct)m_DataManager.GetRecord(theUserGroup.ID, ConstructType.UserGroup);
 						if ( theUserGroup != null )
 							theUserGroup.Path = m_DataManager.GetPath(theUserGroup);
@@ -249,7 +249,7 @@ namespace BelveNex.BPAServer.Management
 
 				switch ( Request.Action )
 				{
-					case ActionType.Read:
+					case ActionType.AddRecord:
 						ServerPropertiesConstruct theManagementServerProperties = m_DataManager.GetServerProperties(BPAServerDataManager.BPASERVERPROPERTIESGUID);
 
 						theManagementServerProperties.DataStore = m_ManagementServerProperties.DataStore;
